@@ -1,0 +1,29 @@
+using MideNo.Core.Attributes;
+using MideNo.Hre.Models;
+using MideNo.Shared.Api.ViewModels.Systems;
+
+namespace MideNo.Hre.Api.ViewModels
+{
+    /// <summary>
+    /// One KPI log entry as the logs list returns it; Group is the only member marked [Sanitize].
+    /// </summary>
+    public class KpiLogViewModel
+    {
+        public long Time { get; set; }
+
+        public long TimeStorage { get; set; }
+
+        [Sanitize]
+        public string Group { get; set; }
+
+        public BaseSystemViewModel System { get; set; }
+
+        public string Message { get; set; }
+
+        public string ComponentType { get; set; }
+
+        public KpiRunType RunType { get; set; }
+
+        public KpiLogLevel LogLevel { get; set; }
+    }
+}

@@ -1,0 +1,27 @@
+using AutoMapper;
+using MideNo.Hre.Models;
+
+namespace MideNo.Hre.Api.ViewModels
+{
+    /// <summary>
+    /// Each ReverseMap also registers the view-model-to-domain map that ModelFactory.Parse needs
+    /// for pricing edits.
+    /// </summary>
+    public class PricingMapperProfile : Profile
+    {
+        public PricingMapperProfile()
+        {
+            CreateMap<InstancePricing, InstancePricingViewModel>()
+                .ReverseMap();
+
+            CreateMap<InstancePricing, EditInstancePricingViewModel>()
+                .ReverseMap();
+
+            CreateMap<DefaultPricing, DefaultPricingViewModel>()
+                .ReverseMap();
+
+            CreateMap<DefaultPricing, EditDefaultPricingViewModel>()
+                .ReverseMap();
+        }
+    }
+}

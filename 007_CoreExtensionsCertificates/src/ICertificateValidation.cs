@@ -1,0 +1,9 @@
+using System.Net.Security;
+
+namespace Core.Extensions.Certificates
+{
+    public interface ICertificateValidation
+    {
+        RemoteCertificateValidationCallback DefaultCertificateValidation { get; }
+    }
+}

@@ -1,0 +1,46 @@
+using MideNo.Core.EntityFramework.Stores;
+using MideNo.Extensions;
+using JetBrains.Annotations;
+using AutoMapper;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Logging;
+using Predictor.Models.Results;
+using Predictor.Stores;
+using MideNo.Predictor.EntityFramework;
+using Predictor.EntityFramework.Extensions;
+
+using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Predictor.EntityFramework.Stores
+{
+    public partial class CpuResultStore : BaseEntityStore<PredictorContext>, ICpuResultStore
+    {
+        public CpuResultStore([NotNull] PredictorContext context, [NotNull] IMapper mapper, [NotNull] ILoggerFactory loggerFactory) : base(context, mapper, loggerFactory?.CreateLogger<CpuResultStore>())
+        {
+        }
+
+        /// <summary>
+        /// All rows for the job and system are mapped into a single CpuResult. With no rows, null
+        /// is returned once the job and system check passes.
+        /// </summary>
+        public async Task<CpuResult> GetAllForSystemAsync(int jobId, string systemId, CancellationToken cancellationToken = default)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+            base.ThrowIfDisposed();
+            var cpu = await Query(jobId, systemId).ToListAsync(cancellationToken);
+
+            if (cpu.Any())
+            {
+                // Each row becomes a result first, then the whole sequence is mapped as one
+                // object.
+                return Mapper.Map<CpuResult>(cpu.Select(x => x.ToResult()));
+            }
+
+            await Context.VerifyAsync(jobId, systemId);
+            return null;
+        }
+    }
+}

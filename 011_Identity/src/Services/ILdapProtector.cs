@@ -1,0 +1,21 @@
+namespace Identity.Services;
+
+using Identity.Models.Ldap;
+
+/// <summary>
+/// Ldap service for protecting data.
+/// </summary>
+public interface ILdapProtector
+{
+	/// <summary>
+	/// Protects important data.
+	/// </summary>
+	/// <param name="source">Source.</param>
+	LdapServerOptions Protect(LdapServerOptions source);
+
+	/// <summary>
+	/// Unprotects important data.
+	/// </summary>
+	/// <param name="source">Source.</param>
+	(LdapServerOptions settings, bool needsProtecting) Unprotect(LdapServerOptions source);
+}

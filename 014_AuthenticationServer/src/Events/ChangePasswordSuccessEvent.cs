@@ -1,0 +1,51 @@
+using Duende.IdentityServer.Events;
+using System.Collections.Generic;
+
+namespace AuthenticationServer.Events
+{
+    public class ChangePasswordSuccessEvent : Event, IUserManagementEvent
+    {
+        public ChangePasswordSuccessEvent(
+            string sessionUsername,
+            string targetUsername,
+            string provider = "System",
+            bool interactive = true,
+            string clientId = null,
+            string providerUserId = null,
+            string subjectId = null,
+            string displayName = null,
+            string remoteIpAddress = null,
+            params string[] roles) : base("Authentication", "Password Change Success", EventTypes.Success, 1008, $"Password changed successfully for user {targetUsername}")
+        {
+            Username = sessionUsername;
+            TargetUsername = targetUsername;
+            ClientId = clientId;
+            Provider = provider;
+            ProviderUserId = providerUserId;
+            SubjectId = subjectId;
+            DisplayName = displayName;
+            RemoteIpAddress = remoteIpAddress;
+            Roles = roles ?? new string[] { };
+
+            if (interactive)
+            {
+                Endpoint = "UI";
+            }
+            else
+            {
+                Endpoint = "API";
+            }
+        }
+
+        public string Username { get; set; }
+        public string TargetUsername { get; set; }
+        public string ClientId { get; set; }
+        public string Endpoint { get; set; }
+        public string Provider { get; set; }
+        public string ProviderUserId { get; set; }
+        public string SubjectId { get; set; }
+        public string DisplayName { get; set; }
+        public ICollection<string> Roles { get; set; }
+        public string EventAction => "Password Change";
+    }
+}

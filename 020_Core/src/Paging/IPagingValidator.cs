@@ -1,0 +1,9 @@
+namespace Core.Paging;
+
+public interface IPagingValidator
+{
+    /// <summary>
+    /// Checks the constraints against totalCount items and returns the constraints to apply.
+    /// </summary>
+    PagingConstraints Validate(long totalCount, PagingConstraints constraints);
+}
