@@ -83,6 +83,68 @@ namespace Extensions.Cryptography.Providers
 
         }
 
+        public async Task<string> EncryptAsync(string text, string key)
+        {
+            if(string.IsNullOrEmpty(text)) throw new ArgumentNullException(nameof(text));
+            if(string.IsNullOrEmpty(key)) throw new ArgumentNullException(nameof(key));
+
+            return Wrap(await EncryptAsync(text, HexDecode(key)));
+        }
+
+        public string Encrypt(string text, string key)
+        {
+            if(string.IsNullOrEmpty(text)) throw new ArgumentNullException(nameof(text));
+            if(string.IsNullOrEmpty(key)) throw new ArgumentNullException(nameof(key));
+
+            return Wrap(Encrypt(text, HexDecode(key)));
+        }
+
+        /// <summary>
+        /// The inverse of the decryption: a random IV, then the AES payload with PKCS7 padding.
+        /// </summary>
+        protected async Task<string> EncryptAsync(string text, byte[] key)
+        {
+            using var aes = CreateAes(key);
+            using var encryptor = aes.CreateEncryptor(aes.Key, aes.IV);
+            await using var memoryStream = new MemoryStream();
+            await memoryStream.WriteAsync(aes.IV);
+            await using (var cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
+            await using (var writer = new StreamWriter(cryptoStream))
+            {
+                await writer.WriteAsync(text);
+            }
+
+            return Convert.ToHexString(memoryStream.ToArray()).ToLower();
+        }
+
+        protected string Encrypt(string text, byte[] key)
+        {
+            using var aes = CreateAes(key);
+            using var encryptor = aes.CreateEncryptor(aes.Key, aes.IV);
+            using var memoryStream = new MemoryStream();
+            memoryStream.Write(aes.IV);
+            using (var cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
+            using (var writer = new StreamWriter(cryptoStream))
+            {
+                writer.Write(text);
+            }
+
+            return Convert.ToHexString(memoryStream.ToArray()).ToLower();
+        }
+
+        private static Aes CreateAes(byte[] key)
+        {
+            if(key == null || key.Length == 0) throw new ArgumentNullException(nameof(key));
+
+            var aes = Aes.Create();
+            aes.Key = key;
+            aes.GenerateIV();
+            aes.Padding = PaddingMode.PKCS7;
+            return aes;
+        }
+
+        private string Wrap(string hex) => $"{Identifier}({hex})";
+
         /// <summary>
         /// Each two hex characters become one byte, so "0aff" gives 0x0A, 0xFF. An odd length
         /// throws on the last lone character.
