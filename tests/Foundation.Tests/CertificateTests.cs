@@ -1,0 +1,41 @@
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using Core.Configuration;
+using Core.Extensions.Certificates;
+using Microsoft.AspNetCore.Builder;
+using Xunit;
+
+namespace Foundation.Tests;
+
+public class CertificateTests
+{
+    [Fact]
+    public void CertificatesAreLoadedAsTheOptionsDescribe()
+    {
+        var root = Directory.CreateTempSubdirectory().FullName;
+        using var key = RSA.Create(2048);
+        var request = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        using var certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+        File.WriteAllBytes(Path.Combine(root, "server.pfx"), certificate.Export(X509ContentType.Pfx, "p4ss"));
+        File.WriteAllBytes(Path.Combine(root, "ca.cer"), certificate.Export(X509ContentType.Cert));
+
+        using var app = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = root }).Build();
+        var options = new SslOptions
+        {
+            Certificates =
+            [
+                new ClientCertificate { CertificatePath = "server.pfx", Password = "p4ss" },
+                new ClientCertificate { CertificatePath = "ca.cer" },
+                new ClientCertificate { CertificatePath = "server.pfx", Password = "wrong" },
+                new ClientCertificate { CertificatePath = "missing.pfx" },
+                new ClientCertificate { StoreName = "My" },
+            ]
+        };
+
+        var loaded = options.LoadCertificates(app.Services).ToList();
+
+        // The wrong password and the missing file are skipped; a store entry has no file.
+        Assert.Equal(2, loaded.Count);
+        Assert.All(loaded, x => Assert.Equal(certificate.Thumbprint, new X509Certificate2(x).Thumbprint));
+    }
+}
