@@ -88,14 +88,21 @@ namespace Core.Filter
             return expressions.Aggregate(Expression.AndAlso);
         }
 
+        /// <summary>
+        /// Several values separated by '|' match any of them.
+        /// </summary>
         public override Expression VisitPropertyComparison(Generated.FilterParser.PropertyComparisonContext context)
+        {
+            return context.value().GetText().Split('|').Select(x => VisitPropertyComparison(context, x)).Aggregate(Expression.OrElse);
+        }
+
+        private Expression VisitPropertyComparison(Generated.FilterParser.PropertyComparisonContext context, string valueSource)
         {
             var propertyList = GetProperties(context.property().GetText());
             var propertyInfo = propertyList.LastOrDefault();
 
             if (propertyInfo == null) throw new InvalidFilterException("Filter is empty");
             var isString = propertyInfo.Property.PropertyType == typeof(string);
-            var valueSource = context.value().GetText();
             var destinationType = propertyInfo.Property.PropertyType;
             Expression nullExpression = null;
             object value = valueSource;

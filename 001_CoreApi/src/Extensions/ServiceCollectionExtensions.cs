@@ -34,7 +34,7 @@ namespace Core.Api.Extensions
             return global::Extensions.DependencyInjection.OptionsServiceCollectionExtensions.Configure<JwtBearerOptions, TDep>(services, "BearerIdentityServerAuthenticationJwt", configure);
         }
 
-        public static AuthenticationBuilder AddTokenAuthentication(this IServiceCollection services, AuthenticationOptions? options, string? apiName, string? apiSecret)
+        public static AuthenticationBuilder AddTokenAuthentication(this IServiceCollection services, Core.Api.Authentication.AuthenticationOptions? options, string? apiName, string? apiSecret)
         {
             // A null collection returns null instead of throwing.
             if (services == null)
@@ -55,6 +55,10 @@ namespace Core.Api.Extensions
                 .ConfigurePrimaryHttpMessageHandler(() => {
                     return new HttpClientHandler();
                 });
+
+            // Cached introspection results are kept in the distributed cache.
+            if (options.CacheIntrospect)
+                services.AddDistributedMemoryCache();
 
             return services.AddAuthentication("BearerIdentityServerAuthenticationJwt")
                 .AddJwtBearer("BearerIdentityServerAuthenticationJwt", opts =>

@@ -7,7 +7,7 @@ using Amqp;
 using Amqp.Framing;
 using Microsoft.Extensions.Logging;
 
-using MideNo.Core.Extensions.Certificates;
+using Core.Extensions.Certificates;
 // ReSharper disable ParameterHidesMember
 
 namespace MqConnector.Amqp;

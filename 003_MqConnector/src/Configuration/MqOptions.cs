@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using MideNo.Extensions.Cryptography.Attributes;
-using SslOptions = MideNo.Core.Configuration.SslOptions;
+using Extensions.Cryptography.Attributes;
+using SslOptions = Core.Configuration.SslOptions;
 
 namespace MqConnector.Configuration
 {

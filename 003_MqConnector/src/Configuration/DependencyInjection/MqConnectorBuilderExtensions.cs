@@ -4,7 +4,7 @@ using MqConnector.Configuration.DependencyInjection;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
-using MideNo.Extensions.Cryptography.Extensions;
+using Extensions.Cryptography.Extensions;
 
 namespace MqConnector.Configuration.DependencyInjection
 {

@@ -7,8 +7,8 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Options;
-using MideNo.Core.Extensions.Certificates;
-using MideNo.Extensions.Cryptography.Extensions;
+using Core.Extensions.Certificates;
+using Extensions.Cryptography.Extensions;
 
 namespace MqConnector.Configuration.DependencyInjection
 {
