@@ -7,6 +7,17 @@
  */
 grammar Filter;
 
+// A malformed filter is refused rather than repaired.
+@parser::members {
+    public override void NotifyErrorListeners(IToken offendingToken, string msg, RecognitionException e) =>
+        throw new InvalidFilterException("Filter is malformed: " + msg + ".");
+}
+
+@lexer::members {
+    public override void NotifyListeners(LexerNoViableAltException e) =>
+        throw new InvalidFilterException("Filter is malformed: unexpected character at " + e.StartIndex + ".");
+}
+
 parse
     : expression EOF
     ;

@@ -264,6 +264,9 @@ namespace Core.Filter
         /// </summary>
         private static object GetSourceValue(string value, Type type, bool ignoreCase)
         {
+            // A nullable property takes a value of its underlying type.
+            type = Nullable.GetUnderlyingType(type) ?? type;
+
             if (type.GetTypeInfo().IsEnum)
             {
                 return Enum.Parse(type, value, ignoreCase);

@@ -125,6 +125,8 @@ namespace Core.Api.Middleware
         {
             return exception switch
             {
+                Core.Exceptions.NotFoundException => StatusCodes.Status404NotFound,
+                System.ComponentModel.DataAnnotations.ValidationException => StatusCodes.Status400BadRequest,
                 ArgumentNullException => StatusCodes.Status400BadRequest,
                 ArgumentException => StatusCodes.Status400BadRequest,
                 InvalidOperationException => StatusCodes.Status400BadRequest,
@@ -147,6 +149,8 @@ namespace Core.Api.Middleware
 
             return exception switch
             {
+                Core.Exceptions.NotFoundException => "The requested resource was not found.",
+                System.ComponentModel.DataAnnotations.ValidationException => "Invalid request parameters provided.",
                 ArgumentNullException => "Required information is missing.",
                 ArgumentException => "Invalid request parameters provided.",
                 InvalidOperationException => "The requested operation cannot be completed at this time.",

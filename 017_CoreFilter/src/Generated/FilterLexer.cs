@@ -50,6 +50,10 @@ public partial class FilterLexer : Lexer {
 	};
 
 
+	    public override void NotifyListeners(LexerNoViableAltException e) =>
+	        throw new InvalidFilterException("Filter is malformed: unexpected character at " + e.StartIndex + ".");
+
+
 	public FilterLexer(ICharStream input)
 	: this(input, Console.Out, Console.Error) { }
 

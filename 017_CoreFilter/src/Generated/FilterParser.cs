@@ -78,6 +78,10 @@ public partial class FilterParser : Parser {
 		}
 	}
 
+
+	    public override void NotifyErrorListeners(IToken offendingToken, string msg, RecognitionException e) =>
+	        throw new InvalidFilterException("Filter is malformed: " + msg + ".");
+
 		public FilterParser(ITokenStream input) : this(input, Console.Out, Console.Error) { }
 
 		public FilterParser(ITokenStream input, TextWriter output, TextWriter errorOutput)
