@@ -1,0 +1,188 @@
+// Stand-in for the remote analytic engine: answers each request from the data file, by the
+// request's inputs, in the reply envelope that the API server's services parse.
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace AnalyticEngine;
+
+public partial class Engine(EngineSettings settings, EngineData data)
+{
+    private readonly object _lock = new();
+    private readonly DateTimeOffset _started = DateTimeOffset.UtcNow;
+    private DateTimeOffset _lastRestore = DateTimeOffset.UtcNow;
+
+    /// <summary>
+    /// The replies to one request: one from the first host on the request queue, one from each host
+    /// on the control topic, none elsewhere.
+    /// </summary>
+    public IEnumerable<string> Handle(string address, string body)
+    {
+        var request = JObject.Parse(body);
+        var name = (string)request["request"];
+        var parameters = request["requestParams"] as JObject ?? new JObject();
+
+        if (address == settings.ControlTopic)
+            return settings.Hosts.Select((host, index) => Reply(host, HandleControl(name, parameters, host, index)));
+
+        if (address == settings.RequestQueue)
+            return [Reply(settings.Hosts.FirstOrDefault() ?? "engine", HandleRequest(name, parameters))];
+
+        // Nothing consumes other addresses.
+        return [];
+    }
+
+    private JObject HandleRequest(string name, JObject parameters) => name switch
+    {
+        "execute-script" => ExecuteScript((string)parameters["view"], parameters["inputs"] as JObject ?? new JObject()),
+        "get-groups" => Ok(JArray.FromObject(data.Groups
+            .Where(x => x.Parent == ((string)parameters["from"] ?? ""))
+            .Select(x => new { x.Name, x.Id, Contents = new { System = x.Systems } }))),
+        _ => Error("INVALID_REQUEST", $"Unknown request '{name}'."),
+    };
+
+    private JObject ExecuteScript(string view, JObject inputs)
+    {
+        lock (_lock)
+        {
+            return view switch
+            {
+                "System Attributes" => Table(view,
+                    [("Name", "string"), ("Environment", "string"), ("System Type", "string"), ("CP Supported", "boolean"),
+                     ("PM Supported", "boolean"), ("Guid", "string"), ("Extended Properties", "string")],
+                    data.Systems.Select(x => new object[] { x.Name, x.Environment, x.Platform, x.CpSupported, x.PmSupported, x.Guid, x.ExtendedProperties })),
+                "Get WLVM Data" => Workloads((string)inputs["system"]),
+                "License Key Count" => Table(view, [("SystemCount", "long"), ("LimitCount", "long")],
+                    [[data.Systems.Count, data.License.LimitCount]]),
+                // A licence server stand-in refuses every key.
+                "Set License" => Table(view, [("Status", "string"), ("Expires", "date")],
+                    [["The license key is not valid.", null]]),
+                "VMware VirtualMachine Properties" => VmSettings((string)inputs["object"]),
+                "Datasource Point Sizes" => Table(view, [("Module", "string"), ("Name", "string"), ("Value", "long"), ("Interval", "long")],
+                    data.PointSizes.Select(x => new object[] { x.Module, x.Name, x.Value, x.Interval })),
+                "Get System Data" => SystemData((string)inputs["object"], (string)inputs["metric"]),
+                _ => Error("INVALID_REQUEST", $"Unknown view '{view}'."),
+            };
+        }
+    }
+
+    private JObject Workloads(string name)
+    {
+        var system = FindSystem(name);
+        if (system == null)
+            return UnknownObject(name);
+
+        // A host or a VM answers with its VM rows; other systems with their workloads.
+        var vms = data.Systems.Where(x => x.Environment == "Vm" && (x.Parent == system.Name || x == system)).ToList();
+        if (vms.Count > 0)
+            return Table("Get WLVM Data", [("System", "string"), ("VM", "string")], vms.Select(x => new object[] { x.Parent, x.Name }));
+
+        return Table("Get WLVM Data", [("Workload_Set", "string"), ("Workload", "string")],
+            system.WorkloadSets.SelectMany(set => set.Value.Select(workload => new object[] { set.Key, workload })));
+    }
+
+    private JObject VmSettings(string name)
+    {
+        var system = FindSystem(name);
+        if (system?.VmSettings == null)
+            return UnknownObject(name);
+
+        var s = system.VmSettings;
+        return Table("VMware VirtualMachine Properties",
+            [("CpuCount", "long"), ("CpuLimit", "long"), ("CpuReservation", "long"), ("CpuShares", "long")],
+            [[s.CpuCount, s.CpuLimit, s.CpuReservation, s.CpuShares]]);
+    }
+
+    private JObject SystemData(string name, string metric)
+    {
+        var system = FindSystem(name);
+        if (system == null)
+            return UnknownObject(name);
+
+        return metric switch
+        {
+            "/Performance Monitor/System Attributes" => Table(metric, [("Label", "string"), ("Value", "string")],
+                system.Properties.Select(x => new object[] { x.Key, x.Value })),
+            "/Config/Hosts" => Table(metric, [("Name", "string")],
+                data.Systems.Where(x => x.Parent == system.Name && x.Environment != "Vm").Select(x => new object[] { x.Name })),
+            _ => UnknownObject(metric),
+        };
+    }
+
+    private JObject HandleControl(string name, JObject parameters, string host, int index)
+    {
+        lock (_lock)
+        {
+            switch (name)
+            {
+                case "get-status":
+                    return Ok(JObject.FromObject(new
+                    {
+                        Host = host,
+                        AdminUrl = $"http://{host}/admin",
+                        DashboardsUrl = $"http://{host}/dashboards",
+                        IsLeader = index == 0,
+                        IsSecondary = index != 0,
+                        DataSources = data.DataSources.Select(x => new { x.Name, x.Module, x.ObjectsCount, x.Status }),
+                    }));
+                case "get-service-status":
+                    var status = Table("service-status",
+                        [("Host", "string"), ("IsPrimary", "boolean"), ("DateCreated", "date"), ("DateLastUpdated", "date"),
+                         ("DateLastHeartBeat", "date"), ("IsReadyForUpdates", "boolean"), ("DisabledQueues", "list")],
+                        settings.Hosts.Select((h, i) => new object[]
+                        {
+                            h, i == 0, _started.ToUnixTimeMilliseconds(), _lastRestore.ToUnixTimeMilliseconds(),
+                            DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), true, "[]"
+                        }));
+                    status["service-node"] = index == 0 ? "Primary" : "Secondary";
+                    return status;
+                case "set-service-restore":
+                    _lastRestore = DateTimeOffset.UtcNow;
+                    return new JObject { ["Status"] = "OK", ["service-node"] = index == 0 ? "Primary" : "Secondary" };
+                case "execute-script" when (string)parameters["view"] == "Datasource Management":
+                    return RefreshDataSource((string)parameters["inputs"]?["datasource"]);
+                default:
+                    return Error("INVALID_REQUEST", $"Unknown control request '{name}'.");
+            }
+        }
+    }
+
+    /// <summary>
+    /// Refreshes one data source, or every one for an empty name.
+    /// </summary>
+    private JObject RefreshDataSource(string name)
+    {
+        var sources = data.DataSources.Where(x => string.IsNullOrEmpty(name) || x.Name.Equals(name, StringComparison.OrdinalIgnoreCase)).ToList();
+        foreach (var source in sources)
+            source.LastRefreshed = DateTimeOffset.UtcNow;
+
+        return Table("Datasource Management", [("Datasource", "string"), ("Action", "string")],
+            sources.Count > 0
+                ? sources.Select(x => new object[] { x.Name, "Refreshed" })
+                : [[name, "UnKnown"]]);
+    }
+
+    private SystemData FindSystem(string name) =>
+        data.Systems.FirstOrDefault(x => x.Name.Equals(name ?? "", StringComparison.OrdinalIgnoreCase));
+
+    public static JObject Table(string name, (string Name, string Type)[] columns, IEnumerable<object[]> rows) =>
+        Ok(new JObject
+        {
+            ["name"] = name,
+            ["cols"] = JArray.FromObject(columns.Select(x => new { x.Name, x.Type })),
+            ["Rows"] = JArray.FromObject(rows.ToList()),
+        });
+
+    public static JObject Ok(JToken result) => new() { ["Status"] = "OK", ["Result"] = result };
+
+    public static JObject UnknownObject(string name) => Error("UNKNOWN_OBJECT", $"Unknown object '{name}'.");
+
+    public static JObject Error(string status, string message) =>
+        new() { ["Status"] = status, ["error_message"] = message, ["Logs"] = new JObject { ["Error"] = new JArray(message) } };
+
+    private static string Reply(string host, JObject reply)
+    {
+        reply["Host"] = host;
+        reply["Logs"] ??= new JObject { ["Error"] = new JArray() };
+        return reply.ToString(Formatting.None);
+    }
+}

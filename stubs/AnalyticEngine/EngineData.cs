@@ -1,0 +1,66 @@
+// Stand-in for the remote analytic engine: the shape of its data file.
+namespace AnalyticEngine;
+
+public class EngineData
+{
+    public List<SystemData> Systems { get; set; } = [];
+    public List<GroupData> Groups { get; set; } = [];
+    public List<DataSourceData> DataSources { get; set; } = [];
+    public List<PointSizeData> PointSizes { get; set; } = [];
+    public LicenseData License { get; set; } = new();
+}
+
+public class SystemData
+{
+    public string Guid { get; set; }
+    public string Name { get; set; }
+    /// <summary>Physical, Virtual, Vm, Cloud or Instance.</summary>
+    public string Environment { get; set; }
+    public string Platform { get; set; }
+    public bool CpSupported { get; set; }
+    public bool PmSupported { get; set; }
+    public string ExtendedProperties { get; set; }
+    /// <summary>For a VM, the host it runs on; for a host, the cluster it belongs to.</summary>
+    public string Parent { get; set; }
+    public Dictionary<string, string> Properties { get; set; } = [];
+    public Dictionary<string, List<string>> WorkloadSets { get; set; } = [];
+    public VmSettingsData VmSettings { get; set; }
+}
+
+public class VmSettingsData
+{
+    public int CpuCount { get; set; }
+    public int CpuLimit { get; set; }
+    public int CpuReservation { get; set; }
+    public int CpuShares { get; set; }
+}
+
+public class GroupData
+{
+    public int Id { get; set; }
+    public string Name { get; set; }
+    public string Parent { get; set; } = "";
+    public List<string> Systems { get; set; } = [];
+}
+
+public class DataSourceData
+{
+    public string Name { get; set; }
+    public string Module { get; set; }
+    public int ObjectsCount { get; set; }
+    public string Status { get; set; }
+    public DateTimeOffset? LastRefreshed { get; set; }
+}
+
+public class PointSizeData
+{
+    public string Module { get; set; }
+    public string Name { get; set; }
+    public long Value { get; set; }
+    public long Interval { get; set; }
+}
+
+public class LicenseData
+{
+    public int LimitCount { get; set; }
+}
