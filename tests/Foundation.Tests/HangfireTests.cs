@@ -30,7 +30,7 @@ public class HangfireTests
         services.AddConnectionStrings(configuration);
         await using var provider = services.BuildServiceProvider();
 
-        GlobalConfiguration.Configuration.ConfigureConnection(provider, "DefaultConnection", "jobs_test");
+        GlobalConfiguration.Configuration.ConfigureConnection(provider, "DefaultConnection", "jobs_retention");
         var storage = JobStorage.Current;
         var client = new BackgroundJobClient(storage);
         var kept = client.Enqueue<RetainedJob>(x => x.Keep());

@@ -7,7 +7,7 @@ using Hangfire.Storage;
 using Hangfire.Storage.Monitoring;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
-using MideNo.Core.Api.Controllers;
+using Core.Api.Controllers;
 
 namespace Hangfire.Monitoring.Api.Controllers
 {

@@ -3,7 +3,7 @@ using Hangfire.Monitoring.Api.ViewModels;
 using Hangfire.Storage;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
-using MideNo.Core.Api.Controllers;
+using Core.Api.Controllers;
 
 namespace Hangfire.Monitoring.Api.Controllers
 {

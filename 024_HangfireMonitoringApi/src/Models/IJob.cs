@@ -33,4 +33,11 @@ namespace Hangfire.Monitoring.Api.Models
         /// <value><c>true</c> if enabled; otherwise, <c>false</c>.</value>
         bool Enabled { get; }
     }
+
+    /// <summary>
+    /// A job that JobService schedules from its entry in the Jobs settings.
+    /// </summary>
+    public interface IRecurringJob : IJob
+    {
+    }
 }

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using Hangfire.Monitoring.Api.Models;
 using Hangfire.Storage;
 using Hangfire.Storage.Monitoring;
+// The project's own type, not Hangfire.Storage.Monitoring.AwaitingJobDto.
+using AwaitingJobDto = Hangfire.Monitoring.Api.Models.AwaitingJobDto;
 
 namespace Hangfire.Monitoring.Api.Services
 {

@@ -14,8 +14,8 @@ using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using MideNo.Core.Exceptions;
-using MideNo.Extensions;
+using Core.Exceptions;
+using Extensions;
 
 namespace Hangfire.Monitoring.Api.Services
 {

@@ -8,6 +8,8 @@ using Hangfire.Console;
 using Hangfire.States;
 using Hangfire.Console.Monitoring;
 using Hangfire.Common;
+// The project's own type, not Hangfire.Storage.Monitoring.AwaitingJobDto.
+using AwaitingJobDto = Hangfire.Monitoring.Api.Models.AwaitingJobDto;
 
 namespace Hangfire.Monitoring.Api.Services
 {

@@ -3,6 +3,8 @@ using Hal;
 using Hangfire.Monitoring.Api.Models;
 using Hangfire.Storage.Monitoring;
 using Hangfire.Storage;
+// The project's own type, not Hangfire.Storage.Monitoring.AwaitingJobDto.
+using AwaitingJobDto = Hangfire.Monitoring.Api.Models.AwaitingJobDto;
 
 namespace Hangfire.Monitoring.Api.ViewModels
 {

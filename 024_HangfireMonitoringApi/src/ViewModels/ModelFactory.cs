@@ -11,6 +11,8 @@ using Hangfire.Monitoring.Api.Models;
 using Hangfire.Storage;
 using Hangfire.Storage.Monitoring;
 using Microsoft.AspNetCore.Mvc;
+// The project's own type, not Hangfire.Storage.Monitoring.AwaitingJobDto.
+using AwaitingJobDto = Hangfire.Monitoring.Api.Models.AwaitingJobDto;
 
 namespace Hangfire.Monitoring.Api.ViewModels;
 
