@@ -1,7 +1,5 @@
 using System.Collections.Concurrent;
 using Core;
-using Core.Api;
-using Core.Api.Constraints;
 using Core.Exceptions;
 using Core.Extensions;
 using Core.Serialization;

@@ -514,7 +514,7 @@ namespace Shared.Services
 
             // The name here matches the key registered in Services, so the name a caller looks up
             // is the name reported back.
-            return new AnalyticService
+            return new Models.AnalyticService
             {
                 Name = "Analytic",
                 SynchronizationStatus = statusResult.Value

@@ -112,6 +112,45 @@ namespace Shared.Services
 		}
 
 		/// <summary>
+		/// Stored systems that pass the filter, by name, one page of them. With activeOnly, only
+		/// the systems seen by the last synchronisation (modified at or after its time).
+		/// </summary>
+		public async Task<IPagedList<System>> FindAsync(PagingConstraints paging = null, FilteringConstraints<System> filtering = null, bool activeOnly = false)
+		{
+			var query = (await _store.GetAllAsync()).AsQueryable().Where(filtering);
+			if (activeOnly)
+			{
+				var synchronized = await GetLastSynchronizationAsync();
+				if (synchronized.HasValue)
+				{
+					query = query.Where(_parser.Parse<System>(x => x.LastModified >= synchronized.Value));
+				}
+			}
+
+			var systems = query.OrderBy(x => x.Name).ToList();
+			paging = _validator.Validate(systems.Count, paging);
+			return new PagedList<System>(
+				systems.Skip((paging.PageNumber - 1) * paging.PageSize).Take(paging.PageSize),
+				systems.Count,
+				paging);
+		}
+
+		/// <summary>
+		/// The time of the last synchronisation, cached as CreateOrUpdateAsync leaves it.
+		/// </summary>
+		private async Task<DateTimeOffset?> GetLastSynchronizationAsync()
+		{
+			if (_cache.TryGetValue("CacheTime", out DateTimeOffset? cacheTime))
+			{
+				return cacheTime;
+			}
+
+			cacheTime = await _settingsStore.GetJobRuntimeAsync("GetSystemsJob");
+			_cache.Set("CacheTime", cacheTime);
+			return cacheTime;
+		}
+
+		/// <summary>
 		/// Throws NotFoundException for an unknown id and returns null, not an empty list, for a
 		/// virtual system, so callers must handle null.
 		/// </summary>

@@ -12,11 +12,9 @@ using Core.Api.ViewModels;
 using Core.Attributes;
 using Core.Exceptions;
 using Core.Extensions;
-using Core.Logging;
 using Shared.Api.Controllers.Query;
 using Shared.Api.ViewModels;
 using Shared.Api.ViewModels.Configuration;
-using Shared.Api.ViewModels.Digests;
 using Shared.Services;
 
 namespace Shared.Api.Controllers

@@ -19,11 +19,9 @@ using Hal;
 using Shared.Api.Configuration;
 using Shared.Api.ViewModels;
 using Shared.Api.ViewModels.Systems;
-using Shared.Api.ViewModels.Actuator;
 using Core.Api.Mvc;
 using Shared.Api.Constants;
 using System.IO;
-using Shared.Api.ViewModels.SystemReports;
 
 namespace Shared.Api.Controllers
 {

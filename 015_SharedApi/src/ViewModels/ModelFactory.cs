@@ -354,7 +354,7 @@ namespace Shared.Api.ViewModels
             // mapping result from throwing there.
             var result = services
                 .Select(x => _mapper.Map<ServiceOverview, ServiceViewModel>(x, opts => opts.AfterMap((src, dst) => dst?.Links.Add(new Link(_urlHelper.Link("Shared.GetServiceByName", new { controller = "Services", serviceName = dst.ServiceName }), "self")))))
-                .ToResourceCollection(rootElementName: nameof(Models.Services));
+                .ToResourceCollection(name: "Services");
             // The collection's self link is added after the items, and no query values are carried
             // over.
             result.Links.Add(new Link(_urlHelper.Link("Shared.GetServices", new { controller = "Services" }), "self"));

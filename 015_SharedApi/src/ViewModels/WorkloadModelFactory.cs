@@ -1,5 +1,4 @@
 using Hal;
-using Hal.ActionResults;
 using Hal.Extensions;
 using Microsoft.AspNetCore.Mvc;
 using Shared.Api.Controllers.Query;
@@ -54,7 +53,7 @@ namespace Shared.Api.ViewModels
 
             var result = workloadSets
                 .Select(x => Create(x, systemId, parameters))
-                .ToResourceCollection(rootElementName: nameof(Models.WorkloadSets));
+                .ToResourceCollection(name: "WorkloadSets");
             // Only the list link carries include; item links carry just the time window.
             result.Links.Add(new Link(_urlHelper.Link("Shared.GetWorkloadSets", new { controller = "WorkloadSets", systemId = systemId, include = parameters.Include, startTime = parameters.StartTime, endTime = parameters.EndTime }), "self"));
 
@@ -130,7 +129,7 @@ namespace Shared.Api.ViewModels
 
             var result = workloads
                 .Select(x => Create(x, systemId, workloadSetName, parameters))
-                .ToResourceCollection(rootElementName: nameof(Models.Workloads));
+                .ToResourceCollection(name: "Workloads");
             result.Links.Add(new Link(_urlHelper.Link("Shared.GetWorkloadsForSet", new { controller = "Workloads", systemId = systemId, workloadSetName = workloadSetName, startTime = parameters.StartTime, endTime = parameters.EndTime }), "self"));
 
             return result;

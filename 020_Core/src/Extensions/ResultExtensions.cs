@@ -70,5 +70,13 @@ namespace Core.Extensions
 
 			return result.Errors.First();
 		}
+
+		/// <summary>
+		/// The errors as one exception, as a failed result gives it.
+		/// </summary>
+		public static Exception? Exception(this System.Collections.Generic.IEnumerable<Exception> errors)
+		{
+			return Result.Failure(errors?.ToArray()).Exception();
+		}
 	}
 }

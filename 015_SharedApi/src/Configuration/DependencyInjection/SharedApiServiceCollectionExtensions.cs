@@ -1,4 +1,5 @@
 using Core.Api.Mvc;
+using AutoMapper.Extensions.ExpressionMapping;
 using Core.Filter.Configuration.DependencyInjection;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Infrastructure;
@@ -9,7 +10,6 @@ using Microsoft.Extensions.Primitives;
 using Shared.Api.Configuration;
 using Shared.Api.Services;
 using Shared.Api.ViewModels;
-using Shared.Api.ViewModels.Actuator;
 using Shared.Api.ViewModels.Systems;
 using Shared.Configuration.DependencyInjection;
 using System;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Core.Stores;
-using Shared.Utilities;
 
 namespace Shared.Stores;
 
