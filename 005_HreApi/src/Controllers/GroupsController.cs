@@ -9,6 +9,7 @@ using Core.Api.Controllers;
 using Core.Api.ViewModels;
 using Core.Attributes;
 using Core.Paging;
+using Hal;
 using Hre.Api.Controllers.Query;
 using Hre.Api.ViewModels;
 using Hre.Services;

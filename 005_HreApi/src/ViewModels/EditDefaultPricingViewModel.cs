@@ -22,10 +22,10 @@ namespace Hre.Api.ViewModels
         /// Decimal prices are accepted from zero up to Int32.MaxValue inclusive; negatives are
         /// rejected.
         /// </summary>
-        [Range(0d, Int32.MaxValue)]
+        [Core.Attributes.Range(0d, Int32.MaxValue)]
         public decimal PricePerCPU { get; set; }
 
-        [Range(0d, Int32.MaxValue)]
+        [Core.Attributes.Range(0d, Int32.MaxValue)]
         public decimal PricePerMemoryGB { get; set; }
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace Hre.Api.ViewModels
     public class EditInstancePricingViewModel : IValidatableObject
     {
         [Required]
-        [Range(0, Int32.MaxValue)]
+        [Core.Attributes.Range(0, Int32.MaxValue)]
         public  int Id { get; set; }
 
         /// <summary>
@@ -31,13 +31,13 @@ namespace Hre.Api.ViewModels
         /// <summary>
         /// CPU and memory counts must be at least 1; zero is rejected.
         /// </summary>
-        [Range(1, Int32.MaxValue)]
+        [Core.Attributes.Range(1, Int32.MaxValue)]
         public int CPUNumber { get; set; }
 
-        [Range(1, Int32.MaxValue)]
+        [Core.Attributes.Range(1, Int32.MaxValue)]
         public int MemoryNumber { get; set; }
 
-        [Range(0d, Int32.MaxValue)]
+        [Core.Attributes.Range(0d, Int32.MaxValue)]
         public decimal Price { get; set; }
 
         /// <summary>

@@ -8,8 +8,6 @@ using Hre.Models;
 using Hre.Models.Reclamation;
 using Microsoft.AspNetCore.Http.Extensions;
 using Microsoft.AspNetCore.Mvc;
-using Shared.Models.Analytics;
-using Shared.Models.Queries;
 using System.Collections.Generic;
 
 namespace Hre.Api.ViewModels

@@ -22,7 +22,7 @@ namespace Hre.Api.ViewModels
             if (source?.Data == null)
                 return null;
 
-            if (source.Data.Type == HealthType.UnHealthy)
+            if (source.Data.Type == HealthType.Unhealthy)
             {
                 // The shared fields are mapped first, then the type-specific data is mapped onto
                 // the same object.

@@ -5,7 +5,7 @@ namespace Hre.Api.ViewModels
 {
     public class SystemUnHealthyViewModel : SystemHealthViewModel
     {
-        public override HealthType Type => HealthType.UnHealthy;
+        public override HealthType Type => HealthType.Unhealthy;
         public long Count { get; set; }
         public HealthComponent Component { get; set; }
         /// <summary>

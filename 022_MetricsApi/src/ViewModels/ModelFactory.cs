@@ -6,7 +6,6 @@ using Shared;
 using Shared.Api.Controllers.Query;
 using Shared.Api.ViewModels;
 using Shared.Api.ViewModels.Metrics;
-using Shared.Api.ViewModels.Extensions;
 using Microsoft.AspNetCore.Mvc;
 using Hal;
 using Hal.Extensions;

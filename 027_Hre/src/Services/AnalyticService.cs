@@ -78,7 +78,7 @@ namespace Hre.Services
                 var settings = new Newtonsoft.Json.JsonSerializerSettings
                 {
                     FloatParseHandling = Newtonsoft.Json.FloatParseHandling.Decimal,
-                    Culture = System.Globalization.CultureInfo.InvariantCulture
+                    Culture = global::System.Globalization.CultureInfo.InvariantCulture
                 };
                 var response = await this._serializer.DeserializeAsync<ResultResponse<TableDataResult>>(response1, settings);
                 this._logger.LogDebug($"Received KPI thresholds from '{response.Host}'.");
@@ -136,7 +136,7 @@ namespace Hre.Services
                 var settings = new Newtonsoft.Json.JsonSerializerSettings
                 {
                     FloatParseHandling = Newtonsoft.Json.FloatParseHandling.Decimal,
-                    Culture = System.Globalization.CultureInfo.InvariantCulture
+                    Culture = global::System.Globalization.CultureInfo.InvariantCulture
                 };
                 var response = await this._serializer.DeserializeAsync<ResultResponse<TableDataResult>>(response1, settings);
                 this._logger.LogDebug($"Received KPI thresholds from '{response.Host}'.");
@@ -185,7 +185,7 @@ namespace Hre.Services
                 var settings = new Newtonsoft.Json.JsonSerializerSettings
                 {
                     FloatParseHandling = Newtonsoft.Json.FloatParseHandling.Decimal,
-                    Culture = System.Globalization.CultureInfo.InvariantCulture
+                    Culture = global::System.Globalization.CultureInfo.InvariantCulture
                 };
                 var result = await this._serializer.DeserializeAsync<ResultResponse<TableDataResult>>(response, settings);
                 this._logger.LogDebug($"Received KPI group efficiency from '{result.Host}'.");
@@ -241,7 +241,7 @@ namespace Hre.Services
                 var settings = new Newtonsoft.Json.JsonSerializerSettings
                 {
                     FloatParseHandling = Newtonsoft.Json.FloatParseHandling.Decimal,
-                    Culture = System.Globalization.CultureInfo.InvariantCulture
+                    Culture = global::System.Globalization.CultureInfo.InvariantCulture
                 };
                 var result = await this._serializer.DeserializeAsync<ResultResponse<TableDataResult>>(response, settings);
                 this._logger.LogDebug($"Received KPI system efficiency from '{result.Host}'.");
@@ -293,7 +293,7 @@ namespace Hre.Services
                 var settings = new Newtonsoft.Json.JsonSerializerSettings
                 {
                     FloatParseHandling = Newtonsoft.Json.FloatParseHandling.Decimal,
-                    Culture = System.Globalization.CultureInfo.InvariantCulture
+                    Culture = global::System.Globalization.CultureInfo.InvariantCulture
                 };
                 var result = await this._serializer.DeserializeAsync<ResultResponse<TableDataResult>>(response, settings);
                 this._logger.LogDebug($"Received KPI group health from '{result.Host}'.");
@@ -346,7 +346,7 @@ namespace Hre.Services
                 var settings = new Newtonsoft.Json.JsonSerializerSettings
                 {
                     FloatParseHandling = Newtonsoft.Json.FloatParseHandling.Decimal,
-                    Culture = System.Globalization.CultureInfo.InvariantCulture
+                    Culture = global::System.Globalization.CultureInfo.InvariantCulture
                 };
                 // The table rows still hold raw ValuesString text at this point; the loop below
                 // converts it by health type.
@@ -402,11 +402,11 @@ namespace Hre.Services
                                     // NumberStyles.Any with the invariant culture accepts
                                     // surrounding whitespace, a sign and group separators, so
                                     // "1,700" parses as 1700 milliseconds.
-                                    _ = long.TryParse(x.Date, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var date);
+                                    _ = long.TryParse(x.Date, global::System.Globalization.NumberStyles.Any, global::System.Globalization.CultureInfo.InvariantCulture, out var date);
                                     return new HealthValue
                                     {
                                         Date = DateTimeOffset.FromUnixTimeMilliseconds(date),
-                                        Value = decimal.TryParse(x.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var value) ? value : null
+                                        Value = decimal.TryParse(x.Value, global::System.Globalization.NumberStyles.Float, global::System.Globalization.CultureInfo.InvariantCulture, out var value) ? value : null
                                     };
                                 }).ToList<IHealthValue>();
                             }
@@ -427,7 +427,7 @@ namespace Hre.Services
                             system.Values = system.ValuesString.Split(',').Select((x, i) => new RiskValue
                             {
                                 Month = i + 1,
-                                Value = decimal.TryParse(x, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var value) ? value : null
+                                Value = decimal.TryParse(x, global::System.Globalization.NumberStyles.Float, global::System.Globalization.CultureInfo.InvariantCulture, out var value) ? value : null
                             }).ToList<IHealthValue>();
                             break;
                         // Ok rows never keep a series. A HealthType not listed here leaves Values
@@ -480,7 +480,7 @@ namespace Hre.Services
                 var settings = new Newtonsoft.Json.JsonSerializerSettings
                 {
                     FloatParseHandling = Newtonsoft.Json.FloatParseHandling.Decimal,
-                    Culture = System.Globalization.CultureInfo.InvariantCulture
+                    Culture = global::System.Globalization.CultureInfo.InvariantCulture
                 };
                 var response = await this._serializer.DeserializeAsync<ResultResponse<TableDataResult>>(response1, settings);
                 this._logger.LogDebug($"Received Instance Pricing from '{response.Host}'.");
@@ -529,7 +529,7 @@ namespace Hre.Services
                 var settings = new Newtonsoft.Json.JsonSerializerSettings
                 {
                     FloatParseHandling = Newtonsoft.Json.FloatParseHandling.Decimal,
-                    Culture = System.Globalization.CultureInfo.InvariantCulture
+                    Culture = global::System.Globalization.CultureInfo.InvariantCulture
                 };
                 var response = await this._serializer.DeserializeAsync<ResultResponse<TableDataResult>>(response1, settings);
                 this._logger.LogDebug($"Received Instance Pricing from '{response.Host}'.");
@@ -579,7 +579,7 @@ namespace Hre.Services
                 var settings = new Newtonsoft.Json.JsonSerializerSettings
                 {
                     FloatParseHandling = Newtonsoft.Json.FloatParseHandling.Decimal,
-                    Culture = System.Globalization.CultureInfo.InvariantCulture
+                    Culture = global::System.Globalization.CultureInfo.InvariantCulture
                 };
                 var response = await this._serializer.DeserializeAsync<ResultResponse<TableDataResult>>(response1, settings);
                 this._logger.LogDebug($"Received Instance Pricing from '{response.Host}'.");
@@ -626,7 +626,7 @@ namespace Hre.Services
                 var settings = new Newtonsoft.Json.JsonSerializerSettings
                 {
                     FloatParseHandling = Newtonsoft.Json.FloatParseHandling.Decimal,
-                    Culture = System.Globalization.CultureInfo.InvariantCulture
+                    Culture = global::System.Globalization.CultureInfo.InvariantCulture
                 };
                 var response = await this._serializer.DeserializeAsync<ResultResponse<TableDataResult>>(response1, settings);
                 this._logger.LogDebug($"Received Instance Pricing from '{response.Host}'.");
@@ -673,7 +673,7 @@ namespace Hre.Services
                 var settings = new Newtonsoft.Json.JsonSerializerSettings
                 {
                     FloatParseHandling = Newtonsoft.Json.FloatParseHandling.Decimal,
-                    Culture = System.Globalization.CultureInfo.InvariantCulture
+                    Culture = global::System.Globalization.CultureInfo.InvariantCulture
                 };
                 var response = await this._serializer.DeserializeAsync<ResultResponse<TableDataResult>>(response1, settings);
                 this._logger.LogDebug($"Received Default Pricing from '{response.Host}'.");
@@ -721,7 +721,7 @@ namespace Hre.Services
                 var settings = new Newtonsoft.Json.JsonSerializerSettings
                 {
                     FloatParseHandling = Newtonsoft.Json.FloatParseHandling.Decimal,
-                    Culture = System.Globalization.CultureInfo.InvariantCulture
+                    Culture = global::System.Globalization.CultureInfo.InvariantCulture
                 };
                 var response = await this._serializer.DeserializeAsync<ResultResponse<TableDataResult>>(response1, settings);
                 this._logger.LogDebug($"Received Default Pricing from '{response.Host}'.");
@@ -827,7 +827,7 @@ namespace Hre.Services
                 var settings = new Newtonsoft.Json.JsonSerializerSettings
                 {
                     FloatParseHandling = Newtonsoft.Json.FloatParseHandling.Decimal,
-                    Culture = System.Globalization.CultureInfo.InvariantCulture
+                    Culture = global::System.Globalization.CultureInfo.InvariantCulture
                 };
                 var result = await this._serializer.DeserializeAsync<ResultResponse<TableDataResult>>(response, settings);
                 this._logger.LogDebug($"Received chargeback results by group from '{result.Host}'.");
@@ -879,7 +879,7 @@ namespace Hre.Services
                 var settings = new Newtonsoft.Json.JsonSerializerSettings
                 {
                     FloatParseHandling = Newtonsoft.Json.FloatParseHandling.Decimal,
-                    Culture = System.Globalization.CultureInfo.InvariantCulture
+                    Culture = global::System.Globalization.CultureInfo.InvariantCulture
                 };
                 var result = await this._serializer.DeserializeAsync<ResultResponse<TableDataResult>>(response, settings);
                 this._logger.LogDebug($"Received chargeback results by system from '{result.Host}'.");
@@ -929,7 +929,7 @@ namespace Hre.Services
                 var settings = new Newtonsoft.Json.JsonSerializerSettings
                 {
                     FloatParseHandling = Newtonsoft.Json.FloatParseHandling.Decimal,
-                    Culture = System.Globalization.CultureInfo.InvariantCulture
+                    Culture = global::System.Globalization.CultureInfo.InvariantCulture
                 };
                 var result = await this._serializer.DeserializeAsync<ResultResponse<TableDataResult>>(response, settings);
                 this._logger.LogDebug($"Received chargeback results summmary from '{result.Host}'.");
@@ -992,7 +992,7 @@ namespace Hre.Services
                 var settings = new Newtonsoft.Json.JsonSerializerSettings
                 {
                     FloatParseHandling = Newtonsoft.Json.FloatParseHandling.Decimal,
-                    Culture = System.Globalization.CultureInfo.InvariantCulture
+                    Culture = global::System.Globalization.CultureInfo.InvariantCulture
                 };
                 var result = await this._serializer.DeserializeAsync<ResultResponse<TableDataResult>>(response, settings);
                 this._logger.LogDebug($"Received reclamation by group from '{result.Host}'.");
@@ -1042,7 +1042,7 @@ namespace Hre.Services
                 var settings = new Newtonsoft.Json.JsonSerializerSettings
                 {
                     FloatParseHandling = Newtonsoft.Json.FloatParseHandling.Decimal,
-                    Culture = System.Globalization.CultureInfo.InvariantCulture
+                    Culture = global::System.Globalization.CultureInfo.InvariantCulture
                 };
                 var result = await this._serializer.DeserializeAsync<ResultResponse<TableDataResult>>(response, settings);
                 this._logger.LogDebug($"Received reclamation by system from '{result.Host}'.");
@@ -1091,7 +1091,7 @@ namespace Hre.Services
                 var settings = new Newtonsoft.Json.JsonSerializerSettings
                 {
                     FloatParseHandling = Newtonsoft.Json.FloatParseHandling.Decimal,
-                    Culture = System.Globalization.CultureInfo.InvariantCulture
+                    Culture = global::System.Globalization.CultureInfo.InvariantCulture
                 };
                 var result = await this._serializer.DeserializeAsync<ResultResponse<TableDataResult>>(response, settings);
                 this._logger.LogDebug($"Received reclamation by topN from '{result.Host}'.");
@@ -1143,7 +1143,7 @@ namespace Hre.Services
                 var settings = new Newtonsoft.Json.JsonSerializerSettings
                 {
                     FloatParseHandling = Newtonsoft.Json.FloatParseHandling.Decimal,
-                    Culture = System.Globalization.CultureInfo.InvariantCulture
+                    Culture = global::System.Globalization.CultureInfo.InvariantCulture
                 };
                 var result = await this._serializer.DeserializeAsync<ResultResponse<TableDataResult>>(response, settings);
                 this._logger.LogDebug($"Received reclamation by total from '{result.Host}'.");

@@ -1,5 +1,6 @@
 using AutoMapper.Extensions.ExpressionMapping;
 using Hre.Api.ViewModels;
+using Hre.Configuration.DependencyInjection;
 using Shared.Api.Configuration.DependencyInjection;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Infrastructure;

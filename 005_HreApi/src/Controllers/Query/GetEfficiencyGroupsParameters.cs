@@ -10,7 +10,7 @@ namespace Hre.Api.Controllers.Query
     /// PageSize is nullable so an omitted value can fall back to the configured default. If a value
     /// is given, it must be between 1 and 1000.
     /// </summary>
-    [Range(1, 1000)]
+    [Core.Attributes.Range(1, 1000)]
     public int? PageSize { get; set; }
 
     public string SearchQuery { get; set; }
@@ -21,7 +21,7 @@ namespace Hre.Api.Controllers.Query
     [ValidValues(new [] {nameof(EfficiencyMode.OnDemand), nameof(EfficiencyMode.Reserved)}, ErrorMessage = "Invalid value.  Valid values are [OnDemand, Reserved].")]
     public EfficiencyMode? TypeFilter { get; set; }
 
-    [Range(1, 1000)]
+    [Core.Attributes.Range(1, 1000)]
     public int Page { get; set; } = 1;
   }
 }

@@ -10,7 +10,7 @@ namespace Hre.Api.Controllers.Query
     /// An omitted PageSize means the configured default is used, and a supplied value outside 1 to
     /// 1000 fails validation.
     /// </summary>
-    [Range(1, 1000)]
+    [Core.Attributes.Range(1, 1000)]
     public int? PageSize { get; set; }
 
     public string SearchQuery { get; set; }
@@ -21,7 +21,7 @@ namespace Hre.Api.Controllers.Query
     [ValidValues(new [] {nameof(EfficiencyMode.OnDemand), nameof(EfficiencyMode.Reserved)}, ErrorMessage = "Invalid value.  Valid values are [OnDemand, Reserved].")]
     public EfficiencyMode? TypeFilter { get; set; }
 
-    [Range(1, 1000)]
+    [Core.Attributes.Range(1, 1000)]
     public int Page { get; set; } = 1;
   }
 }

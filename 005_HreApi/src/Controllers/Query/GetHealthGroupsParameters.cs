@@ -7,7 +7,7 @@ using Core.Attributes;
 namespace Hre.Api.Controllers.Query
 {
   public class GetHealthGroupsParameters : IPagedParameters {
-    [Range(1, 1000)]
+    [Core.Attributes.Range(1, 1000)]
     public int? PageSize { get; set; }
 
     public string SearchQuery { get; set; }
@@ -19,7 +19,7 @@ namespace Hre.Api.Controllers.Query
     [CommaSeparated()]
     public ICollection<HealthType> TypeFilter { get; set; }
 
-    [Range(1, 1000)]
+    [Core.Attributes.Range(1, 1000)]
     public int Page { get; set; } = 1;
   }
 }

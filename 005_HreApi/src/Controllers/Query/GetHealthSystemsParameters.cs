@@ -8,14 +8,14 @@ namespace Hre.Api.Controllers.Query
 {
 	public class GetHealthSystemsParameters : IPagedParameters
 	{
-        [Range(1, 1000)]
+        [Core.Attributes.Range(1, 1000)]
         public int Page { get; set; } = 1;
 
 		/// <summary>
 		/// Range validates only supplied values, so a missing PageSize stays null and still passes
 		/// validation.
 		/// </summary>
-		[Range(1, 1000)]
+		[Core.Attributes.Range(1, 1000)]
 		public int? PageSize { get; set; }
 
 		public string SearchQuery { get; set; }

@@ -32,7 +32,7 @@ namespace Shared.Api.ViewModels.Systems
     /// Uses API names for the VM CPU settings. Each value comes from the Cpu-prefixed member of
     /// VirtualMachineSettings.
     /// </summary>
-    public class VirtualMachineSettingsViewModel : Resource
+    public class VirtualMachineSettingsViewModel : Hal.Resource
     {
         /// <summary>
         /// Maximum number of virtual CPUs allowed

@@ -1,8 +1,8 @@
-using MideNo.Core.Attributes;
-using MideNo.Hre.Models;
-using MideNo.Shared.Api.ViewModels.Systems;
+using Core.Attributes;
+using Hre.Models;
+using Shared.Api.ViewModels.Systems;
 
-namespace MideNo.Hre.Api.ViewModels
+namespace Hre.Api.ViewModels
 {
     /// <summary>
     /// One KPI log entry as the logs list returns it; Group is the only member marked [Sanitize].

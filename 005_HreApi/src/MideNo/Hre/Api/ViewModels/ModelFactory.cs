@@ -2,17 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AutoMapper;
-using MideNo.Core.Paging;
+using Core.Paging;
 using Microsoft.AspNetCore.Mvc;
-using MideNo.Hal;
-using MideNo.Hal.Extensions;
-using MideNo.Hre.Api.Controllers.Query;
-using MideNo.Hre.Api.ViewModels.Reclamation;
-using MideNo.Hre.Models;
-using MideNo.Hre.Models.Reclamation;
-using Link = MideNo.Hal.Link;
+using Hal;
+using Hal.Extensions;
+using Hre.Api.Controllers.Query;
+using Hre.Api.ViewModels.Reclamation;
+using Hre.Models;
+using Hre.Models.Reclamation;
+using Link = Hal.Link;
 
-namespace MideNo.Hre.Api.ViewModels
+namespace Hre.Api.ViewModels
 {
     /// <summary>
     /// Turns domain results into the Hal resource types the Hre API returns, each with links built

@@ -1,7 +1,7 @@
 using AutoMapper;
-using MideNo.Hre.Models;
+using Hre.Models;
 
-namespace MideNo.Hre.Api.ViewModels
+namespace Hre.Api.ViewModels
 {
     /// <summary>
     /// Each ReverseMap also registers the view-model-to-domain map that ModelFactory.Parse needs

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using MideNo.Hre.Models;
+using Hre.Models;
 
-namespace MideNo.Hre.Api.ViewModels
+namespace Hre.Api.ViewModels
 {
     public class SystemAtRiskViewModel : SystemHealthViewModel
     {
