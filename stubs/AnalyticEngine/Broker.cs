@@ -43,6 +43,7 @@ public sealed class Broker : ILinkProcessor, IDisposable
         else
         {
             var address = ((Target)attach.Target).Address;
+            // The credit is given back as the requests are taken.
             attachContext.Complete(new RequestEndpoint(this, address), 200);
         }
     }
@@ -66,9 +67,21 @@ public sealed class Broker : ILinkProcessor, IDisposable
             }
 
             if (string.IsNullOrEmpty(replyTo) || !_replyLinks.TryGetValue(replyTo, out var link))
+            {
+                Console.Error.WriteLine($"No reply link '{replyTo}' for a request to '{address}'.");
                 return;
+            }
             foreach (var reply in replies)
-                link.Send(new Message(reply) { Properties = new Properties { CorrelationId = correlationId, To = replyTo } });
+            {
+                try
+                {
+                    link.Send(new Message(reply) { Properties = new Properties { CorrelationId = correlationId, To = replyTo } });
+                }
+                catch (Exception exception)
+                {
+                    Console.Error.WriteLine($"Reply to '{replyTo}' failed: {exception}");
+                }
+            }
         });
     }
 
@@ -86,7 +99,9 @@ public sealed class Broker : ILinkProcessor, IDisposable
     }
 
     /// <summary>
-    /// Sends as the peer's credit allows; the rest waits for more credit.
+    /// The link the peer receives its replies on: sends as the peer's credit allows and keeps the
+    /// rest until more credit comes. Sending happens outside the lock, as the link may wait for the
+    /// session window, which the flows handled here open.
     /// </summary>
     private sealed class ReplyEndpoint(ListenerLink link) : LinkEndpoint
     {
@@ -96,32 +111,38 @@ public sealed class Broker : ILinkProcessor, IDisposable
         public void Send(Message message)
         {
             lock (_pending)
-            {
                 _pending.Enqueue(message);
-                Pump();
-            }
+            Pump();
         }
 
+        /// <summary>
+        /// The flow tells how much the credit grew; no growth means the peer took it back.
+        /// </summary>
         public override void OnFlow(FlowContext flowContext)
         {
             lock (_pending)
-            {
-                _credit = flowContext.Messages;
-                Pump();
-            }
+                _credit = flowContext.Messages > 0 ? _credit + flowContext.Messages : 0;
+            Pump();
         }
 
         private void Pump()
         {
-            while (_credit > 0 && _pending.Count > 0)
+            while (true)
             {
-                link.SendMessage(_pending.Dequeue());
-                _credit--;
+                Message message;
+                lock (_pending)
+                {
+                    if (_credit == 0 || _pending.Count == 0)
+                        return;
+                    _credit--;
+                    message = _pending.Dequeue();
+                }
+
+                link.SendMessage(message);
             }
         }
 
-        public override void OnDisposition(DispositionContext dispositionContext) =>
-            dispositionContext.Complete();
+        public override void OnDisposition(DispositionContext dispositionContext) { }
 
         public override void OnMessage(MessageContext messageContext) => messageContext.Complete();
     }

@@ -22,7 +22,7 @@ public partial class Engine(EngineSettings settings, EngineData data)
         var parameters = request["requestParams"] as JObject ?? new JObject();
 
         if (address == settings.ControlTopic)
-            return settings.Hosts.Select((host, index) => Reply(host, HandleControl(name, parameters, host, index)));
+            return settings.Hosts.Select((host, index) => Reply(host, HandleControl(name, parameters, host, index))).ToList();
 
         if (address == settings.RequestQueue)
             return [Reply(settings.Hosts.FirstOrDefault() ?? "engine", HandleRequest(name, parameters))];
@@ -60,6 +60,11 @@ public partial class Engine(EngineSettings settings, EngineData data)
                 "Datasource Point Sizes" => Table(view, [("Module", "string"), ("Name", "string"), ("Value", "long"), ("Interval", "long")],
                     data.PointSizes.Select(x => new object[] { x.Module, x.Name, x.Value, x.Interval })),
                 "Get System Data" => SystemData((string)inputs["object"], (string)inputs["metric"]),
+                "Get Metric Support" => MetricSupport((string)inputs["object"]),
+                "Get System Data By Group" => MetricValues(inputs),
+                "Get System Resources" => MetricResources(inputs),
+                "Data Availability" => DataAvailability((string)inputs["system"]),
+                _ when view?.StartsWith("KPI ") == true => Kpi(view, inputs),
                 _ => Error("INVALID_REQUEST", $"Unknown view '{view}'."),
             };
         }
@@ -104,6 +109,7 @@ public partial class Engine(EngineSettings settings, EngineData data)
                 system.Properties.Select(x => new object[] { x.Key, x.Value })),
             "/Config/Hosts" => Table(metric, [("Name", "string")],
                 data.Systems.Where(x => x.Parent == system.Name && x.Environment != "Vm").Select(x => new object[] { x.Name })),
+            "/Performance Monitor/High Resolution Calendar" => HighResolutionCalendar(system, metric),
             _ => UnknownObject(metric),
         };
     }

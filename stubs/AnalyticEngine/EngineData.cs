@@ -1,4 +1,5 @@
 // Stand-in for the remote analytic engine: the shape of its data file.
+using Newtonsoft.Json.Linq;
 namespace AnalyticEngine;
 
 public class EngineData
@@ -8,6 +9,30 @@ public class EngineData
     public List<DataSourceData> DataSources { get; set; } = [];
     public List<PointSizeData> PointSizes { get; set; } = [];
     public LicenseData License { get; set; } = new();
+
+    /// <summary>
+    /// The metrics every performance-monitored system has.
+    /// </summary>
+    public List<MetricData> Metrics { get; set; } = [];
+
+    /// <summary>
+    /// Health, efficiency, chargeback and reclamation results, logs, thresholds and pricing.
+    /// </summary>
+    public JObject Kpi { get; set; } = new();
+}
+
+public class MetricData
+{
+    public string Group { get; set; }
+    public string Name { get; set; }
+    public string DisplayName { get; set; }
+    public string Units { get; set; }
+    /// <summary>Basic, Aggregated, Resource or Table.</summary>
+    public string Kind { get; set; }
+    public double Base { get; set; }
+    public double Amplitude { get; set; }
+    /// <summary>The resources of a resource metric, or the rows of a table metric.</summary>
+    public List<string> Resources { get; set; } = [];
 }
 
 public class SystemData

@@ -10,6 +10,8 @@ using MqConnector.Configuration.DependencyInjection;
 using Npgsql;
 using Shared.Api.Configuration.DependencyInjection;
 using Shared.Configuration;
+using Hre.Configuration.DependencyInjection;
+using Metrics.Configuration.DependencyInjection;
 using Shared.EntityFramework;
 using Xunit;
 
@@ -29,6 +31,10 @@ public sealed class SharedHost : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
+        // The AMQP client's replies are read on pool threads, and its link and connection set-up
+        // waits block some; with the few threads a small machine starts with, replies were seen to
+        // wait past their timeout while other test processes loaded the machine.
+        ThreadPool.SetMinThreads(64, 64);
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
         {
             ["ConnectionStrings:DefaultConnection"] = ConnectionString,
@@ -44,6 +50,8 @@ public sealed class SharedHost : IAsyncLifetime
         });
         services.Configure<AnalyticOptions>(options => options.AnalyticServiceHosts = 2);
         services.AddSharedApi(shared => shared.AddEntityFrameworkStores((provider, options) => options.ConfigureConnection(provider)));
+        MetricsServiceCollectionExtensions.AddMetrics(services);
+        services.AddHre();
         Services = services.BuildServiceProvider();
 
         using var scope = Services.CreateScope();
@@ -55,6 +63,12 @@ public sealed class SharedHost : IAsyncLifetime
     public Task DisposeAsync() => Services.DisposeAsync().AsTask();
 
     /// <summary>
+    /// Fills the Systems table from the engine, as the API server's start does.
+    /// </summary>
+    public async Task SynchronizeAsync(IServiceScope scope) =>
+        await RunAsync(ActivatorUtilities.CreateInstance<Shared.Jobs.GetSystemsJob>(scope.ServiceProvider));
+
+    /// <summary>
     /// Runs a job as Hangfire would, with a context of its own.
     /// </summary>
     public static async Task RunAsync(Hangfire.Monitoring.Api.Models.IJob job)
@@ -63,4 +77,9 @@ public sealed class SharedHost : IAsyncLifetime
         using var connection = storage.GetConnection();
         await job.ExecuteAsync(new PerformContext(storage, connection, new BackgroundJob("1", null, DateTime.UtcNow), new JobCancellationToken(false)));
     }
+}
+
+[CollectionDefinition("Engine")]
+public class EngineCollection : ICollectionFixture<SharedHost>
+{
 }

@@ -14,7 +14,8 @@ using Xunit;
 
 namespace Shared.Tests;
 
-public class SharedServiceTests(SharedHost host) : IClassFixture<SharedHost>
+[Collection("Engine")]
+public class SharedServiceTests(SharedHost host)
 {
     private static readonly IInterval Week = new DefinedInterval { Name = "Last 7 Days" };
 
@@ -22,7 +23,7 @@ public class SharedServiceTests(SharedHost host) : IClassFixture<SharedHost>
 
     private async Task<ISystemService> SynchronizedAsync(IServiceScope scope)
     {
-        await SharedHost.RunAsync(ActivatorUtilities.CreateInstance<GetSystemsJob>(scope.ServiceProvider));
+        await host.SynchronizeAsync(scope);
         return Get<ISystemService>(scope);
     }
 

@@ -107,8 +107,9 @@ namespace MqConnector.Amqp
         {
             Trigger.Reset();
             _waited = true;
-            // Zero expected messages signals at once, so the wait returns true immediately.
-            if (NumberOfMessages == 0)
+            // Zero expected messages, or replies that came before the wait began, signal at once,
+            // so the wait returns true immediately.
+            if (NumberOfMessages == 0 || (NumberOfMessages != Infinite && NumberOfMessages <= Messages.Count))
             {
                 Trigger.Set();
             }

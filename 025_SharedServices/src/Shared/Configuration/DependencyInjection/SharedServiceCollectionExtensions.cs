@@ -4,6 +4,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Shared.Services;
 using Shared.Services.Cache;
+using Shared.Services.Responses;
 using Shared.Services.Responses.Parsers;
 using Shared.Services.Validation;
 
@@ -36,6 +37,7 @@ public static class SharedServiceCollectionExtensions
         services.TryAddScoped<IConfigurationService, ConfigurationService>();
         services.TryAddScoped<ISystemService, SystemService>();
         services.TryAddScoped<ITableResultParser, TableResultParser>();
+        services.TryAddScoped<IAnalyticServicePagedResultParser, AnalyticServicePagedResultParser>();
         services.TryAddScoped<IIntervalValidator, IntervalValidator>();
         services.TryAddScoped<ISerializer, JsonSerializer>();
         services.TryAddScoped<IPagingValidator, DefaultPagingValidator>();
