@@ -2,7 +2,6 @@ using AutoMapper;
 using Extensions;
 using Predictor.Models;
 using Predictor.Models.Events;
-using Predictor.Models.LoadProfile;
 using Predictor.Models.Profile;
 using Predictor.Models.Validation;
 using Predictor.Services.Solve;

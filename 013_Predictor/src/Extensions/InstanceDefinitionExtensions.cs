@@ -1,6 +1,5 @@
 using Predictor.Models.Hardware;
 using Predictor.Models.Validation;
-using Shared.Services.Eval;
 using System;
 
 namespace Predictor.Extensions

@@ -1,5 +1,4 @@
 using Shared.Services.Constraints;
-using Shared.Services.Eval;
 using System;
 
 namespace Predictor.Extensions

@@ -11,7 +11,6 @@ using Predictor.Models.Events;
 using Predictor.Models.Hardware;
 using Predictor.Models.Profile;
 using Predictor.Models.Results;
-using Predictor.Models.Solver;
 using Predictor.Models.Validation;
 using Predictor.Services;
 using Predictor.Stores;

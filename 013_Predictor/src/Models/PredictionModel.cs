@@ -13,7 +13,7 @@ namespace Predictor.Models
     {
         /* Properties */
         [NotEmpty(AllowNull = false)]
-        [MaxLength(50)]
+        [Core.Attributes.MaxLength(50)]
         public string StepLabel { get; set; }
 
         [Required]

@@ -15,7 +15,7 @@ namespace Predictor.Models
         /* Properties */
         [JsonProperty("stepNumber")]
         [Required]
-        [Range(1, int.MaxValue)]
+        [Core.Attributes.Range(1, int.MaxValue)]
         public int Number
         {
             get => _number;

@@ -17,16 +17,16 @@ namespace Predictor.Models
         /// <summary>
         /// Users must be above 0 and at most 10000. A null value skips the check.
         /// </summary>
-        [Range(typeof(decimal), "0", "10000", IncludeMinimum = false)]
+        [Core.Attributes.Range(typeof(decimal), "0", "10000", IncludeMinimum = false)]
         public decimal? Users { get; set; }
 
         /// <summary>
         /// The upper bound is decimal.MaxValue, so in effect only "above zero" is enforced.
         /// </summary>
-        [Range(typeof(decimal), "0", "79228162514264337593543950335", IncludeMinimum = false)]
+        [Core.Attributes.Range(typeof(decimal), "0", "79228162514264337593543950335", IncludeMinimum = false)]
         public decimal? TransactionRate { get; set; }
 
-        [Range(typeof(decimal), "0", "79228162514264337593543950335", IncludeMinimum = false)]
+        [Core.Attributes.Range(typeof(decimal), "0", "79228162514264337593543950335", IncludeMinimum = false)]
         public decimal? ConcurrencyLimit { get; set; }
     }
 }

@@ -10,7 +10,7 @@ namespace Predictor.Serialization
     /// </summary>
     public class AddSystemEventTypeConverter : StringEnumConverter
     {
-        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, Newtonsoft.Json.JsonSerializer serializer)
         {
             if (reader.TokenType == JsonToken.String)
             {

@@ -8,7 +8,7 @@ namespace Predictor.Serialization
 {
     public class AdviceJsonConverter : JsonCustomConverter<BaseAdvice>
     {
-        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, Newtonsoft.Json.JsonSerializer serializer)
         {
             // For this call, numbers inside advice are read as decimal instead of double, and the
             // reader's previous setting is restored afterwards.

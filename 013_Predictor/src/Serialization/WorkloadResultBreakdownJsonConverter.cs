@@ -12,7 +12,7 @@ namespace Predictor.Serialization
     /// </summary>
     public class WorkloadResultBreakdownJsonConverter : JsonCustomConverter<Breakdown>
     {
-        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, Newtonsoft.Json.JsonSerializer serializer)
         {
             FloatParseHandling originalHandling = reader.FloatParseHandling;
             // Breakdown numbers are read as decimal rather than double so they keep exact

@@ -25,7 +25,6 @@ using Shared.Services.Responses;
 using Shared.Services.Responses.ExecuteScript;
 using Shared.Services.Responses.Parsers;
 using Shared.Services.Responses.Table;
-using Shared.Services.Responses.System;
 using Task = System.Threading.Tasks.Task;
 
 namespace Predictor.Services

@@ -1,10 +1,14 @@
 using Core;
+using Core.Extensions;
+using Core.Filtering;
+using Core.Sorting;
 using Core.Stores;
 using Microsoft.Extensions.Logging;
 using Predictor.Models.Calendar;
 using Predictor.Stores.Calendar;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace Predictor.Services
@@ -28,6 +32,12 @@ namespace Predictor.Services
         {
             _logger.LogTrace("Getting all calendar demands.");
             return _store.GetAllAsync();
+        }
+
+        public Task<IList<Demand>> FindAsync(FilteringConstraints<Demand> filtering = null, SortingConstraints sorting = null)
+        {
+            _logger.LogTrace("Finding calendar demands.");
+            return _store.FindAsync(q => q.Where(filtering).OrderBy(sorting));
         }
 
         /// <summary>

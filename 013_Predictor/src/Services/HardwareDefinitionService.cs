@@ -1,6 +1,7 @@
 using Core;
 using Core.Extensions;
 using Core.Filtering;
+using Core.Models;
 using Core.Paging;
 using Core.Sorting;
 using Extensions;
@@ -15,6 +16,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Threading.Tasks;
 
 namespace Predictor.Services
@@ -184,6 +186,31 @@ namespace Predictor.Services
         #endregion
 
         #region Parser
+
+        public Task<IPagedList<CpuDefinition>> FindCpuDefinitionsAsync(PagingConstraints paging = null, FilteringConstraints<CpuDefinition> filtering = null, SortingConstraints sorting = null)
+            => FindDefinitionsAsync(_cpuStore, paging, filtering, sorting);
+
+        public Task<IPagedList<ControllerDefinition>> FindControllerDefinitionsAsync(PagingConstraints paging = null, FilteringConstraints<ControllerDefinition> filtering = null, SortingConstraints sorting = null)
+            => FindDefinitionsAsync(_controllerStore, paging, filtering, sorting);
+
+        public Task<IPagedList<DiskDefinition>> FindDiskDefinitionsAsync(PagingConstraints paging = null, FilteringConstraints<DiskDefinition> filtering = null, SortingConstraints sorting = null)
+            => FindDefinitionsAsync(_diskStore, paging, filtering, sorting);
+
+        public Task<IPagedList<InstanceDefinition>> FindInstanceDefinitionsAsync(PagingConstraints paging = null, FilteringConstraints<InstanceDefinition> filtering = null, SortingConstraints sorting = null)
+            => FindDefinitionsAsync(_instanceStore, paging, filtering, sorting);
+
+        public Task<IList<InstanceDefinition>> FindInstanceDefinitionsAsync(Expression<Func<InstanceDefinition, bool>> filter, SortingConstraints sorting = null)
+            => _instanceStore.FindAsync(q => q.Where(filter).OrderBy(sorting));
+
+        private async Task<IPagedList<T>> FindDefinitionsAsync<T, TDiscovered>(IDefinitionStore<T, TDiscovered> store, PagingConstraints paging, FilteringConstraints<T> filtering, SortingConstraints sorting)
+            where T : class, IModel<long>
+        {
+            var constraints = filtering == null ? null : _modifier.Modify(filtering);
+            var total = await store.CountAsync(constraints.AsExpression());
+            paging = _pagingValidator.Validate(total, paging);
+            var items = await store.FindAsync(q => q.Where(constraints).OrderBy(sorting).Skip((paging.PageNumber - 1) * paging.PageSize).Take(paging.PageSize));
+            return new PagedList<T>(items, total, paging);
+        }
 
         /// <summary>
         /// This imports a supplier definition file and replaces the non user definitions of all

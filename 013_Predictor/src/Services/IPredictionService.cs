@@ -39,7 +39,7 @@ namespace Predictor.Services
         /// <summary>
         /// Paging is required here, while sorting defaults to null.
         /// </summary>
-        Task<IPagedList<Resource>> GetAllResourcesForStepAsync(int jobId, string systemId, string workloadName, int stepNumber,
+        Task<IPagedList<Predictor.Models.Results.Workload.Resource>> GetAllResourcesForStepAsync(int jobId, string systemId, string workloadName, int stepNumber,
             PagingConstraints paging, SortingConstraints sorting = null);
         Task<CpuResult> FindCpuAsync(int jobId, string systemId);
         Task<IList<IoResult>> GetAllIoAsync(int jobId, string systemId);

@@ -1,7 +1,6 @@
 using Shared.Models;
 using Predictor.Models;
 using Predictor.Models.Plan;
-using Shared.Models.Items;
 using Predictor.Models.Validation;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -7,6 +7,7 @@ using Core.Exceptions;
 using Core.Extensions;
 using Core.Filtering;
 using Core.Paging;
+using Core.Sorting;
 using Microsoft.Extensions.Logging;
 using Predictor.Models.Plan;
 using Predictor.Models.Profile;
@@ -66,6 +67,12 @@ namespace Predictor.Services
             // The store's task is returned without awaiting, so store exceptions surface only when
             // the caller awaits.
             return _store.GetAllAsync();
+        }
+
+        public Task<IList<PredictionPlan>> FindAsync(FilteringConstraints<PredictionPlan> filtering = null, SortingConstraints sorting = null)
+        {
+            _logger.LogTrace("Finding prediction plans.");
+            return _store.FindAsync(q => q.Where(filtering).OrderBy(sorting));
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Core;
 using Core.Exceptions;
 using Core.Extensions;
+using Core.Filtering;
 using Core.Paging;
 using Core.Sorting;
 using Hangfire.Monitoring.Api.Services;
@@ -18,7 +19,6 @@ using Predictor.Models.Results.Workload;
 using Predictor.Models.Validation;
 using Predictor.Services.Constraints;
 using Predictor.Stores;
-using Shared.Constants;
 using Shared.Extensions;
 using Shared.Models;
 using Shared.Services.Constraints;
@@ -273,7 +273,7 @@ namespace Predictor.Services
         }
 
         /// <inheritdoc />
-        public async Task<IPagedList<Resource>> GetAllResourcesForStepAsync(
+        public async Task<IPagedList<Predictor.Models.Results.Workload.Resource>> GetAllResourcesForStepAsync(
             int jobId,
             string systemId,
             string workloadName,
@@ -401,6 +401,10 @@ namespace Predictor.Services
 
             return _resultStore.GetAllMetricsForGroupAsync(jobId, systemId, groupName);
         }
+
+        /// <inheritdoc />
+        public Task<IList<Note>> FindNotesByJobIdAsync(int jobId, FilteringConstraints<Note> filter = null, SortingConstraints sorting = null)
+            => _resultStore.FindNotesByJobIdAsync(jobId, q => q.Where(filter).OrderBy(sorting));
 
         /// <inheritdoc />
         public Task<Result> DeleteByIdAsync(int id) => _store.DeleteAsync(id);

@@ -8,12 +8,11 @@ using Core.Sorting;
 using Hangfire.Monitoring.Api.Services;
 using Hangfire.States;
 using Predictor.Jobs;
-using Predictor.Models.Analytics;
 using Predictor.Models.Events;
 using Predictor.Models.Hardware;
 using Predictor.Models.Profile;
 using Predictor.Stores;
-using SortingExtensions = Core.Sorting.SortingExtensions;
+using SortingExtensions = Core.Extensions.SortingExtensions;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using System;
@@ -211,6 +210,16 @@ public class SystemProfileService : ISystemProfileService
     {
         _logger.LogTrace("Getting all system profiles.");
         return _profileStore.GetAllAsync();
+    }
+
+    /// <inheritdoc />
+    public async Task<IPagedList<SystemProfile>> FindSystemProfilesAsync(PagingConstraints paging = null, FilteringConstraints<SystemProfile> filtering = null, SortingConstraints sorting = null)
+    {
+        _logger.LogTrace("Finding system profiles.");
+        var total = await _profileStore.CountAsync(filtering.AsExpression());
+        paging = _pagingValidator.Validate(total, paging);
+        var profiles = await _profileStore.FindAsync(q => SortingExtensions.OrderBy(q.Where(filtering), sorting).Skip((paging.PageNumber - 1) * paging.PageSize).Take(paging.PageSize));
+        return new PagedList<SystemProfile>(profiles, total, paging);
     }
 
     /// <inheritdoc />

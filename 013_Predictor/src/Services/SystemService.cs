@@ -12,7 +12,6 @@ using Shared.Configuration;
 using Shared.Services.Cache;
 using Shared.Services.Constraints;
 using Shared.Services.Validation;
-using Shared.Stores;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -4,7 +4,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
-using Predictor.Core.Attributes;
+using Core.Attributes;
 using Predictor.Extensions;
 using Predictor.Models.Hardware;
 using Predictor.Models.Profile;

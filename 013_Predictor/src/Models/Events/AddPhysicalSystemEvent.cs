@@ -4,7 +4,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
-using Predictor.Core.Attributes;
+using Core.Attributes;
 using Predictor.Extensions;
 using Predictor.Models.Hardware;
 using Predictor.Models.Profile;
@@ -26,7 +26,7 @@ namespace Predictor.Models.Events
         public ControllerDefinition Controller { get; set; }
 
         [JsonProperty("NumControllers")]
-        [Range(1, 4096)]
+        [Core.Attributes.Range(1, 4096)]
         public int ControllerCount { get; set; }
 
         /// <summary>

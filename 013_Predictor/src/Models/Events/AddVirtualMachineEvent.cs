@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 using Predictor.Extensions;
 using Predictor.Models.Validation;
 using Predictor.Services.Solve;
-using Predictor.Shared.Extensions;
+using Shared.Extensions;
 
 namespace Predictor.Models.Events
 {

@@ -52,7 +52,7 @@ namespace Predictor.Models.Events
 
         public bool RemoveGrowthAfterStep { get; set; }
 
-        [Range(0, Int32.MaxValue)]
+        [Core.Attributes.Range(0, Int32.MaxValue)]
         public int BaseGrowthOnStep { get; set; }
 
         [Required]

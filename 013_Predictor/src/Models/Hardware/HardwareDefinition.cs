@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
-using Predictor.Core.Models;
-using Predictor.Core.Serialization;
+using Core.Models;
+using Core.Serialization;
 
 namespace Predictor.Models.Hardware
 {

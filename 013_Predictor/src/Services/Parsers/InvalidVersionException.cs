@@ -1,6 +1,4 @@
-using Predictor.Extensions.Hardware;
 using Predictor.Models.Hardware;
-using Predictor.Models.Hardware.Calibration;
 using System;
 using System.Xml.Serialization;
 

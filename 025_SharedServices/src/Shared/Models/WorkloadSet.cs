@@ -20,5 +20,5 @@ public class WorkloadSet
 
 public class Workload
 {
-    public string Name { get; set; }
+    public virtual string Name { get; set; }
 }
