@@ -102,6 +102,12 @@ namespace Predictor.Extensions
 				   ?? new List<IPredictionEvent>();
 		}
 
+		/// <summary>
+		/// A solve model context over the systems and plan systems held in the validation items.
+		/// </summary>
+		public static SolveModelContext GetSolveModelContext(this ValidationContext source)
+			=> new SolveModelContext { Systems = source.Systems(), PlanSystems = source.PlanSystems() };
+
 		private static IDictionary<string, SolveModelContextSystem> Systems(this ValidationContext source)
 		{
 			if (source is null)

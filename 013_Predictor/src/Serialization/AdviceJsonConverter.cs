@@ -25,7 +25,7 @@ namespace Predictor.Serialization
         /// </summary>
         protected override BaseAdvice Create(Type objectType, JObject jsonObject)
         {
-            if (jsonObject.TryGetValue(nameof(BaseAdvice.AdviceCode), StringComparison.OrdinalIgnoreCase, out var jToken))
+            if (jsonObject.TryGetValue(nameof(AdviceCode), StringComparison.OrdinalIgnoreCase, out var jToken))
             {
                 if (Enum.TryParse(jToken.Value<string>(), true, out AdviceCode adviceCode))
                 {
@@ -74,10 +74,10 @@ namespace Predictor.Serialization
 
                     }
                 }
-                throw new JsonSerializationException($"Object had invalid '{nameof(BaseAdvice.AdviceCode)}' property '{jToken}'.");
+                throw new JsonSerializationException($"Object had invalid '{nameof(AdviceCode)}' property '{jToken}'.");
             }
             // A missing AdviceCode is a hard error, since there is no default advice type.
-            throw new JsonSerializationException($"Object did not have '{nameof(BaseAdvice.AdviceCode)}' property.");
+            throw new JsonSerializationException($"Object did not have '{nameof(AdviceCode)}' property.");
         }
     }
 }

@@ -34,7 +34,7 @@ namespace Predictor.Serialization
             writer.WriteStartObject();
             writer.WritePropertyName(caseInsensitiveDefaultContractResolver?.GetResolvedPropertyName(nameof(PredictionModelSystem.Name)) ?? nameof(PredictionModelSystem.Name));
             serializer.Serialize(writer, predictionModelSystem.Name);
-            writer.WritePropertyName(caseInsensitiveDefaultContractResolver?.GetResolvedPropertyName(nameof(PredictionModelSystem.Abr)) ?? nameof(PredictionModelSystem.Abr));
+            writer.WritePropertyName(caseInsensitiveDefaultContractResolver?.GetResolvedPropertyName("Abr") ?? "Abr");
             // ModelInput must hold a JSON object as text. It is embedded as an object rather than
             // a quoted string, and any other content makes JObject.Parse throw.
             serializer.Serialize(writer, JObject.Parse(predictionModelSystem.ModelInput));

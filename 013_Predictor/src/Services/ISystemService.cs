@@ -20,7 +20,7 @@ namespace Predictor.Services
         /// parameters.
         /// </summary>
         Task<DefaultTimePeriod> GetDefaultTimePeriodForSystemAsync(string id, IInterval interval, long? pointSize);
-        Task<DefaultTimePeriod> GetDefaultTimePeriodForGroupAsync(string groupName, IInterval interval, long? pointSize);
+        Task<DefaultTimePeriod> GetDefaultTimePeriodForGroupAsync(string groupName, IInterval interval, long? pointSize = null);
         Task<IReadOnlyList<decimal>> GetThreadSpeedupFactorsAsync(PlatformType platform, int threadsPerCore);
         /// <summary>
         /// This overload has no threadsPerCore and returns every factor list for the platform,

@@ -284,10 +284,10 @@ namespace Predictor.Services
         {
             // The paging and sorting arguments are not used here; the full resource list of the
             // step is returned.
-            async Task<IList<Resource>> Query(PagingConstraints p, SortingConstraints s)
+            async Task<IList<Predictor.Models.Results.Workload.Resource>> Query(PagingConstraints p, SortingConstraints s)
             {
                 var step = await FindWorkloadStepAsync(jobId, systemId, workloadName, stepNumber).ConfigureAwait(false);
-                return step.Resources;
+                return step.Breakdowns.OfType<IoBreakdown>().SelectMany(x => x.Resources).ToList();
             }
 
             // Size runs the same lookup again with no constraints and counts every resource in the
@@ -340,9 +340,10 @@ namespace Predictor.Services
         {
             async Task<IList<IoResult>> Query(PagingConstraints p, SortingConstraints s)
             {
-                // Paging and sorting are validated before the results are loaded.
-                await _pagingValidator.ValidateAsync(p, s).ConfigureAwait(false);
-                return await GetAllIoAsync(jobId, systemId).ConfigureAwait(false);
+                // Paging is validated against the loaded results.
+                var results = await GetAllIoAsync(jobId, systemId).ConfigureAwait(false);
+                _pagingValidator.Validate(results.Count, p);
+                return results;
             }
 
             async Task<long> Size()

@@ -87,7 +87,7 @@ namespace Predictor.Services
             return result.Value;
         }
 
-        public async Task<DefaultTimePeriod> GetDefaultTimePeriodForGroupAsync(string groupName, IInterval interval, long? pointSize)
+        public async Task<DefaultTimePeriod> GetDefaultTimePeriodForGroupAsync(string groupName, IInterval interval, long? pointSize = null)
         {
             _logger.LogTrace($"Getting default time period for group '{groupName}'.");
 

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
+using Core.Sorting;
 
 namespace Core.Paging
 {
@@ -72,4 +74,16 @@ namespace Core.Paging
 		public bool HasPreviousPage => Page > 1;
 	}
 
+	/// <summary>
+	/// Builds a <see cref="PagedList{T}"/> from a query for the items and a count of all items.
+	/// </summary>
+	public static class PagedList
+	{
+		public static async Task<IPagedList<T>> CreateAsync<T>(Func<PagingConstraints, SortingConstraints, Task<IList<T>>> query, Func<Task<long>> size, PagingConstraints paging, SortingConstraints sorting)
+		{
+			paging ??= new PagingConstraints();
+			var items = await query(paging, sorting).ConfigureAwait(false);
+			return new PagedList<T>(items, await size().ConfigureAwait(false), paging);
+		}
+	}
 }

@@ -5,6 +5,7 @@ namespace Predictor.Models.Events
     /// </summary>
     public interface IChangeHardwareEvent
     {
+        int Order { get; }
         PredictionEventSystem System { get; }
     }
 }

@@ -50,7 +50,7 @@ namespace Predictor.Models.Events
                 var solveCache = validationContext.GetSolveModelContext();
                 // This reads the solve model context rather than the validation context's systems,
                 // so it can catch host references that the cluster check above skips.
-                var mustCoWorkloads = solveCache.Systems.Where(x => x.Hosts != null && x.Hosts.Contains(system.Id)).ToList();
+                var mustCoWorkloads = solveCache.Systems.Values.Where(x => x.Hosts != null && x.Hosts.Contains(system.Id)).ToList();
                 if (mustCoWorkloads.Any())
                 {
                     yield return new ValidationResult($"System '{thisSystem.Name}' cannot be removed because it belongs to a Must Colocate system.", new[] { nameof(Systems) });

@@ -14,5 +14,10 @@ namespace Predictor.Models.Profile
 
         [JsonProperty("DiscoveredType")]
         public DiscoveredCpu Discovered { get; set; }
+
+        /// <summary>
+        /// A shallow copy: the definition and discovered objects are shared.
+        /// </summary>
+        public CpuProfile Copy() => (CpuProfile)MemberwiseClone();
     }
 }

@@ -293,7 +293,7 @@ namespace Predictor.Services.Parsers
                 Platform = ParsePlatformType(tokens[1]),
                 Name = tokens[3],
                 TransferRate = decimal.Parse(tokens[5], NumberStyles.Float, CultureInfo.InvariantCulture),
-                Type = isRotational ? DiskType.Rotational : DiskType.Solid,
+                Type = isRotational ? DiskType.Rotational : DiskType.SolidState,
             };
 
             // Token 4 means seek time for a rotational disk but overhead for a solid one.

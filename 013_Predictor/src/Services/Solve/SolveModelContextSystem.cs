@@ -62,5 +62,29 @@ namespace Predictor.Services.Solve
         public IDictionary<string, ControllerProfile> Controllers { get; set; }
         public IDictionary<string, DiskProfile> Disks { get; set; }
         public SolveModelContextSystem SourceSystem { get; set; }
+
+        /// <summary>
+        /// Relations that RemoveSystemEvent checks before a system is removed. Nothing in the
+        /// solver fills them yet, so they stay null.
+        /// </summary>
+        public IList<HostedWorkloadSet> HostedWorkloadSets { get; set; }
+        public IList<ISystem> ChildSystems { get; set; }
+        public IList<ISystem> CoupledSystems { get; set; }
+        public IList<BackupEvent> Backups { get; set; }
+
+        public class HostedWorkloadSet
+        {
+            public IList<ISystem> Systems { get; set; }
+        }
+
+        public class BackupEvent
+        {
+            public IList<Backup> Backups { get; set; }
+        }
+
+        public class Backup
+        {
+            public string System { get; set; }
+        }
     }
 }
