@@ -1,4 +1,4 @@
-using Predictor.Core.EntityFramework.Entities;
+using Core.EntityFramework.Entities;
 using System.ComponentModel.DataAnnotations;
 using Shared.Models.Metrics;
 

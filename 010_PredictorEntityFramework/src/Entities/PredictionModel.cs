@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
 using Newtonsoft.Json;
-using Predictor.Core.EntityFramework.Entities;
-using Predictor.Core.Serialization;
+using Core.EntityFramework.Entities;
+using Core.Serialization;
 
 namespace Predictor.EntityFramework.Entities
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Predictor.Core.EntityFramework.Entities;
+using Core.EntityFramework.Entities;
 using Predictor.Models;
 using Predictor.EntityFramework.Entities.Results;
 

@@ -1,5 +1,5 @@
 using Shared.EntityFramework.Entities;
-using Predictor.Core.EntityFramework.Entities;
+using Core.EntityFramework.Entities;
 using System;
 
 namespace Predictor.EntityFramework.Entities

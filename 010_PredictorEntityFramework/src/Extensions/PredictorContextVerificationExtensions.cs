@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using Predictor.Core.Exceptions;
+using Core.Exceptions;
 
 namespace Predictor.EntityFramework.Extensions
 {

@@ -1,12 +1,12 @@
-using MideNo.Core.EntityFramework.Stores;
-using MideNo.Extensions;
+using Core.EntityFramework.Stores;
+using Extensions;
 using JetBrains.Annotations;
 using AutoMapper;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Predictor.Models.Results;
 using Predictor.Stores;
-using MideNo.Predictor.EntityFramework;
+using Predictor.EntityFramework;
 using Predictor.EntityFramework.Extensions;
 
 using System;

@@ -1,6 +1,6 @@
 using AutoMapper;
 using Microsoft.Extensions.Logging;
-using MideNo.Core.EntityFramework.Stores;
+using Core.EntityFramework.Stores;
 using Predictor.EntityFramework.Entities;
 using Predictor.Models;
 using Predictor.Stores;

@@ -3,8 +3,8 @@ using Predictor.EntityFramework.Entities.Hardware.Keys;
 using System;
 using System.ComponentModel.DataAnnotations.Schema;
 using Newtonsoft.Json;
-using Predictor.Core.EntityFramework.Entities;
-using Predictor.Core.Serialization;
+using Core.EntityFramework.Entities;
+using Core.Serialization;
 
 namespace Predictor.EntityFramework.Entities.Profile
 {

@@ -3,9 +3,9 @@ using Predictor.EntityFramework.Entities.Hardware.Keys;
 using System;
 using System.ComponentModel.DataAnnotations.Schema;
 using Newtonsoft.Json;
-using Predictor.Core.Attributes;
-using Predictor.Core.EntityFramework.Entities;
-using Predictor.Core.Serialization;
+using Core.Attributes;
+using Core.EntityFramework.Entities;
+using Core.Serialization;
 
 namespace Predictor.EntityFramework.Entities.Profile
 {

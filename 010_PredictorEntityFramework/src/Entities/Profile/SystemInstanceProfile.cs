@@ -4,8 +4,8 @@ using Predictor.EntityFramework.Entities.Plan;
 using System;
 using System.ComponentModel.DataAnnotations.Schema;
 using Newtonsoft.Json;
-using Predictor.Core.EntityFramework.Entities;
-using Predictor.Core.Serialization;
+using Core.EntityFramework.Entities;
+using Core.Serialization;
 
 namespace Predictor.EntityFramework.Entities.Profile
 {

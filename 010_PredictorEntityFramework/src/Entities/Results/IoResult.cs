@@ -1,4 +1,4 @@
-using Predictor.Core.EntityFramework.Entities;
+using Core.EntityFramework.Entities;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
 using Predictor.EntityFramework.Entities.Results.Io;

@@ -1,4 +1,4 @@
-using Predictor.Core.EntityFramework.Entities;
+using Core.EntityFramework.Entities;
 using Predictor.Models.Results;
 
 namespace Predictor.EntityFramework.Entities.Results

@@ -1,4 +1,4 @@
-using Predictor.Core.EntityFramework.Entities;
+using Core.EntityFramework.Entities;
 
 namespace Predictor.EntityFramework.Entities.Results.Cpu
 {

@@ -1,12 +1,12 @@
 using Newtonsoft.Json;
-using Predictor.Core.Attributes;
-using Predictor.Core.EntityFramework.Entities;
-using Predictor.Core.Serialization;
+using Core.Attributes;
+using Core.EntityFramework.Entities;
+using Core.Serialization;
 using Predictor.Models.Results.Workload;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Linq;
-using static Predictor.Models.Results.Workload.Advice;
+using Predictor.Models.Results.Workload.Advice;
 
 namespace Predictor.EntityFramework.Entities.Results.Workload
 {

@@ -1,4 +1,4 @@
-using Predictor.Core.EntityFramework.Entities;
+using Core.EntityFramework.Entities;
 using System.Collections.Generic;
 
 namespace Predictor.EntityFramework.Entities.Results.Workload
