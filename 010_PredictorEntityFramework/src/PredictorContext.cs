@@ -14,8 +14,6 @@ using Predictor.EntityFramework.Entities.Plan;
 using Predictor.EntityFramework.Entities.Profile;
 using Predictor.EntityFramework.Entities.Results;
 using Predictor.EntityFramework.Entities.Results.Workload;
-using Predictor.Models.Calendar;
-using Predictor.Models.Plan;
 using Shared.EntityFramework;
 using Shared.EntityFramework.Entities;
 
@@ -577,7 +575,7 @@ namespace Predictor.EntityFramework
                 // property still holds the CLR default of the enum (0), and the row then gets
                 // Unknown. If Unknown is not 0, a status of 0 can't be stored on insert.
                 x.Property(p => p.Status)
-                    .HasDefaultValue(StatusType.Unknown);
+                    .HasDefaultValue(Predictor.Models.Plan.StatusType.Unknown);
             });
 
             builder.Entity<SystemProfile>(x =>
@@ -692,7 +690,7 @@ namespace Predictor.EntityFramework
                 // Same default rule as Plans.Status. A GrowthType left at the enum's CLR default
                 // (0) on insert is stored as Compound.
                 x.Property(p => p.GrowthType)
-                    .HasDefaultValue(GrowthType.Compound);
+                    .HasDefaultValue(Predictor.Models.Calendar.GrowthType.PerStepCompound);
             });
         }// OnModelCreating() Method
     }// PredictorContext Class

@@ -14,7 +14,7 @@ namespace Predictor.EntityFramework.Serialization
     {
       // IsUserDefined is looked up case-insensitively and read as text, so both JSON booleans and
       // "true"/"false" strings parse.
-      if (jsonObject.TryGetValue(nameof(BaseEntity.IsUserDefined), StringComparison.OrdinalIgnoreCase,
+      if (jsonObject.TryGetValue(nameof(BaseControllerDefinition.IsUserDefined), StringComparison.OrdinalIgnoreCase,
             out JToken value) &&
           bool.TryParse(value.Value<string>(), out var isUserDefined))
       {
@@ -27,7 +27,7 @@ namespace Predictor.EntityFramework.Serialization
       }
 
       // Reached when the property is missing or its text is not a boolean.
-      throw new JsonSerializationException($"Object did not have '{nameof(BaseEntity.IsUserDefined)}' property.");
+      throw new JsonSerializationException($"Object did not have '{nameof(BaseControllerDefinition.IsUserDefined)}' property.");
     }
   }
 }

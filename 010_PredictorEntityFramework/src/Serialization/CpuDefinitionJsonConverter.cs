@@ -14,7 +14,7 @@ namespace Predictor.EntityFramework.Serialization
     {
       // Matching and parsing of IsUserDefined work the same way as in the other hardware
       // converters.
-      if (jsonObject.TryGetValue(nameof(BaseEntity.IsUserDefined), StringComparison.OrdinalIgnoreCase,
+      if (jsonObject.TryGetValue(nameof(BaseCpuDefinition.IsUserDefined), StringComparison.OrdinalIgnoreCase,
             out JToken value) &&
           bool.TryParse(value.Value<string>(), out var isUserDefined))
       {
@@ -27,7 +27,7 @@ namespace Predictor.EntityFramework.Serialization
       }
 
       // Reached when the property is missing or its text is not a boolean.
-      throw new JsonSerializationException($"Object did not have '{nameof(BaseEntity.IsUserDefined)}' property.");
+      throw new JsonSerializationException($"Object did not have '{nameof(BaseCpuDefinition.IsUserDefined)}' property.");
     }
   }
 }

@@ -13,7 +13,7 @@ namespace Predictor.EntityFramework.Serialization
     protected override BaseInstanceDefinition Create(Type objectType, JObject jsonObject)
     {
       // IsUserDefined is matched case-insensitively and parsed from its text form.
-      if (jsonObject.TryGetValue(nameof(BaseEntity.IsUserDefined), StringComparison.OrdinalIgnoreCase,
+      if (jsonObject.TryGetValue(nameof(BaseInstanceDefinition.IsUserDefined), StringComparison.OrdinalIgnoreCase,
             out JToken value) &&
           bool.TryParse(value.Value<string>(), out var isUserDefined))
       {
@@ -26,7 +26,7 @@ namespace Predictor.EntityFramework.Serialization
       }
 
       // Reached when the property is missing or its text is not a boolean.
-      throw new JsonSerializationException($"Object did not have '{nameof(BaseEntity.IsUserDefined)}' property.");
+      throw new JsonSerializationException($"Object did not have '{nameof(BaseInstanceDefinition.IsUserDefined)}' property.");
     }
   }
 }

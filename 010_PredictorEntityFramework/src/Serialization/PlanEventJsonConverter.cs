@@ -25,7 +25,7 @@ namespace Predictor.EntityFramework.Serialization
             return new GrowthOverTimeEvent();
           case (int)Models.PlanEventType.ImmediateGrowthEvent:
             return new ImmediateGrowthEvent();
-          case (int)Models.PlanEventType.MoveVirtualMachine:
+          case (int)Models.PlanEventType.MoveVm:
             return new MoveVirtualMachineEvent();
           case (int)Models.PlanEventType.MoveWorkload:
             return new MoveWorkloadEvent();
@@ -35,7 +35,7 @@ namespace Predictor.EntityFramework.Serialization
             return new SplitWorkloadEvent();
           case (int)Models.PlanEventType.AddSystem:
             return new AddSystemEvent();
-          case (int)Models.PlanEventType.AddVirtualMachine:
+          case (int)Models.PlanEventType.AddVm:
             return new AddVirtualMachineEvent();
           case (int)Models.PlanEventType.ChangeController:
             return new ChangeControllerEvent();
@@ -53,7 +53,7 @@ namespace Predictor.EntityFramework.Serialization
             return new CopySystemEvent();
           case (int)Models.PlanEventType.CopyVirtualMachine:
             return new CopyVirtualMachineEvent();
-          case (int)Models.PlanEventType.ChangeVirtualMachineSettings:
+          case (int)Models.PlanEventType.ChangeVmSettings:
             return new ChangeVirtualMachineSettingsEvent();
           case (int)Models.PlanEventType.RemoveVirtualMachine:
             return new RemoveVirtualMachineEvent();

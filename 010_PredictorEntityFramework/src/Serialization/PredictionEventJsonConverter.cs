@@ -19,7 +19,7 @@ namespace Predictor.EntityFramework.Serialization
       {
         switch (type)
         {
-          case Models.EventType.GrowthEvent:
+          case Models.EventType.Growth:
             return new GrowthEvent();
           case Models.EventType.ChangeCpu:
             return new ChangeCpuEvent();
@@ -52,11 +52,11 @@ namespace Predictor.EntityFramework.Serialization
             return new AddPhysicalSystemEvent();
           case Models.EventType.CopySystem:
             return new CopySystemEvent();
-          case Models.EventType.AddVirtualMachine:
+          case Models.EventType.AddVm:
             return new AddVirtualMachineEvent();
-          case Models.EventType.ChangeVirtualMachineSettings:
+          case Models.EventType.ChangeVmSettings:
             return new ChangeVirtualMachineSettingsEvent();
-          case Models.EventType.MoveVirtualMachine:
+          case Models.EventType.MoveVm:
             return new MoveVirtualMachineEvent();
         }
       }

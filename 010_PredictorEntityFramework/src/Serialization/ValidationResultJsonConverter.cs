@@ -20,10 +20,10 @@ namespace Predictor.EntityFramework.Serialization
       // Event and Step presence picks the result type. Event is checked first, so an object with
       // both becomes an event result.
       var isEvent =
-        jsonObject.TryGetValue(nameof(SolveModelValidationResult.Event), StringComparison.OrdinalIgnoreCase,
+        jsonObject.TryGetValue(nameof(SolveModelEventValidationResult.Event), StringComparison.OrdinalIgnoreCase,
           out JToken eventId);
       var isStep =
-        jsonObject.TryGetValue(nameof(SolveModelValidationResult.Step), StringComparison.OrdinalIgnoreCase,
+        jsonObject.TryGetValue(nameof(SolveModelStepValidationResult.Step), StringComparison.OrdinalIgnoreCase,
           out JToken stepId);
 
       if (isEvent)

@@ -10,7 +10,6 @@ using Predictor.EntityFramework.Entities;
 using Predictor.Models;
 using Predictor.Stores;
 using JetBrains.Annotations;
-using IVersionInfo = MideNo.Shared.EntityFramework.Entities.IVersionInfo;
 
 namespace Predictor.EntityFramework.Stores
 {

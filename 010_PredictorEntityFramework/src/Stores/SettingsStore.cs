@@ -34,7 +34,7 @@ namespace Predictor.EntityFramework.Stores
             }
 
             // attempt to find existing calibration settings
-            List<Setting> entities = await Context.Settings.Where(x => x.Type == (int) SettingType.Calibration).ToListAsync(cancellationToken);
+            List<Setting> entities = await Context.Settings.Where(x => x.Type == SettingType.Calibration).ToListAsync(cancellationToken);
             IList<Setting> values = Mapper.Map<IList<Setting>>(settings);
             
             // determine if we need to add or update the settings entities
@@ -81,7 +81,7 @@ namespace Predictor.EntityFramework.Stores
             cancellationToken.ThrowIfCancellationRequested();
             ThrowIfDisposed();
             
-            List<Setting> entities = await Context.Settings.Where(x => x.Type == (int) SettingType.Calibration).ToListAsync(cancellationToken);
+            List<Setting> entities = await Context.Settings.Where(x => x.Type == SettingType.Calibration).ToListAsync(cancellationToken);
             
             return Mapper.Map<CalibrationSettings>(entities);
         }
@@ -101,7 +101,7 @@ namespace Predictor.EntityFramework.Stores
             }
 
             // attempt to find existing hardware definition version settings
-            List<Setting> entities = await Context.Settings.Where(x => x.Type == (int) SettingType.HardwareDefinitionVersion).ToListAsync(cancellationToken);
+            List<Setting> entities = await Context.Settings.Where(x => x.Type == SettingType.HardwareRevision).ToListAsync(cancellationToken);
             IList<Setting> values = Mapper.Map<IList<Setting>>(version);
             
             // determine if we need to add or update the settings entities
@@ -139,7 +139,7 @@ namespace Predictor.EntityFramework.Stores
             cancellationToken.ThrowIfCancellationRequested();
             ThrowIfDisposed();
             
-            List<Setting> entities = await Context.Settings.Where(x => x.Type == (int) SettingType.HardwareDefinitionVersion).ToListAsync(cancellationToken);
+            List<Setting> entities = await Context.Settings.Where(x => x.Type == SettingType.HardwareRevision).ToListAsync(cancellationToken);
             
             return Mapper.Map<DefinitionFileVersion>(entities);
         }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Shared.EntityFramework.Entities
 {
-    internal sealed class SettingTypeFactory
+    public sealed class SettingTypeFactory
     {
         /// <summary>
         /// A static, unsynchronized dictionary, so register types before lookups can run

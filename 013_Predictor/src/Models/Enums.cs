@@ -94,7 +94,8 @@ namespace Predictor.Models {
         /// </summary>
         public enum PlatformType
         {
-            All = 0, Linux = 1, Windows = 2, Solaris = 3, Hpux = 4, VMWare = 5, Aix = 6, ASeries = 7, Unisys2200 = 8, Amazon = 9, Azure = 10
+            All = 0, Linux = 1, Windows = 2, Solaris = 3, Hpux = 4, VMWare = 5, Aix = 6, ASeries = 7, Unisys2200 = 8, Amazon = 9, Azure = 10,
+            UnknownIntel32 = 11, UnknownIntel64 = 12, UnknownGenericX86 = 13, UnknownAmd64 = 14, UnknownSparc64 = 15
         }
     }
 
@@ -133,7 +134,8 @@ namespace Predictor.Models {
                     AWSCpuQueuing,
                     AWSIoBandwidthLimit,
                     AzureCpuQueuing,
-                    AzureIoBandwidthLimit
+                    AzureIoBandwidthLimit,
+                    UnsupportedPlatform
                 }
 
                 /// <summary>

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Predictor.EntityFramework.Entities.Hardware;
 using Predictor.EntityFramework.Serialization;
 using Predictor.Models;
-using Predictor.Models.Hardware;
+using PlatformType = Predictor.Models.Hardware.PlatformType;
 using Newtonsoft.Json;
 
 namespace Predictor.EntityFramework.Entities.Events
@@ -52,7 +52,7 @@ namespace Predictor.EntityFramework.Entities.Events
         public int CpuShares { get; set; }
         public ActivityLevel Activity { get; set; }
 
-        public override EventType Type => EventType.AddVirtualMachine;
+        public override EventType Type => EventType.AddVm;
     }
 
     public class ChangeControllerEvent : PredictionEvent
@@ -103,7 +103,7 @@ namespace Predictor.EntityFramework.Entities.Events
         public int CpuLimit { get; set; }
         public int CpuShares { get; set; }
 
-        public override EventType Type => EventType.ChangeVirtualMachineSettings;
+        public override EventType Type => EventType.ChangeVmSettings;
     }
 
     public class CopySystemEvent : PredictionEvent
@@ -130,7 +130,7 @@ namespace Predictor.EntityFramework.Entities.Events
     {
         public ICollection<PredictionEventSystem> Systems { get; set; }
         public PredictionEventSystem Destination { get; set; }
-        public override EventType Type => EventType.MoveVirtualMachine;
+        public override EventType Type => EventType.MoveVm;
     }
 
     public class MoveWorkloadEvent : PredictionEvent

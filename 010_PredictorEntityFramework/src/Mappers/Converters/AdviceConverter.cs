@@ -42,25 +42,25 @@ public class AdviceConverter : ITypeConverter<AdviceEntity, Advice.BaseAdvice> {
                 // new instance is returned.
                 var advice = destination as Advice.CpuServiceAdvice ?? new Advice.CpuServiceAdvice();
                 // Missing values become 0.0 rather than staying null. This applies to every code.
-                advice.CpuService = source.CpuService ?? 0.0;
+                advice.CpuService = source.CpuService ?? 0m;
                 SetWorkloadAdviceFields(advice, source, existing);
                 return advice;
             }
             case Advice.AdviceCode.CpuQueuing: {
                 var advice = destination as Advice.CpuQueuingAdvice ?? new Advice.CpuQueuingAdvice();
-                advice.CpuDelay = source.CpuDelay ?? 0.0;
+                advice.CpuDelay = source.CpuDelay ?? 0m;
                 SetWorkloadAdviceFields(advice, source, existing);
                 return advice;
             }
             case Advice.AdviceCode.IoService: {
                 var advice = destination as Advice.IoServiceAdvice ?? new Advice.IoServiceAdvice();
-                advice.IoService = source.IoService ?? 0.0;
+                advice.IoService = source.IoService ?? 0m;
                 SetWorkloadAdviceFields(advice, source, existing);
                 return advice;
             }
             case Advice.AdviceCode.IoQueuing: {
                 var advice = destination as Advice.IoQueuingAdvice ?? new Advice.IoQueuingAdvice();
-                advice.IoDelay = source.IoDelay ?? 0.0;
+                advice.IoDelay = source.IoDelay ?? 0m;
                 SetWorkloadAdviceFields(advice, source, existing);
                 return advice;
             }
@@ -74,54 +74,54 @@ public class AdviceConverter : ITypeConverter<AdviceEntity, Advice.BaseAdvice> {
                     : _mapper.Map<List<Advice.Device>>(source.Devices)) ?? new List<Advice.Device>();
                 return advice;
             }
-            case Advice.AdviceCode.VmWareVmCpuQueuing: {
+            case Advice.AdviceCode.VMwareVMCpuQueuing: {
                 var advice = destination as Advice.VmWareVmCpuQueuingAdvice ?? new Advice.VmWareVmCpuQueuingAdvice();
-                advice.CpuDelay = source.CpuDelay ?? 0.0;
+                advice.CpuDelay = source.CpuDelay ?? 0m;
                 SetWorkloadAdviceFields(advice, source, existing);
                 return advice;
             }
-            case Advice.AdviceCode.VmWareHostCpuQueuing: {
+            case Advice.AdviceCode.VMwareHostCpuQueuing: {
                 var advice = destination as Advice.VmWareHostCpuQueuingAdvice ?? new Advice.VmWareHostCpuQueuingAdvice();
-                advice.CpuDelay = source.CpuDelay ?? 0.0;
+                advice.CpuDelay = source.CpuDelay ?? 0m;
                 SetWorkloadAdviceFields(advice, source, existing);
                 return advice;
             }
-            case Advice.AdviceCode.VmWareContention: {
+            case Advice.AdviceCode.VMwareVMContention: {
                 var advice = destination as Advice.VmWareContentionAdvice ?? new Advice.VmWareContentionAdvice();
-                advice.CpuDelay = source.CpuDelay ?? 0.0;
+                advice.CpuDelay = source.CpuDelay ?? 0m;
                 SetWorkloadAdviceFields(advice, source, existing);
                 return advice;
             }
-            case Advice.AdviceCode.VmWareIoQueuing: {
+            case Advice.AdviceCode.VMwareIoQueuing: {
                 var advice = destination as Advice.VmWareIoQueuingAdvice ?? new Advice.VmWareIoQueuingAdvice();
-                advice.IoDelay = source.IoDelay ?? 0.0;
+                advice.IoDelay = source.IoDelay ?? 0m;
                 SetWorkloadAdviceFields(advice, source, existing);
                 // These devices are always mapped into a new list, even when a destination was
                 // supplied. The other collections reuse the existing list.
                 advice.Devices = source.Devices?.Select(x => _mapper.Map<Advice.VmWareDevice>(x)).ToList() ?? new List<Advice.VmWareDevice>();
                 return advice;
             }
-            case Advice.AdviceCode.AwsCpuQueuing: {
+            case Advice.AdviceCode.AWSCpuQueuing: {
                 var advice = destination as Advice.AwsCpuQueuingAdvice ?? new Advice.AwsCpuQueuingAdvice();
-                advice.CpuDelay = source.CpuDelay ?? 0.0;
+                advice.CpuDelay = source.CpuDelay ?? 0m;
                 SetWorkloadAdviceFields(advice, source, existing);
                 return advice;
             }
-            case Advice.AdviceCode.AwsIoBandwidthLimit: {
+            case Advice.AdviceCode.AWSIoBandwidthLimit: {
                 var advice = destination as Advice.AwsIoBandwidthLimitAdvice ?? new Advice.AwsIoBandwidthLimitAdvice();
-                advice.IoDelay = source.IoDelay ?? 0.0;
+                advice.IoDelay = source.IoDelay ?? 0m;
                 SetWorkloadAdviceFields(advice, source, existing);
                 return advice;
             }
             case Advice.AdviceCode.AzureCpuQueuing: {
                 var advice = destination as Advice.AzureCpuQueuingAdvice ?? new Advice.AzureCpuQueuingAdvice();
-                advice.CpuDelay = source.CpuDelay ?? 0.0;
+                advice.CpuDelay = source.CpuDelay ?? 0m;
                 SetWorkloadAdviceFields(advice, source, existing);
                 return advice;
             }
             case Advice.AdviceCode.AzureIoBandwidthLimit: {
                 var advice = destination as Advice.AzureIoBandwidthLimitAdvice ?? new Advice.AzureIoBandwidthLimitAdvice();
-                advice.IoDelay = source.IoDelay ?? 0.0;
+                advice.IoDelay = source.IoDelay ?? 0m;
                 SetWorkloadAdviceFields(advice, source, existing);
                 return advice;
             }
@@ -135,8 +135,8 @@ public class AdviceConverter : ITypeConverter<AdviceEntity, Advice.BaseAdvice> {
     /// Shared by the workload codes. Missing fractions become 0.0, and Disks is never null.
     /// </summary>
     private void SetWorkloadAdviceFields(Advice.WorkloadAdvice advice, AdviceEntity source, bool existing) {
-        advice.CpuFraction = source.CpuFraction ?? 0.0;
-        advice.IoFraction = source.IoFraction ?? 0.0;
+        advice.CpuFraction = source.CpuFraction ?? 0m;
+        advice.IoFraction = source.IoFraction ?? 0m;
 
         advice.Disks = (existing
             ? _mapper.Map<ICollection<AdviceDisk>, IList<Advice.Disk>>(source.Disks, advice.Disks)

@@ -30,12 +30,12 @@ public class LoadDefinitionFileVersionConverter : ITypeConverter {
 
     public DefinitionFileVersion Convert(IList<Setting> source, DefinitionFileVersion destination, ResolutionContext context) {
         // A null list, or one with no Definitions settings at all, returns null without logging.
-        if (source is null || source.All(x => x.Type != SettingType.Definitions))
+        if (source is null || source.All(x => x.Type != SettingType.HardwareRevision))
             return null;
 
         // If a name appears more than once, only the first match is used.
-        var versionNumber = source.FirstOrDefault(x => x.Type == SettingType.Definitions && x.Name == "VersionNumber");
-        var createDate = source.FirstOrDefault(x => x.Type == SettingType.Definitions && x.Name == "Created");
+        var versionNumber = source.FirstOrDefault(x => x.Type == SettingType.HardwareRevision && x.Name == "VersionNumber");
+        var createDate = source.FirstOrDefault(x => x.Type == SettingType.HardwareRevision && x.Name == "Created");
         if (versionNumber?.Value is null || createDate?.Value is null) {
             _logger.LogDebug("Could not find 'VersionNumber' or 'Created' setting.");
             return null;

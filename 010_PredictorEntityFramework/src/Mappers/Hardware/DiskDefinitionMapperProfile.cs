@@ -30,35 +30,35 @@ namespace Predictor.EntityFramework.Mappers.Hardware
                 .ForMember(x => x.Key, opt => opt.MapFrom(src => src))
                 .ForMember(x => x.KeyId, opt => opt.MapFrom(src => src.Id))
                 .ForMember(x => x.Id, opt => opt.Ignore())
-                .ForMember(x => x.SeekTime, opt => opt.MapFrom(definition => definition.Type == DiskType.Magnetic ? definition.SeekTime : definition.Overhead))
+                .ForMember(x => x.SeekTime, opt => opt.MapFrom(definition => definition.Type == DiskType.Rotational ? definition.SeekTime : definition.Overhead))
                 .ForMember(x => x.CacheHitRate, opt =>
                 {
                     // Magnetic-only fields are skipped for every other disk type, so the target
                     // keeps whatever value it already held.
-                    opt.Condition(src => src.Type == DiskType.Magnetic);
+                    opt.Condition(src => src.Type == DiskType.Rotational);
                     opt.MapFrom(src => src.CacheHitRate);
                 })
                 .ForMember(x => x.Rpm, opt =>
                 {
-                    opt.Condition(src => src.Type == DiskType.Magnetic);
+                    opt.Condition(src => src.Type == DiskType.Rotational);
                     opt.MapFrom(src => src.Rpm);
                 })
-                .ForMember(x => x.Slip, opt => opt.Condition(src => src.Type == DiskType.Magnetic))
-                .ForMember(x => x.UserChangeCache, opt => opt.Condition(src => src.Type == DiskType.Magnetic));
+                .ForMember(x => x.Slip, opt => opt.Condition(src => src.Type == DiskType.Rotational))
+                .ForMember(x => x.UserChangeCache, opt => opt.Condition(src => src.Type == DiskType.Rotational));
 
             CreateMap<DiskDefinition, Entities.Hardware.DiskDefinition>()
                 .ForMember(x => x.Key, opt => opt.MapFrom(src => src))
                 .ForMember(x => x.KeyId, opt => opt.MapFrom(src => src.Id))
                 .ForMember(x => x.Id, opt => opt.Ignore())
-                .ForMember(x => x.SeekTime, opt => opt.MapFrom(definition => definition.Type == DiskType.Magnetic ? definition.SeekTime : definition.Overhead))
+                .ForMember(x => x.SeekTime, opt => opt.MapFrom(definition => definition.Type == DiskType.Rotational ? definition.SeekTime : definition.Overhead))
                 .ForMember(x => x.CacheHitRate, opt =>
                 {
-                    opt.Condition(src => src.Type == DiskType.Magnetic);
+                    opt.Condition(src => src.Type == DiskType.Rotational);
                     opt.MapFrom(src => src.CacheHitRate);
                 })
-                .ForMember(x => x.Rpm, opt => opt.Condition(src => src.Type == DiskType.Magnetic))
-                .ForMember(x => x.Slip, opt => opt.Condition(src => src.Type == DiskType.Magnetic))
-                .ForMember(x => x.UserChangeCache, opt => opt.Condition(src => src.Type == DiskType.Magnetic));
+                .ForMember(x => x.Rpm, opt => opt.Condition(src => src.Type == DiskType.Rotational))
+                .ForMember(x => x.Slip, opt => opt.Condition(src => src.Type == DiskType.Rotational))
+                .ForMember(x => x.UserChangeCache, opt => opt.Condition(src => src.Type == DiskType.Rotational));
 
             // Shared reverse mapping. The Include calls let both record types inherit the Name,
             // Platform, Id and Overhead rules. Overhead is read back from SeekTime only for SSDs,
@@ -69,7 +69,7 @@ namespace Predictor.EntityFramework.Mappers.Hardware
                 .ForMember(x => x.Id, opt => opt.MapFrom(src => src.KeyId))
                 .ForMember(x => x.Overhead, opt =>
                 {
-                    opt.Condition(src => src.Type == DiskType.Ssd);
+                    opt.Condition(src => src.Type == DiskType.SolidState);
                     opt.MapFrom(src => src.SeekTime);
                 })
                 .Include<UserDefinedDiskDefinition, DiskDefinition>()
@@ -78,17 +78,17 @@ namespace Predictor.EntityFramework.Mappers.Hardware
             // SeekTime is copied back only for magnetic disks, because for an SSD the stored value
             // is the overhead already mapped by the base map.
             CreateMap<UserDefinedDiskDefinition, DiskDefinition>()
-                .ForMember(x => x.CacheHitRate, opt => opt.Condition(src => src.Type == DiskType.Magnetic))
-                .ForMember(x => x.Rpm, opt => opt.Condition(src => src.Type == DiskType.Magnetic))
-                .ForMember(x => x.Slip, opt => opt.Condition(src => src.Type == DiskType.Magnetic))
-                .ForMember(x => x.UserChangeCache, opt => opt.Condition(src => src.Type == DiskType.Magnetic))
-                .ForMember(x => x.SeekTime, opt => opt.Condition(src => src.Type == DiskType.Magnetic));
+                .ForMember(x => x.CacheHitRate, opt => opt.Condition(src => src.Type == DiskType.Rotational))
+                .ForMember(x => x.Rpm, opt => opt.Condition(src => src.Type == DiskType.Rotational))
+                .ForMember(x => x.Slip, opt => opt.Condition(src => src.Type == DiskType.Rotational))
+                .ForMember(x => x.UserChangeCache, opt => opt.Condition(src => src.Type == DiskType.Rotational))
+                .ForMember(x => x.SeekTime, opt => opt.Condition(src => src.Type == DiskType.Rotational));
             CreateMap<Entities.Hardware.DiskDefinition, DiskDefinition>()
-                .ForMember(x => x.CacheHitRate, opt => opt.Condition(src => src.Type == DiskType.Magnetic))
-                .ForMember(x => x.Rpm, opt => opt.Condition(src => src.Type == DiskType.Magnetic))
-                .ForMember(x => x.Slip, opt => opt.Condition(src => src.Type == DiskType.Magnetic))
-                .ForMember(x => x.UserChangeCache, opt => opt.Condition(src => src.Type == DiskType.Magnetic))
-                .ForMember(x => x.SeekTime, opt => opt.Condition(src => src.Type == DiskType.Magnetic));
+                .ForMember(x => x.CacheHitRate, opt => opt.Condition(src => src.Type == DiskType.Rotational))
+                .ForMember(x => x.Rpm, opt => opt.Condition(src => src.Type == DiskType.Rotational))
+                .ForMember(x => x.Slip, opt => opt.Condition(src => src.Type == DiskType.Rotational))
+                .ForMember(x => x.UserChangeCache, opt => opt.Condition(src => src.Type == DiskType.Rotational))
+                .ForMember(x => x.SeekTime, opt => opt.Condition(src => src.Type == DiskType.Rotational));
 
             
             // Separate mappings for update

@@ -3,7 +3,6 @@ using Core.Stores;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
-using Models.Exceptions;
 using Newtonsoft.Json.Linq;
 using Predictor.EntityFramework.Configuration;
 using Predictor.EntityFramework.Entities.Hardware;

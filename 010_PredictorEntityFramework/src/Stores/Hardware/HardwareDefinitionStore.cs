@@ -390,10 +390,10 @@ public abstract class HardwareDefinitionStore<TModel, TModelDiscovered, TBaseDef
             .ToListAsync(cancellationToken);
 
         // With no platform-specific match, falls back to definitions registered for
-        // PlatformType.None.
-        if (!results.Any() && platform != PlatformType.None)
+        // PlatformType.All.
+        if (!results.Any() && platform != PlatformType.All)
         {
-            discoveredKey.Platform = PlatformType.None;
+            discoveredKey.Platform = PlatformType.All;
 
             results = await FindByDiscoveredKeyQuery(discoveredKey)
                 .ToListAsync(cancellationToken);

@@ -11,7 +11,7 @@ namespace Predictor.Models.Plan
     /// StatusType uses the unqualified converter, while StepType names Newtonsoft's.
     /// </summary>
     [JsonConverter(typeof(StringEnumConverter))]
-    public enum StatusType { InProgress, Completed, Accepted }
+    public enum StatusType { InProgress, Completed, Accepted, Unknown }
 }
 
 namespace Predictor.Models.Plan.Events

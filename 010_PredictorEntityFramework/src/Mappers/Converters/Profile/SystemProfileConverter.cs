@@ -16,7 +16,7 @@ namespace Predictor.EntityFramework.Mappers.Converters.Profile
             _mapper = mapper ?? throw new ArgumentNullException(nameof(mapper));
         }
 
-        public SystemProfile Convert(EntityFramework.Entities.Profile.SystemProfile source, SystemProfile destination, ResolutionContext context)
+        public Models.Profile.SystemProfile Convert(EntityFramework.Entities.Profile.SystemProfile source, Models.Profile.SystemProfile destination, ResolutionContext context)
         {
             if (source == null)
             {

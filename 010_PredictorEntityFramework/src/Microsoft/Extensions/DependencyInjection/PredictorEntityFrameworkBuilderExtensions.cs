@@ -6,7 +6,6 @@ using AutoMapper.Extensions.ExpressionMapping;
 using Extensions.EntityFramework;
 using Core.EntityFramework;
 using Core.EntityFramework.Configuration;
-using Core.EntityFramework.Migrations;
 using Core.EntityFramework.Services;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection.Extensions;
@@ -21,7 +20,6 @@ using Predictor.EntityFramework.Stores;
 using Predictor.EntityFramework.Stores.Calendar;
 using Predictor.EntityFramework.Stores.Hardware;
 using Predictor.EntityFramework.Stores.Plan;
-using Predictor.Models.Hardware;
 using Predictor.Models.Settings;
 using Predictor.Stores;
 using Predictor.Stores.Calendar;
@@ -126,7 +124,7 @@ public static class PredictorEntityFrameworkBuilderExtensions
 
         // Add System Types
         SettingTypeFactory.RegisterSettingType(SettingType.Calibration, typeof(CalibrationSettings));
-        SettingTypeFactory.RegisterSettingType(SettingType.DefinitionFileVersion, typeof(DefinitionFileVersion));
+        SettingTypeFactory.RegisterSettingType(SettingType.HardwareRevision, typeof(DefinitionFileVersion));
 
         return builder;
     }
