@@ -124,7 +124,7 @@ public static class PredictorEntityFrameworkBuilderExtensions
 
         // Add System Types
         SettingTypeFactory.RegisterSettingType(SettingType.Calibration, typeof(CalibrationSettings));
-        SettingTypeFactory.RegisterSettingType(SettingType.HardwareRevision, typeof(DefinitionFileVersion));
+        SettingTypeFactory.RegisterSettingType(SettingType.HardwareRevision, typeof(Predictor.Models.Hardware.DefinitionFileVersion));
 
         return builder;
     }
