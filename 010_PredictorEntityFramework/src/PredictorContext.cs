@@ -79,6 +79,7 @@ namespace Predictor.EntityFramework
         public DbSet<SystemProfile> SystemProfiles => Set<SystemProfile>();
         public DbSet<SystemModelInput> SystemModelInputs => Set<SystemModelInput>();
         public DbSet<Demand> Demands => Set<Demand>();
+        public DbSet<JobSystemData> JobSystemDatas => Set<JobSystemData>();
 
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
@@ -603,12 +604,12 @@ namespace Predictor.EntityFramework
                     .HasConstraintName("FK_SystemInstanceProfile_SystemProfiles_SystemProfileId");
                 
                 x.HasMany(p => p.ControllerProfiles)
-                    .WithOne()
+                    .WithOne(p => p.SystemProfile)
                     .HasForeignKey(p => p.SystemProfileId)
                     .OnDelete(DeleteBehavior.Cascade);
                 
                 x.HasMany(p => p.DiskProfiles)
-                    .WithOne()
+                    .WithOne(p => p.SystemProfile)
                     .HasForeignKey(p => p.SystemProfileId)
                     .OnDelete(DeleteBehavior.Cascade);
             });

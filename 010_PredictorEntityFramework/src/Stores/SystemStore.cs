@@ -72,7 +72,7 @@ public class SystemStore : Shared.EntityFramework.Stores.SystemStore, ISystemSto
         ThrowIfDisposed();
         cancellationToken.ThrowIfCancellationRequested();
 
-        var systems = await Set.Where(r => r.JobSystemDatas.Any(jsd => jsd.JobId == jobId))
+        var systems = await DbSet.Where(r => r.JobSystemDatas.Any(jsd => jsd.JobId == jobId))
             .ToListAsync(cancellationToken);
         // This load puts the job's rows into the context so EF Core can attach them to the tracked
         // systems. The mapped systems then carry their data for this job. Without it, the job data
@@ -89,7 +89,7 @@ public class SystemStore : Shared.EntityFramework.Stores.SystemStore, ISystemSto
         ThrowIfDisposed();
         cancellationToken.ThrowIfCancellationRequested();
 
-        var system = await Set.SingleOrDefaultAsync(r => r.Id == systemId, cancellationToken);
+        var system = await DbSet.SingleOrDefaultAsync(r => r.Id == systemId, cancellationToken);
         if (system == null) return null;
         // The system is returned even when it has no row for this job, and then it carries no job
         // data. SingleOrDefaultAsync throws if more than one row has this id.

@@ -10,5 +10,6 @@ namespace Shared.EntityFramework.Entities
         /// </summary>
         public DateTimeOffset Created { get; set; } = DateTimeOffset.UtcNow;
         public DateTimeOffset LastModified { get; set; } = DateTimeOffset.UtcNow;
+        public virtual global::System.Collections.Generic.ICollection<JobSystemData> JobSystemDatas { get; set; }
     }
 }

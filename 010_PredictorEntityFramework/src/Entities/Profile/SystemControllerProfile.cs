@@ -40,6 +40,7 @@ namespace Predictor.EntityFramework.Entities.Profile
         public virtual BaseControllerDefinition ControllerDefinition { get; set; }
 
         public int SystemProfileId { get; set; }
+        public virtual SystemProfile SystemProfile { get; set; }
 
         public int Servers { get; set; }
 
