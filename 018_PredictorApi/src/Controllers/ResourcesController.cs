@@ -10,11 +10,11 @@ using Predictor.Services;
 using Shared.Api.Configuration;
 using System;
 using System.Threading.Tasks;
-using MideNo.Core.Api.Controllers;
-using MideNo.Core.Api.Filters;
-using MideNo.Core.Api.ViewModels;
-using MideNo.Core.Attributes;
-using MideNo.Core.Paging;
+using Core.Api.Controllers;
+using Core.Api.Filters;
+using Core.Api.ViewModels;
+using Core.Attributes;
+using Core.Paging;
 
 namespace Predictor.Api.Controllers
 {

@@ -9,9 +9,9 @@ using Predictor.Api.ViewModels.Configuration;
 using Predictor.Services;
 using System;
 using System.Threading.Tasks;
-using MideNo.Core.Api.Controllers;
-using MideNo.Core.Api.ViewModels;
-using MideNo.Core.Attributes;
+using Core.Api.Controllers;
+using Core.Api.ViewModels;
+using Core.Attributes;
 
 namespace Predictor.Api.Controllers
 {

@@ -9,8 +9,8 @@ using Predictor.Api.ViewModels;
 using Predictor.Api.ViewModels.Jobs;
 using Predictor.Models.Validation;
 using Predictor.Services;
-using MideNo.Core.Api.Controllers;
-using MideNo.Core.Api.ViewModels;
+using Core.Api.Controllers;
+using Core.Api.ViewModels;
 
 namespace Predictor.Api.Controllers
 {

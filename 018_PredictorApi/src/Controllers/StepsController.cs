@@ -8,10 +8,10 @@ using Predictor.Api.ViewModels;
 using Predictor.Services;
 using System;
 using System.Threading.Tasks;
-using MideNo.Core.Api.Controllers;
-using MideNo.Core.Api.Filters;
-using MideNo.Core.Api.ViewModels;
-using MideNo.Core.Attributes;
+using Core.Api.Controllers;
+using Core.Api.Filters;
+using Core.Api.ViewModels;
+using Core.Attributes;
 
 namespace Predictor.Api.Controllers
 {

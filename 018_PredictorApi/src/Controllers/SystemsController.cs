@@ -12,9 +12,9 @@ using Shared.Api.ViewModels.Systems;
 using Shared.Models;
 using System;
 using System.Threading.Tasks;
-using MideNo.Core.Api.Controllers;
-using MideNo.Core.Api.Filters;
-using MideNo.Core.Api.ViewModels;
+using Core.Api.Controllers;
+using Core.Api.Filters;
+using Core.Api.ViewModels;
 
 namespace Predictor.Api.Controllers
 {
@@ -27,9 +27,9 @@ namespace Predictor.Api.Controllers
     public class SystemsController : BaseApiController
     {
         private readonly ISystemService _service;
-        private readonly ISystemModelFactory _modelFactory;
+        private readonly ViewModels.Systems.ISystemModelFactory _modelFactory;
 
-        public SystemsController(ISystemService service, ISystemModelFactory modelFactory, ILoggerFactory loggerFactory)
+        public SystemsController(ISystemService service, ViewModels.Systems.ISystemModelFactory modelFactory, ILoggerFactory loggerFactory)
             : base(loggerFactory)
         {
             _service = service ?? throw new ArgumentNullException(nameof(service));

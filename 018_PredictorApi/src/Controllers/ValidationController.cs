@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Core;
-using Core.Api.Configuration;
+using Hal;
 using Core.Api.Controllers;
 using Core.Api.ViewModels;
 using Core.Exceptions;

@@ -28,11 +28,11 @@ namespace Predictor.Api.Controllers
     public class WorkloadsController : BaseApiController
     {
         private readonly IPredictionService _predictionService;
-        private readonly IModelFactory _modelFactory;
+        private readonly ViewModels.IModelFactory _modelFactory;
 
         public WorkloadsController(
             IPredictionService predictionService,
-            IModelFactory modelFactory,
+            ViewModels.IModelFactory modelFactory,
             ILoggerFactory loggerFactory) : base(loggerFactory)
         {
             _predictionService = predictionService ?? throw new ArgumentNullException(nameof(predictionService));

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Core;
-using Core.Engine;
 using Core.Filtering;
 using Core.Paging;
 using Core.Sorting;

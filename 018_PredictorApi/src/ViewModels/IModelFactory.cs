@@ -209,7 +209,7 @@ namespace Predictor.Api.ViewModels
         /// <param name="stepNumber">step number</param>
         /// <param name="parameters">parameters</param>
         /// <returns>WorkloadResourceViewModel Collection</returns>
-        PagedResourceCollection<WorkloadResourceViewModel> Create(IPagedList<Resource> resources, int jobId, string systemId,
+        PagedResourceCollection<WorkloadResourceViewModel> Create(IPagedList<Predictor.Models.Results.Workload.Resource> resources, int jobId, string systemId,
             string workloadName, int stepNumber, WorkloadResourceParameters parameters);
 
         /// <summary>

@@ -1,5 +1,4 @@
 using Shared;
-using Shared.Models.Schedule;
 
 namespace Predictor.Api.ViewModels
 {

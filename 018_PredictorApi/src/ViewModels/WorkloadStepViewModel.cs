@@ -1,7 +1,6 @@
 using Core.Extensions;
 using Hal;
 using Shared.Extensions;
-using Shared.Models.Trend;
 
 namespace Predictor.Api.ViewModels
 {

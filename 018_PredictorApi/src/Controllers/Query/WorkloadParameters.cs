@@ -37,8 +37,8 @@ namespace Predictor.Api.Controllers.Query
         /// Defaults to 1 when omitted, and 0 is rejected. A null PageSize passes Range, which only
         /// checks values that are present.
         /// </summary>
-        [Range(1, 1000)] public int Page { get; set; } = 1;
-        [Range(1, 1000)] public int? PageSize { get; set; }
+        [Core.Attributes.Range(1, 1000)] public int Page { get; set; } = 1;
+        [Core.Attributes.Range(1, 1000)] public int? PageSize { get; set; }
     }
 
     public class GetNotesParameters : IFilterParameters, ISortParameters
@@ -62,16 +62,16 @@ namespace Predictor.Api.Controllers.Query
 
     public class GetSystemProfilesParameters : IPagedParameters, ISearchParameters, ISortParameters
     {
-        [Range(1, 1000)] public int Page { get; set; } = 1;
-        [Range(1, 1000)] public int? PageSize { get; set; }
+        [Core.Attributes.Range(1, 1000)] public int Page { get; set; } = 1;
+        [Core.Attributes.Range(1, 1000)] public int? PageSize { get; set; }
         public string Sort { get; set; }
         public string SearchQuery { get; set; }
     }
 
     public class IoResultParameters : IPagedParameters, ISortParameters
     {
-        [Range(1, 1000)] public int Page { get; set; } = 1;
-        [Range(1, 1000)] public int? PageSize { get; set; }
+        [Core.Attributes.Range(1, 1000)] public int Page { get; set; } = 1;
+        [Core.Attributes.Range(1, 1000)] public int? PageSize { get; set; }
         public string Sort { get; set; }
     }
 
@@ -83,8 +83,8 @@ namespace Predictor.Api.Controllers.Query
 
     public class WorkloadResourceParameters : IPagedParameters, ISortParameters
     {
-        [Range(1, 1000)] public int Page { get; set; } = 1;
-        [Range(1, 1000)] public int? PageSize { get; set; }
+        [Core.Attributes.Range(1, 1000)] public int Page { get; set; } = 1;
+        [Core.Attributes.Range(1, 1000)] public int? PageSize { get; set; }
         public string Sort { get; set; }
     }
 

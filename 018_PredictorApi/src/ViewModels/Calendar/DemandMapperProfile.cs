@@ -3,7 +3,7 @@ using Predictor.Models.Calendar;
 
 namespace Predictor.Api.ViewModels.Calendar;
 
-public class DemandMapperProfile : Profile
+public class DemandMapperProfile : AutoMapper.Profile
 {
     public DemandMapperProfile()
     {

@@ -1,10 +1,9 @@
-using Predictor.Api.ViewModels.Common;
 using AutoMapper;
 using Predictor.Models.Hardware;
 
 namespace Predictor.Api.ViewModels.Hardware;
 
-public class DiskDefinitionMapperProfile : Profile
+public class DiskDefinitionMapperProfile : AutoMapper.Profile
 {
     public DiskDefinitionMapperProfile()
     {

@@ -24,15 +24,15 @@ namespace Predictor.Api.ViewModels.Hardware
       )]
       public virtual PlatformType Platform { get; }
 
-      [Range(1, Int32.MaxValue)]
+      [Core.Attributes.Range(1, Int32.MaxValue)]
       public Int32 ThreadsPerCore { get; set; } = 2;
 
       [Required]
-      [Range(1, 4096)]
+      [Core.Attributes.Range(1, 4096)]
       public Int32? VCpus { get; set; }
 
       [Required]
-      [Range(0, Int32.MaxValue)]
+      [Core.Attributes.Range(0, Int32.MaxValue)]
       public Decimal? TransferRate { get; set; }
 
       [Required]

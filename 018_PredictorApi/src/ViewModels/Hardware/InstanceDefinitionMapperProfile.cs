@@ -2,7 +2,7 @@ using AutoMapper;
 
 namespace Predictor.Api.ViewModels.Hardware;
 
-public class InstanceDefinitionMapperProfile : Profile
+public class InstanceDefinitionMapperProfile : AutoMapper.Profile
 {
     public InstanceDefinitionMapperProfile()
     {

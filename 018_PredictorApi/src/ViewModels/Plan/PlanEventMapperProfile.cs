@@ -30,7 +30,7 @@ namespace Predictor.Api.ViewModels.Plan
     /// Maps plan events both ways between view models and stored models. Interface-typed events go
     /// through PlanEventConverter, and concrete types use the maps below.
     /// </summary>
-    public class PlanEventMapperProfile : Profile
+    public class PlanEventMapperProfile : AutoMapper.Profile
     {
         public PlanEventMapperProfile()
         {

@@ -6,7 +6,7 @@ namespace Predictor.Api.ViewModels.Plan
     /// <summary>
     /// Systems on plan events map both ways by matching member names.
     /// </summary>
-    public class PlanEventSystemMapperProfile : Profile
+    public class PlanEventSystemMapperProfile : AutoMapper.Profile
     {
         public PlanEventSystemMapperProfile()
         {

@@ -3,7 +3,7 @@ using Predictor.Models.Plan;
 
 namespace Predictor.Api.ViewModels.Plan
 {
-    public class PlanStepMapperProfile : Profile
+    public class PlanStepMapperProfile : AutoMapper.Profile
     {
         public PlanStepMapperProfile()
         {

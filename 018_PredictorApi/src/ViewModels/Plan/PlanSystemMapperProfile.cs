@@ -2,7 +2,7 @@ using AutoMapper;
 
 namespace Predictor.Api.ViewModels.Plan
 {
-    public class PlanSystemMapperProfile : Profile
+    public class PlanSystemMapperProfile : AutoMapper.Profile
     {
         public PlanSystemMapperProfile()
         {

@@ -3,7 +3,7 @@ using PlanWorkload = Predictor.Models.Plan.PlanWorkload;
 
 namespace Predictor.Api.ViewModels.Plan
 {
-    public class PlanWorkloadMapperProfile : Profile
+    public class PlanWorkloadMapperProfile : AutoMapper.Profile
     {
         public PlanWorkloadMapperProfile()
         {

@@ -8,7 +8,7 @@ namespace Predictor.Api.ViewModels.Plan
     /// <summary>
     /// The AutoMapper profile that handles conversions between delegated application types and VMs
     /// </summary>
-    public class PredictionPlanMapperProfile : Profile
+    public class PredictionPlanMapperProfile : AutoMapper.Profile
 	{
 		public PredictionPlanMapperProfile()
 		{

@@ -5,7 +5,6 @@ using Hal;
 using Predictor.Api.Controllers.Query;
 using Predictor.Api.ViewModels.Profile;
 using Predictor.Models.Profile;
-using Predictor.Models.Systems;
 using Shared.Services.Constraints;
 using System.Collections.Generic;
 using Core.Api.Controllers.Query;

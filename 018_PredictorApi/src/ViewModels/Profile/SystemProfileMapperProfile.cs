@@ -3,7 +3,6 @@ using AutoMapper;
 using Predictor.Models.Profile;
 using Core.Api.ViewModels;
 using Shared.Models;
-using Predictor.Api.ViewModels.Profile.Converter;
 
 namespace Predictor.Api.ViewModels.Profile;
 

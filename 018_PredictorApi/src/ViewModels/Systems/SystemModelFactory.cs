@@ -5,7 +5,6 @@ using AutoMapper;
 using Hal;
 using Hal.Extensions;
 using Microsoft.AspNetCore.Mvc;
-using Predictor.Api.Controllers.Links;
 using Predictor.Api.Controllers.Query;
 using Predictor.Models;
 using Predictor.Models.Hardware;
