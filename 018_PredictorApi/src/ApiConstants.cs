@@ -1,26 +1,6 @@
 namespace Predictor.Api
 {
     /// <summary>
-    /// Route names of the predictor API, in the "Predictor.{Action}" form the other controllers use.
-    /// </summary>
-    public static class ApiRoutes
-    {
-        public static class Predictor
-        {
-            public const string GetSpeedupFactorThreadsForPlatform = "Predictor.GetSpeedupFactorThreadsForPlatform";
-            public const string GetSpeedupFactorsForPlatformAndThreads = "Predictor.GetSpeedupFactorsForPlatformAndThreads";
-            public const string GetRiskByIdForSystem = "Predictor.GetRiskByIdForSystem";
-            public const string GetThroughputByIdForSystem = "Predictor.GetThroughputByIdForSystem";
-            public const string ValidatePlan = "Predictor.ValidatePlan";
-            public const string ValidatePlanGetSystems = "Predictor.ValidatePlanGetSystems";
-            public const string ValidatePlanGetVirtualMachines = "Predictor.ValidatePlanGetVirtualMachines";
-            public const string ValidatePlanGetControllers = "Predictor.ValidatePlanGetControllers";
-            public const string ValidatePlanGetDisks = "Predictor.ValidatePlanGetDisks";
-            public const string ValidatePlanGetWorkloads = "Predictor.ValidatePlanGetWorkloads";
-        }
-    }
-
-    /// <summary>
     /// Swagger tags of the predictor API.
     /// </summary>
     public static class ApiTags

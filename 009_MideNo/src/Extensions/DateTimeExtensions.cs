@@ -22,4 +22,10 @@ public static class DateTimeExtensions
 
     public static long? ToUnixTimeMilliseconds(this DateTime? value) =>
         value?.ToUnixTimeMilliseconds();
+
+    public static long? ToUnixTimeMilliseconds(this DateTimeOffset? value) =>
+        value?.ToUnixTimeMilliseconds();
+
+    public static DateTime? ToDateTime(this long? milliseconds) =>
+        milliseconds.HasValue ? DateTimeOffset.FromUnixTimeMilliseconds(milliseconds.Value).UtcDateTime : null;
 }

@@ -147,7 +147,7 @@ namespace Predictor.Api.Controllers
                 // The profile is loaded without hardware definitions, and auto-assignment then
                 // runs on it, so this GET can write. When ApplyAsync changes the profile, the
                 // change is saved before the response is built.
-                var model = await _service.FindBySystemIdAsync(systemId, includeHardwareDefinitions: false);
+                var model = await _service.FindBySystemIdAsync(systemId, skipMerge: false);
 
                 // # if i just found the profile, update it with hardware definitions
                 if (model is not null)
@@ -487,7 +487,7 @@ namespace Predictor.Api.Controllers
                 {
                     // The profile is reread after a successful update so the response shows the
                     // stored state. This reread doesn't run auto-assignment.
-                    var model = await _service.FindBySystemIdAsync(systemId, includeHardwareDefinitions: false);
+                    var model = await _service.FindBySystemIdAsync(systemId, skipMerge: false);
                     // If the profile can't be found right after a successful update, the caller
                     // gets 404 rather than 200.
                     if (model is null)

@@ -86,13 +86,13 @@ namespace Predictor.Api.Controllers
                     // A null or empty sort means no sorting constraints. A whitespace-only value
                     // is not empty, so it reaches the constraints as an empty string after
                     // trimming.
-                    MideNo.Core.Sorting.SortingConstraints sortingConstraints = string.IsNullOrEmpty(parameters.Sort) ? null : new MideNo.Core.Sorting.SortingConstraints(parameters.Sort.Trim());
+                    Core.Sorting.SortingConstraints sortingConstraints = string.IsNullOrEmpty(parameters.Sort) ? null : new Core.Sorting.SortingConstraints(parameters.Sort.Trim());
                     var resources = await _predictionService.GetAllResourcesForStepAsync(jobId, systemId, workloadName, step, constraints, sortingConstraints);
                     return Ok(_modelFactory.Create(resources, jobId, systemId, workloadName, step, parameters));
                 }
                 return BadRequest("Provided options are not valid.", ModelState);
             }
-            catch (MideNo.Core.Exceptions.NotFoundException ex)
+            catch (Core.Exceptions.NotFoundException ex)
             {
                 return NotFound(ex.Message);
             }

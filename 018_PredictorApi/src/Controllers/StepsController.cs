@@ -73,7 +73,7 @@ namespace Predictor.Api.Controllers
 
                 return BadRequest("Provided options are not valid.", ModelState);
             }
-            catch (MideNo.Core.Exceptions.NotFoundException ex)
+            catch (Core.Exceptions.NotFoundException ex)
             {
                 return NotFound(ex.Message);
             }
@@ -119,7 +119,7 @@ namespace Predictor.Api.Controllers
                 }
                 return BadRequest("Provided options are not valid.", ModelState);
             }
-            catch (MideNo.Core.Exceptions.NotFoundException ex)
+            catch (Core.Exceptions.NotFoundException ex)
             {
                 return NotFound(ex.Message);
             }

@@ -103,7 +103,7 @@ namespace Predictor.Api.Controllers
                 }
                 return BadRequest("Provided options are not valid.", ModelState);
             }
-            catch (MideNo.Core.Exceptions.NotFoundException ex)
+            catch (Core.Exceptions.NotFoundException ex)
             {
                 return NotFound(ex.Message);
             }
@@ -140,7 +140,7 @@ namespace Predictor.Api.Controllers
                 var systems = await _service.GetAllForJobAsync(jobId);
                 return Ok(_modelFactory.Create(systems, jobId));
             }
-            catch (MideNo.Core.Exceptions.NotFoundException ex)
+            catch (Core.Exceptions.NotFoundException ex)
             {
                 return NotFound(ex.Message);
             }
@@ -180,7 +180,7 @@ namespace Predictor.Api.Controllers
                 }
                 return Ok(_modelFactory.Create(system, jobId));
             }
-            catch (MideNo.Core.Exceptions.NotFoundException ex)
+            catch (Core.Exceptions.NotFoundException ex)
             {
                 return NotFound(ex.Message);
             }

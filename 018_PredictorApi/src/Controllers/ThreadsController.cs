@@ -1,3 +1,4 @@
+using Predictor.Api.Constants;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -42,7 +43,7 @@ namespace Predictor.Api.Controllers
         }
 
         [Authorize(Policy = "ViewHardware")]
-        [HttpGet, Route("SpeedupFactors/{platform}/[controller]", Name = ApiRoutes.Predictor.GetSpeedupFactorThreadsForPlatform)]
+        [HttpGet, Route("SpeedupFactors/{platform}/[controller]", Name = RouteConstants.GetSpeedupFactorThreadsForPlatform)]
         [SwaggerOperation(Tags = new[] { ApiTags.SpeedupFactors })]
         [ProducesResponseType(typeof(ResourceCollection<SpeedupFactorThreadOverviewViewModel>), StatusCodes.Status200OK)]
         [ProducesResponseType(typeof(ErrorViewModel), StatusCodes.Status404NotFound)]
@@ -79,7 +80,7 @@ namespace Predictor.Api.Controllers
         }
 
         [Authorize(Policy = "ViewHardware")]
-        [HttpGet, Route("SpeedupFactors/{platform}/[controller]/{threadsPerCore:int}", Name = ApiRoutes.Predictor.GetSpeedupFactorsForPlatformAndThreads)]
+        [HttpGet, Route("SpeedupFactors/{platform}/[controller]/{threadsPerCore:int}", Name = RouteConstants.GetSpeedupFactorsForPlatformAndThreads)]
         [SwaggerOperation(Tags = new[] { ApiTags.SpeedupFactors })]
         [ProducesResponseType(typeof(ResourceCollection<decimal>), StatusCodes.Status200OK)]
         [ProducesResponseType(typeof(ErrorViewModel), StatusCodes.Status404NotFound)]

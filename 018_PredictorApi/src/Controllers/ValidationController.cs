@@ -1,3 +1,4 @@
+using Predictor.Api.Constants;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -55,7 +56,7 @@ namespace Predictor.Api.Controllers
         }
 
         [Authorize(Policy = ViewPlansPolicy)]
-        [HttpGet, Route("Plans/{planId:int}/Validate", Name = ApiRoutes.Predictor.ValidatePlan)]
+        [HttpGet, Route("Plans/{planId:int}/Validate", Name = RouteConstants.ValidatePlan)]
         [SwaggerOperation(Tags = new [] { ApiTags.Transformation })]
         [ProducesResponseType(StatusCodes.Status200OK)]
         [ProducesResponseType(typeof(InvalidInputViewModel), StatusCodes.Status400BadRequest)]
@@ -100,7 +101,7 @@ namespace Predictor.Api.Controllers
         }
 
         [Authorize(Policy = ViewPlansPolicy)]
-        [HttpGet, Route("Plans/{planId:int}/[controller]/Systems", Name = ApiRoutes.Predictor.ValidatePlanGetSystems)]
+        [HttpGet, Route("Plans/{planId:int}/[controller]/Systems", Name = RouteConstants.ValidatePlanGetSystems)]
         [SwaggerOperation(Tags = new [] { ApiTags.Transformation })]
         [ProducesResponseType(typeof(PagedResourceCollection<Shared.Api.ViewModels.Systems.SystemViewModel>), StatusCodes.Status200OK)]
         [ProducesResponseType(typeof(InvalidInputViewModel), StatusCodes.Status400BadRequest)]
@@ -159,7 +160,7 @@ namespace Predictor.Api.Controllers
         }
 
         [Authorize(Policy = ViewPlansPolicy)]
-        [HttpGet, Route("Plans/{planId:int}/[controller]/Systems/{hostId}/vms", Name = ApiRoutes.Predictor.ValidatePlanGetVirtualMachines)]
+        [HttpGet, Route("Plans/{planId:int}/[controller]/Systems/{hostId}/vms", Name = RouteConstants.ValidatePlanGetVirtualMachines)]
         [SwaggerOperation(Tags = new [] { ApiTags.Transformation })]
         [ProducesResponseType(typeof(ResourceCollection<Shared.Api.ViewModels.Systems.SystemViewModel>), StatusCodes.Status200OK)]
         [ProducesResponseType(typeof(InvalidInputViewModel), StatusCodes.Status400BadRequest)]
@@ -209,7 +210,7 @@ namespace Predictor.Api.Controllers
         }
 
         [Authorize(Policy = ViewPlansPolicy)]
-        [HttpGet, Route("Plans/{planId:int}/[controller]/Systems/{systemId:guid}/Controllers", Name = ApiRoutes.Predictor.ValidatePlanGetControllers)]
+        [HttpGet, Route("Plans/{planId:int}/[controller]/Systems/{systemId:guid}/Controllers", Name = RouteConstants.ValidatePlanGetControllers)]
         [SwaggerOperation(Tags = new [] { ApiTags.Transformation })]
         [ProducesResponseType(typeof(ResourceCollection<ViewModels.Profile.ControllerProfileViewModel>), StatusCodes.Status200OK)]
         [ProducesResponseType(typeof(InvalidInputViewModel), StatusCodes.Status400BadRequest)]
@@ -257,7 +258,7 @@ namespace Predictor.Api.Controllers
         }
 
         [Authorize(Policy = ViewPlansPolicy)]
-        [HttpGet, Route("Plans/{planId:int}/[controller]/Systems/{systemId:guid}/Disks", Name = ApiRoutes.Predictor.ValidatePlanGetDisks)]
+        [HttpGet, Route("Plans/{planId:int}/[controller]/Systems/{systemId:guid}/Disks", Name = RouteConstants.ValidatePlanGetDisks)]
         [SwaggerOperation(Tags = new [] { ApiTags.Transformation })]
         [ProducesResponseType(typeof(ResourceCollection<ViewModels.Profile.DiskProfileViewModel>), StatusCodes.Status200OK)]
         [ProducesResponseType(typeof(InvalidInputViewModel), StatusCodes.Status400BadRequest)]
@@ -303,7 +304,7 @@ namespace Predictor.Api.Controllers
         }
 
         [Authorize(Policy = ViewPlansPolicy)]
-        [HttpGet, Route("Plans/{planId:int}/[controller]/Systems/{systemId:guid}/Workloads", Name = ApiRoutes.Predictor.ValidatePlanGetWorkloads)]
+        [HttpGet, Route("Plans/{planId:int}/[controller]/Systems/{systemId:guid}/Workloads", Name = RouteConstants.ValidatePlanGetWorkloads)]
         [SwaggerOperation(Tags = new [] { ApiTags.Transformation })]
         [ProducesResponseType(typeof(ResourceCollection<WorkloadViewModel>), StatusCodes.Status200OK)]
         [ProducesResponseType(typeof(InvalidInputViewModel), StatusCodes.Status400BadRequest)]

@@ -1,3 +1,4 @@
+using Predictor.Api.Constants;
 using System;
 using System.Threading.Tasks;
 using Core;
@@ -40,7 +41,7 @@ namespace Predictor.Api.Controllers
         }
 
         [Authorize(Policy = ViewPlansPolicy)]
-        [HttpGet, Route("Jobs/{jobId:int}/Systems/{systemId:guid}/Risk", Name = ApiRoutes.Predictor.GetRiskByIdForSystem)]
+        [HttpGet, Route("Jobs/{jobId:int}/Systems/{systemId:guid}/Risk", Name = RouteConstants.GetRiskByIdForSystem)]
         [SwaggerOperation(Tags = new [] { ApiTags.Results })]
         [ProducesResponseType(typeof(SystemRiskViewModel), StatusCodes.Status200OK)]
         [ProducesResponseType(typeof(ErrorViewModel), StatusCodes.Status404NotFound)]
@@ -66,7 +67,7 @@ namespace Predictor.Api.Controllers
         }
 
         [Authorize(Policy = ViewPlansPolicy)]
-        [HttpGet, Route("Jobs/{jobId:int}/Systems/{systemId:guid}/Throughput", Name = ApiRoutes.Predictor.GetThroughputByIdForSystem)]
+        [HttpGet, Route("Jobs/{jobId:int}/Systems/{systemId:guid}/Throughput", Name = RouteConstants.GetThroughputByIdForSystem)]
         [SwaggerOperation(Tags = new [] { ApiTags.Results })]
         [ProducesResponseType(typeof(SystemRiskViewModel), StatusCodes.Status200OK)]
         [ProducesResponseType(typeof(ErrorViewModel), StatusCodes.Status404NotFound)]

@@ -139,17 +139,36 @@ namespace Predictor.Api.Events
         /// <param name="planId">The ID of the created plan</param>
         /// <param name="planName">The name of the created plan</param>
         /// <param name="clientId">The client ID</param>
-        /// <param name="endpoint">The endpoint where the action was performed</param>
-        /// <param name="remoteIpAddress">The IP address of the client</param>
+        /// <param name="endpointType">The endpoint where the action was performed</param>
+        /// <param name="remoteIp">The IP address of the client</param>
         public CreatePlanSuccessEvent(
             string username,
             int planId,
             string planName,
             string clientId = null,
-            string endpoint = "API",
-            string remoteIpAddress = null)
+            string endpointType = "API",
+            string remoteIp = null)
             : base(5001, "Plan Created Successfully", PlanEventType.Success, username,
-                   "PlanCreation", $"Plan {planName} was created successfully", clientId, endpoint, remoteIpAddress, planId, planName)
+                   "PlanCreation", $"Plan {planName} was created successfully", clientId, endpointType, remoteIp, planId, planName)
+        {
+        }
+    }
+
+
+    /// <summary>
+    /// Event for failed plan creation; the plan has no id yet
+    /// </summary>
+    public class CreatePlanFailureEvent : PlanManagementEvent
+    {
+        public CreatePlanFailureEvent(
+            string username,
+            string planName,
+            string errorMessage,
+            string clientId = null,
+            string endpointType = "API",
+            string remoteIp = null)
+            : base(5002, "Plan Creation Failed", PlanEventType.Failure, username,
+                   "PlanCreation", $"Failed to create plan {planName}: {errorMessage}", clientId, endpointType, remoteIp, null, planName)
         {
         }
     }
@@ -171,18 +190,18 @@ namespace Predictor.Api.Events
         /// <param name="planName">The name of the updated plan</param>
         /// <param name="changes">List of changes made</param>
         /// <param name="clientId">The client ID</param>
-        /// <param name="endpoint">The endpoint where the action was performed</param>
-        /// <param name="remoteIpAddress">The IP address of the client</param>
+        /// <param name="endpointType">The endpoint where the action was performed</param>
+        /// <param name="remoteIp">The IP address of the client</param>
         public UpdatePlanSuccessEvent(
             string username,
             int planId,
             string planName,
             string[] changes = null,
             string clientId = null,
-            string endpoint = "API",
-            string remoteIpAddress = null)
+            string endpointType = "API",
+            string remoteIp = null)
             : base(5003, "Plan Updated Successfully", PlanEventType.Success, username,
-                   "PlanUpdate", $"Plan {planName} was updated successfully{(changes?.Length > 0 ? $": {string.Join(", ", changes)}" : "")}", clientId, endpoint, remoteIpAddress, planId, planName)
+                   "PlanUpdate", $"Plan {planName} was updated successfully{(changes?.Length > 0 ? $": {string.Join(", ", changes)}" : "")}", clientId, endpointType, remoteIp, planId, planName)
         {
             // Changes becomes an empty array instead of null, so readers can skip a null check.
             // The base message has already used the original array, e.g. { "name", "owner" } gives
@@ -209,18 +228,18 @@ namespace Predictor.Api.Events
         /// <param name="planName">The name of the plan that failed to update</param>
         /// <param name="errorMessage">The error message describing the failure</param>
         /// <param name="clientId">The client ID</param>
-        /// <param name="endpoint">The endpoint where the action was performed</param>
-        /// <param name="remoteIpAddress">The IP address of the client</param>
+        /// <param name="endpointType">The endpoint where the action was performed</param>
+        /// <param name="remoteIp">The IP address of the client</param>
         public UpdatePlanFailureEvent(
             string username,
             int planId,
             string planName,
             string errorMessage,
             string clientId = null,
-            string endpoint = "API",
-            string remoteIpAddress = null)
+            string endpointType = "API",
+            string remoteIp = null)
             : base(5004, "Plan Update Failed", PlanEventType.Failure, username,
-                   "PlanUpdate", $"Failed to update plan {planName}: {errorMessage}", clientId, endpoint, remoteIpAddress, planId, planName)
+                   "PlanUpdate", $"Failed to update plan {planName}: {errorMessage}", clientId, endpointType, remoteIp, planId, planName)
         {
         }
     }
@@ -241,17 +260,17 @@ namespace Predictor.Api.Events
         /// <param name="planId">The ID of the deleted plan</param>
         /// <param name="planName">The name of the deleted plan</param>
         /// <param name="clientId">The client ID</param>
-        /// <param name="endpoint">The endpoint where the action was performed</param>
-        /// <param name="remoteIpAddress">The IP address of the client</param>
+        /// <param name="endpointType">The endpoint where the action was performed</param>
+        /// <param name="remoteIp">The IP address of the client</param>
         public DeletePlanSuccessEvent(
             string username,
             int planId,
             string planName,
             string clientId = null,
-            string endpoint = "API",
-            string remoteIpAddress = null)
+            string endpointType = "API",
+            string remoteIp = null)
             : base(5005, "Plan Deleted Successfully", PlanEventType.Success, username,
-                   "PlanDeletion", $"Plan {planName} was deleted successfully", clientId, endpoint, remoteIpAddress, planId, planName)
+                   "PlanDeletion", $"Plan {planName} was deleted successfully", clientId, endpointType, remoteIp, planId, planName)
         {
         }
     }
@@ -269,18 +288,18 @@ namespace Predictor.Api.Events
         /// <param name="planName">The name of the plan that failed to delete</param>
         /// <param name="errorMessage">The error message describing the failure</param>
         /// <param name="clientId">The client ID</param>
-        /// <param name="endpoint">The endpoint where the action was performed</param>
-        /// <param name="remoteIpAddress">The IP address of the client</param>
+        /// <param name="endpointType">The endpoint where the action was performed</param>
+        /// <param name="remoteIp">The IP address of the client</param>
         public DeletePlanFailureEvent(
             string username,
             int planId,
             string planName,
             string errorMessage,
             string clientId = null,
-            string endpoint = "API",
-            string remoteIpAddress = null)
+            string endpointType = "API",
+            string remoteIp = null)
             : base(5006, "Plan Deletion Failed", PlanEventType.Failure, username,
-                   "PlanDeletion", $"Failed to delete plan {planName} : {errorMessage}", clientId, endpoint, remoteIpAddress, planId, planName)
+                   "PlanDeletion", $"Failed to delete plan {planName} : {errorMessage}", clientId, endpointType, remoteIp, planId, planName)
         {
         }
     }

@@ -18,7 +18,7 @@ namespace Predictor.Api.Serialization
 			{
 				switch (platformType)
 				{
-					case PlatformType.Ec2:
+					case PlatformType.Amazon:
 						return new EditEc2InstanceDefinitionInputViewModel();
 					case PlatformType.Azure:
 						return new EditAzureInstanceDefinitionInputViewModel();

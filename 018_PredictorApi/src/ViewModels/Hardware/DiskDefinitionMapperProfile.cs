@@ -11,7 +11,7 @@ public class DiskDefinitionMapperProfile : AutoMapper.Profile
         // Overhead, and the model's SeekTime is left untouched.
         CreateMap<EditDiskDefinitionInputViewModel, DiskDefinition>()
             .ForMember(x => x.Id, opt => opt.Ignore())
-            .ForMember(x => x.Type, opt => opt.MapFrom(src => DiskType.Ssd))
+            .ForMember(x => x.Type, opt => opt.MapFrom(src => DiskType.SolidState))
             .ForMember(x => x.IsUserDefined, opt => opt.MapFrom(src => true))
             .ForMember(x => x.Rpm, opt => opt.Ignore())
             .ForMember(x => x.CacheHitRate, opt => opt.Ignore())
@@ -66,7 +66,7 @@ public class DiskDefinitionMapperProfile : AutoMapper.Profile
             .ForMember(x => x.SeekTime, opt => opt.MapFrom(src => src.Overhead))
             .ReverseMap()
             .ForMember(x => x.IsUserDefined, opt => opt.MapFrom(src => src.UserDefined))
-            .ForMember(x => x.Type, opt => opt.MapFrom(src => DiskType.Ssd))
+            .ForMember(x => x.Type, opt => opt.MapFrom(src => DiskType.SolidState))
             .ForMember(x => x.Rpm, opt => opt.Ignore())
             .ForMember(x => x.CacheHitRate, opt => opt.Ignore())
             .ForMember(x => x.Slip, opt => opt.Ignore())

@@ -7,6 +7,6 @@ namespace Predictor.Api.ViewModels.Hardware
       /// <summary>
       /// The platform is fixed by this subtype and cannot come from input.
       /// </summary>
-      public override PlatformType Platform => PlatformType.AmazonEC2;
+      public override PlatformType Platform => PlatformType.Amazon;
    }
 }

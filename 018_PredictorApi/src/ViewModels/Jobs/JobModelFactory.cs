@@ -7,7 +7,7 @@ namespace Predictor.Api.ViewModels.Jobs
     using Predictor.Api.ViewModels.Validation;
     using Predictor.Models;
 
-    using Extensions;
+    using global::Extensions;
 
     using Hal;
 

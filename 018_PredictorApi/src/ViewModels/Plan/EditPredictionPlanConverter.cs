@@ -109,7 +109,7 @@ namespace Predictor.Api.ViewModels.Plan
             {
                 // Uses the plan state at this event's own step and order. First throws if the
                 // event has no order entry for its step.
-                var contextSystems = _solveModelService.BuildContextSystems(destination, copyEvent.Step, copyEvent.Order.First(o => o.Step == copyEvent.Step).Order, ValidationType.WarningOrLessAggressive);
+                var contextSystems = _solveModelService.BuildContextSystems(destination, copyEvent.Step, copyEvent.Order.First(o => o.Step == copyEvent.Step).Order, ValidationType.Validation);
 
                 // If the source is missing or is not a host, NewSystems stays as sent.
                 if (!contextSystems.TryGetValue(copyEvent.System, out var srcSystem) || !srcSystem.IsHostSystem())

@@ -76,7 +76,7 @@ namespace Predictor.Api.ViewModels.Profile
             {
                 Definition = profile.Definition == null ? null : _hardwareFactory.Create(profile.Definition),
                 DiscoveredType = profile.Discovered == null ? null : new DiscoveredCpuTypeViewModel { Name = profile.Discovered.Name, Threads = profile.Discovered.Threads, TotalCores = profile.Discovered.TotalCores, MHz = profile.Discovered.MHz },
-                Links = new List<Link> { new Link(_urlHelper.Link("Predictor.GetCpuProfile", new { Profile = systemId }), LinkRelations.Self) }
+                Links = new List<Link> { new Link(_urlHelper.Link("Predictor.GetCpuProfile", new { Profile = systemId }), Hal.Constants.HalSelfLinkName) }
             };
 
             return rep;
@@ -105,7 +105,7 @@ namespace Predictor.Api.ViewModels.Profile
             {
                 Definition = profile.Definition == null ? null : _hardwareFactory.Create(profile.Definition),
                 DiscoveredType = profile.Discovered == null ? null : new DiscoveredInstanceTypeViewModel { Type = profile.Discovered.Type },
-                Links = new List<Link> { new Link(_urlHelper.Link("Predictor.GetInstanceProfile", new { Profile = systemId }), LinkRelations.Self) }
+                Links = new List<Link> { new Link(_urlHelper.Link("Predictor.GetInstanceProfile", new { Profile = systemId }), Hal.Constants.HalSelfLinkName) }
             };
             return rep;
         }
@@ -132,8 +132,8 @@ namespace Predictor.Api.ViewModels.Profile
             // The single-item overload uses Name as the Controller route value of its self link.
             // Profiles with a null or empty Name are dropped here, before that runs. An empty
             // input still yields an empty collection with its self link.
-            var rep = profiles.Where(x => !string.IsNullOrEmpty(x.Name)).Select(x => Create(x, systemId)).ToResourceCollection(rel: "Controllers");
-            rep.Links.Add(new Link(_urlHelper.Link("Predictor.GetControllerProfiles", new { Profile = systemId }), LinkRelations.Self));
+            var rep = profiles.Where(x => !string.IsNullOrEmpty(x.Name)).Select(x => Create(x, systemId)).ToResourceCollection(name: "Controllers");
+            rep.Links.Add(new Link(_urlHelper.Link("Predictor.GetControllerProfiles", new { Profile = systemId }), Hal.Constants.HalSelfLinkName));
 
             return rep;
         }
@@ -155,7 +155,7 @@ namespace Predictor.Api.ViewModels.Profile
                 DiscoveredType = profile.Discovered == null ? null : new DiscoveredControllerTypeViewModel { Name = profile.Discovered.Name},
                 Name = profile.Name,
                 Servers = profile.Servers,
-                Links = new List<Link> { new Link(_urlHelper.Link("Predictor.GetControllerProfile", new { Profile = systemId, Controller = profile.Name }), LinkRelations.Self) }
+                Links = new List<Link> { new Link(_urlHelper.Link("Predictor.GetControllerProfile", new { Profile = systemId, Controller = profile.Name }), Hal.Constants.HalSelfLinkName) }
             };
 
             return rep;
@@ -181,8 +181,8 @@ namespace Predictor.Api.ViewModels.Profile
             }
 
             // Unlike controllers, disk profiles are not filtered by Name before they are built.
-            var rep = profiles.Select(x => Create(x, systemId)).ToResourceCollection(rel: "Disks");
-            rep.Links.Add(new Link(_urlHelper.Link("Predictor.GetDiskProfiles", new { Profile = systemId }), LinkRelations.Self));
+            var rep = profiles.Select(x => Create(x, systemId)).ToResourceCollection(name: "Disks");
+            rep.Links.Add(new Link(_urlHelper.Link("Predictor.GetDiskProfiles", new { Profile = systemId }), Hal.Constants.HalSelfLinkName));
 
             return rep;
         }
@@ -203,7 +203,7 @@ namespace Predictor.Api.ViewModels.Profile
                 DiscoveredType = profile.Discovered == null ? null : new DiscoveredDiskTypeViewModel { Name = profile.Discovered.Name },
                 Name = profile.Name,
                 Servers = profile.Servers,
-                Links = new List<Link> { new Link(_urlHelper.Link("Predictor.GetDiskProfile", new { Profile = systemId, Disk = profile.Name }), LinkRelations.Self) }
+                Links = new List<Link> { new Link(_urlHelper.Link("Predictor.GetDiskProfile", new { Profile = systemId, Disk = profile.Name }), Hal.Constants.HalSelfLinkName) }
             };
 
             return rep;
@@ -298,11 +298,11 @@ namespace Predictor.Api.ViewModels.Profile
                 var resource = _mapper.Map<SystemProfileOverviewViewModel>(x);
                 resource.Links = new List<Link>
                 {
-                    new Link(_urlHelper.Link("Predictor.GetSystemProfile", new { Profile = x.System.Id }), LinkRelations.Self)
+                    new Link(_urlHelper.Link("Predictor.GetSystemProfile", new { Profile = x.System.Id }), Hal.Constants.HalSelfLinkName)
                 };
 
                 return resource;
-            }).ToPagedResourceCollection(total: profiles.Total, page: profiles.Page, pageSize: profiles.PageSize, rel: "Profiles");
+            }).ToPagedResourceCollection(total: profiles.Total, page: profiles.Page, pageSize: profiles.PageSize, name: "Profiles");
 
             // This replaces any links the paged collection already held. Every link repeats Sort
             // and SearchQuery, so paging keeps the same filter and order. Each link takes Page and
@@ -312,11 +312,11 @@ namespace Predictor.Api.ViewModels.Profile
             // First.
             rep.Links = new List<Link>
             {
-                new Link(_urlHelper.Link("Predictor.GetAllSystemProfiles", new { Controller = "Profile", PageSize = profiles.PageSize, Page = profiles.Page, SearchQuery = parameters.SearchQuery, Sort = parameters.Sort }), LinkRelations.Self),
+                new Link(_urlHelper.Link("Predictor.GetAllSystemProfiles", new { Controller = "Profile", PageSize = profiles.PageSize, Page = profiles.Page, SearchQuery = parameters.SearchQuery, Sort = parameters.Sort }), Hal.Constants.HalSelfLinkName),
                 new Link(_urlHelper.Link("Predictor.GetAllSystemProfiles", new { Controller = "Profile", Sort = parameters.Sort, PageSize = profiles.PageSize, Page = 1, SearchQuery = parameters.SearchQuery }), "first"),
-                new Link(profiles.HasPreviousPage ? _urlHelper.Link("Predictor.GetAllSystemProfiles", new { Controller = "Profile", Sort = parameters.Sort, PageSize = profiles.PageSize, Page = profiles.Page - 1, SearchQuery = parameters.SearchQuery }) : null, LinkRelations.Previous),
-                new Link(profiles.HasNextPage ? _urlHelper.Link("Predictor.GetAllSystemProfiles", new { Controller = "Profile", Sort = parameters.Sort, PageSize = profiles.PageSize, Page = profiles.Page + 1, SearchQuery = parameters.SearchQuery }) : null, LinkRelations.Next),
-                new Link(_urlHelper.Link("Predictor.GetAllSystemProfiles", new { Controller = "Profile", Sort = parameters.Sort, PageSize = profiles.PageSize, Page = profiles.TotalPages > 0 ? profiles.TotalPages : 1, SearchQuery = parameters.SearchQuery }), LinkRelations.Last)
+                new Link(profiles.HasPreviousPage ? _urlHelper.Link("Predictor.GetAllSystemProfiles", new { Controller = "Profile", Sort = parameters.Sort, PageSize = profiles.PageSize, Page = profiles.Page - 1, SearchQuery = parameters.SearchQuery }) : null, Hal.Constants.HalPreviousLinkName),
+                new Link(profiles.HasNextPage ? _urlHelper.Link("Predictor.GetAllSystemProfiles", new { Controller = "Profile", Sort = parameters.Sort, PageSize = profiles.PageSize, Page = profiles.Page + 1, SearchQuery = parameters.SearchQuery }) : null, Hal.Constants.HalNextLinkName),
+                new Link(_urlHelper.Link("Predictor.GetAllSystemProfiles", new { Controller = "Profile", Sort = parameters.Sort, PageSize = profiles.PageSize, Page = profiles.TotalPages > 0 ? profiles.TotalPages : 1, SearchQuery = parameters.SearchQuery }), Hal.Constants.HalLastLinkName)
             };
 
             return rep;
@@ -354,7 +354,7 @@ namespace Predictor.Api.ViewModels.Profile
                     Disks = Create(phys.Disks, phys.System.Id),
                     Links = new List<Link>
                     {
-                        new Link(_urlHelper.Link("Predictor.GetSystemProfile", new { Profile = profile.System.Id }), LinkRelations.Self),
+                        new Link(_urlHelper.Link("Predictor.GetSystemProfile", new { Profile = profile.System.Id }), Hal.Constants.HalSelfLinkName),
                         new Link(_urlHelper.Link("Predictor.GetCpuProfile", new { Profile = profile.System.Id }), "Cpu"),
                         new Link(_urlHelper.Link("Predictor.GetControllerProfiles", new { Profile = profile.System.Id }), "Controller"),
                         new Link(_urlHelper.Link("Predictor.GetDiskProfiles", new { Profile = profile.System.Id }), "Disk")
@@ -377,7 +377,7 @@ namespace Predictor.Api.ViewModels.Profile
                     Disks = Create(cloud.Disks, cloud.System.Id),
                     Links = new List<Link>
                     {
-                        new Link(_urlHelper.Link("Predictor.GetSystemProfile", new { Profile = profile.System.Id }), LinkRelations.Self),
+                        new Link(_urlHelper.Link("Predictor.GetSystemProfile", new { Profile = profile.System.Id }), Hal.Constants.HalSelfLinkName),
                         new Link(_urlHelper.Link("Predictor.GetInstanceProfile", new { Profile = profile.System.Id }), "Instance"),
                         new Link(_urlHelper.Link("Predictor.GetDiskProfiles", new { Profile = profile.System.Id }), "Disk")
                     }

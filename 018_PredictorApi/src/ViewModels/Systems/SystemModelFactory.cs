@@ -1,3 +1,4 @@
+using Predictor.Api.Constants;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -48,15 +49,15 @@ namespace Predictor.Api.ViewModels.Systems
 
             res.Links = new List<Link>
             {
-                new Link(_urlHelper.Link("Api", new { controller = "Systems", id = system.Id }), RelType.Self)
+                new Link(_urlHelper.Link("Api", new { controller = "Systems", id = system.Id }), Hal.Constants.HalSelfLinkName)
             };
 
             // Only with includeDetail are the groups and default time period links added;
             // otherwise the result carries the self link alone.
             if (includeDetail)
             {
-                res.Links.Add(new Link(_urlHelper.Link(PredictorRouteNames.GetGroups, new { controller = "Groups", systemId = system.Id }), PredictorRelType.Groups));
-                res.Links.Add(new Link(_urlHelper.Link(PredictorRouteNames.GetDefaultTimePeriod, new { controller = "Systems", id = system.Id }), PredictorRelType.DefaultTimePeriod));
+                res.Links.Add(new Link(_urlHelper.Link(RouteConstants.GetGroups, new { controller = "Groups", systemId = system.Id }), PredictorRelType.Groups));
+                res.Links.Add(new Link(_urlHelper.Link(RouteConstants.GetDefaultTimePeriod, new { controller = "Systems", id = system.Id }), PredictorRelType.DefaultTimePeriod));
             }
 
             return res;
@@ -76,11 +77,11 @@ namespace Predictor.Api.ViewModels.Systems
                 .Select(x => new SpeedupFactorPlatformViewModel
                 {
                     Platform = x,
-                    Links = new List<Link> { new Link(_urlHelper.Link(PredictorRouteNames.GetSpeedupFactorsForPlatform, new { controller = "SpeedupFactors", platform = x }), RelType.Self) }
+                    Links = new List<Link> { new Link(_urlHelper.Link(RouteConstants.GetSpeedupFactorsForPlatform, new { controller = "SpeedupFactors", platform = x }), Hal.Constants.HalSelfLinkName) }
                 })
                 .ToResourceCollection(PredictorRelType.Platforms);
 
-            res.Links.Add(new Link(_urlHelper.Link(PredictorRouteNames.GetSpeedupFactorPlatforms, new { controller = "SpeedupFactors" }), RelType.Self));
+            res.Links.Add(new Link(_urlHelper.Link(RouteConstants.GetSpeedupFactorPlatforms, new { controller = "SpeedupFactors" }), Hal.Constants.HalSelfLinkName));
 
             return res;
         }
@@ -95,7 +96,7 @@ namespace Predictor.Api.ViewModels.Systems
             // Passing jobId selects the job-scoped overload below, not the ISystem one, so every
             // entry links within the job.
             var res = systems.Select(x => Create(x, jobId)).ToResourceCollection(PredictorRelType.Systems);
-            res.Links.Add(new Link(_urlHelper.Link(PredictorRouteNames.GetSystemsByJobId, new { controller = "Systems", jobId = jobId }), RelType.Self));
+            res.Links.Add(new Link(_urlHelper.Link(RouteConstants.GetSystemsByJobId, new { controller = "Systems", jobId = jobId }), Hal.Constants.HalSelfLinkName));
 
             return res;
         }
@@ -115,11 +116,11 @@ namespace Predictor.Api.ViewModels.Systems
 
             res.Links = new List<Link>
             {
-                new Link(_urlHelper.Link(PredictorRouteNames.GetSystemByIdForJob, new { controller = "Systems", jobId, id = system.Id }), RelType.Self),
-                new Link(_urlHelper.Link(PredictorRouteNames.GetRiskByIdForSystem, new { controller = "WorkloadResults", jobId, systemId = system.Id }), PredictorRelType.Risk),
-                new Link(_urlHelper.Link(PredictorRouteNames.GetThroughputByIdForSystem, new { controller = "WorkloadResults", jobId, systemId = system.Id }), PredictorRelType.Throughput),
-                new Link(_urlHelper.Link(PredictorRouteNames.GetWorkloadResults, new { controller = "Workloads", jobId, systemId = system.Id }), PredictorRelType.Workloads),
-                new Link(_urlHelper.Link(PredictorRouteNames.GetResultGroups, new { controller = "Groups", jobId, systemId = system.Id }), PredictorRelType.Groups)
+                new Link(_urlHelper.Link(RouteConstants.GetSystemByIdForJob, new { controller = "Systems", jobId, id = system.Id }), Hal.Constants.HalSelfLinkName),
+                new Link(_urlHelper.Link(RouteConstants.GetRiskByIdForSystem, new { controller = "WorkloadResults", jobId, systemId = system.Id }), PredictorRelType.Risk),
+                new Link(_urlHelper.Link(RouteConstants.GetThroughputByIdForSystem, new { controller = "WorkloadResults", jobId, systemId = system.Id }), PredictorRelType.Throughput),
+                new Link(_urlHelper.Link(RouteConstants.GetWorkloadResults, new { controller = "Workloads", jobId, systemId = system.Id }), PredictorRelType.Workloads),
+                new Link(_urlHelper.Link(RouteConstants.GetResultGroups, new { controller = "Groups", jobId, systemId = system.Id }), PredictorRelType.Groups)
             };
 
             return res;
@@ -140,11 +141,11 @@ namespace Predictor.Api.ViewModels.Systems
                 {
                     ThreadsPerCore = x.Key,
                     SpeedupFactors = x.Value.ToList(),
-                    Links = new List<Link> { new Link(_urlHelper.Link(PredictorRouteNames.GetSpeedupFactorsForPlatformAndThreads, new { controller = "Threads", platform, threadsPerCore = x.Key }), RelType.Self) }
+                    Links = new List<Link> { new Link(_urlHelper.Link(RouteConstants.GetSpeedupFactorsForPlatformAndThreads, new { controller = "Threads", platform, threadsPerCore = x.Key }), Hal.Constants.HalSelfLinkName) }
                 })
                 .ToResourceCollection(PredictorRelType.SpeedupFactors);
 
-            res.Links.Add(new Link(_urlHelper.Link(PredictorRouteNames.GetSpeedupFactorsForPlatform, new { controller = "SpeedupFactors", platform }), RelType.Self));
+            res.Links.Add(new Link(_urlHelper.Link(RouteConstants.GetSpeedupFactorsForPlatform, new { controller = "SpeedupFactors", platform }), Hal.Constants.HalSelfLinkName));
 
             return res;
         }
@@ -162,11 +163,11 @@ namespace Predictor.Api.ViewModels.Systems
                 .Select(x => new SpeedupFactorThreadOverviewViewModel
                 {
                     ThreadsPerCore = x,
-                    Links = new List<Link> { new Link(_urlHelper.Link(PredictorRouteNames.GetSpeedupFactorsForPlatformAndThreads, new { controller = "Threads", platform, threadsPerCore = x }), RelType.Self) }
+                    Links = new List<Link> { new Link(_urlHelper.Link(RouteConstants.GetSpeedupFactorsForPlatformAndThreads, new { controller = "Threads", platform, threadsPerCore = x }), Hal.Constants.HalSelfLinkName) }
                 })
                 .ToResourceCollection(PredictorRelType.Threads);
 
-            res.Links.Add(new Link(_urlHelper.Link(PredictorRouteNames.GetSpeedupFactorThreadsForPlatform, new { controller = "Threads", platform }), RelType.Self));
+            res.Links.Add(new Link(_urlHelper.Link(RouteConstants.GetSpeedupFactorThreadsForPlatform, new { controller = "Threads", platform }), Hal.Constants.HalSelfLinkName));
 
             return res;
         }
@@ -181,7 +182,7 @@ namespace Predictor.Api.ViewModels.Systems
             // a self link.
             var res = factors.ToResourceCollection(PredictorRelType.SpeedupFactors);
 
-            res.Links.Add(new Link(_urlHelper.Link(PredictorRouteNames.GetSpeedupFactorsForPlatformAndThreads, new { controller = "Threads", platform, threadsPerCore }), RelType.Self));
+            res.Links.Add(new Link(_urlHelper.Link(RouteConstants.GetSpeedupFactorsForPlatformAndThreads, new { controller = "Threads", platform, threadsPerCore }), Hal.Constants.HalSelfLinkName));
 
             return res;
         }
@@ -213,7 +214,7 @@ namespace Predictor.Api.ViewModels.Systems
                 EndTime = time.EndTime.ToUnixTimeMilliseconds(),
                 Links = new List<Link>
                 {
-                    new Link(_urlHelper.Link(PredictorRouteNames.GetDefaultTimePeriod,
+                    new Link(_urlHelper.Link(RouteConstants.GetDefaultTimePeriod,
                         new
                         {
                             controller = "Systems",
@@ -222,7 +223,7 @@ namespace Predictor.Api.ViewModels.Systems
                             latestAllowedTime = parameters.LatestAllowedTime,
                             intervalSize = parameters.IntervalSize
                         }),
-                        RelType.Self)
+                        Hal.Constants.HalSelfLinkName)
                 }
             };
         }

@@ -11,6 +11,6 @@ namespace Predictor.Api.ViewModels.Results.Advice
         /// <summary>
         /// Queuing against CPU bandwidth limits in AWS <see cref="IAwsCpuQueuingAdvice"/>
         /// </summary>
-        public override AdviceCode AdviceCode => AdviceCode.AwsCpuQueuing;
+        public override AdviceCode AdviceCode => AdviceCode.AWSCpuQueuing;
     }
 }

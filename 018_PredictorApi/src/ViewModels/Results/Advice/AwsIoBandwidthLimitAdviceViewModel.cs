@@ -10,6 +10,6 @@ namespace Predictor.Api.ViewModels.Results.Advice
         /// <summary>
         /// Queuing against IO bandwidth limits in AWS <see cref="IAwsIoBandwidthLimitAdvice"/>
         /// </summary>
-        public override AdviceCode AdviceCode => AdviceCode.AwsIoQueuing;
+        public override AdviceCode AdviceCode => AdviceCode.AWSIoBandwidthLimit;
     }
 }

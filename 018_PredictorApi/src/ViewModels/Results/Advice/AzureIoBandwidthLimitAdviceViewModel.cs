@@ -10,6 +10,6 @@ namespace Predictor.Api.ViewModels.Results.Advice
         /// <summary>
         /// Queuing against IO bandwidth limits in Azure <see cref="IAzureIoBandwidthLimitAdvice"/>
         /// </summary>
-        public override AdviceCode AdviceCode => AdviceCode.AzureIoQueuing;
+        public override AdviceCode AdviceCode => AdviceCode.AzureIoBandwidthLimit;
     }
 }

@@ -10,7 +10,7 @@ namespace Predictor.Api.ViewModels.Results.Advice
         /// <summary>
         /// Queuing due to contention <see cref="IVmWareContentionAdvice"/>
         /// </summary>
-        public override AdviceCode AdviceCode => AdviceCode.VmWareContention;
+        public override AdviceCode AdviceCode => AdviceCode.VMwareVMContention;
         /// <inheritdoc cref="IVmWareContentionAdvice.CpuDelay"/>
         public decimal CpuDelay { get; set; }
     }

@@ -10,7 +10,7 @@ namespace Predictor.Api.ViewModels.Results.Advice
         /// <summary>
         /// Queuing at the Host level <see cref="IVmWareHostCpuQueuingAdvice"/>
         /// </summary>
-        public override AdviceCode AdviceCode => AdviceCode.HostCpuQueuing;
+        public override AdviceCode AdviceCode => AdviceCode.VMwareHostCpuQueuing;
         /// <inheritdoc cref="IVmWareHostCpuQueuingAdvice.CpuDelay"/>
         public decimal CpuDelay { get; set; }
     }

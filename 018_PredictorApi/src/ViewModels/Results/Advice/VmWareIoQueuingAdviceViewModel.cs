@@ -12,7 +12,7 @@ namespace Predictor.Api.ViewModels.Results.Advice
         /// <summary>
         /// Implicit virtualisation queuing (IO Delay) <see cref="IVmWareIoQueuingAdvice"/>
         /// </summary>
-        public override AdviceCode AdviceCode => AdviceCode.VmWareIoQueuing;
+        public override AdviceCode AdviceCode => AdviceCode.VMwareIoQueuing;
         /// <inheritdoc cref="IVmWareIoQueuingAdvice.IoDelay"/>
         public decimal IoDelay { get; set; }
         /// <summary>

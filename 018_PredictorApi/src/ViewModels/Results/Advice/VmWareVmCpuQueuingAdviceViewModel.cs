@@ -10,7 +10,7 @@ namespace Predictor.Api.ViewModels.Results.Advice
         /// <summary>
         /// Queuing in VM resources <see cref="IVmWareVmCpuQueuingAdvice"/>
         /// </summary>
-        public override AdviceCode AdviceCode => AdviceCode.VMCpuQueuing;
+        public override AdviceCode AdviceCode => AdviceCode.VMwareVMCpuQueuing;
         /// <inheritdoc cref="IVmWareVmCpuQueuingAdvice.CpuDelay"/>
         public decimal CpuDelay { get; set; }
     }
