@@ -32,18 +32,29 @@ public partial class Engine
                                               && x.Name.Equals(name ?? "", StringComparison.OrdinalIgnoreCase));
 
     /// <summary>
+    /// The system and metric that the inputs name, or the error answer for the first that is unknown.
+    /// </summary>
+    private (SystemData System, MetricData Metric, JObject Unknown) FindInputMetric(JObject inputs)
+    {
+        var system = FindSystem((string)inputs["system"]);
+        if (system == null)
+            return (null, null, UnknownObject((string)inputs["system"]));
+        var metric = FindMetric(system, (string)inputs["metric-group"], (string)inputs["metric-name"]);
+        return metric == null
+            ? (system, null, UnknownObject($"{inputs["metric-group"]}/{inputs["metric-name"]}"))
+            : (system, metric, null);
+    }
+
+    /// <summary>
     /// "Get System Data By Group": a metric's values over the interval, one row per step of the
     /// interval size ("summary", seconds); resources and table rows ranked by their mean, "top" or
     /// "bottom", "count" of them.
     /// </summary>
     private JObject MetricValues(JObject inputs)
     {
-        var system = FindSystem((string)inputs["system"]);
-        if (system == null)
-            return UnknownObject((string)inputs["system"]);
-        var metric = FindMetric(system, (string)inputs["metric-group"], (string)inputs["metric-name"]);
-        if (metric == null)
-            return UnknownObject($"{inputs["metric-group"]}/{inputs["metric-name"]}");
+        var (system, metric, unknown) = FindInputMetric(inputs);
+        if (unknown != null)
+            return unknown;
 
         var (start, end) = Interval(inputs["interval"]);
         var step = long.TryParse((string)inputs["summary"], out var seconds) && seconds > 0 ? seconds * 1000 : 300_000;
@@ -85,12 +96,9 @@ public partial class Engine
 
     private JObject MetricResources(JObject inputs)
     {
-        var system = FindSystem((string)inputs["system"]);
-        if (system == null)
-            return UnknownObject((string)inputs["system"]);
-        var metric = FindMetric(system, (string)inputs["metric-group"], (string)inputs["metric-name"]);
-        if (metric == null)
-            return UnknownObject($"{inputs["metric-group"]}/{inputs["metric-name"]}");
+        var (_, metric, unknown) = FindInputMetric(inputs);
+        if (unknown != null)
+            return unknown;
 
         return Table("Get System Resources", [("Resources", "string")], [[string.Join(",", metric.Resources)]]);
     }
