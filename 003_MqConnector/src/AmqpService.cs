@@ -469,11 +469,11 @@ namespace MqConnector
                 return;
             }
 
-            // We do this first so the response thread can move on if it's done (timed wait or already has3 messages)
-            response.AddMessage(message);
-
-            // Once we're definitely done with it, send the accept (notification) back
+            // Accepted before it is handed on: once the response has its messages, the waiting
+            // thread disposes them, and a disposed message can no longer be accepted.
             receiver.Accept(message);
+
+            response.AddMessage(message);
 
             _loggerFactory.CreateLogger("AmqpService.Message") ?.LogDebug($"Message Accepted: CorrelationId: {message.Properties.CorrelationId}, Expires: {message.Properties.AbsoluteExpiryTime.ToUnixTimeMilliseconds()}");
             _logger.LogTrace("Message received correlating to sent message: '" + message.Properties.CorrelationId + "'.");

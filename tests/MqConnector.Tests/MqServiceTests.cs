@@ -63,4 +63,15 @@ public sealed class MqServiceTests : IDisposable
         Assert.True(partial.TimedOut);
         Assert.Equal(2, partial.Responses.Count());
     }
+
+    [Fact]
+    public async Task ConcurrentRequestsAreAllAnswered()
+    {
+        // A reply must be settled before its waiting caller disposes it, or the connection drops
+        // and every request in flight times out.
+        var replies = await Task.WhenAll(Enumerable.Range(0, 400).Select(_ => Task.Run(() => _service.SendAsync(
+            """{"request":"get-status"}""", 2, "analytic.control", TimeSpan.FromSeconds(10)))));
+
+        Assert.All(replies, x => Assert.True(x.Succeeded));
+    }
 }

@@ -31,10 +31,6 @@ public sealed class SharedHost : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        // The AMQP client's replies are read on pool threads, and its link and connection set-up
-        // waits block some; with the few threads a small machine starts with, replies were seen to
-        // wait past their timeout while other test processes loaded the machine.
-        ThreadPool.SetMinThreads(64, 64);
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
         {
             ["ConnectionStrings:DefaultConnection"] = ConnectionString,
