@@ -254,6 +254,9 @@ namespace Predictor.EntityFramework
                     .OnDelete(DeleteBehavior.Cascade);
                 
                 x.ToTable("WorkloadResults");
+
+                // Results are read whole by the result stores, which project them without includes.
+                x.Navigation(p => p.Steps).AutoInclude();
             });
             
             builder.Entity<Advice>(x =>
@@ -288,6 +291,8 @@ namespace Predictor.EntityFramework
                     .HasForeignKey(p => p.WorkloadResultId)
                     .OnDelete(DeleteBehavior.Cascade);
                 
+                x.Navigation(p => p.Breakdowns).AutoInclude();
+
                 x.ToTable("WorkloadSteps");
             });
             
@@ -342,6 +347,7 @@ namespace Predictor.EntityFramework
                     .WithOne()
                     .HasForeignKey(p => p.CpuResultId)
                     .OnDelete(DeleteBehavior.Cascade);
+                x.Navigation(p => p.Steps).AutoInclude();
             });
             
             // The types are fully qualified because the plain Step name resolves to the workload
@@ -356,6 +362,7 @@ namespace Predictor.EntityFramework
                     .WithOne()
                     .HasForeignKey(p => p.StepId)
                     .OnDelete(DeleteBehavior.Cascade);
+                x.Navigation(p => p.Workloads).AutoInclude();
                 
                 x.ToTable("CpuSteps");
             });
@@ -375,6 +382,7 @@ namespace Predictor.EntityFramework
                     .WithOne()
                     .HasForeignKey(p => p.IoResultId)
                     .OnDelete(DeleteBehavior.Cascade);
+                x.Navigation(p => p.Steps).AutoInclude();
             });
             
             builder.Entity<Entities.Results.Io.Step>(x =>

@@ -42,5 +42,13 @@ namespace Predictor.EntityFramework.Stores
             await Context.VerifyAsync(jobId, systemId);
             return null;
         }
+
+        /// <summary>
+        /// The job's Cpu results of the system, each with its prediction's step count.
+        /// </summary>
+        private IQueryable<Entities.Results.StepsTransferResult<Entities.Results.CpuResult>> Query(int jobId, string systemId) =>
+            Context.Predictions.Where(x => x.JobId == jobId)
+                .SelectMany(x => x.Result.Systems.Where(s => s.SystemId == systemId).SelectMany(s => s.CpuResults),
+                    (x, r) => new Entities.Results.StepsTransferResult<Entities.Results.CpuResult> { Result = r, TotalSteps = x.Result.TotalSteps });
     }
 }

@@ -85,10 +85,10 @@ namespace Predictor.EntityFramework.Stores
             {
                 throw new ArgumentNullException(nameof(systemId));
             }
-            // The cast lets a missing prediction result give 0 steps. More than one for the job
+            // A missing prediction result or step count gives 0 steps. More than one for the job
             // and system makes SingleOrDefaultAsync throw.
-            var totalSteps = await Context.PredictionResults.Where(x => x.JobId == jobId && x.SystemId == systemId)
-                .Select(y => (int?)y.Steps.Count).SingleOrDefaultAsync(cancellationToken) ?? 0;
+            var totalSteps = await Context.Predictions.Where(x => x.JobId == jobId && x.Result.Systems.Any(s => s.SystemId == systemId))
+                .Select(y => y.Result.TotalSteps).SingleOrDefaultAsync(cancellationToken) ?? 0;
 
             var results = Query(jobId, systemId).Select(x => x.Result);
             if (query != null)
@@ -131,6 +131,12 @@ namespace Predictor.EntityFramework.Stores
             return await Query(jobId, systemId).CountAsync(cancellationToken);
         }
 
-
+        /// <summary>
+        /// The job's Io results of the system, each with its prediction's step count.
+        /// </summary>
+        private IQueryable<Entities.Results.StepsTransferResult<Entities.Results.IoResult>> Query(int jobId, string systemId) =>
+            Context.Predictions.Where(x => x.JobId == jobId)
+                .SelectMany(x => x.Result.Systems.Where(s => s.SystemId == systemId).SelectMany(s => s.IoResults),
+                    (x, r) => new Entities.Results.StepsTransferResult<Entities.Results.IoResult> { Result = r, TotalSteps = x.Result.TotalSteps });
     }
 }

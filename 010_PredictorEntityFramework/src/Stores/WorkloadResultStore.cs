@@ -79,7 +79,7 @@ namespace Predictor.EntityFramework.Stores
                 .SelectMany(x => x.Result.Systems.Where(s => s.SystemId == systemId))
                 .SelectMany(w => w.WorkloadResults).Where(x => x.Name == workloadName)
                 .SelectMany(x => x.Steps.Where(s => s.StepNumber == stepNumber))
-                .SelectMany(x => x.IoBreakdowns)
+                .SelectMany(x => x.Breakdowns.OfType<IoBreakdown>())
                 .ToListAsync(cancellationToken);
 
             // Verify only reports a missing job, system, workload or step. A step that exists but
@@ -96,7 +96,7 @@ namespace Predictor.EntityFramework.Stores
                 .SelectMany(x => x.Result.Systems.Where(s => s.SystemId == systemId))
                 .SelectMany(w => w.WorkloadResults).Where(x => x.Name == workloadName)
                 .SelectMany(x => x.Steps.Where(s => s.StepNumber == stepNumber))
-                .SelectMany(x => x.CpuBreakdowns)
+                .SelectMany(x => x.Breakdowns.OfType<CpuBreakdown>())
                 .ToListAsync(cancellationToken);
 
             // A step that exists but has no CPU breakdowns returns an empty list rather than
@@ -155,6 +155,17 @@ namespace Predictor.EntityFramework.Stores
 
             return Mapper.Map<IList<Models.Results.Workload.Resource>>(result);
         }
+
+        /// <summary>
+        /// The resources of a step's I/O breakdowns.
+        /// </summary>
+        private IQueryable<Entities.Results.Workload.Resource> ResourceQuery(int jobId, string systemId, string workloadName, int stepNumber) =>
+            Context.Predictions.Where(x => x.JobId == jobId)
+                .SelectMany(x => x.Result.Systems.Where(s => s.SystemId == systemId))
+                .SelectMany(w => w.WorkloadResults).Where(x => x.Name == workloadName)
+                .SelectMany(x => x.Steps.Where(s => s.StepNumber == stepNumber))
+                .SelectMany(x => x.Breakdowns.OfType<IoBreakdown>())
+                .SelectMany(x => x.Resources);
 
         /// <summary>
         /// Checks run from the outermost level in. AllAsync is also true when no system matches, so

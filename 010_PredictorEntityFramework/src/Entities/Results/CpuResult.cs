@@ -13,6 +13,7 @@ namespace Predictor.EntityFramework.Entities.Results
         /// Not stored; StepsTransferResult.ToResult fills it, using 0 for a null count.
         /// </summary>
         [NotMapped] public int TotalSteps { get; set; }
+        public int StepCount => Steps.Count;
 
         public int SystemResultId { get; set; }
     }

@@ -6,5 +6,10 @@ namespace Predictor.EntityFramework.Entities.Results
     public interface IStepResult
     {
         int TotalSteps { get; set; }
+
+        /// <summary>
+        /// The steps that this result holds.
+        /// </summary>
+        int StepCount { get; }
     }
 }

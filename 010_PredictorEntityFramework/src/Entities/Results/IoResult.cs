@@ -18,6 +18,7 @@ namespace Predictor.EntityFramework.Entities.Results
         /// Not stored; StepsTransferResult.ToResult fills it.
         /// </summary>
         [NotMapped] public int TotalSteps { get; set; }
+        public int StepCount => Steps.Count;
 
         public int SystemResultId { get; set; }
     }

@@ -8,6 +8,18 @@ namespace Predictor.EntityFramework.Entities.Results
     /// </summary>
     internal class StepsTransferResult<T> where T : class, IStepResult
     {
+        public StepsTransferResult() { }
+
+        /// <summary>
+        /// A result read on its own: its step count is the number of steps it holds. None tells
+        /// that the reader takes no breakdowns of the steps; the steps are read whole either way.
+        /// </summary>
+        public StepsTransferResult(T result, Steps steps = Steps.All)
+        {
+            Result = result;
+            TotalSteps = result.StepCount;
+        }
+
         public T Result { get; set; }
         public int? TotalSteps { get; set; }
 
@@ -22,5 +34,11 @@ namespace Predictor.EntityFramework.Entities.Results
             Result.TotalSteps = TotalSteps ?? 0;
             return Result;
         }
+    }
+
+    public enum Steps
+    {
+        All,
+        None
     }
 }

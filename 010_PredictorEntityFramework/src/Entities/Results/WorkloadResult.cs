@@ -13,6 +13,7 @@ namespace Predictor.EntityFramework.Entities.Results
         public string Name { get; set; }
 
         [NotMapped] public int TotalSteps { get; set; }
+        public int StepCount => Steps.Count;
 
         public virtual Advice Advice { get; set; }
         public ICollection<Step> Steps { get; set; } = new List<Step>();
