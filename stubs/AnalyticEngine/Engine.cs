@@ -64,10 +64,24 @@ public partial class Engine(EngineSettings settings, EngineData data)
                 "Get System Data By Group" => MetricValues(inputs),
                 "Get System Resources" => MetricResources(inputs),
                 "Data Availability" => DataAvailability((string)inputs["system"]),
+                "Discover CPU Types" => Discovered((string)inputs["object"], x => x.Cpu is null ? [] :
+                    [[x.Cpu.Model, x.Cpu.Type, x.Cpu.Speed, x.Cpu.Chips, x.Cpu.Cores, x.Cpu.Multithreading]],
+                    ("Model", "string"), ("Type", "string"), ("Speed", "string"), ("Chips", "long"), ("Cores", "long"), ("Multithreading", "string")),
+                "Discover IO Types" => Discovered((string)inputs["object"], x => x.Io.Select(d => new object[] { d.Name, d.Type, d.Vendor, d.Product, d.Path }),
+                    ("Name", "string"), ("Type", "string"), ("Vendor", "string"), ("Product", "string"), ("Path", "string")),
                 _ when view?.StartsWith("KPI ") == true => Kpi(view, inputs),
                 _ => Error("INVALID_REQUEST", $"Unknown view '{view}'."),
             };
         }
+    }
+
+    /// <summary>
+    /// What discovery found on a system, one row per item.
+    /// </summary>
+    private JObject Discovered(string name, Func<SystemData, IEnumerable<object[]>> rows, params (string Name, string Type)[] columns)
+    {
+        var system = FindSystem(name);
+        return system is null ? UnknownObject(name) : Table("Discovered", columns, rows(system));
     }
 
     private JObject Workloads(string name)

@@ -50,6 +50,33 @@ public class SystemData
     public Dictionary<string, string> Properties { get; set; } = [];
     public Dictionary<string, List<string>> WorkloadSets { get; set; } = [];
     public VmSettingsData VmSettings { get; set; }
+    public CpuData Cpu { get; set; }
+    public List<IoDeviceData> Io { get; set; } = [];
+}
+
+/// <summary>
+/// The processor that discovery reports for a system.
+/// </summary>
+public class CpuData
+{
+    public string Model { get; set; }
+    public string Type { get; set; }
+    public string Speed { get; set; }
+    public int Chips { get; set; }
+    public int Cores { get; set; }
+    public string Multithreading { get; set; }
+}
+
+/// <summary>
+/// A controller or disk that discovery reports; a disk's Path names its controller.
+/// </summary>
+public class IoDeviceData
+{
+    public string Name { get; set; }
+    public string Type { get; set; }
+    public string Vendor { get; set; }
+    public string Product { get; set; }
+    public string Path { get; set; }
 }
 
 public class VmSettingsData

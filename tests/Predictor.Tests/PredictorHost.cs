@@ -1,5 +1,6 @@
 using Extensions.EntityFramework;
 using Extensions.EntityFramework.Configuration;
+using Extensions.Hangfire;
 using Hangfire;
 using Hangfire.InMemory;
 using Hangfire.Server;
@@ -10,6 +11,7 @@ using MqConnector.Configuration.DependencyInjection;
 using Npgsql;
 using Predictor.Api.Configuration.DependencyInjection;
 using Predictor.Configuration;
+using Predictor.Configuration.DependencyInjection;
 using Predictor.EntityFramework;
 using Xunit;
 
@@ -45,7 +47,8 @@ public sealed class PredictorHost : IAsyncLifetime
         });
         services.Configure<PredictorOptions>(options => options.FileCache = AppContext.BaseDirectory);
         services.AddControllers().ConfigurePredictorApi(builder =>
-            builder.AddEntityFrameworkStores((provider, options) => options.ConfigureConnection(provider)));
+            builder.AddEntityFrameworkStores((provider, options) => options.ConfigureConnection(provider))
+                .AddJobStorage((provider, config) => config.ConfigureConnection(provider, "DefaultConnection", "jobs")));
         Services = services.BuildServiceProvider();
 
         using var scope = Services.CreateScope();
@@ -57,14 +60,23 @@ public sealed class PredictorHost : IAsyncLifetime
     public Task DisposeAsync() => Services.DisposeAsync().AsTask();
 
     /// <summary>
+    /// Imports the hardware catalogue once, whichever test asks first.
+    /// </summary>
+    public Task ImportHardwareAsync() => _import ??= RunAsync<Predictor.Jobs.ImportHardwareDefinitionsJob>();
+
+    private Task _import;
+
+    /// <summary>
     /// Runs a job as Hangfire would, in a scope of its own.
     /// </summary>
-    public async Task RunAsync<TJob>() where TJob : Hangfire.Monitoring.Api.Models.IJob
+    public Task RunAsync<TJob>() where TJob : Hangfire.Monitoring.Api.Models.IJob => RunAsync<TJob>((job, context) => job.ExecuteAsync(context));
+
+    public async Task RunAsync<TJob>(Func<TJob, PerformContext, Task> execute)
     {
         using var scope = Services.CreateScope();
         var storage = new InMemoryStorage();
         using var connection = storage.GetConnection();
-        await ActivatorUtilities.CreateInstance<TJob>(scope.ServiceProvider).ExecuteAsync(
+        await execute(ActivatorUtilities.CreateInstance<TJob>(scope.ServiceProvider),
             new PerformContext(storage, connection, new BackgroundJob("1", null, DateTime.UtcNow), new JobCancellationToken(false)));
     }
 }

@@ -14,7 +14,7 @@ public class PredictorJobTests(PredictorHost host)
     [Fact]
     public async Task HardwareIsImportedFromTheCatalogue()
     {
-        await host.RunAsync<ImportHardwareDefinitionsJob>();
+        await host.ImportHardwareAsync();
 
         using var scope = host.Services.CreateScope();
         var hardware = Get<IHardwareDefinitionService>(scope);
@@ -60,5 +60,21 @@ public class PredictorJobTests(PredictorHost host)
     public async Task ModelInputCacheIsCleared()
     {
         await host.RunAsync<ClearSystemModelInputCacheJob>();
+    }
+
+    [Fact]
+    public async Task HardwareIsAssignedToSystemProfiles()
+    {
+        await host.ImportHardwareAsync();
+        await host.RunAsync<Shared.Jobs.GetSystemsJob>();
+        using var scope = host.Services.CreateScope();
+        var db01 = Get<EntityFramework.PredictorContext>(scope).Systems.Single(x => x.Name == "db01").Id;
+        await host.RunAsync<AutoAssignHardwareDefinitionsJob>((job, context) => job.ExecuteAsync([db01, "no-such-system"], context));
+
+        var profile = Assert.IsType<Models.Profile.PhysicalSystemProfile>(await Get<ISystemProfileService>(scope).FindBySystemIdAsync(db01));
+        Assert.Equal("Generic Xeon 2.4", profile.Cpu.Definition?.Name);
+        Assert.Equal("Generic SAS 12G", Assert.Single(profile.Controllers).Definition?.Name);
+        // A disk that no catalogue entry matches is left for the user to assign.
+        Assert.Equal([("sda", "Generic 10K SAS"), ("sdb", null)], profile.Disks.OrderBy(x => x.Name).Select(x => (x.Name, x.Definition?.Name)));
     }
 }
