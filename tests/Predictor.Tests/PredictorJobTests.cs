@@ -77,4 +77,30 @@ public class PredictorJobTests(PredictorHost host)
         // A disk that no catalogue entry matches is left for the user to assign.
         Assert.Equal([("sda", "Generic 10K SAS"), ("sdb", null)], profile.Disks.OrderBy(x => x.Name).Select(x => (x.Name, x.Definition?.Name)));
     }
+
+    [Fact]
+    public async Task PlanModelIsValidated()
+    {
+        await host.RunAsync<Shared.Jobs.GetSystemsJob>();
+        using var scope = host.Services.CreateScope();
+        var db01 = Get<EntityFramework.PredictorContext>(scope).Systems.Single(x => x.Name == "db01").Id;
+        var plans = Get<IPlanService>(scope);
+        var plan = new Models.Plan.PredictionPlan
+        {
+            Name = "Validated " + Guid.NewGuid().ToString("N"),
+            Steps = new Models.Plan.PlanStep { Type = Models.Plan.StepType.Month, Count = 3, StartMonth = 1, StartYear = 2027 },
+            Systems = [new Models.Plan.PlanSystem { Id = db01, Name = "db01", Platform = "linux", Type = "Physical", VirtualSystems = [], Workloads = [] }],
+        };
+        (await plans.CreatePlanAsync(plan)).ThrowOnFailure();
+        var id = (await plans.GetAllPlansAsync()).Single(x => x.Name == plan.Name).Id;
+        // A system without its measured period cannot be modelled.
+        var refused = Assert.IsType<Models.Validation.InvalidModelException>(Assert.Single((await plans.ValidateAsync(id)).Errors));
+        Assert.Contains(refused.Results, x => x.MemberNames.Contains("StartTime"));
+
+        var stored = await plans.FindPlanByIdAsync(id);
+        (stored.Systems[0].StartTime, stored.Systems[0].EndTime) = (1767225600000, 1767830400000);
+        (await plans.UpdatePlanAsync(stored)).ThrowOnFailure();
+        Assert.True((await plans.ValidateAsync(id)).Succeeded);
+        await Assert.ThrowsAsync<Core.Exceptions.NotFoundException>(() => plans.ValidateAsync(-1));
+    }
 }
