@@ -103,4 +103,51 @@ public class PredictorJobTests(PredictorHost host)
         Assert.True((await plans.ValidateAsync(id)).Succeeded);
         await Assert.ThrowsAsync<Core.Exceptions.NotFoundException>(() => plans.ValidateAsync(-1));
     }
+
+    [Fact]
+    public async Task ResultsAreReadBackByJob()
+    {
+        await host.RunAsync<Shared.Jobs.GetSystemsJob>();
+        using var scope = host.Services.CreateScope();
+        var context = Get<EntityFramework.PredictorContext>(scope);
+        var db01 = context.Systems.Single(x => x.Name == "db01").Id;
+        var plans = Get<IPlanService>(scope);
+        var plan = new Models.Plan.PredictionPlan { Name = "Solved " + Guid.NewGuid().ToString("N"), Steps = new Models.Plan.PlanStep { Type = Models.Plan.StepType.Year, Count = 2 } };
+        (await plans.CreatePlanAsync(plan)).ThrowOnFailure();
+        var jobId = Random.Shared.Next(1000, int.MaxValue);
+        // A result as the solver's answer is stored: two steps of one system.
+        context.Predictions.Add(new EntityFramework.Entities.Prediction
+        {
+            PlanId = (await plans.GetAllPlansAsync()).Single(x => x.Name == plan.Name).Id, JobId = jobId,
+            Result = new EntityFramework.Entities.PredictionResult
+            {
+                Status = "Success", TotalSteps = 2,
+                Systems = [new EntityFramework.Entities.Results.SystemResult
+                {
+                    SystemId = db01,
+                    CpuResults = [new() { Steps = [new() { StepNumber = 1, Workloads = [new() { Name = "Orders", Busy = 40 }] }, new() { StepNumber = 2, Workloads = [new() { Name = "Orders", Busy = 55 }] }] }],
+                    IoResults = [new() { Name = "sda", Busy = 30, Steps = [new() { StepNumber = 1, Busy = 30 }, new() { StepNumber = 2, Busy = 36 }] }],
+                    WorkloadResults = [new()
+                    {
+                        Name = "Orders",
+                        Steps = [new() { StepNumber = 1, RiskScore = 0.2m, Breakdowns = [new EntityFramework.Entities.Results.Workload.CpuBreakdown { Service = 1, Delay = 0.5m }] },
+                                 new() { StepNumber = 2, RiskScore = 0.7m }],
+                    }],
+                }],
+            },
+        });
+        await context.SaveChangesAsync();
+
+        var predictions = Get<IPredictionService>(scope);
+        var cpu = await predictions.FindCpuAsync(jobId, db01);
+        Assert.Equal((2, 55m), (cpu.TotalSteps, cpu.Steps.Single(x => x.StepNumber == 2).Workloads.Single().Busy));
+        var io = Assert.Single(await predictions.GetAllIoAsync(jobId, db01));
+        Assert.Equal(("sda", 2, 36m), (io.Name, io.TotalSteps, io.Busy));
+        var workload = Assert.Single(await predictions.GetAllWorkloadsAsync(jobId, db01));
+        Assert.Equal((2, 1), (workload.TotalProjections, workload.Projections.Single(x => x.StepNumber == 1).Breakdowns.Count));
+        Assert.Equal([0.2m, 0.7m], (await predictions.GetRiskForAllWorkloadsAsync(jobId, db01)).Single().Projections.OrderBy(x => x.StepNumber).Select(x => x.RiskScore!.Value));
+
+        await Assert.ThrowsAsync<Core.Exceptions.NotFoundException>(() => predictions.FindIoByNameAsync(jobId, "no-such-system", "sda"));
+        await Assert.ThrowsAsync<Core.Exceptions.NotFoundException>(() => predictions.FindWorkloadAsync(jobId + 1, db01, "Orders"));
+    }
 }

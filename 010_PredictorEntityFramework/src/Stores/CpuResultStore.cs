@@ -36,7 +36,7 @@ namespace Predictor.EntityFramework.Stores
             {
                 // Each row becomes a result first, then the whole sequence is mapped as one
                 // object.
-                return Mapper.Map<CpuResult>(cpu.Select(x => x.ToResult()));
+                return Mapper.Map<CpuResult>(cpu.Select(x => x.ToResult()).ToList());
             }
 
             await Context.VerifyAsync(jobId, systemId);
