@@ -151,6 +151,18 @@ public partial class Engine
     }
 
     /// <summary>
+    /// The period that stands for a system's or group's load: the last day of the interval (or the
+    /// whole interval when it is shorter). unknown names the object or group that was not found.
+    /// </summary>
+    private static JObject RepresentativeTime(string unknown, JToken interval)
+    {
+        if (unknown is not null)
+            return UnknownObject(unknown);
+        var (start, end) = Interval(interval);
+        return Table("Representative Time", [("Start Time", "date"), ("End Time", "date")], [[Math.Max(start, end - 86_400_000L), end]]);
+    }
+
+    /// <summary>
     /// An interval given as {start, end} (milliseconds) or by name ("Last 7 Days", "Last 24 Hours" …).
     /// </summary>
     private static (long Start, long End) Interval(JToken interval)

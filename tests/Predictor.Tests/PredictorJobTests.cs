@@ -57,6 +57,21 @@ public class PredictorJobTests(PredictorHost host)
     }
 
     [Fact]
+    public async Task DefaultTimePeriodsOfSystemsAndGroups()
+    {
+        await host.RunAsync<Shared.Jobs.GetSystemsJob>();
+        using var scope = host.Services.CreateScope();
+        var db01 = Get<EntityFramework.PredictorContext>(scope).Systems.Single(x => x.Name == "db01").Id;
+        var systems = Get<Services.ISystemService>(scope);
+        var week = new Shared.Services.Constraints.DefinedInterval { Name = "Last 7 Days" };
+
+        var period = await systems.GetDefaultTimePeriodForSystemAsync(db01, week, null);
+        Assert.Equal(TimeSpan.FromDays(1), period.EndTime - period.StartTime);
+        Assert.NotNull(await systems.GetDefaultTimePeriodForGroupAsync("Production", week));
+        await Assert.ThrowsAnyAsync<Exception>(() => systems.GetDefaultTimePeriodForGroupAsync("Staging", week));
+    }
+
+    [Fact]
     public async Task ModelInputCacheIsCleared()
     {
         await host.RunAsync<ClearSystemModelInputCacheJob>();
