@@ -24,6 +24,9 @@ public partial class Engine(EngineSettings settings, EngineData data)
         if (address == settings.ControlTopic)
             return settings.Hosts.Select((host, index) => Reply(host, HandleControl(name, parameters, host, index))).ToList();
 
+        if (address == settings.SolverQueue)
+            return [Solve(request).ToString(Formatting.None)];
+
         if (address == settings.RequestQueue)
             return [Reply(settings.Hosts.FirstOrDefault() ?? "engine", HandleRequest(name, parameters))];
 
@@ -33,6 +36,7 @@ public partial class Engine(EngineSettings settings, EngineData data)
 
     private JObject HandleRequest(string name, JObject parameters) => name switch
     {
+        "get-model-input" => ModelInput(parameters),
         "execute-script" => ExecuteScript((string)parameters["view"], parameters["inputs"] as JObject ?? new JObject()),
         "get-groups" => Ok(JArray.FromObject(data.Groups
             .Where(x => x.Parent == ((string)parameters["from"] ?? ""))

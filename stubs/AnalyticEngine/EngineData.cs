@@ -52,6 +52,16 @@ public class SystemData
     public VmSettingsData VmSettings { get; set; }
     public CpuData Cpu { get; set; }
     public List<IoDeviceData> Io { get; set; } = [];
+    public LoadData Load { get; set; }
+}
+
+/// <summary>
+/// The measured load that a system's model input carries: CPU and disk busy, in percent.
+/// </summary>
+public class LoadData
+{
+    public decimal Cpu { get; set; }
+    public decimal Disk { get; set; }
 }
 
 /// <summary>

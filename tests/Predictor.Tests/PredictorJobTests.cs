@@ -75,6 +75,8 @@ public class PredictorJobTests(PredictorHost host)
     public async Task ModelInputCacheIsCleared()
     {
         await host.RunAsync<ClearSystemModelInputCacheJob>();
+        using var scope = host.Services.CreateScope();
+        Assert.Empty(Get<EntityFramework.PredictorContext>(scope).SystemModelInputs);
     }
 
     [Fact]
@@ -119,50 +121,74 @@ public class PredictorJobTests(PredictorHost host)
         await Assert.ThrowsAsync<Core.Exceptions.NotFoundException>(() => plans.ValidateAsync(-1));
     }
 
-    [Fact]
-    public async Task ResultsAreReadBackByJob()
+    /// <summary>
+    /// A plan of db01 over two yearly steps that grow its load by half each step, stored, with the
+    /// hardware assigned to db01's profile.
+    /// </summary>
+    private async Task<(string Db01, Models.Plan.PredictionPlan Plan)> SolvablePlanAsync(IServiceScope scope)
     {
+        await host.ImportHardwareAsync();
         await host.RunAsync<Shared.Jobs.GetSystemsJob>();
-        using var scope = host.Services.CreateScope();
-        var context = Get<EntityFramework.PredictorContext>(scope);
-        var db01 = context.Systems.Single(x => x.Name == "db01").Id;
+        var db01 = Get<EntityFramework.PredictorContext>(scope).Systems.Single(x => x.Name == "db01").Id;
+        await host.RunAsync<AutoAssignHardwareDefinitionsJob>((job, context) => job.ExecuteAsync([db01], context));
         var plans = Get<IPlanService>(scope);
-        var plan = new Models.Plan.PredictionPlan { Name = "Solved " + Guid.NewGuid().ToString("N"), Steps = new Models.Plan.PlanStep { Type = Models.Plan.StepType.Year, Count = 2 } };
-        (await plans.CreatePlanAsync(plan)).ThrowOnFailure();
-        var jobId = Random.Shared.Next(1000, int.MaxValue);
-        // A result as the solver's answer is stored: two steps of one system.
-        context.Predictions.Add(new EntityFramework.Entities.Prediction
+        var plan = new Models.Plan.PredictionPlan
         {
-            PlanId = (await plans.GetAllPlansAsync()).Single(x => x.Name == plan.Name).Id, JobId = jobId,
-            Result = new EntityFramework.Entities.PredictionResult
+            Name = "Solve " + Guid.NewGuid().ToString("N"),
+            Steps = new Models.Plan.PlanStep { Type = Models.Plan.StepType.Year, Count = 2, StartYear = 2027 },
+            Systems = [new Models.Plan.PlanSystem { Id = db01, Name = "db01", Platform = "linux", Type = "Physical", StartTime = 1767225600000, EndTime = 1767830400000,
+                WorkloadSet = "Business", VirtualSystems = [], Workloads = [] }],
+            Events = [new Models.Plan.Events.GrowthOverTimeEvent
             {
-                Status = "Success", TotalSteps = 2,
-                Systems = [new EntityFramework.Entities.Results.SystemResult
-                {
-                    SystemId = db01,
-                    CpuResults = [new() { Steps = [new() { StepNumber = 1, Workloads = [new() { Name = "Orders", Busy = 40 }] }, new() { StepNumber = 2, Workloads = [new() { Name = "Orders", Busy = 55 }] }] }],
-                    IoResults = [new() { Name = "sda", Busy = 30, Steps = [new() { StepNumber = 1, Busy = 30 }, new() { StepNumber = 2, Busy = 36 }] }],
-                    WorkloadResults = [new()
-                    {
-                        Name = "Orders",
-                        Steps = [new() { StepNumber = 1, RiskScore = 0.2m, Breakdowns = [new EntityFramework.Entities.Results.Workload.CpuBreakdown { Service = 1, Delay = 0.5m }] },
-                                 new() { StepNumber = 2, RiskScore = 0.7m }],
-                    }],
-                }],
-            },
-        });
-        await context.SaveChangesAsync();
+                Step = 1, Order = [new Models.Plan.Events.PlanEventOrder { Step = 1, Order = 0 }, new Models.Plan.Events.PlanEventOrder { Step = 2, Order = 0 }],
+                Id = (int)Models.PlanEventType.GrowthOverTimeEvent, Name = "growth", Type = "GrowthOverTimeEvent", Growth = 0.5m, GrowthType = "PerStepCompound", StepEnd = 2,
+                Systems = [new Models.Plan.PlanEventSystem { Id = db01, Name = "db01" }],
+            }],
+        };
+        (await plans.CreatePlanAsync(plan)).ThrowOnFailure();
+        return (db01, (await plans.GetAllPlansAsync()).Single(x => x.Name == plan.Name));
+    }
+
+    [Fact]
+    public async Task PlanIsSolvedAndItsResultReadBack()
+    {
+        using var scope = host.Services.CreateScope();
+        var (db01, plan) = await SolvablePlanAsync(scope);
 
         var predictions = Get<IPredictionService>(scope);
+        var jobId = (await predictions.SolveAsync(plan)).Value;
+        var predictionId = (await predictions.GetByJobIdAsync(jobId)).Id;
+        await host.RunAsync<SolvePredictionModelJob>((job, context) => job.ExecuteAsync(predictionId, null, context));
+
+        // The model input was asked of the engine and kept for the next solve.
+        Assert.True(Get<EntityFramework.PredictorContext>(scope).SystemModelInputs.Any(x => x.Key.SystemId == db01));
         var cpu = await predictions.FindCpuAsync(jobId, db01);
-        Assert.Equal((2, 55m), (cpu.TotalSteps, cpu.Steps.Single(x => x.StepNumber == 2).Workloads.Single().Busy));
-        var io = Assert.Single(await predictions.GetAllIoAsync(jobId, db01));
-        Assert.Equal(("sda", 2, 36m), (io.Name, io.TotalSteps, io.Busy));
-        var workload = Assert.Single(await predictions.GetAllWorkloadsAsync(jobId, db01));
-        Assert.Equal((2, 1), (workload.TotalProjections, workload.Projections.Single(x => x.StepNumber == 1).Breakdowns.Count));
-        Assert.Equal([0.2m, 0.7m], (await predictions.GetRiskForAllWorkloadsAsync(jobId, db01)).Single().Projections.OrderBy(x => x.StepNumber).Select(x => x.RiskScore!.Value));
+        Assert.Equal(3, cpu.TotalSteps);
+        Assert.Equal([48m, 72m, 108m], cpu.Steps.OrderBy(x => x.StepNumber).Select(x => x.Workloads.Sum(w => w.Busy)));
+        var orders = (await predictions.GetRiskForAllWorkloadsAsync(jobId, db01)).Single(x => x.Name == "Orders");
+        Assert.Equal([0.48m, 0.72m, 1.08m], orders.Projections.OrderBy(x => x.StepNumber).Select(x => x.RiskScore!.Value));
+        Assert.Equal([22m, 33m, 49.5m], (await predictions.FindIoByNameAsync(jobId, db01, "sda")).Steps.OrderBy(x => x.StepNumber).Select(x => x.Busy));
+        var workload = (await predictions.GetAllWorkloadsAsync(jobId, db01)).Single(x => x.Name == "Orders");
+        Assert.Equal((3, 1), (workload.TotalProjections, workload.Projections[0].Breakdowns.Count));
 
         await Assert.ThrowsAsync<Core.Exceptions.NotFoundException>(() => predictions.FindIoByNameAsync(jobId, "no-such-system", "sda"));
-        await Assert.ThrowsAsync<Core.Exceptions.NotFoundException>(() => predictions.FindWorkloadAsync(jobId + 1, db01, "Orders"));
+        await Assert.ThrowsAsync<Core.Exceptions.NotFoundException>(() => predictions.FindWorkloadAsync(jobId + 1000, db01, "Orders"));
+    }
+
+    [Fact]
+    public async Task CancelledSolveRemovesItsPrediction()
+    {
+        using var scope = host.Services.CreateScope();
+        var (_, plan) = await SolvablePlanAsync(scope);
+        var predictions = Get<IPredictionService>(scope);
+        var jobId = (await predictions.SolveAsync(plan)).Value;
+        var predictionId = (await predictions.GetByJobIdAsync(jobId)).Id;
+
+        using var scope2 = host.Services.CreateScope();
+        var storage = new Hangfire.InMemory.InMemoryStorage();
+        using var connection = storage.GetConnection();
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => ActivatorUtilities.CreateInstance<SolvePredictionModelJob>(scope2.ServiceProvider).ExecuteAsync(predictionId, null,
+            new Hangfire.Server.PerformContext(storage, connection, new Hangfire.BackgroundJob("1", null, DateTime.UtcNow), new Hangfire.JobCancellationToken(true))));
+        Assert.Null(await Get<IPredictionService>(scope2).FindByIdAsync(predictionId));
     }
 }
