@@ -1,6 +1,6 @@
 // Stand-in for the remote analytic engine: the model input of a system and the solver. The solver
 // is a plain one, with no queueing model: per system and step, the measured CPU and disk busy of
-// the model input grow by the growth events of the steps so far, and a workload's risk is the
+// the model input grow by the growth events (rates in percent) of the steps so far, and a workload's risk is the
 // busiest of the two against its limit of 100 %.
 using Newtonsoft.Json.Linq;
 
@@ -59,7 +59,7 @@ public partial class Engine
                 var diskFactor = diskFactors[^1];
                 foreach (var growth in (step["events"] as JArray ?? []).Where(x => (string)x["type"] == "Growth" && Names(x, id)))
                 {
-                    var rate = 1 + (decimal)growth["growthRate"];
+                    var rate = 1 + (decimal)growth["growthRate"] / 100;
                     var named = (growth["workloads"] as JArray)?.Select(x => (string)x).ToList();
                     foreach (var workload in workloads.Where(x => named is null || named.Contains(x.Name)))
                         factor[workload.Name] *= rate;

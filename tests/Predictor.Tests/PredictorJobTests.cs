@@ -141,7 +141,7 @@ public class PredictorJobTests(PredictorHost host)
             Events = [new Models.Plan.Events.GrowthOverTimeEvent
             {
                 Step = 1, Order = [new Models.Plan.Events.PlanEventOrder { Step = 1, Order = 0 }, new Models.Plan.Events.PlanEventOrder { Step = 2, Order = 0 }],
-                Id = (int)Models.PlanEventType.GrowthOverTimeEvent, Name = "growth", Type = "GrowthOverTimeEvent", Growth = 0.5m, GrowthType = "PerStepCompound", StepEnd = 2,
+                Id = (int)Models.PlanEventType.GrowthOverTimeEvent, Name = "growth", Type = "GrowthOverTimeEvent", Growth = 50, GrowthType = "PerStepCompound", StepEnd = 2,
                 Systems = [new Models.Plan.PlanEventSystem { Id = db01, Name = "db01" }],
             }],
         };
@@ -190,5 +190,29 @@ public class PredictorJobTests(PredictorHost host)
         await Assert.ThrowsAnyAsync<OperationCanceledException>(() => ActivatorUtilities.CreateInstance<SolvePredictionModelJob>(scope2.ServiceProvider).ExecuteAsync(predictionId, null,
             new Hangfire.Server.PerformContext(storage, connection, new Hangfire.BackgroundJob("1", null, DateTime.UtcNow), new Hangfire.JobCancellationToken(true))));
         Assert.Null(await Get<IPredictionService>(scope2).FindByIdAsync(predictionId));
+    }
+
+    [Fact]
+    public async Task GrowthIsConvertedToTheStepSize()
+    {
+        using var scope = host.Services.CreateScope();
+        var (db01, plan) = await SolvablePlanAsync(scope);
+        plan.Steps = new Models.Plan.PlanStep { Type = Models.Plan.StepType.Quarter, Count = 2, StartQuarter = 1, StartYear = 2027 };
+        var growth = (Models.Plan.Events.GrowthOverTimeEvent)plan.Events[0];
+        (growth.Growth, growth.GrowthType) = (21.55m, "Annualized");
+
+        var model = await Get<ISolveModelService>(scope).BuildModelAsync(plan);
+        var events = model.Steps.SelectMany(x => x.Events).OfType<Models.Events.GrowthEvent>().ToList();
+        // 21.55 % a year is 5 % a quarter, each step growing on the one before.
+        Assert.All(events, x => Assert.Equal(5m, Math.Round(x.GrowthRate, 2)));
+        Assert.Equal([0, 1], events.Select(x => x.BaseGrowthOnStep));
+
+        growth.GrowthType = "PerStepSimple";
+        Assert.All((await Get<ISolveModelService>(scope).BuildModelAsync(plan)).Steps.SelectMany(x => x.Events).OfType<Models.Events.GrowthEvent>(),
+            x => Assert.Equal((21.55m, 0), (x.GrowthRate, x.BaseGrowthOnStep)));
+
+        // An event on a system that is not in the plan makes the model invalid.
+        growth.Systems = [new Models.Plan.PlanEventSystem { Id = "missing", Name = "missing" }];
+        await Assert.ThrowsAsync<Models.Validation.InvalidModelException>(() => Get<ISolveModelService>(scope).BuildModelAsync(plan));
     }
 }
