@@ -170,6 +170,10 @@ public class PredictorJobTests(PredictorHost host)
         Assert.Equal([22m, 33m, 49.5m], (await predictions.FindIoByNameAsync(jobId, db01, "sda")).Steps.OrderBy(x => x.StepNumber).Select(x => x.Busy));
         var workload = (await predictions.GetAllWorkloadsAsync(jobId, db01)).Single(x => x.Name == "Orders");
         Assert.Equal((3, 1), (workload.TotalProjections, workload.Projections[0].Breakdowns.Count));
+        Assert.Equal(2.25m, (await predictions.FindWorkloadStepAsync(jobId, db01, "Orders", 2)).Throughput);
+        Assert.Equal(2, (await predictions.GetAllGroupsAsync(jobId, db01)).Count);
+        Assert.Equal(db01, Assert.Single(await predictions.FindAdviceByJobIdAsync(jobId)).Id);
+        Assert.Empty(await predictions.FindNotesByJobIdAsync(jobId));
 
         await Assert.ThrowsAsync<Core.Exceptions.NotFoundException>(() => predictions.FindIoByNameAsync(jobId, "no-such-system", "sda"));
         await Assert.ThrowsAsync<Core.Exceptions.NotFoundException>(() => predictions.FindWorkloadAsync(jobId + 1000, db01, "Orders"));
