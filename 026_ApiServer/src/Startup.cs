@@ -131,7 +131,7 @@ namespace Api.Server
             services.ConfigureForwardedHeaders(forwardedHeadersSection);
             // This applies to every named instance of the options and is registered after the
             // section binding, so it replaces any ForwardedHeaders value bound there.
-            services.ConfigureAll<ForwardedHeadersOptions>(options =>
+            services.ConfigureAll<Microsoft.AspNetCore.Builder.ForwardedHeadersOptions>(options =>
             {
                 options.ForwardedHeaders = ForwardedHeaders.All;
             });
