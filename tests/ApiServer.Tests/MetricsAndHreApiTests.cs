@@ -1,0 +1,42 @@
+using System.Net;
+using Xunit;
+
+namespace ApiServer.Tests;
+
+/// <summary>
+/// The jobs of /api/metrics and /api/hre, through the running API server.
+/// </summary>
+[Collection("ApiServer")]
+public class MetricsAndHreApiTests(ApiServerHost host)
+{
+    [Fact]
+    public async Task MetricsOfASystem()
+    {
+        var db01 = await host.SystemIdAsync("db01");
+        var metrics = $"/api/metrics/Systems/{db01}/Groups";
+        Assert.Contains(await host.GetJsonAsync(metrics), x => (string)x["name"] == "CPU");
+        Assert.Contains("Usage", (await host.GetJsonAsync($"{metrics}/CPU/Metrics")).ToString());
+        Assert.NotNull(await host.GetJsonAsync($"{metrics}/CPU/Metrics/Usage?back=24&intervalSize=3600"));
+        Assert.NotNull(await host.GetJsonAsync($"{metrics}/Disk/Metrics/Busy/TopN/1?back=24&intervalSize=3600"));
+        Assert.NotNull(await host.GetJsonAsync($"{metrics}/Disk/Metrics/Busy/Resources?back=24&intervalSize=3600"));
+        // An interval size that the data sources do not offer is refused.
+        Assert.Equal(HttpStatusCode.BadRequest, (await host.SendAsync(HttpMethod.Get, $"{metrics}/CPU/Metrics/Usage?back=24&intervalSize=7",
+            host.Token(ApiServerHost.FullAccess, ApiServerHost.AllPermissions))).StatusCode);
+        Assert.Contains(await host.GetJsonAsync($"/api/metrics/Systems/{db01}/Availability"), x => (string)x["group"] == "CPU");
+        Assert.NotEmpty(await host.GetJsonAsync($"/api/metrics/Systems/{db01}/HighResolutionCalendar"));
+    }
+
+    [Fact]
+    public async Task HealthEfficiencyPricingChargebackAndReclamation()
+    {
+        Assert.Contains(await host.GetJsonAsync("/api/hre/Health/Groups"), x => (string)x["name"] == "Production");
+        Assert.Contains(await host.GetJsonAsync("/api/hre/Thresholds"), x => (string)x["type"] == "CPU");
+        Assert.Equal(0.36m, (decimal)(await host.GetJsonAsync("/api/hre/Efficiency/Groups")).Single(x => (string)x["name"] == "Production")["hourlySavings"]);
+        var physical = (await host.GetJsonAsync("/api/hre/Efficiency/Default/Pricing")).Single(x => (string)x["customProviderType"] == "Physical");
+        physical["pricePerCPU"] = 0.05m;
+        Assert.Equal(0.05m, (decimal)(await host.GetJsonAsync("/api/hre/Efficiency/Default/Pricing", HttpMethod.Put, physical)).Single(x => (string)x["customProviderType"] == "Physical")["pricePerCPU"]);
+        Assert.Equal(["Operations", "Finance"], (await host.GetJsonAsync("/api/hre/ChargeBack/Summary/2")).Select(x => (string)x["costCenter"]));
+        Assert.Equal(5, (int)(await host.GetJsonAsync("/api/hre/Reclamation/Totals"))["total"]);
+        Assert.Contains(await host.GetJsonAsync("/api/hre/Reclamation/Groups"), x => (string)x["group"] == "Web");
+    }
+}

@@ -1,0 +1,18 @@
+using System.Net;
+using Xunit;
+
+namespace ApiServer.Tests;
+
+[Collection("ApiServer")]
+public class RefusalTests(ApiServerHost host)
+{
+    [Fact]
+    public async Task PoliciesRefuseMissingTokensScopesAndPermissions()
+    {
+        Assert.Equal(HttpStatusCode.Unauthorized, (await host.SendAsync(HttpMethod.Get, "/api/Systems")).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await host.SendAsync(HttpMethod.Get, "/api/Systems", host.Token(ApiServerHost.FullAccess, "monitor.view.systems"))).StatusCode);
+        // A scope of another API, and a permission that the action does not name.
+        Assert.Equal(HttpStatusCode.Forbidden, (await host.SendAsync(HttpMethod.Get, "/api/plans/Plans", host.Token("hreapi.read_access", "predictor.view.plans"))).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await host.SendAsync(HttpMethod.Get, "/api/hre/Thresholds", host.Token(ApiServerHost.FullAccess, "predictor.view.plans"))).StatusCode);
+    }
+}
