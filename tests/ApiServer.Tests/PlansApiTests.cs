@@ -50,6 +50,7 @@ public class PlansApiTests(ApiServerHost host)
             job = await host.GetJsonAsync($"/api/plans/Jobs/{jobId}");
         }
         Assert.Equal("Succeeded", (string)job["status"]);
+        Assert.Contains(await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Systems"), x => (string)x["id"] == db01);
         Assert.NotNull(await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Systems/{db01}/Risk"));
         Assert.Contains("Orders", (await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Systems/{db01}/Workloads")).ToString());
         Assert.NotNull(await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Systems/{db01}/Groups"));

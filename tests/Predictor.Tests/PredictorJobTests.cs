@@ -162,6 +162,7 @@ public class PredictorJobTests(PredictorHost host)
 
         // The model input was asked of the engine and kept for the next solve.
         Assert.True(Get<EntityFramework.PredictorContext>(scope).SystemModelInputs.Any(x => x.Key.SystemId == db01));
+        Assert.Equal(["db01"], (await Get<Services.ISystemService>(scope).GetAllForJobAsync(jobId)).Select(x => x.Name));
         var cpu = await predictions.FindCpuAsync(jobId, db01);
         Assert.Equal(3, cpu.TotalSteps);
         Assert.Equal([48m, 72m, 108m], cpu.Steps.OrderBy(x => x.StepNumber).Select(x => x.Workloads.Sum(w => w.Busy)));

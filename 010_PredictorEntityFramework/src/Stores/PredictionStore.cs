@@ -409,6 +409,7 @@ namespace Predictor.EntityFramework.Stores
                 Context.ChangeTracker.AutoDetectChangesEnabled = false;
                 Context.ChangeTracker.QueryTrackingBehavior = QueryTrackingBehavior.NoTracking;
                 result.PredictionId = predictionId;
+                var jobId = await Context.Predictions.Where(x => x.Id == predictionId).Select(x => x.JobId).FirstOrDefaultAsync(cancellationToken);
 
                 Dictionary<IoResult, IList<Io.Step>> steps = new Dictionary<IoResult, IList<Io.Step>>();
                 Dictionary<Cpu.Step, IList<Cpu.Workload>> workloads = new Dictionary<Cpu.Step, IList<Cpu.Workload>>();
@@ -458,6 +459,12 @@ namespace Predictor.EntityFramework.Stores
                             // With SystemId already known, the navigation is cleared so the Add
                             // below does not also track the referenced System as a new row.
                             system.System = null;
+                        }
+
+                        // SystemStore reads the systems of a job through these rows.
+                        if (jobId != null && system.SystemId != null)
+                        {
+                            await Context.JobSystemDatas.AddAsync(new Shared.EntityFramework.Entities.JobSystemData { JobId = jobId.Value, SystemId = system.SystemId }, cancellationToken);
                         }
 
                         var systemWorkloads = system.WorkloadResults;
