@@ -13,8 +13,13 @@ public class PlansApiTests(ApiServerHost host)
     [Fact]
     public async Task HardwareCataloguesProfilesAndSettings()
     {
-        Assert.Equal("Generic Xeon 2.4", (string)(await host.GetJsonAsync("/api/plans/Hardware/Cpu/1"))["name"]);
-        Assert.Equal(HttpStatusCode.NotFound, (await host.SendAsync(HttpMethod.Get, "/api/plans/Hardware/Cpu/999999", host.Token(ApiServerHost.FullAccess, ApiServerHost.AllPermissions))).StatusCode);
+        var cpu = await host.GetJsonAsync("/api/plans/Hardware/Cpu", HttpMethod.Post,
+            new { name = "Test CPU " + Guid.NewGuid().ToString("N")[..8], totalCores = 8, threadsPerCore = 2, relativePerformance = 1.1, mHz = 2600, platform = "Linux", speedupFactors = new[] { 1.0, 1.2 } });
+        var id = (long)cpu["id"];
+        cpu["relativePerformance"] = 1.2;
+        Assert.Equal(1.2m, (decimal)(await host.GetJsonAsync($"/api/plans/Hardware/Cpu/{id}", HttpMethod.Put, cpu))["relativePerformance"]);
+        await host.GetJsonAsync($"/api/plans/Hardware/Cpu/{id}", HttpMethod.Delete);
+        Assert.Equal(HttpStatusCode.NotFound, (await host.SendAsync(HttpMethod.Get, $"/api/plans/Hardware/Cpu/{id}", host.Token(ApiServerHost.FullAccess, ApiServerHost.AllPermissions))).StatusCode);
         Assert.Contains(await host.GetJsonAsync("/api/plans/Hardware/Disks"), x => (string)x["name"] == "Generic SSD");
 
         var db01 = await host.SystemIdAsync("db01");

@@ -180,7 +180,7 @@ namespace Predictor.Api.Controllers
 						// The body returned is built from the parsed model, not re-read after the
 						// create.
 						return CreatedAtRoute("Predictor.GetControllerDefinitionById",
-							new { Controllers = model.Id }, _hardwareModelFactory.Create(model));
+							new { id = model.Id }, _hardwareModelFactory.Create(model));
 					}
 					else if (result.IsAlreadyExistsFailure())
 					{

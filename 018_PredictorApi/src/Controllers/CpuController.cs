@@ -253,7 +253,7 @@ namespace Predictor.Api.Controllers
                         // The body returned is built from the parsed model, not re-read after the
                         // create.
                         return CreatedAtRoute("Predictor.GetCpuDefinitionById",
-                            new { Cpu = model.Id }, _hardwareModelFactory.Create(model));
+                            new { id = model.Id }, _hardwareModelFactory.Create(model));
                     }
                     else if (result.IsAlreadyExistsFailure())
                     {
