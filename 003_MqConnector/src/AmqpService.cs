@@ -473,7 +473,17 @@ namespace MqConnector
             // thread disposes them, and a disposed message can no longer be accepted.
             receiver.Accept(message);
 
-            response.AddMessage(message);
+            try
+            {
+                response.AddMessage(message);
+            }
+            catch (ObjectDisposedException)
+            {
+                // The request took its last reply and ended while this one was on its way. Thrown
+                // here, on the connection's thread, it would close the connection for every
+                // request.
+                return;
+            }
 
             _loggerFactory.CreateLogger("AmqpService.Message") ?.LogDebug($"Message Accepted: CorrelationId: {message.Properties.CorrelationId}, Expires: {message.Properties.AbsoluteExpiryTime.ToUnixTimeMilliseconds()}");
             _logger.LogTrace("Message received correlating to sent message: '" + message.Properties.CorrelationId + "'.");

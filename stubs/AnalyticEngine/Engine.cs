@@ -63,7 +63,7 @@ public partial class Engine(EngineSettings settings, EngineData data)
                 "VMware VirtualMachine Properties" => VmSettings((string)inputs["object"]),
                 "Datasource Point Sizes" => Table(view, [("Module", "string"), ("Name", "string"), ("Value", "long"), ("Interval", "long")],
                     data.PointSizes.Select(x => new object[] { x.Module, x.Name, x.Value, x.Interval })),
-                "Get System Data" => SystemData((string)inputs["object"], (string)inputs["metric"]),
+                "Get System Data" => SystemData((string)inputs["object"], (string)inputs["metric"], inputs),
                 "Get Metric Support" => MetricSupport((string)inputs["object"]),
                 "Get System Data By Group" => MetricValues(inputs),
                 "Get System Resources" => MetricResources(inputs),
@@ -117,7 +117,7 @@ public partial class Engine(EngineSettings settings, EngineData data)
             [[s.CpuCount, s.CpuLimit, s.CpuReservation, s.CpuShares]]);
     }
 
-    private JObject SystemData(string name, string metric)
+    private JObject SystemData(string name, string metric, JObject inputs)
     {
         var system = FindSystem(name);
         if (system == null)
@@ -130,6 +130,12 @@ public partial class Engine(EngineSettings settings, EngineData data)
             "/Config/Hosts" => Table(metric, [("Name", "string")],
                 data.Systems.Where(x => x.Parent == system.Name && x.Environment != "Vm").Select(x => new object[] { x.Name })),
             "/Performance Monitor/High Resolution Calendar" => HighResolutionCalendar(system, metric),
+            // The predictor's model metrics, "/Model/<group>/<display name>", are the same series.
+            _ when data.Metrics.FirstOrDefault(x => metric == $"/Model/{x.Group}/{x.DisplayName}") is { } model => MetricValues(new JObject
+            {
+                ["system"] = system.Name, ["metric-group"] = model.Group, ["metric-name"] = model.Name,
+                ["interval"] = inputs["interval"], ["summary"] = inputs["summary"], ["count"] = inputs["count"], ["location"] = inputs["location"],
+            }),
             _ => UnknownObject(metric),
         };
     }

@@ -119,6 +119,20 @@ public sealed class ApiServerHost : IAsyncLifetime
         return string.IsNullOrEmpty(text) ? null : Newtonsoft.Json.Linq.JToken.Parse(text);
     }
 
+    /// <summary>
+    /// Follows a job through the jobs API until it has ended, and gives its last status.
+    /// </summary>
+    public async Task<string> WaitForJobAsync(int jobId)
+    {
+        string status = null;
+        for (var i = 0; i < 60 && status is not ("Succeeded" or "Failed" or "Deleted"); i++)
+        {
+            await Task.Delay(500);
+            status = (string)(await GetJsonAsync($"/api/plans/Jobs/{jobId}"))["status"];
+        }
+        return status;
+    }
+
     public async Task<string> SystemIdAsync(string name) =>
         (string)(await GetJsonAsync("/api/Systems?pageSize=100")).Single(x => (string)x["name"] == name)["id"];
 

@@ -48,13 +48,7 @@ public class PlansApiTests(ApiServerHost host)
         await host.GetJsonAsync($"/api/plans/Plans/{planId}/Validate");
 
         var jobId = (int)(await host.GetJsonAsync($"/api/plans/Plans/{planId}/Solve", HttpMethod.Post))["jobId"];
-        JToken job = null;
-        for (var i = 0; i < 60 && (string)job?["status"] is not ("Succeeded" or "Failed"); i++)
-        {
-            await Task.Delay(500);
-            job = await host.GetJsonAsync($"/api/plans/Jobs/{jobId}");
-        }
-        Assert.Equal("Succeeded", (string)job["status"]);
+        Assert.Equal("Succeeded", await host.WaitForJobAsync(jobId));
         Assert.Contains(await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Systems"), x => (string)x["id"] == db01);
         Assert.NotNull(await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Systems/{db01}/Risk"));
         Assert.Contains("Orders", (await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Systems/{db01}/Workloads")).ToString());
@@ -67,5 +61,39 @@ public class PlansApiTests(ApiServerHost host)
             host.Token(ApiServerHost.FullAccess, ApiServerHost.AllPermissions))).StatusCode);
         var earliest = DateTimeOffset.UtcNow.AddDays(-30).ToUnixTimeMilliseconds();
         Assert.NotNull(await host.GetJsonAsync($"/api/plans/Systems/{db01}/DefaultTimePeriod?earliestAllowedTime={earliest}"));
+    }
+
+    [Fact]
+    public async Task DemandsPlansFromDemandsCatalogueUploadAndJobs()
+    {
+        var demand = await host.GetJsonAsync("/api/plans/Demands", HttpMethod.Post, new
+        {
+            name = "Season " + Guid.NewGuid().ToString("N")[..8], service = "Web", growthRate = 10, growthType = "PerStepCompound",
+            startMonth = 1, startYear = 2027, endMonth = 6, endYear = 2027,
+        });
+        Assert.Equal(10m, (decimal)(await host.GetJsonAsync($"/api/plans/Demands/{(int)demand["id"]}"))["growthRate"]);
+        var plan = await host.GetJsonAsync("/api/plans/DemandPlans", HttpMethod.Post, new
+        {
+            name = "From demands " + Guid.NewGuid().ToString("N")[..8], group = "Databases",
+            steps = new { stepType = "Month", stepCount = 6, startMonth = 1, startYear = 2027 }, events = Array.Empty<object>(),
+        });
+        Assert.NotNull(await host.GetJsonAsync($"/api/plans/Plans/{(int)plan["id"]}"));
+
+        // A newer catalogue is uploaded and imported by the job the API starts.
+        var lines = File.ReadAllLines("Files/tq.tqm").Where(x => !x.Contains("Uploaded 3.2")).ToList();
+        var header = lines[0].Split(' ');
+        header[2] = (int.Parse(header[2]) + 1).ToString();
+        var catalogue = string.Join("\n", [string.Join(' ', header), .. lines.Skip(1), "CPU LINUX_SERIES \"Uploaded 3.2\" 1 4 1 3200 1.2 1.0", ""]);
+        using var form = new MultipartFormDataContent { { new StringContent(catalogue), "file", "tq.tqm" } };
+        Assert.Equal(HttpStatusCode.OK, (await host.SendAsync(HttpMethod.Post, "/api/plans/Config/Files", host.Token(ApiServerHost.FullAccess, ApiServerHost.AllPermissions), form)).StatusCode);
+        var importJob = (int)(await host.GetJsonAsync("/api/plans/Hardware/import", HttpMethod.Post))["jobId"];
+        Assert.Equal("Succeeded", await host.WaitForJobAsync(importJob));
+        Assert.Contains(await host.GetJsonAsync("/api/plans/Hardware/Cpu"), x => (string)x["name"] == "Uploaded 3.2");
+
+        // A job run by its name, then cancelled and deleted.
+        var cleared = (int)(await host.GetJsonAsync("/api/plans/Jobs/ClearSystemModelInputCache/Execute", HttpMethod.Post))["jobId"];
+        Assert.Equal("Succeeded", await host.WaitForJobAsync(cleared));
+        await host.GetJsonAsync($"/api/plans/Jobs/{cleared}", HttpMethod.Delete);
+        Assert.Equal(HttpStatusCode.NotFound, (await host.SendAsync(HttpMethod.Post, "/api/plans/Jobs/NoSuchJob/Execute", host.Token(ApiServerHost.FullAccess, ApiServerHost.AllPermissions))).StatusCode);
     }
 }

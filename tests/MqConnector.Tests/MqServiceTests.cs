@@ -69,8 +69,9 @@ public sealed class MqServiceTests : IDisposable
     {
         // A reply must be settled before its waiting caller disposes it, or the connection drops
         // and every request in flight times out.
-        var replies = await Task.WhenAll(Enumerable.Range(0, 400).Select(_ => Task.Run(() => _service.SendAsync(
-            """{"request":"get-status"}""", 2, "analytic.control", TimeSpan.FromSeconds(10)))));
+        // One reply awaited of two: the second comes while its request is ending.
+        var replies = await Task.WhenAll(Enumerable.Range(0, 400).Select(i => Task.Run(() => _service.SendAsync(
+            """{"request":"get-status"}""", 1 + i % 2, "analytic.control", TimeSpan.FromSeconds(10)))));
 
         Assert.All(replies, x => Assert.True(x.Succeeded));
     }

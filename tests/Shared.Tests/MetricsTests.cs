@@ -43,7 +43,7 @@ public class MetricsTests(SharedHost host)
         var metrics = scope.ServiceProvider.GetRequiredService<IMetricService>();
 
         var groups = await metrics.GetAllMetricGroupsAsync(db01);
-        Assert.Equal(["CPU", "Disk", "Memory", "Processes"], groups.Select(x => x.Name).Order());
+        Assert.Equal(["CPU", "Disk", "IO", "Memory", "Processes"], groups.Select(x => x.Name).Order());
         var cpu = groups.Single(x => x.Name == "CPU").Metrics;
         Assert.Equal([MetricType.Basic, MetricType.Aggregated], cpu.Select(x => x.Type));
         Assert.Equal(MetricType.Resource, groups.Single(x => x.Name == "Disk").Metrics.Single().Type);
