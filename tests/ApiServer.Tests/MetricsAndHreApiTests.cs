@@ -18,7 +18,10 @@ public class MetricsAndHreApiTests(ApiServerHost host)
         Assert.Contains("Usage", (await host.GetJsonAsync($"{metrics}/CPU/Metrics")).ToString());
         Assert.NotNull(await host.GetJsonAsync($"{metrics}/CPU/Metrics/Usage?back=24&intervalSize=3600"));
         Assert.NotNull(await host.GetJsonAsync($"{metrics}/Disk/Metrics/Busy/TopN/1?back=24&intervalSize=3600"));
+        Assert.NotNull(await host.GetJsonAsync($"{metrics}/Disk/Metrics/Busy/BottomN/1?back=24&intervalSize=3600"));
         Assert.NotNull(await host.GetJsonAsync($"{metrics}/Disk/Metrics/Busy/Resources?back=24&intervalSize=3600"));
+        Assert.NotNull(await host.GetJsonAsync($"{metrics}/Disk/Metrics/Busy/Resources/sda?back=24&intervalSize=3600"));
+        Assert.NotNull(await host.GetJsonAsync($"{metrics}/CPU/Availability"));
         // An interval size that the data sources do not offer is refused.
         Assert.Equal(HttpStatusCode.BadRequest, (await host.SendAsync(HttpMethod.Get, $"{metrics}/CPU/Metrics/Usage?back=24&intervalSize=7",
             host.Token(ApiServerHost.FullAccess, ApiServerHost.AllPermissions))).StatusCode);
@@ -38,5 +41,18 @@ public class MetricsAndHreApiTests(ApiServerHost host)
         Assert.Equal(["Operations", "Finance"], (await host.GetJsonAsync("/api/hre/ChargeBack/Summary/2")).Select(x => (string)x["costCenter"]));
         Assert.Equal(5, (int)(await host.GetJsonAsync("/api/hre/Reclamation/Totals"))["total"]);
         Assert.Contains(await host.GetJsonAsync("/api/hre/Reclamation/Groups"), x => (string)x["group"] == "Web");
+        Assert.Equal(["db01"], (await host.GetJsonAsync("/api/hre/Health/Groups/Production/Systems?typeFilter=Unhealthy")).Select(x => (string)x["name"]));
+        Assert.Contains(await host.GetJsonAsync("/api/hre/Health/Groups/Production/Systems"), x => (string)x["name"] == "esx01");
+        Assert.NotEmpty(await host.GetJsonAsync("/api/hre/Health/Groups/Production/Logs?time=0"));
+        Assert.NotNull(await host.GetJsonAsync("/api/hre/Efficiency/Groups/Production/Systems"));
+        Assert.Equal(["web01", "web02"], (await host.GetJsonAsync("/api/hre/ChargeBack/Groups/Web/Systems")).Select(x => (string)x["system"]));
+        Assert.Equal("web02", (string)Assert.Single(await host.GetJsonAsync("/api/hre/Reclamation/Groups/Web/Systems"))["system"]);
+        Assert.NotEmpty(await host.GetJsonAsync("/api/hre/Reclamation/Summary/1"));
+
+        var label = "medium-" + Guid.NewGuid().ToString("N")[..8];
+        var added = (await host.GetJsonAsync("/api/hre/Efficiency/Instance/Pricing", HttpMethod.Post,
+            new { label, customProviderType = "Virtual", cpuNumber = 4, memoryNumber = 16, price = 0.2, available = true })).Single(x => (string)x["label"] == label);
+        Assert.DoesNotContain(await host.GetJsonAsync("/api/hre/Efficiency/Instance/Pricing", HttpMethod.Delete, added), x => (string)x["label"] == label);
+        Assert.NotNull(await host.GetJsonAsync("/api/hre/Analytics", HttpMethod.Post, new { request = "get-groups", requestParams = new { from = "Performance Monitor" } }));
     }
 }
