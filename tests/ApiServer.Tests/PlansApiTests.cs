@@ -26,7 +26,14 @@ public class PlansApiTests(ApiServerHost host)
         await host.GetJsonAsync($"/api/plans/Systems/{db01}/Profile/Assign", HttpMethod.Post);
         Assert.Equal("Generic Xeon 2.4", (string)(await host.GetJsonAsync($"/api/plans/Systems/{db01}/Profile"))["cpu"]["definition"]["name"]);
         Assert.Contains(await host.GetJsonAsync("/api/plans/SystemProfiles"), x => (string)x["name"] == "db01");
-        Assert.Equal(10, (int)(await host.GetJsonAsync("/api/plans/Settings/Calibration"))["maxNumberOfIterations"]);
+        var calibration = await host.GetJsonAsync("/api/plans/Settings/Calibration");
+        calibration["maxNumberOfIterations"] = 12;
+        await host.GetJsonAsync("/api/plans/Settings/Calibration", HttpMethod.Put, calibration);
+        Assert.Equal(12, (int)(await host.GetJsonAsync("/api/plans/Settings/Calibration"))["maxNumberOfIterations"]);
+        Assert.NotEmpty(await host.GetJsonAsync("/api/plans/SpeedupFactors/UnknownIntel64/Threads"));
+        Assert.Equal("Generic SAS 12G", (string)Assert.Single(await host.GetJsonAsync($"/api/plans/Systems/{db01}/Profile/Controllers"))["definition"]["name"]);
+        // Live metrics of the system, over the last day.
+        Assert.NotNull(await host.GetJsonAsync($"/api/plans/Systems/{db01}/Groups/CPU/Metrics/Usage?back=24&intervalSize=3600"));
         Assert.NotEmpty(await host.GetJsonAsync("/api/plans/Intervals"));
     }
 
@@ -53,6 +60,11 @@ public class PlansApiTests(ApiServerHost host)
         Assert.NotNull(await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Systems/{db01}/Risk"));
         Assert.Contains("Orders", (await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Systems/{db01}/Workloads")).ToString());
         Assert.NotNull(await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Systems/{db01}/Groups"));
+        Assert.NotNull(await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Systems/{db01}/Throughput"));
+        Assert.NotEmpty(await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Systems/{db01}/Workloads/Orders/Steps"));
+        Assert.NotNull(await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Systems/{db01}/Workloads/Orders/Steps/1"));
+        Assert.NotNull(await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Advice"));
+        Assert.NotNull(await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Notes"));
 
         await host.GetJsonAsync($"/api/plans/Plans/{planId}", HttpMethod.Delete);
         Assert.Equal(HttpStatusCode.NotFound, (await host.SendAsync(HttpMethod.Get, $"/api/plans/Plans/{planId}", host.Token(ApiServerHost.FullAccess, ApiServerHost.AllPermissions))).StatusCode);

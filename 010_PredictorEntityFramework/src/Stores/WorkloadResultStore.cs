@@ -28,8 +28,8 @@ namespace Predictor.EntityFramework.Stores
             // null here. The checks below run only on a miss and tell those cases apart.
             var combined = await Context.Predictions.Where(x => x.JobId == jobId)
                 .SelectMany(x => x.Result.Systems.Where(s => s.SystemId == systemId))
-                .SelectMany(w => w.WorkloadResults.Where(x => x.Name == workloadName)
-                    .Select(x => new StepsTransferResult<WorkloadResult>(x)))
+                .SelectMany(w => w.WorkloadResults.Where(x => x.Name == workloadName))
+                .Select(x => new StepsTransferResult<WorkloadResult>(x))
                 .FirstOrDefaultAsync(cancellationToken);
 
             // Verify throws NotFoundException for the first level that is missing: job and system
