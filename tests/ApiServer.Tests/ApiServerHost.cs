@@ -58,7 +58,9 @@ public sealed class ApiServerHost : IAsyncLifetime
 
         var database = new NpgsqlConnectionStringBuilder(Environment.GetEnvironmentVariable("MIDENO_TEST_DB")
             ?? "Host=localhost;Port=5432;Database=mideno_tests;Username=mideno;Password=mideno") { Database = "mideno_tests_api" }.ConnectionString;
-        // The program reads its settings from appsettings.json and the environment only.
+        // The program reads its settings from its settings file and the environment only; outside
+        // Production it also serves its API documents.
+        Environment.SetEnvironmentVariable("ASPNETCORE_ENVIRONMENT", "Development");
         Environment.SetEnvironmentVariable("ConnectionStrings__DefaultConnection", database);
         Environment.SetEnvironmentVariable("Authentication__Authority", _authority);
         Environment.SetEnvironmentVariable("Authentication__RequireHttpsMetadata", "false");

@@ -20,7 +20,18 @@ public class PlansApiTests(ApiServerHost host)
         Assert.Equal(1.2m, (decimal)(await host.GetJsonAsync($"/api/plans/Hardware/Cpu/{id}", HttpMethod.Put, cpu))["relativePerformance"]);
         await host.GetJsonAsync($"/api/plans/Hardware/Cpu/{id}", HttpMethod.Delete);
         Assert.Equal(HttpStatusCode.NotFound, (await host.SendAsync(HttpMethod.Get, $"/api/plans/Hardware/Cpu/{id}", host.Token(ApiServerHost.FullAccess, ApiServerHost.AllPermissions))).StatusCode);
-        Assert.Contains(await host.GetJsonAsync("/api/plans/Hardware/Disks"), x => (string)x["name"] == "Generic SSD");
+        var suffix = Guid.NewGuid().ToString("N")[..8];
+        foreach (var (kind, body) in new (string, object)[]
+        {
+            ("Controllers", new { name = "Test controller " + suffix, overhead = 0.04, transferRate = 1500, platform = "All" }),
+            ("Disks", new { name = "Test disk " + suffix, platform = "All", seekTime = 0.2, transferRate = 400, rotational = false }),
+            ("Instances", new { name = "Test instance " + suffix, platform = "Azure", vCpus = 4, threadsPerCore = 2, transferRate = 500, relativePerformance = 1, memory = 16, speedupFactors = new[] { 1.0, 1.3 } }),
+        })
+        {
+            var created = await host.GetJsonAsync($"/api/plans/Hardware/{kind}", HttpMethod.Post, body);
+            Assert.Equal((string)created["name"], (string)(await host.GetJsonAsync($"/api/plans/Hardware/{kind}/{(long)created["id"]}"))["name"]);
+            await host.GetJsonAsync($"/api/plans/Hardware/{kind}/{(long)created["id"]}", HttpMethod.Delete);
+        }
 
         var db01 = await host.SystemIdAsync("db01");
         await host.GetJsonAsync($"/api/plans/Systems/{db01}/Profile/Assign", HttpMethod.Post);
@@ -32,6 +43,7 @@ public class PlansApiTests(ApiServerHost host)
         Assert.Equal(12, (int)(await host.GetJsonAsync("/api/plans/Settings/Calibration"))["maxNumberOfIterations"]);
         Assert.NotEmpty(await host.GetJsonAsync("/api/plans/SpeedupFactors/UnknownIntel64/Threads"));
         Assert.Equal("Generic SAS 12G", (string)Assert.Single(await host.GetJsonAsync($"/api/plans/Systems/{db01}/Profile/Controllers"))["definition"]["name"]);
+        await host.GetJsonAsync($"/api/plans/Systems/{db01}/Profile/Disks/sdb", HttpMethod.Delete);
         // Live metrics of the system, over the last day.
         Assert.NotNull(await host.GetJsonAsync($"/api/plans/Systems/{db01}/Groups/CPU/Metrics/Usage?back=24&intervalSize=3600"));
         Assert.NotEmpty(await host.GetJsonAsync("/api/plans/Intervals"));
@@ -52,6 +64,8 @@ public class PlansApiTests(ApiServerHost host)
         });
         var planId = (int)plan["id"];
         Assert.Equal("two years", (string)(await host.GetJsonAsync($"/api/plans/Plans/{planId}"))["description"]);
+        plan["description"] = "three years";
+        Assert.Equal("three years", (string)(await host.GetJsonAsync($"/api/plans/Plans/{planId}", HttpMethod.Put, plan))["description"]);
         await host.GetJsonAsync($"/api/plans/Plans/{planId}/Validate");
 
         var jobId = (int)(await host.GetJsonAsync($"/api/plans/Plans/{planId}/Solve", HttpMethod.Post))["jobId"];
@@ -65,6 +79,11 @@ public class PlansApiTests(ApiServerHost host)
         Assert.NotNull(await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Systems/{db01}/Workloads/Orders/Steps/1"));
         Assert.NotNull(await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Advice"));
         Assert.NotNull(await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Notes"));
+
+        // A second solve, cancelled: its job is gone.
+        var cancelled = (int)(await host.GetJsonAsync($"/api/plans/Plans/{planId}/Solve", HttpMethod.Post))["jobId"];
+        await host.GetJsonAsync($"/api/plans/Jobs/{cancelled}/Cancel", HttpMethod.Post);
+        Assert.Equal(HttpStatusCode.NotFound, (await host.SendAsync(HttpMethod.Get, $"/api/plans/Jobs/{cancelled}", host.Token(ApiServerHost.FullAccess, ApiServerHost.AllPermissions))).StatusCode);
 
         await host.GetJsonAsync($"/api/plans/Plans/{planId}", HttpMethod.Delete);
         Assert.Equal(HttpStatusCode.NotFound, (await host.SendAsync(HttpMethod.Get, $"/api/plans/Plans/{planId}", host.Token(ApiServerHost.FullAccess, ApiServerHost.AllPermissions))).StatusCode);

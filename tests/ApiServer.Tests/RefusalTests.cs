@@ -15,4 +15,11 @@ public class RefusalTests(ApiServerHost host)
         Assert.Equal(HttpStatusCode.Forbidden, (await host.SendAsync(HttpMethod.Get, "/api/plans/Plans", host.Token("hreapi.read_access", "predictor.view.plans"))).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await host.SendAsync(HttpMethod.Get, "/api/hre/Thresholds", host.Token(ApiServerHost.FullAccess, "predictor.view.plans"))).StatusCode);
     }
+
+    [Fact]
+    public async Task ApiDocsShowTheFourApis()
+    {
+        var paths = ((Newtonsoft.Json.Linq.JObject)(await host.GetJsonAsync("/api/docs/v1/swagger.json"))["paths"]).Properties().Select(x => x.Name).ToList();
+        Assert.All(new[] { "/api/Systems", "/api/plans/Plans", "/api/hre/Thresholds", "/api/metrics/Systems/{id}/Availability" }, x => Assert.Contains(x, paths));
+    }
 }
