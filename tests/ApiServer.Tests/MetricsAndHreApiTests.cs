@@ -17,6 +17,8 @@ public class MetricsAndHreApiTests(ApiServerHost host)
         Assert.Contains(await host.GetJsonAsync(metrics), x => (string)x["name"] == "CPU");
         Assert.Contains("Usage", (await host.GetJsonAsync($"{metrics}/CPU/Metrics")).ToString());
         Assert.NotNull(await host.GetJsonAsync($"{metrics}/CPU/Metrics/Usage?back=24&intervalSize=3600"));
+        var day = $"startTime={DateTimeOffset.UtcNow.AddDays(-1).ToUnixTimeMilliseconds()}&endTime={DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()}";
+        Assert.NotNull(await host.GetJsonAsync($"{metrics}/Memory/Metrics/Used?{day}&intervalSize=300"));
         Assert.NotNull(await host.GetJsonAsync($"{metrics}/Disk/Metrics/Busy/TopN/1?back=24&intervalSize=3600"));
         Assert.NotNull(await host.GetJsonAsync($"{metrics}/Disk/Metrics/Busy/BottomN/1?back=24&intervalSize=3600"));
         Assert.NotNull(await host.GetJsonAsync($"{metrics}/Disk/Metrics/Busy/Resources?back=24&intervalSize=3600"));

@@ -79,6 +79,13 @@ public class PlansApiTests(ApiServerHost host)
         Assert.NotNull(await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Systems/{db01}/Workloads/Orders/Steps/1"));
         Assert.NotNull(await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Advice"));
         Assert.NotNull(await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Notes"));
+        // The CPU by workload and IO groups of the result, and the resources of a step.
+        var result = $"/api/plans/Jobs/{jobId}/Systems/{db01}";
+        Assert.Equal(["CPUbyWL", "IO"], (await host.GetJsonAsync($"{result}/Groups")).Select(x => (string)x["name"]));
+        Assert.Contains("Orders", (await host.GetJsonAsync($"{result}/Groups/CPUbyWL/Metrics/Busy")).ToString());
+        Assert.Contains("sda", (await host.GetJsonAsync($"{result}/Groups/IO/Metrics/Busy/Devices")).ToString());
+        Assert.NotNull(await host.GetJsonAsync($"{result}/Groups/IO/Metrics/Busy/Devices/sda"));
+        Assert.NotNull(await host.GetJsonAsync($"{result}/Workloads/Orders/Steps/1/Resources"));
 
         // A second solve, cancelled: its job is gone.
         var cancelled = (int)(await host.GetJsonAsync($"/api/plans/Plans/{planId}/Solve", HttpMethod.Post))["jobId"];
