@@ -35,6 +35,11 @@ public sealed class ApiServerHost : IAsyncLifetime
         "monitor.view.systems", "admin.services", "license.edit", "predictor.view.datasource", "predictor.edit.datasource",
     ];
 
+    /// <summary>
+    /// Where the program writes its audit log.
+    /// </summary>
+    public string AuditDirectory { get; } = Path.Combine(Path.GetTempPath(), "mideno-audit-" + Guid.NewGuid().ToString("N"));
+
     public HttpClient Client { get; } = new() { BaseAddress = new Uri("http://127.0.0.1:3706") };
 
     public async Task InitializeAsync()
@@ -66,7 +71,12 @@ public sealed class ApiServerHost : IAsyncLifetime
         Environment.SetEnvironmentVariable("Authentication__RequireHttpsMetadata", "false");
         Environment.SetEnvironmentVariable("Authentication__Issuers__0", _authority);
         Environment.SetEnvironmentVariable("AnalyticService__Host", "127.0.0.1");
+        Environment.SetEnvironmentVariable("Audit__Enabled", "true");
+        Environment.SetEnvironmentVariable("Audit__AuditLogFilePath", Path.Combine(AuditDirectory, "audit-.log"));
         NpgsqlConnection.ClearAllPools();
+
+        // As Program.Main does before it builds the host.
+        typeof(Api.Server.Program).GetMethod("ConfigureAuditLogging", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.Invoke(null, [null]);
 
         _server = Api.Server.Program.BuildHost([]);
         using (var scope = _server.Services.CreateScope())

@@ -63,6 +63,8 @@ public class PlansApiTests(ApiServerHost host)
             events = Array.Empty<object>(),
         });
         var planId = (int)plan["id"];
+        // The creation is in the audit log.
+        Assert.Contains(Directory.GetFiles(host.AuditDirectory), x => ReadShared(x).Contains("\"eventType\":\"plancreation\""));
         Assert.Equal("two years", (string)(await host.GetJsonAsync($"/api/plans/Plans/{planId}"))["description"]);
         plan["description"] = "three years";
         Assert.Equal("three years", (string)(await host.GetJsonAsync($"/api/plans/Plans/{planId}", HttpMethod.Put, plan))["description"]);
@@ -133,5 +135,11 @@ public class PlansApiTests(ApiServerHost host)
         Assert.Equal("Succeeded", await host.WaitForJobAsync(cleared));
         await host.GetJsonAsync($"/api/plans/Jobs/{cleared}", HttpMethod.Delete);
         Assert.Equal(HttpStatusCode.NotFound, (await host.SendAsync(HttpMethod.Post, "/api/plans/Jobs/NoSuchJob/Execute", host.Token(ApiServerHost.FullAccess, ApiServerHost.AllPermissions))).StatusCode);
+    }
+
+    private static string ReadShared(string path)
+    {
+        using var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+        return reader.ReadToEnd();
     }
 }
