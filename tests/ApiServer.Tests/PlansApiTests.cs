@@ -44,6 +44,10 @@ public class PlansApiTests(ApiServerHost host)
         Assert.NotEmpty(await host.GetJsonAsync("/api/plans/SpeedupFactors/UnknownIntel64/Threads"));
         Assert.Equal("Generic SAS 12G", (string)Assert.Single(await host.GetJsonAsync($"/api/plans/Systems/{db01}/Profile/Controllers"))["definition"]["name"]);
         await host.GetJsonAsync($"/api/plans/Systems/{db01}/Profile/Disks/sdb", HttpMethod.Delete);
+        // The CPU part set by hand to another catalogue entry.
+        var discovered = (await host.GetJsonAsync($"/api/plans/Systems/{db01}/Profile/Cpu"))["discoveredType"];
+        await host.GetJsonAsync($"/api/plans/Systems/{db01}/Profile/Cpu", HttpMethod.Put, new { definition = 2, discoveredType = discovered });
+        Assert.Equal("Generic EPYC 3.0", (string)(await host.GetJsonAsync($"/api/plans/Systems/{db01}/Profile/Cpu"))["definition"]["name"]);
         // Live metrics of the system, over the last day.
         Assert.NotNull(await host.GetJsonAsync($"/api/plans/Systems/{db01}/Groups/CPU/Metrics/Usage?back=24&intervalSize=3600"));
         Assert.NotEmpty(await host.GetJsonAsync("/api/plans/Intervals"));
@@ -89,10 +93,9 @@ public class PlansApiTests(ApiServerHost host)
         Assert.NotNull(await host.GetJsonAsync($"{result}/Groups/IO/Metrics/Busy/Devices/sda"));
         Assert.NotNull(await host.GetJsonAsync($"{result}/Workloads/Orders/Steps/1/Resources"));
 
-        // A second solve, cancelled: its job is gone.
-        var cancelled = (int)(await host.GetJsonAsync($"/api/plans/Plans/{planId}/Solve", HttpMethod.Post))["jobId"];
-        await host.GetJsonAsync($"/api/plans/Jobs/{cancelled}/Cancel", HttpMethod.Post);
-        Assert.Equal(HttpStatusCode.NotFound, (await host.SendAsync(HttpMethod.Get, $"/api/plans/Jobs/{cancelled}", host.Token(ApiServerHost.FullAccess, ApiServerHost.AllPermissions))).StatusCode);
+        // Cancelling the finished job removes it and its result.
+        await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Cancel", HttpMethod.Post);
+        Assert.Equal(HttpStatusCode.NotFound, (await host.SendAsync(HttpMethod.Get, $"/api/plans/Jobs/{jobId}", host.Token(ApiServerHost.FullAccess, ApiServerHost.AllPermissions))).StatusCode);
 
         await host.GetJsonAsync($"/api/plans/Plans/{planId}", HttpMethod.Delete);
         Assert.Equal(HttpStatusCode.NotFound, (await host.SendAsync(HttpMethod.Get, $"/api/plans/Plans/{planId}", host.Token(ApiServerHost.FullAccess, ApiServerHost.AllPermissions))).StatusCode);
@@ -111,13 +114,18 @@ public class PlansApiTests(ApiServerHost host)
             name = "Season " + Guid.NewGuid().ToString("N")[..8], service = "Web", growthRate = 10, growthType = "PerStepCompound",
             startMonth = 1, startYear = 2027, endMonth = 6, endYear = 2027,
         });
-        Assert.Equal(10m, (decimal)(await host.GetJsonAsync($"/api/plans/Demands/{(int)demand["id"]}"))["growthRate"]);
+        var demandPath = $"/api/plans/Demands/{(int)demand["id"]}";
+        Assert.Equal(10m, (decimal)(await host.GetJsonAsync(demandPath))["growthRate"]);
+        demand["growthRate"] = 12;
+        Assert.Equal(12m, (decimal)(await host.GetJsonAsync(demandPath, HttpMethod.Put, demand))["growthRate"]);
+        await host.GetJsonAsync(demandPath, HttpMethod.Delete);
+        Assert.DoesNotContain(await host.GetJsonAsync("/api/plans/Demands"), x => (int)x["id"] == (int)demand["id"]);
         var plan = await host.GetJsonAsync("/api/plans/DemandPlans", HttpMethod.Post, new
         {
             name = "From demands " + Guid.NewGuid().ToString("N")[..8], group = "Databases",
             steps = new { stepType = "Month", stepCount = 6, startMonth = 1, startYear = 2027 }, events = Array.Empty<object>(),
         });
-        Assert.NotNull(await host.GetJsonAsync($"/api/plans/Plans/{(int)plan["id"]}"));
+        Assert.Contains(await host.GetJsonAsync("/api/plans/Plans"), x => (int)x["id"] == (int)plan["id"]);
 
         // A newer catalogue is uploaded and imported by the job the API starts.
         var lines = File.ReadAllLines("Files/tq.tqm").Where(x => !x.Contains("Uploaded 3.2")).ToList();
