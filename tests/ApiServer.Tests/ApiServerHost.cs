@@ -1,3 +1,4 @@
+using System.Net;
 using System.Net.Http.Headers;
 using System.Security.Claims;
 using System.Security.Cryptography;
@@ -147,6 +148,15 @@ public sealed class ApiServerHost : IAsyncLifetime
 
     public async Task<string> SystemIdAsync(string name) =>
         (string)(await GetJsonAsync("/api/Systems?pageSize=100")).Single(x => (string)x["name"] == name)["id"];
+
+    /// <summary>
+    /// The status that a request with a token carrying every scope and permission is answered with.
+    /// </summary>
+    public async Task<HttpStatusCode> StatusAsync(HttpMethod method, string path, HttpContent content = null)
+    {
+        using var response = await SendAsync(method, path, Token(FullAccess, AllPermissions), content);
+        return response.StatusCode;
+    }
 
     public async Task<HttpResponseMessage> SendAsync(HttpMethod method, string path, string token = null, HttpContent content = null)
     {

@@ -25,8 +25,7 @@ public class MetricsAndHreApiTests(ApiServerHost host)
         Assert.NotNull(await host.GetJsonAsync($"{metrics}/Disk/Metrics/Busy/Resources/sda?back=24&intervalSize=3600"));
         Assert.NotNull(await host.GetJsonAsync($"{metrics}/CPU/Availability"));
         // An interval size that the data sources do not offer is refused.
-        Assert.Equal(HttpStatusCode.BadRequest, (await host.SendAsync(HttpMethod.Get, $"{metrics}/CPU/Metrics/Usage?back=24&intervalSize=7",
-            host.Token(ApiServerHost.FullAccess, ApiServerHost.AllPermissions))).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, await host.StatusAsync(HttpMethod.Get, $"{metrics}/CPU/Metrics/Usage?back=24&intervalSize=7"));
         Assert.Contains(await host.GetJsonAsync($"/api/metrics/Systems/{db01}/Availability"), x => (string)x["group"] == "CPU");
         Assert.NotEmpty(await host.GetJsonAsync($"/api/metrics/Systems/{db01}/HighResolutionCalendar"));
     }

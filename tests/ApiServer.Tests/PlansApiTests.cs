@@ -1,5 +1,4 @@
 using System.Net;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace ApiServer.Tests;
@@ -19,7 +18,7 @@ public class PlansApiTests(ApiServerHost host)
         cpu["relativePerformance"] = 1.2;
         Assert.Equal(1.2m, (decimal)(await host.GetJsonAsync($"/api/plans/Hardware/Cpu/{id}", HttpMethod.Put, cpu))["relativePerformance"]);
         await host.GetJsonAsync($"/api/plans/Hardware/Cpu/{id}", HttpMethod.Delete);
-        Assert.Equal(HttpStatusCode.NotFound, (await host.SendAsync(HttpMethod.Get, $"/api/plans/Hardware/Cpu/{id}", host.Token(ApiServerHost.FullAccess, ApiServerHost.AllPermissions))).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, await host.StatusAsync(HttpMethod.Get, $"/api/plans/Hardware/Cpu/{id}"));
         var suffix = Guid.NewGuid().ToString("N")[..8];
         foreach (var (kind, body) in new (string, object)[]
         {
@@ -95,13 +94,12 @@ public class PlansApiTests(ApiServerHost host)
 
         // Cancelling the finished job removes it and its result.
         await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Cancel", HttpMethod.Post);
-        Assert.Equal(HttpStatusCode.NotFound, (await host.SendAsync(HttpMethod.Get, $"/api/plans/Jobs/{jobId}", host.Token(ApiServerHost.FullAccess, ApiServerHost.AllPermissions))).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, await host.StatusAsync(HttpMethod.Get, $"/api/plans/Jobs/{jobId}"));
 
         await host.GetJsonAsync($"/api/plans/Plans/{planId}", HttpMethod.Delete);
-        Assert.Equal(HttpStatusCode.NotFound, (await host.SendAsync(HttpMethod.Get, $"/api/plans/Plans/{planId}", host.Token(ApiServerHost.FullAccess, ApiServerHost.AllPermissions))).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, await host.StatusAsync(HttpMethod.Get, $"/api/plans/Plans/{planId}"));
         // A default time period asked without its earliest allowed time is invalid input.
-        Assert.Equal(HttpStatusCode.BadRequest, (await host.SendAsync(HttpMethod.Get, $"/api/plans/Systems/{db01}/DefaultTimePeriod",
-            host.Token(ApiServerHost.FullAccess, ApiServerHost.AllPermissions))).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, await host.StatusAsync(HttpMethod.Get, $"/api/plans/Systems/{db01}/DefaultTimePeriod"));
         var earliest = DateTimeOffset.UtcNow.AddDays(-30).ToUnixTimeMilliseconds();
         Assert.NotNull(await host.GetJsonAsync($"/api/plans/Systems/{db01}/DefaultTimePeriod?earliestAllowedTime={earliest}"));
     }
@@ -133,7 +131,7 @@ public class PlansApiTests(ApiServerHost host)
         header[2] = (int.Parse(header[2]) + 1).ToString();
         var catalogue = string.Join("\n", [string.Join(' ', header), .. lines.Skip(1), "CPU LINUX_SERIES \"Uploaded 3.2\" 1 4 1 3200 1.2 1.0", ""]);
         using var form = new MultipartFormDataContent { { new StringContent(catalogue), "file", "tq.tqm" } };
-        Assert.Equal(HttpStatusCode.OK, (await host.SendAsync(HttpMethod.Post, "/api/plans/Config/Files", host.Token(ApiServerHost.FullAccess, ApiServerHost.AllPermissions), form)).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, await host.StatusAsync(HttpMethod.Post, "/api/plans/Config/Files", form));
         var importJob = (int)(await host.GetJsonAsync("/api/plans/Hardware/import", HttpMethod.Post))["jobId"];
         Assert.Equal("Succeeded", await host.WaitForJobAsync(importJob));
         Assert.Contains(await host.GetJsonAsync("/api/plans/Hardware/Cpu"), x => (string)x["name"] == "Uploaded 3.2");
@@ -142,7 +140,7 @@ public class PlansApiTests(ApiServerHost host)
         var cleared = (int)(await host.GetJsonAsync("/api/plans/Jobs/ClearSystemModelInputCache/Execute", HttpMethod.Post))["jobId"];
         Assert.Equal("Succeeded", await host.WaitForJobAsync(cleared));
         await host.GetJsonAsync($"/api/plans/Jobs/{cleared}", HttpMethod.Delete);
-        Assert.Equal(HttpStatusCode.NotFound, (await host.SendAsync(HttpMethod.Post, "/api/plans/Jobs/NoSuchJob/Execute", host.Token(ApiServerHost.FullAccess, ApiServerHost.AllPermissions))).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, await host.StatusAsync(HttpMethod.Post, "/api/plans/Jobs/NoSuchJob/Execute"));
     }
 
     private static string ReadShared(string path)

@@ -34,8 +34,7 @@ public class SharedApiTests(ApiServerHost host)
         await host.GetJsonAsync("/api/DataSources/vcenter/Refresh", HttpMethod.Post);
         Assert.Equal(50, (int)(await host.GetJsonAsync("/api/License"))["limitCount"]);
         // The licence server refuses every key, and the API says so.
-        Assert.Equal(HttpStatusCode.BadRequest, (await host.SendAsync(HttpMethod.Put, "/api/License", host.Token(ApiServerHost.FullAccess, ApiServerHost.AllPermissions),
-            new StringContent("""{"licenseKey":"AAAA-BBBB"}""", System.Text.Encoding.UTF8, "application/json"))).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, await host.StatusAsync(HttpMethod.Put, "/api/License", new StringContent("""{"licenseKey":"AAAA-BBBB"}""", System.Text.Encoding.UTF8, "application/json")));
         Assert.Equal(["Analytic"], (await host.GetJsonAsync("/api/Services")).Select(x => (string)x["name"]));
         await host.GetJsonAsync("/api/Services/Analytic/Sync", HttpMethod.Post);
     }

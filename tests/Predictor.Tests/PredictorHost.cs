@@ -67,17 +67,18 @@ public sealed class PredictorHost : IAsyncLifetime
     private Task _import;
 
     /// <summary>
-    /// Runs a job as Hangfire would, in a scope of its own.
+    /// Runs a job as Hangfire would, in a scope of its own; a cancelled run has its cancellation
+    /// already requested.
     /// </summary>
     public Task RunAsync<TJob>() where TJob : Hangfire.Monitoring.Api.Models.IJob => RunAsync<TJob>((job, context) => job.ExecuteAsync(context));
 
-    public async Task RunAsync<TJob>(Func<TJob, PerformContext, Task> execute)
+    public async Task RunAsync<TJob>(Func<TJob, PerformContext, Task> execute, bool cancelled = false)
     {
         using var scope = Services.CreateScope();
         var storage = new InMemoryStorage();
         using var connection = storage.GetConnection();
         await execute(ActivatorUtilities.CreateInstance<TJob>(scope.ServiceProvider),
-            new PerformContext(storage, connection, new BackgroundJob("1", null, DateTime.UtcNow), new JobCancellationToken(false)));
+            new PerformContext(storage, connection, new BackgroundJob("1", null, DateTime.UtcNow), new JobCancellationToken(cancelled)));
     }
 }
 

@@ -189,12 +189,10 @@ public class PredictorJobTests(PredictorHost host)
         var jobId = (await predictions.SolveAsync(plan)).Value;
         var predictionId = (await predictions.GetByJobIdAsync(jobId)).Id;
 
-        using var scope2 = host.Services.CreateScope();
-        var storage = new Hangfire.InMemory.InMemoryStorage();
-        using var connection = storage.GetConnection();
-        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => ActivatorUtilities.CreateInstance<SolvePredictionModelJob>(scope2.ServiceProvider).ExecuteAsync(predictionId, null,
-            new Hangfire.Server.PerformContext(storage, connection, new Hangfire.BackgroundJob("1", null, DateTime.UtcNow), new Hangfire.JobCancellationToken(true))));
-        Assert.Null(await Get<IPredictionService>(scope2).FindByIdAsync(predictionId));
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() =>
+            host.RunAsync<SolvePredictionModelJob>((job, context) => job.ExecuteAsync(predictionId, null, context), cancelled: true));
+        using var after = host.Services.CreateScope();
+        Assert.Null(await Get<IPredictionService>(after).FindByIdAsync(predictionId));
     }
 
     [Fact]
