@@ -152,12 +152,12 @@ public partial class Engine
 
     /// <summary>
     /// The period that stands for a system's or group's load: the last day of the interval (or the
-    /// whole interval when it is shorter). unknown names the object or group that was not found.
+    /// whole interval when it is shorter), for a system or group that the data holds.
     /// </summary>
-    private static JObject RepresentativeTime(string unknown, JToken interval)
+    private static JObject RepresentativeTime(string name, bool known, JToken interval)
     {
-        if (unknown is not null)
-            return UnknownObject(unknown);
+        if (!known)
+            return UnknownObject(name);
         var (start, end) = Interval(interval);
         return Table("Representative Time", [("Start Time", "date"), ("End Time", "date")], [[Math.Max(start, end - 86_400_000L), end]]);
     }

@@ -68,8 +68,8 @@ public partial class Engine(EngineSettings settings, EngineData data)
                 "Get System Data By Group" => MetricValues(inputs),
                 "Get System Resources" => MetricResources(inputs),
                 "Data Availability" => DataAvailability((string)inputs["system"]),
-                "Select Representative Time" => RepresentativeTime(FindSystem((string)inputs["object"]) is null ? (string)inputs["object"] : null, inputs["interval"]),
-                "Select Representative Time By Group" => RepresentativeTime(data.Groups.Any(x => x.Name == (string)inputs["group"]) ? null : (string)inputs["group"], inputs["interval"]),
+                "Select Representative Time" => RepresentativeTime((string)inputs["object"], FindSystem((string)inputs["object"]) is not null, inputs["interval"]),
+                "Select Representative Time By Group" => RepresentativeTime((string)inputs["group"], data.Groups.Any(x => x.Name == (string)inputs["group"]), inputs["interval"]),
                 "Discover CPU Types" => Discovered((string)inputs["object"], x => x.Cpu is null ? [] :
                     [[x.Cpu.Model, x.Cpu.Type, x.Cpu.Speed, x.Cpu.Chips, x.Cpu.Cores, x.Cpu.Multithreading]],
                     ("Model", "string"), ("Type", "string"), ("Speed", "string"), ("Chips", "long"), ("Cores", "long"), ("Multithreading", "string")),
