@@ -25,4 +25,24 @@ public enum AuthenticationMode
 	/// SAML authentication.
 	/// </summary>
 	Saml = 4,
+
+	/// <summary>
+	/// SAML authentication (the name the API controllers use).
+	/// </summary>
+	SAML = Saml,
+
+	/// <summary>
+	/// Local accounts only: the mode when none is saved.
+	/// </summary>
+	Windows = Local,
+
+	/// <summary>
+	/// Local accounts and LDAP.
+	/// </summary>
+	WindowsAndDatabase = Local | Ldap,
+
+	/// <summary>
+	/// Local authentication (the provider name of local sign-in events).
+	/// </summary>
+	local = Local,
 }

@@ -54,7 +54,7 @@ public class EncryptExpiredLdapCredentials
 				ldapSettings = await _store.GetAllAsync(default);
 
 				results = await Task.WhenAll(ldapSettings
-					.Where(x => _protector.Unprotect(x).needsProtecting)
+					.Where(x => _protector.Unprotect(x).Expired)
 					.Select(x => _store.UpdateAsync(_protector.Protect(x), default)));
 			}
 

@@ -5,11 +5,10 @@ using System.Threading.Tasks;
 
 using Core;
 using Core.Extensions;
-using Core.Remoting;
 
 using Hangfire.Monitoring.Api.Services;
 
-using HelpSystems.Licensing;
+using BrareRa.Licensing;
 
 using Identity.Configuration;
 using Identity.Jobs;
@@ -193,7 +192,7 @@ public class ConfigurationService(
             {
                 // The job gets a null first argument and the expired server ids. The settings
                 // returned below do not depend on whether the job has run.
-                var jobId = await _jobService.EnqueueAsync<EncryptExpiredLdapCredentials>(job => job.ExecuteAsync((string?)null, expired));
+                var jobId = await _jobService.EnqueueAsync<EncryptExpiredLdapCredentials>(job => job.ExecuteAsync(null, expired));
 
                 _logger.LogDebug("Job '{jobId}' queued to update encryption of ldap servers [{ids}].", jobId, string.Join(',', expired));
             }
@@ -236,7 +235,7 @@ public class ConfigurationService(
         // just this server's id.
         if (expired && _encryptionOptions.RefreshOnExpiration)
         {
-            var jobId = await _jobService.EnqueueAsync<EncryptExpiredLdapCredentials>(job => job.ExecuteAsync((string?)null, new[] { unprotected.Id }));
+            var jobId = await _jobService.EnqueueAsync<EncryptExpiredLdapCredentials>(job => job.ExecuteAsync(null, new[] { unprotected.Id }));
 
             _logger.LogDebug("Job '{jobId}' queued to update encryption of ldap server '{id}'.", jobId, id);
         }

@@ -25,7 +25,7 @@ public interface IConfigurationService
 	/// <summary>
 	/// Gets the license, if any.
 	/// </summary>
-	Task<HelpSystems.Licensing.License> GetLicenseAsync();
+	Task<BrareRa.Licensing.License> GetLicenseAsync();
 
 	/// <summary>
 	/// Gets the server hardware id.

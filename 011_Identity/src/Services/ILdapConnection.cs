@@ -1,6 +1,7 @@
 namespace Identity.Services;
 
 using Novell.Directory.Ldap;
+using System.Net.Security;
 
 /// <summary>
 /// Ldap Connection.

@@ -17,5 +17,5 @@ public interface ILdapProtector
 	/// Unprotects important data.
 	/// </summary>
 	/// <param name="source">Source.</param>
-	(LdapServerOptions settings, bool needsProtecting) Unprotect(LdapServerOptions source);
+	(LdapServerOptions Options, bool Expired) Unprotect(LdapServerOptions source);
 }

@@ -1,5 +1,6 @@
 using Extensions.EntityFramework.Configuration;
 using Identity.EntityFramework.Entities;
+using Setting = MideNo.Identity.EntityFramework.Entities.Setting;
 using Identity.EntityFramework.Entities.Ldap;
 using MideNo.Identity.EntityFramework.Entities.Saml;
 using Identity.Models;

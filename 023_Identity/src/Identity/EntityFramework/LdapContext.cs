@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.Extensions.Configuration;
-using Identity.EntityFramework.Entities;
+using MideNo.Identity.EntityFramework.Entities;
 using Identity.EntityFramework.Entities.Ldap;
 using Npgsql.EntityFrameworkCore.PostgreSQL;
 using Core.EntityFramework.Configuration;

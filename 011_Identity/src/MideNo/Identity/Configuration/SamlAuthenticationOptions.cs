@@ -61,4 +61,76 @@ namespace MideNo.Identity.Configuration
         /// </summary>
         Shibboleth = 7
     }
+
+    /// <summary>
+    /// SAML authentication settings; the "Saml" configuration section.
+    /// </summary>
+    public class SamlAuthenticationOptions : global::Core.Models.IModel<string>
+    {
+        /// <summary>Gets or sets the id of the stored configuration.</summary>
+        public string Id { get; set; }
+
+        /// <summary>Gets or sets whether SAML sign-in is enabled.</summary>
+        public bool Enabled { get; set; }
+
+        /// <summary>Gets or sets the display name of the provider.</summary>
+        public string DisplayName { get; set; }
+
+        /// <summary>Gets or sets the provider type.</summary>
+        public SamlProviderType ProviderType { get; set; }
+
+        /// <summary>Gets or sets this service provider's entity id.</summary>
+        public string EntityId { get; set; }
+
+        /// <summary>Gets or sets the identity provider's metadata URL.</summary>
+        public string IdpMetadataUrl { get; set; }
+
+        /// <summary>Gets or sets the identity provider's metadata XML.</summary>
+        public string IdpMetadataXml { get; set; }
+
+        /// <summary>Gets or sets the assertion consumer service URL.</summary>
+        public string AssertionConsumerServiceUrl { get; set; }
+
+        /// <summary>Gets or sets the single logout service URL.</summary>
+        public string SingleLogoutServiceUrl { get; set; }
+
+        /// <summary>Gets or sets the binding of authentication requests.</summary>
+        public SamlBinding AuthnRequestBinding { get; set; }
+
+        /// <summary>Gets or sets whether assertions must be signed.</summary>
+        public bool WantAssertionsSigned { get; set; } = true;
+
+        /// <summary>Gets or sets whether responses must be signed.</summary>
+        public bool WantResponseSigned { get; set; } = true;
+
+        /// <summary>Gets or sets whether authentication requests are signed.</summary>
+        public bool SignAuthenticationRequests { get; set; }
+
+        /// <summary>Gets or sets the name id format.</summary>
+        public string NameIdFormat { get; set; }
+
+        /// <summary>Gets or sets the signing certificate path.</summary>
+        public string SigningCertificatePath { get; set; }
+
+        /// <summary>Gets or sets the signing certificate password.</summary>
+        public string SigningCertificatePassword { get; set; }
+
+        /// <summary>Gets or sets the encryption certificate path.</summary>
+        public string EncryptionCertificatePath { get; set; }
+
+        /// <summary>Gets or sets the encryption certificate password.</summary>
+        public string EncryptionCertificatePassword { get; set; }
+
+        /// <summary>Gets or sets claim types by SAML attribute name.</summary>
+        public System.Collections.Generic.Dictionary<string, string> AttributeMapping { get; set; } = new System.Collections.Generic.Dictionary<string, string>();
+
+        /// <summary>Gets or sets whether responses the service provider did not ask for are accepted.</summary>
+        public bool AllowUnsolicitedAuthnResponse { get; set; }
+
+        /// <summary>Gets or sets the clock skew tolerance.</summary>
+        public System.TimeSpan ClockSkewTolerance { get; set; } = System.TimeSpan.FromMinutes(2);
+
+        /// <summary>Gets or sets whether SAML errors are shown at sign-in.</summary>
+        public bool DisplaySamlErrors { get; set; }
+    }
 }

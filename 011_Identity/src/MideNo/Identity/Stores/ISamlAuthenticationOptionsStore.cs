@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 using System.Threading;
-using MideNo.Core.Stores;
+using Core.Stores;
 using MideNo.Identity.Configuration;
 
 namespace MideNo.Identity.Stores

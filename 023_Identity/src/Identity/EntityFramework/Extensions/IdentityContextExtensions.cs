@@ -7,6 +7,7 @@ namespace Identity.EntityFramework.Extensions
     using Identity;
     using Identity.Configuration;
     using Identity.EntityFramework.Entities;
+    using MideNo.Identity.EntityFramework.Entities;
     using Identity.EntityFramework.Entities.Ldap;
     using Microsoft.EntityFrameworkCore;
 

@@ -5,7 +5,7 @@ namespace Identity.EntityFramework.Mappers
     using System.Linq.Expressions;
     using Identity;
     using Identity.Configuration;
-    using Identity.EntityFramework.Entities;
+    using MideNo.Identity.EntityFramework.Entities;
 
     /// <summary>
     /// Configures the AuthenticationMode mapper.

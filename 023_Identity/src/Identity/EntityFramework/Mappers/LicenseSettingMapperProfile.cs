@@ -1,7 +1,7 @@
 namespace Identity.EntityFramework.Mappers
 {
     using AutoMapper;
-    using Identity.EntityFramework.Entities;
+    using MideNo.Identity.EntityFramework.Entities;
 
     /// <summary>
     /// Configures the string mapper.

@@ -1,7 +1,7 @@
 using AutoMapper;
 using Core;
 using Core.EntityFramework.Stores;
-using Identity.EntityFramework.Entities;
+using MideNo.Identity.EntityFramework.Entities;
 using Identity.EntityFramework.Extensions;
 using Identity.Configuration;
 using Identity.Stores;

@@ -6,6 +6,7 @@ using Identity.EntityFramework.Entities;
 using Identity.Models;
 using Identity.Stores;
 using Microsoft.AspNetCore.Identity;
+using Microsoft.AspNetCore.Identity.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
 
 namespace Identity.EntityFramework.Stores;
@@ -14,7 +15,7 @@ namespace Identity.EntityFramework.Stores;
 /// User store that loads users with their roles, logins and claims, and keeps each user's
 /// preferences keyed by name.
 /// </summary>
-public class UserStore : UserStore<User, Role, IdentityContext>, IUserStore<User>
+public class UserStore : UserStore<User, Role, IdentityContext>, Identity.Stores.IUserStore<User>
 {
     private readonly IMapper _mapper;
 

@@ -2,12 +2,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using MideNo.Core.EntityFramework.Configuration;
-using MideNo.Identity.Configuration;
-using MideNo.Identity.EntityFramework.Extensions;
-using MideNo.Identity.EntityFramework.Entities.Ldap;
+using Core.EntityFramework.Configuration;
+using AuthenticationMode = Identity.Configuration.AuthenticationMode;
+using Ldap = Identity.Configuration.LdapAuthenticationOptions;
+using Identity.EntityFramework.Extensions;
+using Identity.EntityFramework.Entities.Ldap;
 
-namespace MideNo.Identity.EntityFramework.Configuration;
+namespace Identity.EntityFramework.Configuration;
 
 public class EfLdapConfigurationProvider : EfConfigurationProvider<EfLdapConfigurationSource, LdapContext>
 {
@@ -39,7 +40,7 @@ public class EfLdapConfigurationProvider : EfConfigurationProvider<EfLdapConfigu
         var result = servers.SelectMany(server => properties.ToDictionary(x => $"{nameof(Ldap)}:{nameof(Ldap.Servers)}:{server.Order-1}:{GetPropertyName(x.Name)}", x => x.GetValue(server)?.ToString())).ToDictionary(x => x.Key, x => x.Value);
         result[$"{nameof(Ldap)}:{nameof(Ldap.Enabled)}"] = authenticationMode.HasFlag(AuthenticationMode.Ldap).ToString();
         // The mode is stored as its numeric short value, not its flag names.
-        result[$"{nameof(IdentityProvider)}:{nameof(IdentityProvider.AuthenticationMode)}"] = ((short)authenticationMode).ToString();
+        result[$"IdentityProvider:{nameof(AuthenticationMode)}"] = ((short)authenticationMode).ToString();
         result[$"{nameof(Ldap)}:{nameof(Ldap.DisplayLdapErrors)}"] = displayLdapErrors.ToString();
         result[$"{nameof(Ldap)}:{nameof(Ldap.DefaultAccess)}"] = defaultAccess;
 
@@ -52,8 +53,8 @@ public class EfLdapConfigurationProvider : EfConfigurationProvider<EfLdapConfigu
     private string GetPropertyName(string name) =>
         name switch
         {
-            nameof(LdapAuthenticationOptions.BindDn) => $"{nameof(Ldap.Credentials)}:{name}",
-            nameof(LdapAuthenticationOptions.Password) => $"{nameof(Ldap.Credentials)}:{name}",
+            nameof(LdapAuthenticationOptions.BindDn) => $"{nameof(Identity.Models.Ldap.LdapServerOptions.Credentials)}:{name}",
+            nameof(LdapAuthenticationOptions.Password) => $"{nameof(Identity.Models.Ldap.LdapServerOptions.Credentials)}:{name}",
             _ => name
         };
 }

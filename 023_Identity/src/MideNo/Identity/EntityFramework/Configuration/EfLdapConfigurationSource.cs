@@ -1,12 +1,13 @@
-using MideNo.Identity.Configuration;
+using AuthenticationMode = Identity.Configuration.AuthenticationMode;
+using Ldap = Identity.Configuration.LdapAuthenticationOptions;
 using MideNo.Identity.EntityFramework.Entities;
-using MideNo.Identity.EntityFramework.Entities.Ldap;
+using Identity.EntityFramework.Entities.Ldap;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.Extensions.Configuration;
-using MideNo.Core.EntityFramework.Configuration;
+using Core.EntityFramework.Configuration;
 
-namespace MideNo.Identity.EntityFramework.Configuration;
+namespace Identity.EntityFramework.Configuration;
 
 public class EfLdapConfigurationSource(DbContextOptions<LdapContext> options)
     : EfConfigurationSource<LdapContext>(options)
@@ -31,7 +32,7 @@ public class EfLdapConfigurationSource(DbContextOptions<LdapContext> options)
 
         // Any server row counts, but only these three setting names do. A Setting is matched by
         // Name alone, whatever its Type.
-        if (e.Entry.Entity is LdapAuthenticationOptions || e.Entry.Entity is Setting { Name: nameof(IdentityProvider.AuthenticationMode) or nameof(Ldap.DisplayLdapErrors) or nameof(Ldap.DefaultAccess) })
+        if (e.Entry.Entity is LdapAuthenticationOptions || e.Entry.Entity is Setting { Name: nameof(AuthenticationMode) or nameof(Ldap.DisplayLdapErrors) or nameof(Ldap.DefaultAccess) })
         {
             OnChanged(e);
         }
@@ -46,7 +47,7 @@ public class EfLdapConfigurationSource(DbContextOptions<LdapContext> options)
             return;
         }
 
-        if (e.Entry.Entity is LdapAuthenticationOptions || e.Entry.Entity is Setting { Name: nameof(IdentityProvider.AuthenticationMode) or nameof(Ldap.DisplayLdapErrors) or nameof(Ldap.DefaultAccess) })
+        if (e.Entry.Entity is LdapAuthenticationOptions || e.Entry.Entity is Setting { Name: nameof(AuthenticationMode) or nameof(Ldap.DisplayLdapErrors) or nameof(Ldap.DefaultAccess) })
         {
             OnChanged(e);
         }

@@ -2,13 +2,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using MideNo.Identity.Configuration;
+using AuthenticationMode = Identity.Configuration.AuthenticationMode;
+using Saml = MideNo.Identity.Configuration.SamlAuthenticationOptions;
 using MideNo.Identity.EntityFramework.Entities;
 using MideNo.Identity.EntityFramework.Entities.Saml;
-using MideNo.Core.EntityFramework.Configuration;
-using MideNo.Identity.EntityFramework.Extensions;
+using Core.EntityFramework.Configuration;
+using Identity.EntityFramework.Extensions;
 
-namespace MideNo.Identity.EntityFramework.Configuration;
+namespace Identity.EntityFramework.Configuration;
 
 public class EfSamlConfigurationProvider : EfConfigurationProvider<EfSamlConfigurationSource, IdentityContext>
 {
@@ -38,7 +39,7 @@ public class EfSamlConfigurationProvider : EfConfigurationProvider<EfSamlConfigu
         var result = new Dictionary<string, string>
         {
             [$"{nameof(Saml)}:{nameof(Saml.Enabled)}"] = authenticationMode.HasFlag(AuthenticationMode.Saml).ToString(),
-            [$"{nameof(IdentityProvider)}:{nameof(IdentityProvider.AuthenticationMode)}"] = ((short)authenticationMode).ToString(),
+            [$"IdentityProvider:{nameof(AuthenticationMode)}"] = ((short)authenticationMode).ToString(),
             [$"{nameof(Saml)}:DefaultAccess"] = defaultAccess,
         };
         

@@ -1,12 +1,12 @@
-using MideNo.Identity.Configuration;
+using AuthenticationMode = Identity.Configuration.AuthenticationMode;
 using MideNo.Identity.EntityFramework.Entities;
 using MideNo.Identity.EntityFramework.Entities.Saml;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.Extensions.Configuration;
-using MideNo.Core.EntityFramework.Configuration;
+using Core.EntityFramework.Configuration;
 
-namespace MideNo.Identity.EntityFramework.Configuration;
+namespace Identity.EntityFramework.Configuration;
 
 public class EfSamlConfigurationSource(DbContextOptions<IdentityContext> options)
     : EfConfigurationSource<IdentityContext>(options)
@@ -31,7 +31,7 @@ public class EfSamlConfigurationSource(DbContextOptions<IdentityContext> options
 
         // Only the options row and these two setting names trigger a refresh. Setting Type is not
         // checked.
-        if (e.Entry.Entity is SamlAuthenticationOptions || e.Entry.Entity is Setting { Name: nameof(IdentityProvider.AuthenticationMode) or "SamlDefaultAccess" })
+        if (e.Entry.Entity is SamlAuthenticationOptions || e.Entry.Entity is Setting { Name: nameof(AuthenticationMode) or "SamlDefaultAccess" })
         {
             OnChanged(e);
         }
@@ -46,7 +46,7 @@ public class EfSamlConfigurationSource(DbContextOptions<IdentityContext> options
             return;
         }
 
-        if (e.Entry.Entity is SamlAuthenticationOptions || e.Entry.Entity is Setting { Name: nameof(IdentityProvider.AuthenticationMode) or "SamlDefaultAccess" })
+        if (e.Entry.Entity is SamlAuthenticationOptions || e.Entry.Entity is Setting { Name: nameof(AuthenticationMode) or "SamlDefaultAccess" })
         {
             OnChanged(e);
         }
