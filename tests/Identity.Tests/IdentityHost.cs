@@ -1,3 +1,4 @@
+using AutoMapper.Extensions.ExpressionMapping;
 using BrareRa.Licensing;
 using Core.EntityFramework.Configuration;
 using Hangfire;
@@ -11,9 +12,11 @@ using Identity.EntityFramework.Configuration;
 using Identity.EntityFramework.Stores;
 using Identity.Jobs;
 using Identity.Models;
+using Identity.Models.Ldap;
 using Identity.Services;
 using Identity.Stores;
 using Microsoft.AspNetCore.DataProtection;
+using Microsoft.AspNetCore.DataProtection.KeyManagement;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -61,11 +64,11 @@ public sealed class IdentityHost : IAsyncLifetime
         services.AddSingleton<IEfConfigurationSource<LdapContext>>(builder.Sources.OfType<EfLdapConfigurationSource>().Single());
         services.AddDbContext<IdentityContext>(options => options.UseNpgsql(ConnectionString));
         services.AddDbContext<LdapContext>(options => options.UseNpgsql(ConnectionString));
-        services.AddAutoMapper(typeof(UserStore).Assembly);
+        services.AddAutoMapper(configuration => configuration.AddExpressionMapping(), typeof(UserStore).Assembly);
         services.AddDataProtection().PersistKeysToFileSystem(Directory.CreateTempSubdirectory());
         services.Configure<LdapAuthenticationOptions>(Configuration.GetSection("Ldap"));
         services.Configure<EncryptionOptions>(options => options.RefreshOnExpiration = true);
-        services.AddIdentityCore<User>(options => options.Password.RequireNonAlphanumeric = false)
+        services.AddIdentityCore<User>()
             .AddRoles<Role>()
             .AddUserStore<UserStore>()
             .AddRoleStore<RoleStore>()
@@ -96,6 +99,20 @@ public sealed class IdentityHost : IAsyncLifetime
         var reloaded = new TaskCompletionSource();
         Configuration.GetReloadToken().RegisterChangeCallback(_ => reloaded.TrySetResult(), null);
         return reloaded.Task.WaitAsync(TimeSpan.FromSeconds(10));
+    }
+
+    /// <summary>
+    /// Revokes every data protection key, as an expired key ring would leave them, and waits until
+    /// the key ring is read again (in the background) so that a new key protects.
+    /// </summary>
+    public async Task RetireKeysAsync()
+    {
+        var protector = Services.GetRequiredService<ILdapProtector>();
+        LdapServerOptions Probe(string password) => new() { Credentials = new LdapServerCredentials { Password = password } };
+        var protectedBefore = protector.Protect(Probe("probe")).Credentials.Password;
+        Services.GetRequiredService<IKeyManager>().RevokeAllKeys(DateTimeOffset.UtcNow, "retired");
+        for (var i = 0; i < 100 && !protector.Unprotect(Probe(protectedBefore)).Expired; i++)
+            await Task.Delay(50);
     }
 
     /// <summary>

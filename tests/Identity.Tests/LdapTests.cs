@@ -5,7 +5,7 @@ using Identity.EntityFramework;
 using Identity.Jobs;
 using Identity.Models.Ldap;
 using Identity.Services;
-using Microsoft.AspNetCore.DataProtection.KeyManagement;
+using Identity.Stores;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -57,5 +57,96 @@ public class LdapTests(IdentityHost host)
             var refused = await ldap.SignInAsync("alice", "wrong", null, false, "Ldap");
             Assert.IsType<LdapAuthenticationException>(Assert.Single(refused.Errors));
         }
+    }
+
+    [Fact]
+    public async Task CredentialsOfARetiredKeyAreEncryptedAgainByTheQueuedAndTheStartupJob()
+    {
+        using var scope = host.Services.CreateScope();
+        var configuration = scope.ServiceProvider.GetRequiredService<IConfigurationService>();
+        async Task<bool> ExpiredAsync(string id)
+        {
+            using var reading = host.Services.CreateScope();
+            var stored = await reading.ServiceProvider.GetRequiredService<ILdapAuthenticationOptionsStore>().FindByIdAsync(id);
+            var (options, expired) = reading.ServiceProvider.GetRequiredService<ILdapProtector>().Unprotect(stored);
+            Assert.Equal("admin", options.Credentials.Password);
+            return expired;
+        }
+
+        Assert.True((await configuration.CreateLdapServerSettingAsync(Server("Retiring"))).Succeeded);
+        await host.RetireKeysAsync();
+        Assert.True((await configuration.CreateLdapServerSettingAsync(Server("Fresh"))).Succeeded);
+        Assert.True(await ExpiredAsync("Retiring"));
+        Assert.False(await ExpiredAsync("Fresh"));
+
+        var servers = await configuration.GetLdapServerSettingsAsync();
+        Assert.Equal("admin", servers.Single(x => x.Id == "Retiring").Credentials.Password);
+        var queued = host.Jobs.GetMonitoringApi().EnqueuedJobs("default", 0, 10).Select(x => x.Value.Job).Last();
+        Assert.Equal(typeof(EncryptExpiredLdapCredentials), queued.Type);
+        var ids = (string[])queued.Args[1];
+        Assert.Contains("Retiring", ids);
+        Assert.DoesNotContain("Fresh", ids);
+        await host.RunAsync(context => scope.ServiceProvider.GetRequiredService<EncryptExpiredLdapCredentials>().ExecuteAsync(context, ids));
+        Assert.False(await ExpiredAsync("Retiring"));
+
+        await host.RetireKeysAsync();
+        Assert.True(await ExpiredAsync("Retiring"));
+        await host.RunAsync(context => scope.ServiceProvider.GetRequiredService<EncryptExpiredLdapCredentialsOnStartup>().ExecuteAsync(context));
+        Assert.False(await ExpiredAsync("Retiring"));
+    }
+
+    private sealed class Snapshot<T>(T value) : IOptionsSnapshot<T> where T : class
+    {
+        public T Value => value;
+
+        public T Get(string name) => value;
+    }
+
+    /// <summary>
+    /// The service with the settings given here, keeping the connection it opened.
+    /// </summary>
+    private sealed class Service(LdapAuthenticationOptions options, IServiceProvider services) : LdapAuthenticationService(
+        new Snapshot<LdapAuthenticationOptions>(options), services.GetRequiredService<ILdapProtector>(),
+        Options.Create(new IdentityOptions()), NullLogger<LdapAuthenticationService>.Instance)
+    {
+        public LdapConnection Connection { get; private set; }
+
+        protected override ILdapConnection CreateConnection() => Connection = (LdapConnection)base.CreateConnection();
+    }
+
+    [Fact]
+    public async Task ServersAreTriedInOrderEachWithItsOwnAttributesAndReferralSetting()
+    {
+        var noCredentials = Server("NoCredentials");
+        noCredentials.Credentials = null;
+        var directory = Server("Directory");
+        directory.FollowReferrals = true;
+        directory.Attributes["DisplayName"] = "givenName";
+        var ldap = new Service(new LdapAuthenticationOptions { Servers = [noCredentials, directory] }, host.Services);
+
+        var signedIn = await ldap.SignInAsync("alice@mideno.test", "alice-secret", null, false, "Ldap");
+
+        Assert.True(signedIn.Succeeded);
+        Assert.Equal("Alice", signedIn.Value.Identity.Name);
+        Assert.Equal("alice", signedIn.Value.FindFirst(ClaimTypes.NameIdentifier).Value);
+        Assert.True(ldap.Connection.Constraints.ReferralFollowing);
+        Assert.Equal("cn=admin,dc=mideno,dc=test", ldap.Connection.Constraints.ReferralHandler.GetAuthProvider(IdentityHost.LdapHost, IdentityHost.LdapPort).Dn);
+
+        var none = await new Service(new LdapAuthenticationOptions(), host.Services).SignInAsync("alice", "alice-secret", null, false, "Ldap");
+        Assert.Equal("No ldap servers were configured.", Assert.Single(none.Errors).Message);
+    }
+
+    [Fact]
+    public async Task AnEmailUserNameIsSearchedAndKeptAsGivenWhenAllowed()
+    {
+        var directory = Server("Directory");
+        directory.SearchFilter = "mail={0}";
+        var ldap = new Service(new LdapAuthenticationOptions { AllowEmailUserNames = true, Servers = [directory] }, host.Services);
+
+        var signedIn = await ldap.SignInAsync("bob@mideno.test", "bob-secret", null, false, "Ldap");
+
+        Assert.True(signedIn.Succeeded);
+        Assert.Equal("bob@mideno.test", signedIn.Value.FindFirst(ClaimTypes.NameIdentifier).Value);
+        Assert.Null(signedIn.Value.FindFirst("phone_number"));
     }
 }

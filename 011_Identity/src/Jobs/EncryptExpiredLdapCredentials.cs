@@ -45,17 +45,15 @@ public class EncryptExpiredLdapCredentials
 			{
 				ldapSettings = await _store.FindAsync(query => query.Where(x => ldapSettingIds.Contains(x.Id)), default);
 
-				// Updates run concurrently through the one store instance, and each result is
-				// checked only after all of them finish.
-				results = await Task.WhenAll(ldapSettings.Select(x => _store.UpdateAsync(_protector.Protect(x), default)));
+				// Updates run one after another through the one store instance (its context takes
+				// one operation at a time), and each result is checked only after all of them finish.
+				results = await UpdateAllAsync(ldapSettings);
 			}
 			else
 			{
 				ldapSettings = await _store.GetAllAsync(default);
 
-				results = await Task.WhenAll(ldapSettings
-					.Where(x => _protector.Unprotect(x).Expired)
-					.Select(x => _store.UpdateAsync(_protector.Protect(x), default)));
+				results = await UpdateAllAsync(ldapSettings.Where(x => _protector.Unprotect(x).Expired));
 			}
 
 			var errors = results
@@ -80,6 +78,14 @@ public class EncryptExpiredLdapCredentials
 			// Rethrown so the job is recorded as cancelled rather than succeeded.
 			throw;
 		}
+	}
+
+	private async Task<Core.Result[]> UpdateAllAsync(IEnumerable<LdapServerOptions> settings)
+	{
+		var results = new List<Core.Result>();
+		foreach (var setting in settings)
+			results.Add(await _store.UpdateAsync(_protector.Protect(setting), default));
+		return results.ToArray();
 	}
 
 	/// <summary>
