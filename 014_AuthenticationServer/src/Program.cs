@@ -22,6 +22,7 @@ using Extensions.EntityFramework;
 using Extensions.Cryptography.Extensions;
 using Extensions.Logging.Extensions;
 using AuthenticationServer.Extensions;
+using Serilog;
 
 namespace AuthenticationServer
 {

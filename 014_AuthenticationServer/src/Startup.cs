@@ -14,6 +14,61 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Microsoft.IdentityModel.JsonWebTokens;
+using System.IO;
+using System.Reflection;
+using AuthenticationServer.Authorization;
+using AuthenticationServer.Extensions;
+using AuthenticationServer.Filters;
+using AuthenticationServer.Middleware;
+using AuthenticationServer.Seeders;
+using AuthenticationServer.Services;
+using AuthenticationServer.Services.Email;
+using AuthenticationServer.Services.Events;
+using AuthenticationServer.Services.ResponseHandling;
+using AuthenticationServer.Services.Token;
+using AuthenticationServer.Services.Validation;
+using AuthenticationServer.ViewModels.Api;
+using AuthenticationServer.ViewModels.Api.Ldap;
+using AutoMapper.Extensions.ExpressionMapping;
+using BrareRa.Licensing;
+using Core.Api.Mvc.Json;
+using Core.Api.Security;
+using Core.EntityFramework;
+using Core.EntityFramework.Configuration;
+using Core.EntityFramework.Services;
+using Core.Serialization;
+using Duende.IdentityServer.Configuration;
+using global::Extensions.Cryptography.Extensions;
+using global::Extensions.EntityFramework;
+using global::Extensions.EntityFramework.Configuration;
+using global::Extensions.Hangfire;
+using global::Extensions.Logging.Extensions;
+using Hangfire;
+using Hangfire.Monitoring.Api.Configuration;
+using Hangfire.Monitoring.Api.Extensions;
+using Identity.Configuration;
+using Identity.EntityFramework;
+using Identity.EntityFramework.Configuration;
+using Identity.EntityFramework.Stores;
+using Identity.Jobs;
+using Identity.Models;
+using Identity.Services;
+using Identity.Stores;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.DataProtection;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Infrastructure;
+using Microsoft.AspNetCore.Mvc.Routing;
+using Microsoft.OpenApi.Models;
+using MideNo.Identity.Configuration;
+using MideNo.Identity.EntityFramework.Stores;
+using MideNo.Identity.Stores;
+using Newtonsoft.Json;
+using AuthenticationOptions = AuthenticationServer.Configuration.AuthenticationOptions;
+using Claim = Identity.Models.Claim;
+using EventsOptions = AuthenticationServer.Configuration.EventsOptions;
 
 public class Startup
 {
@@ -29,6 +84,204 @@ public class Startup
         _logger = logger;
         _environment = environment;
     }
+
+    /// <summary>
+    /// Registers what the controllers, seeders, services and middleware use: the settings, the
+    /// identity, configuration and grant contexts on PostgreSQL, ASP.NET Core Identity with the
+    /// project's stores, the sign-in framework with the project's validators and services, the
+    /// "Ldap" and "Saml" schemes, the API's token authentication and policies, MVC with views,
+    /// CORS, Swagger and the jobs.
+    /// </summary>
+    public void ConfigureServices(IServiceCollection services)
+    {
+        services.AddOptions();
+        services.AddConnectionStrings(_configuration);
+        var migrationsAssembly = typeof(Startup).GetTypeInfo().Assembly.GetName().Name;
+        void Database(IServiceProvider provider, DbContextOptionsBuilder options) =>
+            options.ConfigureConnection(provider, "DefaultConnection", migrationsAssembly);
+
+        var encryptionSection = _configuration.GetSection("Encryption");
+        services.AddCryptography()
+            .WithOptions(encryptionSection)
+            .AddKey("pass.key", encryptionSection);
+        services.Configure<EncryptionOptions>(encryptionSection);
+
+        var corsSection = _configuration.GetSection("HttpServer:Cors");
+        services.Configure<CorsOptions>(corsSection);
+        services.ConfigureHsts(_configuration.GetSection("HttpServer:Hsts"));
+        services.ConfigureForwardedHeaders(_configuration.GetSection("HttpServer:ForwardedHeaders"));
+
+        var authenticationSection = _configuration.GetSection("Authentication");
+        services.ConfigureSecure<AuthenticationOptions>(authenticationSection);
+        services.Configure<IdentityProviderOptions>(_configuration.GetSection("IdentityProvider"));
+        services.Configure<EventsOptions>(_configuration.GetSection("IdentityProvider:Events"));
+        services.ConfigureSecure<ClientsOptions>(_configuration.GetSection("Clients"));
+        services.ConfigureSecure<SmtpOptions>(_configuration.GetSection("Smtp"));
+        services.Configure<LdapAuthenticationOptions>(_configuration.GetSection("Ldap"));
+        services.Configure<SamlAuthenticationOptions>(_configuration.GetSection("Saml"));
+        services.Configure<Core.Configuration.ClientCertificate>("SigningKeyCredentials", _configuration.GetSection("IdentityProvider:Certificate"));
+        services.Configure<Core.Configuration.ClientCertificate>("HttpServer", _configuration.GetSection("HttpServer:Endpoints:Https:Certificate"));
+        services.Configure<JobServiceOptions>(_configuration.GetSection("Jobs"));
+        services.AddSingleton(_configuration);
+
+        // Contexts; the LDAP settings context tells the configuration source of its changes.
+        services.AddDbContext<MetaContext>(Database);
+        services.AddDbContext<IdentityContext>(Database);
+        services.AddDbContext<LdapContext>(Database);
+        foreach (var provider in ((IConfigurationRoot)_configuration).Providers.OfType<EfLdapConfigurationProvider>())
+            services.AddSingleton<IEfConfigurationSource<LdapContext>>(provider.Source);
+        // Data protection keys (LDAP passwords) are kept where the encryption options say, for as
+        // long as they say.
+        var encryptionOptions = new EncryptionOptions();
+        encryptionSection.Bind(encryptionOptions);
+        var dataProtection = services.AddDataProtection().PersistKeysToFileSystem(new DirectoryInfo(encryptionOptions.KeyPath ?? "keys"));
+        if (encryptionOptions.KeyLifetime is { } keyLifetime)
+            dataProtection.SetDefaultKeyLifetime(keyLifetime);
+
+        // Users, roles, claims, preferences, settings and the licence.
+        var userAccountOptions = new UserAccountOptions();
+        _configuration.GetSection("UserAccount").Bind(userAccountOptions);
+        services.AddSingleton(userAccountOptions);
+        services.AddIdentity<User, Role>(options =>
+            {
+                options.SignIn = userAccountOptions.SignIn;
+                options.Lockout = userAccountOptions.Lockout;
+                options.Password = userAccountOptions.Password;
+                options.User = userAccountOptions.User;
+                options.ClaimsIdentity.UserIdClaimType = "sub";
+                options.ClaimsIdentity.UserNameClaimType = "name";
+                options.ClaimsIdentity.RoleClaimType = "role";
+            })
+            .AddUserStore<UserStore>()
+            .AddRoleStore<RoleStore>()
+            .AddUserManager<UserService>()
+            .AddRoleManager<RoleService<Role>>()
+            .AddDefaultTokenProviders();
+        services.AddScoped<IClaimStore<Claim>, ClaimStore>();
+        services.AddScoped<IClaimService<Claim>, ClaimService<Claim>>();
+        services.AddScoped<ISettingsStore, SettingsStore>();
+        services.AddScoped<ILdapAuthenticationOptionsStore, LdapAuthenticationOptionsStore>();
+        services.AddScoped<ISamlAuthenticationOptionsStore, SamlAuthenticationOptionsStore>();
+        services.AddSingleton<ILdapProtector, LdapProtector>();
+        services.AddSingleton<ILicenseService, LicenseService>();
+        services.AddScoped<IConfigurationService, ConfigurationService>();
+        services.AddScoped<ILdapAuthenticationService, LdapAuthenticationService>();
+        services.AddAutoMapper(configuration => configuration.AddExpressionMapping(),
+            AppDomain.CurrentDomain.GetAssemblies().Where(x => x.FullName!.StartsWith("MideNo")));
+
+        // The sign-in framework, with the project's own services in place of its defaults.
+        var identityProviderSection = _configuration.GetSection("IdentityProvider");
+        var eventsOptions = new EventsOptions();
+        identityProviderSection.GetSection("Events").Bind(eventsOptions);
+        var identityServer = services.AddIdentityServer(options =>
+            {
+                options.IssuerUri = identityProviderSection.GetValue<string>("Issuer");
+                options.Events.RaiseSuccessEvents = eventsOptions.RaiseSuccessEvents;
+                options.Events.RaiseFailureEvents = eventsOptions.RaiseFailureEvents;
+                options.Events.RaiseInformationEvents = eventsOptions.RaiseInformationEvents;
+                options.Events.RaiseErrorEvents = eventsOptions.RaiseErrorEvents;
+            })
+            .AddConfigurationStore(options => options.ConfigureDbContext = x => x.ConfigureConnection(_configuration.GetConnectionString("DefaultConnection"), ConnectionType.PostgreSql, migrationsAssembly))
+            .AddOperationalStore(options => options.ConfigureDbContext = x => x.ConfigureConnection(_configuration.GetConnectionString("DefaultConnection"), ConnectionType.PostgreSql, migrationsAssembly))
+            .AddAspNetIdentity<User>();
+        identityServer.AddCertificateFromFile(new Dictionary<string, IConfigurationSection>
+        {
+            ["IdentityProvider:Certificate"] = identityProviderSection.GetSection("Certificate"),
+            ["HttpServer:Endpoints:Https:Certificate"] = _configuration.GetSection("HttpServer:Endpoints:Https:Certificate"),
+        }, _logger);
+        services.AddTransient<Duende.IdentityServer.Services.IProfileService, ProfileService>();
+        services.AddTransient<Duende.IdentityServer.Services.IEventService, EventService>();
+        services.AddTransient<Duende.IdentityServer.Services.IEventSink, EventLoggingSink>();
+        services.AddTransient<IAuthenticationEventLogger, AuthenticationEventLogger>();
+        services.AddTransient<IUserManagementEventLogger, UserManagementEventLogger>();
+        services.AddTransient<Duende.IdentityServer.Validation.IRedirectUriValidator, RedirectUriValidator>();
+        services.AddTransient<ClientSecretValidator>();
+        services.AddTransient<Duende.IdentityServer.Validation.IClientSecretValidator>(x => x.GetRequiredService<ClientSecretValidator>());
+        services.AddTransient<Services.Validation.IClientSecretValidator>(x => x.GetRequiredService<ClientSecretValidator>());
+        services.AddTransient<RefreshTokenService>();
+        services.AddTransient<Duende.IdentityServer.Services.IRefreshTokenService>(x => x.GetRequiredService<RefreshTokenService>());
+        services.AddTransient<Services.Token.IRefreshTokenService>(x => x.GetRequiredService<RefreshTokenService>());
+        services.AddTransient<ITokenSecretParser, DefaultTokenSecretParser>();
+        services.AddTransient<IRefreshIntrospectionRequestValidator, RefreshIntrospectionRequestValidator>();
+        services.AddTransient<Duende.IdentityServer.Validation.IIntrospectionRequestValidator, IntrospectionRequestValidator>();
+        services.AddTransient<Duende.IdentityServer.ResponseHandling.IIntrospectionResponseGenerator, IntrospectionResponseGenerator>();
+
+        // Sign-in schemes: the API's bearer tokens, LDAP and SAML.
+        var authenticationOptions = new AuthenticationOptions();
+        authenticationSection.Bind(authenticationOptions);
+        services.AddTokenAuthentication(authenticationOptions, "authapi", "<authapi-secret>")
+            .AddLdapAuthentication("Ldap", "LDAP", options => options.SignInScheme = IdentityConstants.ExternalScheme)
+            .AddSamlAuthentication("Saml", "SAML");
+        services.AddSingleton<IAuthorizationHandler, IsOwnerHandler>();
+        services.AddAuthorization(options =>
+        {
+            void Policy(string name, string type, params string[] values) => options.AddPolicy(name, builder =>
+            {
+                builder.AddTokenAuthenticationSchemes();
+                builder.RequireAuthenticatedUser();
+                builder.RequireClaim(type, values);
+            });
+            Policy("Api Policy", "scope", "authapi.full_access", "capacitymanagement.full_access");
+            Policy("CreateUser", "Permission", "auth.create.users");
+            Policy("DeleteUser", "Permission", "auth.delete.users");
+            Policy("EditLdapSettings", "Permission", "auth.edit.ldapsettings");
+            Policy("EditSamlSettings", "Permission", "auth.edit.samlsettings");
+            Policy("EditLicense", "Permission", "license.edit");
+            options.AddPolicy("EditUser", builder =>
+            {
+                builder.AddTokenAuthenticationSchemes();
+                builder.RequireAuthenticatedUser();
+                builder.AddRequirements(new IsOwnerRequirement("auth.edit.users"));
+            });
+        });
+
+        // Mail, the sign-in page's model, the API's model factories and the page filters.
+        services.AddTransient<IEmailSender, SmtpEmailSender>();
+        services.AddTransient<ISmsSender, SmsSender>();
+        services.AddScoped<ILoginModelService, LoginModelService>();
+        services.AddSingleton<IActionContextAccessor, ActionContextAccessor>();
+        services.AddScoped<IUrlHelper>(x => x.GetRequiredService<IUrlHelperFactory>().GetUrlHelper(x.GetRequiredService<IActionContextAccessor>().ActionContext));
+        services.AddScoped<IModelFactory, ModelFactory>();
+        services.AddScoped<ILdapModelFactory, LdapModelFactory>();
+        services.AddScoped<SecurityHeadersAttribute>();
+
+        // Seeding: the schema version history, identity, clients and resources, and grants.
+        services.AddScoped<IContextSeeder, IdentitySeeder>();
+        services.AddScoped<IContextSeeder, ConfigurationSeeder>();
+        services.AddScoped<IContextSeeder, GrantSeeder>();
+        services.AddScoped<IDatabaseSeeder, DefaultDatabaseSeeder>();
+
+        // Jobs: the LDAP credentials are encrypted again at start and when read with a retired key.
+        services.AddHangfire((provider, configuration) => configuration.ConfigureConnection(provider, "DefaultConnection", "jobs"));
+        services.AddHangfireServer();
+        services.AddHangfireMonitoringServices();
+        services.AddScoped<EncryptExpiredLdapCredentials>();
+        services.AddJob<EncryptExpiredLdapCredentialsOnStartup>();
+        services.AddHostedService<StartupJobsService>();
+
+        var corsOptions = new CorsOptions();
+        corsSection.Bind(corsOptions);
+        services.AddCors(options => options.ConfigureCors("AllowAll", corsOptions));
+        services.AddAuditLogging(_configuration);
+
+        services.AddControllersWithViews()
+            .AddNewtonsoftJson(config =>
+            {
+                config.SerializerSettings.MissingMemberHandling = MissingMemberHandling.Ignore;
+                config.SerializerSettings.Converters.Add(new StringEnumConverter());
+                config.SerializerSettings.ContractResolver = new JsonIsEnvironmentContractResolver(_environment, true);
+            });
+
+        if (!_environment.IsProduction())
+        {
+            services.AddSwaggerGen(x =>
+            {
+                x.SwaggerDoc("v1", new OpenApiInfo { Title = "Authentication Api", Version = "v1" });
+                x.IncludeXmlComments(Path.Combine(AppContext.BaseDirectory, migrationsAssembly + ".xml"));
+            });
+        }
+    }
+
 
     public void Configure(IApplicationBuilder app, IWebHostEnvironment env)
     {

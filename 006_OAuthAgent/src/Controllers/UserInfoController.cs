@@ -6,7 +6,6 @@ using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
 using Microsoft.AspNetCore.Mvc;
-using OAuthAgent.Results.Extensions;
 using OAuthAgent.Services;
 using OAuthAgent.Services.Encryption;
 using OAuthAgent.Services.Token;

@@ -14,8 +14,7 @@ using OAuthAgent.IdentityModel.Extensions;
 using OAuthAgent.Results;
 using OAuthAgent.Services.Token;
 using Microsoft.Extensions.Configuration;
-using MideNo.Core.Api;
-using MideNo.Extensions;
+using Extensions;
 using Core.Extensions;
 using JsonSerializer = System.Text.Json.JsonSerializer;
 

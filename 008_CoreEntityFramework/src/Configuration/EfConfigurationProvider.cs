@@ -16,7 +16,7 @@ namespace Core.EntityFramework.Configuration;
 public abstract class EfConfigurationProvider<TSource, TContext> : ConfigurationProvider, IDisposable
     where TSource : class, IEfConfigurationSource<TContext> where TContext : DbContext
 {
-    protected readonly TSource Source;
+    public TSource Source { get; }
 
     #region Private Fields
 

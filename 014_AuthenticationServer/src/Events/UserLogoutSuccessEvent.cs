@@ -1,7 +1,7 @@
 using Duende.IdentityServer.Events;
 using System;
 using System.Collections.Generic;
-using static MideNo.Identity.Configuration;
+using Identity.Configuration;
 
 namespace AuthenticationServer.Events
 {

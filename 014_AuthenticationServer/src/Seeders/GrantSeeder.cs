@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using Duende.IdentityServer.EntityFramework.DbContexts;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using MideNo.Core.EntityFramework.Services;
+using Core.EntityFramework.Services;
 
 namespace AuthenticationServer.Seeders
 {

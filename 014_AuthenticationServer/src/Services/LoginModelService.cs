@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using AuthenticationServer.Configuration;
-using AuthenticationServer.Services.Interfaces;
 using AuthenticationServer.ViewModels.Web.Account;
 using Duende.IdentityServer.Services;
 using Duende.IdentityServer.Stores;

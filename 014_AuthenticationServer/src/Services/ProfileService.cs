@@ -11,6 +11,7 @@ using Microsoft.Extensions.Logging;
 using Identity.Models;
 using IdentityUser = Identity.Models.User;
 using System.Security.Claims;
+using Claim = System.Security.Claims.Claim;
 
 namespace AuthenticationServer.Services
 {

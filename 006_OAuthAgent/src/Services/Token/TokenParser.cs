@@ -1,6 +1,3 @@
-using Core.Serialization.Json;
-using Core.Serialization.Json.Library;
-using Core.Serialization.Json.Newtonsoft;
 using Microsoft.Extensions.Logging;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
@@ -38,7 +35,7 @@ public class TokenParser : ITokenParser
 
         var headerData = Base64UrlEncoder.Decode(headerPart);
         var payloadData = Base64UrlEncoder.Decode(payloadPart);
-        var data = await _serializer.FromJsonAsync<Dictionary<string, JToken>>(payloadData);
+        var data = await _serializer.DeserializeAsync<Dictionary<string, JToken>>(payloadData);
         foreach (var kvp in data)
         {
             switch (kvp.Value.Type)

@@ -1,7 +1,7 @@
 using AuthenticationServer.ViewModels.Api;
 using Core.Api.Controllers;
 using Core.Api.ViewModels;
-using HelpSystems.Licensing;
+using BrareRa.Licensing;
 using Identity.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;

@@ -14,7 +14,6 @@ using Core.Api.ViewModels;
 using Core.Attributes;
 using Core.Api.Extensions;
 using Core.Exceptions;
-using Core.Exceptions.Extensions;
 using Identity.Services;
 using AuthenticationServer.ViewModels.Api;
 using AuthenticationServer.Extensions;

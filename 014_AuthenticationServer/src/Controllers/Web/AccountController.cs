@@ -29,6 +29,9 @@ using System.Threading.Tasks;
 using AuthenticationServer.Events;
 using Core.Api.Extensions;
 
+using UserLoginSuccessEvent = AuthenticationServer.Events.UserLoginSuccessEvent;
+using UserLoginFailureEvent = AuthenticationServer.Events.UserLoginFailureEvent;
+using UserLogoutSuccessEvent = AuthenticationServer.Events.UserLogoutSuccessEvent;
 namespace AuthenticationServer.Controllers.Web
 {
     /// <summary>
@@ -206,7 +209,7 @@ namespace AuthenticationServer.Controllers.Web
         {
             // Index always builds the model without a return URL and never redirects to an
             // external provider, even when that is the only login option.
-            var vm = await _loginModelService.BuildLoginViewModelAsync(null);
+            var vm = await _loginModelService.BuildLoginViewModelAsync((string)null);
             return View("Login", vm);
         }
 
@@ -552,14 +555,12 @@ namespace AuthenticationServer.Controllers.Web
 
                 // raise the logout success event
                 await _eventService.RaiseAsync(new UserLogoutSuccessEvent(
-                    scheme: provider ?? "local",
+                    provider: provider ?? "local",
                     subjectId: User.GetSubjectId(),
-                    name: User.GetUserName(),
-                    displayName: User.GetDisplayName(),
-                    sid: null,
-                    isSuccess: true,
+                    username: User.GetUserName(),
+                    name: User.GetDisplayName(),
                     clientId: clientId,
-                    clientIdAddress: HttpContext.GetClientIpAddress(),
+                    remoteIpAddress: HttpContext.GetClientIpAddress(),
                     roles: User.GetRoles()));
             }
 

@@ -26,6 +26,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using MideNo.Identity.Configuration;
 using MideNo.Identity.Stores;
+using Claim = System.Security.Claims.Claim;
 
 namespace AuthenticationServer.Controllers.Web
 {

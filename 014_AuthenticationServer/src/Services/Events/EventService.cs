@@ -8,6 +8,7 @@ using Duende.IdentityServer;
 using Microsoft.Extensions.Options;
 using AuthenticationServer.Configuration;
 using AuthenticationServer.Extensions;
+using EventsOptions = AuthenticationServer.Configuration.EventsOptions;
 
 namespace AuthenticationServer.Services.Events
 {

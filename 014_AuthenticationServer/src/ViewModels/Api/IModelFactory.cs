@@ -1,9 +1,8 @@
-using AuthenticationServer.Identity;
-using AuthenticationServer.Identity.Models;
+using Identity.Models;
 using AuthenticationServer.ViewModels.Api;
 using Core.Api.ViewModels;
 using Hal;
-using HelpSystems.Licensing;
+using BrareRa.Licensing;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
 using System.Collections.Generic;

@@ -23,4 +23,26 @@ namespace AuthenticationServer.ViewModels.Api
         Expired,
         Error
     }
+
+    /// <summary>
+    /// The saved licence's type, status, expiry and system count.
+    /// </summary>
+    public class LicenseStatusViewModel : Hal.Resource
+    {
+        public long? Expiration { get; set; }
+
+        public int? DaysToExpiration { get; set; }
+
+        public LicenseStatusStatus Status { get; set; }
+
+        public LicenseStatusType? Type { get; set; }
+
+        public bool IsDataCollectionEnabled { get; set; }
+
+        public bool IsVCMEnterprise { get; set; }
+
+        public int SystemCount { get; set; }
+
+        public bool IsUnlimitedSystems { get; set; }
+    }
 }

@@ -5,7 +5,7 @@ using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Microsoft.Extensions.Logging;
-using HelpSystems.Licensing;
+using BrareRa.Licensing;
 using Core.Api.ViewModels;
 using Hal;
 using Hal.Extensions;
@@ -352,7 +352,7 @@ namespace AuthenticationServer.ViewModels.Api
         /// truncates toward zero: 36 hours left gives 1, and 36 hours past gives -1. Both values
         /// are null when there is no expiry date.
         /// </summary>
-        public LicenseStatusViewModel Create(HelpSystems.Licensing.License license)
+        public LicenseStatusViewModel Create(BrareRa.Licensing.License license)
         {
             if (license == null) throw new ArgumentNullException("license");
 
@@ -483,13 +483,13 @@ namespace AuthenticationServer.ViewModels.Api
         /// <summary>
         /// Only Permanent and Trial have a type. Every other licence type gives null.
         /// </summary>
-        private LicenseStatusType? CreateType(HelpSystems.Licensing.License license)
+        private LicenseStatusType? CreateType(BrareRa.Licensing.License license)
         {
             switch (license.LicenseType)
             {
-                case HelpSystems.Licensing.LicenseType.Permanent:
+                case BrareRa.Licensing.LicenseType.Permanent:
                     return LicenseStatusType.Permanent;
-                case HelpSystems.Licensing.LicenseType.Trial:
+                case BrareRa.Licensing.LicenseType.Trial:
                     return LicenseStatusType.Trial;
                 default:
                     return null;
@@ -501,15 +501,15 @@ namespace AuthenticationServer.ViewModels.Api
         /// reports Expired even if it is also invalid. Permanent always reports Ok, whatever
         /// IsExpired or IsValid say. Unknown types map to Error, which is distinct from Invalid.
         /// </summary>
-        private LicenseStatusStatus CreateStatus(HelpSystems.Licensing.License license)
+        private LicenseStatusStatus CreateStatus(BrareRa.Licensing.License license)
         {
             switch (license.LicenseType)
             {
-                case HelpSystems.Licensing.LicenseType.Error:
+                case BrareRa.Licensing.LicenseType.Error:
                     return LicenseStatusStatus.Invalid;
-                case HelpSystems.Licensing.LicenseType.Permanent:
+                case BrareRa.Licensing.LicenseType.Permanent:
                     return LicenseStatusStatus.Ok;
-                case HelpSystems.Licensing.LicenseType.Trial:
+                case BrareRa.Licensing.LicenseType.Trial:
                     if (license.IsExpired) return LicenseStatusStatus.Expired;
                     if (!license.IsValid) return LicenseStatusStatus.Invalid;
                     return LicenseStatusStatus.Ok;

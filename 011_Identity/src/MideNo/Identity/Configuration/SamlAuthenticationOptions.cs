@@ -27,6 +27,11 @@ namespace MideNo.Identity.Configuration
         Generic = 0,
 
         /// <summary>
+        /// Custom configuration (the name the API uses).
+        /// </summary>
+        Custom = Generic,
+
+        /// <summary>
         /// Microsoft Entra ID (formerly Azure Active Directory).
         /// </summary>
         MicrosoftEntraId = 1,
@@ -65,7 +70,7 @@ namespace MideNo.Identity.Configuration
     /// <summary>
     /// SAML authentication settings; the "Saml" configuration section.
     /// </summary>
-    public class SamlAuthenticationOptions : global::Core.Models.IModel<string>
+    public class SamlAuthenticationOptions : Microsoft.AspNetCore.Authentication.AuthenticationSchemeOptions, global::Core.Models.IModel<string>
     {
         /// <summary>Gets or sets the id of the stored configuration.</summary>
         public string Id { get; set; }
@@ -132,5 +137,38 @@ namespace MideNo.Identity.Configuration
 
         /// <summary>Gets or sets whether SAML errors are shown at sign-in.</summary>
         public bool DisplaySamlErrors { get; set; }
+
+        /// <summary>Gets or sets the scheme the signed-in user is kept in.</summary>
+        public string SignInScheme { get; set; }
+
+        /// <summary>Gets or sets the path the SAML endpoints are served under.</summary>
+        public string ModulePath { get; set; }
+
+        /// <summary>Gets or sets the binding of the identity provider (HttpRedirect, HttpPost).</summary>
+        public string BindingType { get; set; }
+
+        /// <summary>Gets or sets the identity provider's entity id, when there is no metadata.</summary>
+        public string IdpEntityId { get; set; }
+
+        /// <summary>Gets or sets the identity provider's single sign-on URL, when there is no metadata.</summary>
+        public string SingleSignOnServiceUrl { get; set; }
+
+        /// <summary>Gets or sets the identity provider's signing certificate path.</summary>
+        public string IdpSigningCertificatePath { get; set; }
+
+        /// <summary>Gets or sets the identity provider's signing certificate password.</summary>
+        public string IdpSigningCertificatePassword { get; set; }
+
+        /// <summary>Gets or sets the identity provider's metadata XML (the API's name for it).</summary>
+        public string MetadataXml { get => IdpMetadataXml; set => IdpMetadataXml = value; }
+
+        /// <summary>Gets or sets the default access of users signed in through SAML.</summary>
+        public string DefaultAccess { get; set; }
+
+        /// <summary>Gets or sets the attributes a response must carry.</summary>
+        public System.Collections.Generic.List<string> RequiredAttributes { get; set; } = new System.Collections.Generic.List<string>();
+
+        /// <summary>Gets or sets the sign-in page the handler sends users back to.</summary>
+        public string LoginUrl { get; set; }
     }
 }

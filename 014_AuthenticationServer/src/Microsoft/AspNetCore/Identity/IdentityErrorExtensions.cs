@@ -25,6 +25,20 @@ namespace Microsoft.AspNetCore.Identity
         /// Maps each error to the form field it belongs to, so the page can show it next to that
         /// input.
         /// </summary>
+        /// <summary>
+        /// Adds the result's errors to the model state, each under the field it concerns.
+        /// </summary>
+        public static ModelStateDictionary AddModelErrors(this ModelStateDictionary source, IdentityResult result)
+        {
+            if (source == null)
+            {
+                throw new ArgumentNullException(nameof(source));
+            }
+
+            source.Merge(result.Errors.ToModelStateErrors());
+            return source;
+        }
+
         public static ModelStateDictionary ToModelStateErrors(this IEnumerable<IdentityError> source)
         {
             if (source == null)

@@ -1,5 +1,5 @@
-using AuthenticationServer.Identity.Configuration;
-using AuthenticationServer.Identity.Models.Ldap;
+using Identity.Configuration;
+using Identity.Models.Ldap;
 using System.Collections.Generic;
 
 namespace AuthenticationServer.ViewModels.Api.Ldap

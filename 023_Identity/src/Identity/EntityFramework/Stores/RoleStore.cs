@@ -52,9 +52,10 @@ public class RoleStore : RoleStore<Role>, Identity.Stores.IRoleStore<Role>
     {
         cancellationToken.ThrowIfCancellationRequested();
         ThrowIfDisposed();
-        // Roles come back untracked and include their users. The result is null when no id
-        // matches.
-        return Roles.AsNoTracking().Include(x => x.Claims).Include(x => x.Users)
+        // Roles come back tracked, with their claims and users, so that a later update of the same
+        // role in this context (a role created earlier, a claim added) changes that one instance.
+        // The result is null when no id matches.
+        return Roles.Include(x => x.Claims).Include(x => x.Users)
             .FirstOrDefaultAsync(x => x.Id == id, cancellationToken);
     }
 
@@ -62,7 +63,7 @@ public class RoleStore : RoleStore<Role>, Identity.Stores.IRoleStore<Role>
     {
         cancellationToken.ThrowIfCancellationRequested();
         ThrowIfDisposed();
-        return Roles.AsNoTracking().Include(x => x.Claims).Include(x => x.Users)
+        return Roles.Include(x => x.Claims).Include(x => x.Users)
             .FirstOrDefaultAsync(x => x.NormalizedName == normalizedName, cancellationToken);
     }
 
