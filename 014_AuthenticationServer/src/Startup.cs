@@ -209,7 +209,7 @@ public class Startup
         // Sign-in schemes: the API's bearer tokens, LDAP and SAML.
         var authenticationOptions = new AuthenticationOptions();
         authenticationSection.Bind(authenticationOptions);
-        services.AddTokenAuthentication(authenticationOptions, "authapi", "<authapi-secret>")
+        services.AddTokenAuthentication(authenticationOptions, "authentication.api", "AUTHENTICATION_API_SECRET")
             .AddLdapAuthentication("Ldap", "LDAP", options => options.SignInScheme = IdentityConstants.ExternalScheme)
             .AddSamlAuthentication("Saml", "SAML");
         services.AddSingleton<IAuthorizationHandler, IsOwnerHandler>();

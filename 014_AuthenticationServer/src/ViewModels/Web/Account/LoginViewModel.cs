@@ -13,6 +13,7 @@ namespace AuthenticationServer.ViewModels.Web.Account
         public string UserName { get; set; }
 
         [Required(ErrorMessage = "Password is required")]
+        [DataType(DataType.Password)]
         public string Password { get; set; }
 
         public bool RememberMe { get; set; }
