@@ -568,9 +568,29 @@ namespace Microsoft.Extensions.DependencyInjection
             return builder;
         }
 
+        /// <summary>
+        /// The user's profile from ASP.NET Core Identity; a sign-in to its cookie records the
+        /// identity provider (the external scheme, else local), the time and the method.
+        /// </summary>
         public static IIdentityServerBuilder AddAspNetIdentity<TUser>(this IIdentityServerBuilder builder) where TUser : class
         {
             builder.Services.TryAddTransient<IProfileService, Duende.IdentityServer.AspNetIdentity.ProfileService<TUser>>();
+            builder.Services.PostConfigure<Microsoft.AspNetCore.Authentication.Cookies.CookieAuthenticationOptions>(IdentityConstants.ApplicationScheme, options =>
+            {
+                var signingIn = options.Events.OnSigningIn;
+                options.Events.OnSigningIn = context =>
+                {
+                    var identity = (ClaimsIdentity)context.Principal!.Identity!;
+                    var method = identity.FindFirst(ClaimTypes.AuthenticationMethod)?.Value;
+                    if (!identity.HasClaim(x => x.Type == "idp"))
+                        identity.AddClaim(new Claim("idp", method ?? IdentityServerConstants.LocalIdentityProvider));
+                    if (!identity.HasClaim(x => x.Type == "auth_time"))
+                        identity.AddClaim(new Claim("auth_time", DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString(), ClaimValueTypes.Integer64));
+                    if (!identity.HasClaim(x => x.Type == "amr"))
+                        identity.AddClaim(new Claim("amr", method == null ? "pwd" : "external"));
+                    return signingIn(context);
+                };
+            });
             return builder;
         }
     }

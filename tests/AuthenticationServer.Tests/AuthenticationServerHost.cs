@@ -1,0 +1,116 @@
+using System.Net;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+using AuthenticationServer;
+using Core.EntityFramework.Services;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.DependencyInjection;
+using Npgsql;
+using Xunit;
+
+namespace AuthenticationServer.Tests;
+
+/// <summary>
+/// The authentication server as its Program builds it: migrated and seeded through the migration
+/// host as Program.Main does, then started on its port 3702, in the Testing environment (which
+/// seeds the client-credentials test client), with a signing certificate made for the run.
+/// </summary>
+public sealed class AuthenticationServerHost : IAsyncLifetime
+{
+    public const string Url = "http://localhost:3702";
+    public const string RedirectUri = "http://localhost:5555/callback";
+
+    private IWebHost _server;
+
+    public string ConnectionString { get; } = new NpgsqlConnectionStringBuilder(Environment.GetEnvironmentVariable("MIDENO_TEST_DB")
+        ?? "Host=localhost;Port=5432;Database=mideno_tests;Username=mideno;Password=mideno") { Database = "mideno_tests_auth" }.ConnectionString;
+
+    public IServiceProvider Services => _server.Services;
+
+    public async Task InitializeAsync()
+    {
+        var certificate = Path.Combine(Path.GetTempPath(), "mideno-signing-" + Guid.NewGuid().ToString("N") + ".pfx");
+        using (var rsa = RSA.Create(2048))
+        {
+            var request = new CertificateRequest("CN=mideno-tests", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            using var created = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1));
+            await File.WriteAllBytesAsync(certificate, created.Export(X509ContentType.Pfx));
+        }
+
+        Environment.SetEnvironmentVariable("ASPNETCORE_ENVIRONMENT", "Testing");
+        Environment.SetEnvironmentVariable("ConnectionStrings__DefaultConnection", ConnectionString);
+        Environment.SetEnvironmentVariable("HttpServer__Endpoints__Http__Host", "localhost");
+        Environment.SetEnvironmentVariable("HttpServer__Endpoints__Http__Port", "3702");
+        Environment.SetEnvironmentVariable("HttpServer__Endpoints__Http__Scheme", "http");
+        Environment.SetEnvironmentVariable("IdentityProvider__Certificate__CertificatePath", certificate);
+        Environment.SetEnvironmentVariable("Authentication__Authority", Url);
+        Environment.SetEnvironmentVariable("Authentication__RequireHttpsMetadata", "false");
+        Environment.SetEnvironmentVariable("Clients__0__ClientId", "capacitymanagementui");
+        Environment.SetEnvironmentVariable("Clients__0__RedirectUris__0", RedirectUri);
+        Environment.SetEnvironmentVariable("UserAccount__Lockout__AllowedForNewUsers", "true");
+        Environment.SetEnvironmentVariable("UserAccount__Lockout__MaxFailedAccessAttempts", "3");
+
+        await using (var connection = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(ConnectionString) { Database = "postgres" }.ConnectionString))
+        {
+            await connection.OpenAsync();
+            await new NpgsqlCommand("DROP DATABASE IF EXISTS mideno_tests_auth WITH (FORCE)", connection).ExecuteNonQueryAsync();
+        }
+
+        // As Program.Main does: migrate and seed through the migration host, then build the site.
+        using (var migrationHost = (IWebHost)typeof(Program).GetMethod("BuildDatabaseMigrationHost", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.Invoke(null, [Array.Empty<string>()]))
+        using (var scope = migrationHost!.Services.CreateScope())
+        {
+            await scope.ServiceProvider.GetRequiredService<IDatabaseSeeder>().PopulateDatabaseAsync();
+        }
+
+        _server = Program.BuildWebHost([]);
+        await _server.StartAsync();
+    }
+
+    public async Task DisposeAsync()
+    {
+        await _server.StopAsync();
+        _server.Dispose();
+    }
+
+    /// <summary>
+    /// A browser: cookies kept, redirects not followed.
+    /// </summary>
+    public static HttpClient Browser() =>
+        new(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false }) { BaseAddress = new Uri(Url) };
+
+    /// <summary>
+    /// Posts a page's form with its antiforgery token.
+    /// </summary>
+    public static async Task<HttpResponseMessage> PostFormAsync(HttpClient browser, string page, string action, Dictionary<string, string> fields)
+    {
+        var html = await browser.GetStringAsync(page);
+        fields["__RequestVerificationToken"] = Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+        return await browser.PostAsync(action, new FormUrlEncodedContent(fields));
+    }
+
+    /// <summary>
+    /// Signs a user in on the sign-in page.
+    /// </summary>
+    public static Task<HttpResponseMessage> SignInAsync(HttpClient browser, string userName, string password, string returnUrl = "") =>
+        PostFormAsync(browser, "/Account/Login?returnUrl=" + Uri.EscapeDataString(returnUrl), "/Account/Login",
+            new() { ["UserName"] = userName, ["Password"] = password, ["Provider"] = "local", ["ReturnUrl"] = returnUrl });
+
+    /// <summary>
+    /// Posts to a protocol endpoint and reads the JSON answer.
+    /// </summary>
+    public static async Task<(HttpStatusCode Status, JsonElement Body)> PostAsync(string path, Dictionary<string, string> fields)
+    {
+        using var client = new HttpClient { BaseAddress = new Uri(Url) };
+        using var response = await client.PostAsync(path, new FormUrlEncodedContent(fields));
+        var text = await response.Content.ReadAsStringAsync();
+        return (response.StatusCode, text.Length == 0 ? default : JsonDocument.Parse(text).RootElement.Clone());
+    }
+}
+
+[CollectionDefinition("AuthenticationServer")]
+public class AuthenticationServerCollection : ICollectionFixture<AuthenticationServerHost>
+{
+}

@@ -1,0 +1,203 @@
+using System.Net;
+using System.Net.Http.Headers;
+using System.Security.Cryptography;
+using System.Text;
+using Identity.Models;
+using Identity.Services;
+using Microsoft.AspNetCore.WebUtilities;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+using static AuthenticationServer.Tests.AuthenticationServerHost;
+
+namespace AuthenticationServer.Tests;
+
+[Collection("AuthenticationServer")]
+public class SignInTests(AuthenticationServerHost host)
+{
+    private const string ClientSecret = "<capacitymanagementui-client-secret>";
+
+    /// <summary>
+    /// An authorization request for the seeded browser client, signed in as admin; the code and
+    /// its PKCE verifier.
+    /// </summary>
+    private static async Task<(string Code, string Verifier)> AuthorizeAsync(HttpClient browser, string scope)
+    {
+        var verifier = WebEncoders.Base64UrlEncode(RandomNumberGenerator.GetBytes(32));
+        var challenge = WebEncoders.Base64UrlEncode(SHA256.HashData(Encoding.ASCII.GetBytes(verifier)));
+        var authorize = QueryHelpers.AddQueryString("/connect/authorize", new Dictionary<string, string>
+        {
+            ["client_id"] = "capacitymanagementui", ["redirect_uri"] = RedirectUri, ["response_type"] = "code", ["scope"] = scope,
+            ["state"] = "s1", ["code_challenge"] = challenge, ["code_challenge_method"] = "S256",
+        });
+        using var toLogin = await browser.GetAsync(authorize);
+        Assert.Equal(HttpStatusCode.Redirect, toLogin.StatusCode);
+        var login = new Uri(new Uri(Url), toLogin.Headers.Location!);
+        Assert.Equal("/Account/Login", login.AbsolutePath);
+        var returnUrl = QueryHelpers.ParseQuery(login.Query)["ReturnUrl"].ToString();
+
+        using var signedIn = await SignInAsync(browser, "admin", "admin", returnUrl);
+        Assert.Contains(returnUrl.Replace("&", "&amp;"), await signedIn.Content.ReadAsStringAsync());
+        using var back = await browser.GetAsync(returnUrl);
+        Assert.Equal(HttpStatusCode.Redirect, back.StatusCode);
+        Assert.StartsWith(RedirectUri, back.Headers.Location!.ToString());
+        var query = QueryHelpers.ParseQuery(back.Headers.Location.Query);
+        Assert.Equal("s1", query["state"]);
+        return (query["code"], verifier);
+    }
+
+    private static Task<(HttpStatusCode Status, System.Text.Json.JsonElement Body)> ExchangeAsync(string code, string verifier) =>
+        PostAsync("/connect/token", new()
+        {
+            ["grant_type"] = "authorization_code", ["code"] = code, ["redirect_uri"] = RedirectUri, ["code_verifier"] = verifier,
+            ["client_id"] = "capacitymanagementui", ["client_secret"] = ClientSecret,
+        });
+
+    private static async Task<HttpStatusCode> CallApiAsync(string path, string accessToken)
+    {
+        using var client = new HttpClient { BaseAddress = new Uri(Url) };
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
+        using var response = await client.GetAsync(path);
+        return response.StatusCode;
+    }
+
+    [Fact]
+    public async Task TheLoginPageSignsInWithTheRightPasswordOnly()
+    {
+        using var browser = Browser();
+        Assert.Contains("name=\"UserName\"", await browser.GetStringAsync("/Account/Login"));
+
+        using var refused = await SignInAsync(browser, "admin", "wrong");
+        Assert.Equal(HttpStatusCode.OK, refused.StatusCode);
+        Assert.Contains("validation-summary-errors", await refused.Content.ReadAsStringAsync());
+
+        using var signedIn = await SignInAsync(browser, "admin", "admin");
+        Assert.Equal(HttpStatusCode.Redirect, signedIn.StatusCode);
+        Assert.Contains(".AspNetCore.Identity.Application", signedIn.Headers.GetValues("Set-Cookie").First());
+    }
+
+    [Fact]
+    public async Task AUserIsLockedOutAfterRepeatedWrongPasswords()
+    {
+        using (var scope = host.Services.CreateScope())
+        {
+            var users = scope.ServiceProvider.GetRequiredService<UserService>();
+            Assert.True((await users.CreateAsync(new User { UserName = "dora", Email = "dora@mideno.test" }, "Dora-Passw0rd")).Succeeded);
+        }
+
+        using var browser = Browser();
+        for (var i = 0; i < 3; i++)
+            (await SignInAsync(browser, "dora", "wrong")).Dispose();
+        using var evenRight = await SignInAsync(browser, "dora", "Dora-Passw0rd");
+        Assert.Equal(HttpStatusCode.OK, evenRight.StatusCode);
+        Assert.Contains("temporarily locked", await evenRight.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task SigningOutEndsTheSession()
+    {
+        using var browser = Browser();
+        (await SignInAsync(browser, "admin", "admin")).Dispose();
+        using var grants = await browser.GetAsync("/Grants");
+        Assert.Equal(HttpStatusCode.OK, grants.StatusCode);
+
+        // Without a prompt (the default), the sign-out page signs out at once.
+        Assert.Contains("signed out", await browser.GetStringAsync("/Account/Logout"));
+        using var after = await browser.GetAsync("/Grants");
+        Assert.Equal(HttpStatusCode.Redirect, after.StatusCode);
+        Assert.Contains("/Account/Login", after.Headers.Location!.OriginalString);
+    }
+
+    [Fact]
+    public async Task AnAuthorizationCodeGivesTokensThatTheApiAndIntrospectionAccept()
+    {
+        using var browser = Browser();
+        var (code, verifier) = await AuthorizeAsync(browser, "openid profile authapi.full_access offline_access");
+        var (status, tokens) = await ExchangeAsync(code, verifier);
+        Assert.True(HttpStatusCode.OK == status, tokens.ToString());
+        var accessToken = tokens.GetProperty("access_token").GetString();
+        var refreshToken = tokens.GetProperty("refresh_token").GetString();
+        Assert.True(tokens.TryGetProperty("id_token", out _));
+
+        Assert.Equal(HttpStatusCode.OK, await CallApiAsync("/api/Profile", accessToken));
+
+        var (_, introspection) = await PostAsync("/connect/introspect", new()
+        {
+            ["token"] = accessToken, ["refresh_token"] = refreshToken,
+            ["token_client_id"] = "capacitymanagementui", ["token_client_secret"] = ClientSecret,
+            ["client_id"] = "authentication.api", ["client_secret"] = "AUTHENTICATION_API_SECRET",
+        });
+        Assert.True(introspection.GetProperty("active").GetBoolean());
+        Assert.True(introspection.GetProperty("refresh_active").GetBoolean());
+        Assert.True(introspection.GetProperty("refresh_exp").GetInt64() > DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+
+        // The client's grant is listed on the grants page until it is revoked there.
+        Assert.Contains("<h2>", await browser.GetStringAsync("/Grants"));
+        (await PostFormAsync(browser, "/Grants", "/Grants/Revoke", new() { ["clientId"] = "capacitymanagementui" })).Dispose();
+        Assert.DoesNotContain("<h2>", await browser.GetStringAsync("/Grants"));
+        var (refreshed, _) = await PostAsync("/connect/token", new()
+        {
+            ["grant_type"] = "refresh_token", ["refresh_token"] = refreshToken, ["client_id"] = "capacitymanagementui", ["client_secret"] = ClientSecret,
+        });
+        Assert.Equal(HttpStatusCode.BadRequest, refreshed);
+    }
+
+    [Fact]
+    public async Task AClientCredentialsTokenIsAcceptedByTheApi()
+    {
+        var (status, tokens) = await PostAsync("/connect/token", new()
+        {
+            ["grant_type"] = "client_credentials", ["scope"] = "authapi.full_access",
+            ["client_id"] = "devopstest", ["client_secret"] = "<devopstest-client-secret>",
+        });
+        Assert.Equal(HttpStatusCode.OK, status);
+        // No licence is saved: the API answers, rather than refusing the token.
+        Assert.Equal(HttpStatusCode.NotFound, await CallApiAsync("/api/License/status", tokens.GetProperty("access_token").GetString()));
+        Assert.Equal(HttpStatusCode.Unauthorized, await CallApiAsync("/api/License/status", "not-a-token"));
+    }
+
+    [Fact]
+    public async Task RequestsFromUnknownClientsWrongSecretsUnregisteredRedirectsAndUsedCodesAreRefused()
+    {
+        Assert.Equal(HttpStatusCode.Unauthorized, (await PostAsync("/connect/token", new()
+        {
+            ["grant_type"] = "client_credentials", ["client_id"] = "nobody", ["client_secret"] = "x",
+        })).Status);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await PostAsync("/connect/token", new()
+        {
+            ["grant_type"] = "client_credentials", ["client_id"] = "devopstest", ["client_secret"] = "wrong",
+        })).Status);
+
+        using var browser = Browser();
+        using var unregistered = await browser.GetAsync("/connect/authorize?client_id=capacitymanagementui&response_type=code&scope=openid&redirect_uri=http://evil.example/cb");
+        Assert.StartsWith("/Home/Error", unregistered.Headers.Location!.OriginalString);
+        Assert.Contains("Invalid redirect_uri", await browser.GetStringAsync(unregistered.Headers.Location.OriginalString));
+
+        var (code, verifier) = await AuthorizeAsync(browser, "openid authapi.full_access");
+        Assert.Equal(HttpStatusCode.OK, (await ExchangeAsync(code, verifier)).Status);
+        var (reused, error) = await ExchangeAsync(code, verifier);
+        Assert.Equal(HttpStatusCode.BadRequest, reused);
+        Assert.Equal("invalid_grant", error.GetProperty("error").GetString());
+
+        // A code outlives its client's code lifetime (here none) and is refused.
+        await SetCodeLifetimeAsync(0);
+        try
+        {
+            using var another = Browser();
+            (code, verifier) = await AuthorizeAsync(another, "openid authapi.full_access");
+            Assert.Equal("invalid_grant", (await ExchangeAsync(code, verifier)).Body.GetProperty("error").GetString());
+        }
+        finally
+        {
+            await SetCodeLifetimeAsync(300);
+        }
+    }
+
+    private async Task SetCodeLifetimeAsync(int seconds)
+    {
+        await using var connection = new Npgsql.NpgsqlConnection(host.ConnectionString);
+        await connection.OpenAsync();
+        await using var command = new Npgsql.NpgsqlCommand("UPDATE \"Clients\" SET \"AuthorizationCodeLifetime\" = @seconds WHERE \"ClientId\" = 'capacitymanagementui'", connection);
+        command.Parameters.AddWithValue("seconds", seconds);
+        await command.ExecuteNonQueryAsync();
+    }
+}
