@@ -144,7 +144,7 @@ namespace Api.Server
             // this instance.
             AuthenticationOptions authOptions = new AuthenticationOptions();
             authenticationSection.Bind(authOptions);
-            services.AddTokenAuthentication(authOptions, "vcm.api", "<api-secret>");
+            services.AddTokenAuthentication(authOptions, "vcm.api", "VCM_API_SECRET");
 
             services.AddAuthorization(options =>
             {

@@ -22,7 +22,10 @@ public sealed class AuthenticationServerHost : IAsyncLifetime
     public const string Url = "http://localhost:3702";
     public const string RedirectUri = "http://localhost:5555/callback";
 
+    public const string AgentUrl = "http://localhost:3703/oauth-agent";
+
     private IWebHost _server;
+    private IWebHost _tokenHandler;
 
     public string ConnectionString { get; } = new NpgsqlConnectionStringBuilder(Environment.GetEnvironmentVariable("MIDENO_TEST_DB")
         ?? "Host=localhost;Port=5432;Database=mideno_tests;Username=mideno;Password=mideno") { Database = "mideno_tests_auth" }.ConnectionString;
@@ -52,6 +55,20 @@ public sealed class AuthenticationServerHost : IAsyncLifetime
         Environment.SetEnvironmentVariable("UserAccount__Lockout__AllowedForNewUsers", "true");
         Environment.SetEnvironmentVariable("UserAccount__Lockout__MaxFailedAccessAttempts", "3");
 
+        // The token handler host reads only OAUTH_ variables, and its key from a file.
+        // The key's name is its file's name.
+        var tokenKey = Path.Combine(Directory.CreateTempSubdirectory("mideno-token").FullName, "token.key");
+        await File.WriteAllTextAsync(tokenKey, Convert.ToHexString(RandomNumberGenerator.GetBytes(32)));
+        Environment.SetEnvironmentVariable("OAUTH_TokenHandler__KeyPath", tokenKey);
+        Environment.SetEnvironmentVariable("OAUTH_HttpServer__Endpoints__Http__Host", "localhost");
+        Environment.SetEnvironmentVariable("OAUTH_HttpServer__Endpoints__Http__Port", "3703");
+        Environment.SetEnvironmentVariable("OAUTH_HttpServer__Endpoints__Http__Scheme", "http");
+        Environment.SetEnvironmentVariable("OAUTH_TokenHandler__Authentication__Authority", Url);
+        Environment.SetEnvironmentVariable("OAUTH_TokenHandler__Authentication__ClientId", "capacitymanagementui");
+        Environment.SetEnvironmentVariable("OAUTH_TokenHandler__Authentication__ClientSecret", "<capacitymanagementui-client-secret>");
+        Environment.SetEnvironmentVariable("OAUTH_TokenHandler__Authentication__RedirectUri", RedirectUri);
+        Environment.SetEnvironmentVariable("OAUTH_TokenHandler__Authentication__Scope", "openid profile offline_access authapi.full_access token.handler");
+
         await using (var connection = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(ConnectionString) { Database = "postgres" }.ConnectionString))
         {
             await connection.OpenAsync();
@@ -66,11 +83,15 @@ public sealed class AuthenticationServerHost : IAsyncLifetime
         }
 
         _server = Program.BuildWebHost([]);
+        _tokenHandler = Program.BuildTokenHandlerHost([]);
         await _server.StartAsync();
+        await _tokenHandler.StartAsync();
     }
 
     public async Task DisposeAsync()
     {
+        await _tokenHandler.StopAsync();
+        _tokenHandler.Dispose();
         await _server.StopAsync();
         _server.Dispose();
     }

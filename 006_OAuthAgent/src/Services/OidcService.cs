@@ -243,7 +243,7 @@ public class OidcService : IOidcService
         {
             Address = _options.ProviderInformation.IntrospectionEndpoint,
             ClientId = "token.handler",
-            ClientSecret = "<introspection-client-secret>",
+            ClientSecret = "TOKEN_HANDLER_SECRET",
             ClientAssertion = _options.ClientAssertion,
             ClientCredentialStyle = _options.TokenClientCredentialStyle,
 
@@ -294,7 +294,7 @@ public class OidcService : IOidcService
         {
             Address = _options.ProviderInformation.IntrospectionEndpoint,
             ClientId = "token.handler",
-            ClientSecret = "<introspection-client-secret>",
+            ClientSecret = "TOKEN_HANDLER_SECRET",
             ClientAssertion = _options.ClientAssertion,
             ClientCredentialStyle = _options.TokenClientCredentialStyle,
 
