@@ -222,16 +222,18 @@ public class Startup
                 builder.RequireClaim(type, values);
             });
             Policy("Api Policy", "scope", "authapi.full_access", "capacitymanagement.full_access");
-            Policy("CreateUser", "Permission", "auth.create.users");
-            Policy("DeleteUser", "Permission", "auth.delete.users");
-            Policy("EditLdapSettings", "Permission", "auth.edit.ldapsettings");
-            Policy("EditSamlSettings", "Permission", "auth.edit.samlsettings");
+            Policy("CreateUser", "Permission", "auth.create.user");
+            Policy("DeleteUser", "Permission", "auth.delete.user");
+            Policy("EditLdapSettings", "Permission", "ldap.edit");
+            Policy("EditSamlSettings", "Permission", "saml.edit");
             Policy("EditLicense", "Permission", "license.edit");
-            options.AddPolicy("EditUser", builder =>
+            Policy("EditUser", "Permission", "auth.edit.user");
+            // Checked against the user whose password changes: the user's own, or with the permission.
+            options.AddPolicy("ChangePassword", builder =>
             {
                 builder.AddTokenAuthenticationSchemes();
                 builder.RequireAuthenticatedUser();
-                builder.AddRequirements(new IsOwnerRequirement("auth.edit.users"));
+                builder.AddRequirements(new IsOwnerRequirement("auth.reset.password"));
             });
         });
 
@@ -264,7 +266,8 @@ public class Startup
         services.AddCors(options => options.ConfigureCors("AllowAll", corsOptions));
         services.AddAuditLogging(_configuration);
 
-        services.AddControllersWithViews()
+        // Plain-text bodies (a single preference's value) are read by the project's raw body formatter.
+        services.AddControllersWithViews(options => options.InputFormatters.Insert(0, new AuthenticationServer.Formatters.RawRequestBodyFormatter()))
             .AddNewtonsoftJson(config =>
             {
                 config.SerializerSettings.MissingMemberHandling = MissingMemberHandling.Ignore;

@@ -409,7 +409,8 @@ namespace Duende.IdentityServer.Hosting
             var claims = new List<Claim> { new("client_id", client.ClientId), new("jti", Guid.NewGuid().ToString("N")) };
             claims.AddRange(apiResources.Select(x => new Claim("aud", x.Name)));
             claims.AddRange(scopeList.Select(x => new Claim("scope", x)));
-            claims.AddRange(client.Claims.Select(x => new Claim(client.ClientClaimsPrefix + x.Type, x.Value)));
+            if (subject == null || client.AlwaysSendClientClaims)
+                claims.AddRange(client.Claims.Select(x => new Claim(client.ClientClaimsPrefix + x.Type, x.Value)));
 
             if (subject != null)
             {

@@ -1,4 +1,6 @@
 using System.Net;
+using System.Text;
+using Microsoft.AspNetCore.WebUtilities;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.Json;
@@ -21,6 +23,7 @@ public sealed class AuthenticationServerHost : IAsyncLifetime
 {
     public const string Url = "http://localhost:3702";
     public const string RedirectUri = "http://localhost:5555/callback";
+    public const string ClientSecret = "<capacitymanagementui-client-secret>";
 
     public const string AgentUrl = "http://localhost:3703/oauth-agent";
 
@@ -118,6 +121,52 @@ public sealed class AuthenticationServerHost : IAsyncLifetime
     public static Task<HttpResponseMessage> SignInAsync(HttpClient browser, string userName, string password, string returnUrl = "") =>
         PostFormAsync(browser, "/Account/Login?returnUrl=" + Uri.EscapeDataString(returnUrl), "/Account/Login",
             new() { ["UserName"] = userName, ["Password"] = password, ["Provider"] = "local", ["ReturnUrl"] = returnUrl });
+
+    /// <summary>
+    /// An authorization request for the seeded browser client, signed in as admin; the code and
+    /// its PKCE verifier.
+    /// </summary>
+    public static async Task<(string Code, string Verifier)> AuthorizeAsync(HttpClient browser, string scope, string userName = "admin", string password = "admin")
+    {
+        var verifier = WebEncoders.Base64UrlEncode(RandomNumberGenerator.GetBytes(32));
+        var challenge = WebEncoders.Base64UrlEncode(SHA256.HashData(Encoding.ASCII.GetBytes(verifier)));
+        var authorize = QueryHelpers.AddQueryString("/connect/authorize", new Dictionary<string, string>
+        {
+            ["client_id"] = "capacitymanagementui", ["redirect_uri"] = RedirectUri, ["response_type"] = "code", ["scope"] = scope,
+            ["state"] = "s1", ["code_challenge"] = challenge, ["code_challenge_method"] = "S256",
+        });
+        using var toLogin = await browser.GetAsync(authorize);
+        Assert.Equal(HttpStatusCode.Redirect, toLogin.StatusCode);
+        var login = new Uri(new Uri(Url), toLogin.Headers.Location!);
+        Assert.Equal("/Account/Login", login.AbsolutePath);
+        var returnUrl = QueryHelpers.ParseQuery(login.Query)["ReturnUrl"].ToString();
+
+        using var signedIn = await SignInAsync(browser, userName, password, returnUrl);
+        Assert.Contains(returnUrl.Replace("&", "&amp;"), await signedIn.Content.ReadAsStringAsync());
+        using var back = await browser.GetAsync(returnUrl);
+        Assert.Equal(HttpStatusCode.Redirect, back.StatusCode);
+        Assert.StartsWith(RedirectUri, back.Headers.Location!.ToString());
+        var query = QueryHelpers.ParseQuery(back.Headers.Location.Query);
+        Assert.Equal("s1", query["state"]);
+        return (query["code"], verifier);
+    }
+
+    public static Task<(HttpStatusCode Status, JsonElement Body)> ExchangeAsync(string code, string verifier) =>
+        PostAsync("/connect/token", new()
+        {
+            ["grant_type"] = "authorization_code", ["code"] = code, ["redirect_uri"] = RedirectUri, ["code_verifier"] = verifier,
+            ["client_id"] = "capacitymanagementui", ["client_secret"] = ClientSecret,
+        });
+
+    /// <summary>
+    /// An access token of the browser client for a user.
+    /// </summary>
+    public static async Task<string> AccessTokenAsync(string scope, string userName = "admin", string password = "admin")
+    {
+        using var browser = Browser();
+        var (code, verifier) = await AuthorizeAsync(browser, scope, userName, password);
+        return (await ExchangeAsync(code, verifier)).Body.GetProperty("access_token").GetString();
+    }
 
     /// <summary>
     /// Posts to a protocol endpoint and reads the JSON answer.

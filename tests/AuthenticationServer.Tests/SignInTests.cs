@@ -14,44 +14,6 @@ namespace AuthenticationServer.Tests;
 [Collection("AuthenticationServer")]
 public class SignInTests(AuthenticationServerHost host)
 {
-    private const string ClientSecret = "<capacitymanagementui-client-secret>";
-
-    /// <summary>
-    /// An authorization request for the seeded browser client, signed in as admin; the code and
-    /// its PKCE verifier.
-    /// </summary>
-    private static async Task<(string Code, string Verifier)> AuthorizeAsync(HttpClient browser, string scope)
-    {
-        var verifier = WebEncoders.Base64UrlEncode(RandomNumberGenerator.GetBytes(32));
-        var challenge = WebEncoders.Base64UrlEncode(SHA256.HashData(Encoding.ASCII.GetBytes(verifier)));
-        var authorize = QueryHelpers.AddQueryString("/connect/authorize", new Dictionary<string, string>
-        {
-            ["client_id"] = "capacitymanagementui", ["redirect_uri"] = RedirectUri, ["response_type"] = "code", ["scope"] = scope,
-            ["state"] = "s1", ["code_challenge"] = challenge, ["code_challenge_method"] = "S256",
-        });
-        using var toLogin = await browser.GetAsync(authorize);
-        Assert.Equal(HttpStatusCode.Redirect, toLogin.StatusCode);
-        var login = new Uri(new Uri(Url), toLogin.Headers.Location!);
-        Assert.Equal("/Account/Login", login.AbsolutePath);
-        var returnUrl = QueryHelpers.ParseQuery(login.Query)["ReturnUrl"].ToString();
-
-        using var signedIn = await SignInAsync(browser, "admin", "admin", returnUrl);
-        Assert.Contains(returnUrl.Replace("&", "&amp;"), await signedIn.Content.ReadAsStringAsync());
-        using var back = await browser.GetAsync(returnUrl);
-        Assert.Equal(HttpStatusCode.Redirect, back.StatusCode);
-        Assert.StartsWith(RedirectUri, back.Headers.Location!.ToString());
-        var query = QueryHelpers.ParseQuery(back.Headers.Location.Query);
-        Assert.Equal("s1", query["state"]);
-        return (query["code"], verifier);
-    }
-
-    private static Task<(HttpStatusCode Status, System.Text.Json.JsonElement Body)> ExchangeAsync(string code, string verifier) =>
-        PostAsync("/connect/token", new()
-        {
-            ["grant_type"] = "authorization_code", ["code"] = code, ["redirect_uri"] = RedirectUri, ["code_verifier"] = verifier,
-            ["client_id"] = "capacitymanagementui", ["client_secret"] = ClientSecret,
-        });
-
     private static async Task<HttpStatusCode> CallApiAsync(string path, string accessToken)
     {
         using var client = new HttpClient { BaseAddress = new Uri(Url) };

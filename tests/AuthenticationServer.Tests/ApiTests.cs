@@ -1,0 +1,98 @@
+using System.Net;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Text.Json;
+using Xunit;
+using static AuthenticationServer.Tests.AuthenticationServerHost;
+
+namespace AuthenticationServer.Tests;
+
+/// <summary>
+/// The API with bearer tokens of the browser client: the admin's carry the user's permissions
+/// (through the plans API scope, whose resource asks for them).
+/// </summary>
+[Collection("AuthenticationServer")]
+public class ApiTests
+{
+    private const string Scopes = "openid profile authapi.full_access capacityplansapi.read_access";
+
+    private static async Task<(HttpStatusCode Status, JsonElement Body)> ApiAsync(string token, HttpMethod method, string path, object body = null)
+    {
+        using var client = new HttpClient { BaseAddress = new Uri(Url) };
+        using var request = new HttpRequestMessage(method, path)
+        {
+            Content = body switch { null => null, string plain => new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes(plain)) { Headers = { ContentType = new MediaTypeHeaderValue("text/plain") } }, _ => JsonContent.Create(body) },
+        };
+        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        using var response = await client.SendAsync(request);
+        var text = await response.Content.ReadAsStringAsync();
+        return (response.StatusCode, text.StartsWith('{') || text.StartsWith('[') ? JsonDocument.Parse(text).RootElement.Clone() : default);
+    }
+
+    [Fact]
+    public async Task UsersAreListedCreatedEditedAndDeleted()
+    {
+        var token = await AccessTokenAsync(Scopes);
+        var (created, user) = await ApiAsync(token, HttpMethod.Post, "/api/users", new { userName = "erin", password = "Erin-Passw0rd", email = "erin@mideno.test", firstName = "Erin", roles = new[] { "Administrator" } });
+        Assert.Equal(HttpStatusCode.Created, created);
+        var id = user.GetProperty("id").GetString();
+
+        var (listed, users) = await ApiAsync(token, HttpMethod.Get, "/api/users");
+        Assert.Equal(HttpStatusCode.OK, listed);
+        Assert.Contains("erin", users.ToString());
+        Assert.Equal("Erin", (await ApiAsync(token, HttpMethod.Get, "/api/users/" + id)).Body.GetProperty("firstName").GetString());
+        Assert.Equal(id, (await ApiAsync(token, HttpMethod.Get, "/api/users/erin")).Body.GetProperty("id").GetString());
+        Assert.Contains("Administrator", (await ApiAsync(token, HttpMethod.Get, $"/api/users/{id}/roles")).Body.ToString());
+
+        var (edited, _) = await ApiAsync(token, HttpMethod.Put, "/api/users/" + id, new { id, userName = "erin", email = "erin@mideno.test", firstName = "Erin", lastName = "Evans", roles = new[] { "Administrator" } });
+        Assert.Equal(HttpStatusCode.OK, edited);
+        Assert.Equal("Evans", (await ApiAsync(token, HttpMethod.Get, "/api/users/erin")).Body.GetProperty("lastName").GetString());
+
+        // A user changes their own password through the owner check, without the permission.
+        var own = await AccessTokenAsync("openid authapi.full_access", "erin", "Erin-Passw0rd");
+        Assert.Equal(HttpStatusCode.OK, (await ApiAsync(own, HttpMethod.Post, $"/api/users/{id}/password", new { currentPassword = "Erin-Passw0rd", password = "Erin-Passw0rd-2" })).Status);
+        Assert.Equal("erin", (await ApiAsync(own, HttpMethod.Get, "/api/Profile")).Body.GetProperty("userName").GetString());
+        Assert.Equal(HttpStatusCode.Forbidden, (await ApiAsync(own, HttpMethod.Get, "/api/users")).Status);
+
+        Assert.Equal(HttpStatusCode.OK, (await ApiAsync(token, HttpMethod.Delete, "/api/users/" + id)).Status);
+        Assert.Equal(HttpStatusCode.NotFound, (await ApiAsync(token, HttpMethod.Get, "/api/users/" + id)).Status);
+    }
+
+    [Fact]
+    public async Task RolesAreCreatedEditedAndDeletedWithTheirClaims()
+    {
+        var token = await AccessTokenAsync(Scopes);
+        var (created, _) = await ApiAsync(token, HttpMethod.Post, "/api/roles", new { name = "Auditors", description = "Read", claims = new[] { new { name = "Permission", value = "hre.view" } } });
+        Assert.Equal(HttpStatusCode.Created, created);
+        var (_, role) = await ApiAsync(token, HttpMethod.Get, "/api/roles/Auditors");
+        var id = role.GetProperty("id").GetString();
+        Assert.Equal("hre.view", role.GetProperty("claims")[0].GetProperty("value").GetString());
+        Assert.Contains("Auditors", (await ApiAsync(token, HttpMethod.Get, "/api/roles")).Body.ToString());
+
+        var (edited, _) = await ApiAsync(token, HttpMethod.Put, "/api/roles/" + id, new { id, name = "Auditors", description = "Read more", claims = new[] { new { name = "Permission", value = "metrics.view" } } });
+        Assert.Equal(HttpStatusCode.OK, edited);
+        var (_, after) = await ApiAsync(token, HttpMethod.Get, "/api/roles/" + id);
+        Assert.Equal("Read more", after.GetProperty("description").GetString());
+        Assert.Equal(["metrics.view"], after.GetProperty("claims").EnumerateArray().Select(x => x.GetProperty("value").GetString()));
+
+        Assert.Equal(HttpStatusCode.OK, (await ApiAsync(token, HttpMethod.Delete, "/api/roles/" + id)).Status);
+        Assert.Equal(HttpStatusCode.NotFound, (await ApiAsync(token, HttpMethod.Get, "/api/roles/" + id)).Status);
+    }
+
+    [Fact]
+    public async Task ClaimsPermissionsAndPreferencesAreServed()
+    {
+        var token = await AccessTokenAsync(Scopes);
+        var (_, claims) = await ApiAsync(token, HttpMethod.Get, "/api/claims");
+        Assert.Contains("auth.edit.user", claims.ToString());
+        var (_, permissions) = await ApiAsync(token, HttpMethod.Get, "/api/claims/permissions");
+        var first = permissions[0];
+        Assert.Equal("Permission", first.GetProperty("type").GetString());
+        Assert.Equal(first.GetProperty("value").GetString(), (await ApiAsync(token, HttpMethod.Get, "/api/claims/" + first.GetProperty("id").GetInt32())).Body.GetProperty("value").GetString());
+
+        Assert.Equal(HttpStatusCode.OK, (await ApiAsync(token, HttpMethod.Put, "/api/Profile/Preferences", new[] { new { key = "theme", value = "dark" }, new { key = "page", value = "10" } })).Status);
+        Assert.Equal(HttpStatusCode.OK, (await ApiAsync(token, HttpMethod.Put, "/api/Profile/Preferences/theme", "light")).Status);
+        Assert.Equal("light", (await ApiAsync(token, HttpMethod.Get, "/api/Profile/Preferences/theme")).Body.GetProperty("value").GetString());
+        Assert.Contains("page", (await ApiAsync(token, HttpMethod.Get, "/api/Profile/Preferences")).Body.ToString());
+    }
+}
