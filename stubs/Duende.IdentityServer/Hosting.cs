@@ -576,6 +576,9 @@ namespace Microsoft.Extensions.DependencyInjection
         public static IIdentityServerBuilder AddAspNetIdentity<TUser>(this IIdentityServerBuilder builder) where TUser : class
         {
             builder.Services.TryAddTransient<IProfileService, Duende.IdentityServer.AspNetIdentity.ProfileService<TUser>>();
+            // The framework's external sign-in cookie is ASP.NET Core Identity's.
+            builder.Services.AddAuthentication().AddPolicyScheme(IdentityServerConstants.ExternalCookieAuthenticationScheme, null,
+                options => options.ForwardDefault = IdentityConstants.ExternalScheme);
             builder.Services.PostConfigure<Microsoft.AspNetCore.Authentication.Cookies.CookieAuthenticationOptions>(IdentityConstants.ApplicationScheme, options =>
             {
                 var signingIn = options.Events.OnSigningIn;
