@@ -35,6 +35,8 @@ public sealed class AuthenticationServerHost : IAsyncLifetime
 
     public IServiceProvider Services => _server.Services;
 
+    public SmtpListener Mail { get; } = new();
+
     public async Task InitializeAsync()
     {
         var certificate = Path.Combine(Path.GetTempPath(), "mideno-signing-" + Guid.NewGuid().ToString("N") + ".pfx");
@@ -57,6 +59,14 @@ public sealed class AuthenticationServerHost : IAsyncLifetime
         Environment.SetEnvironmentVariable("Clients__0__RedirectUris__0", RedirectUri);
         Environment.SetEnvironmentVariable("UserAccount__Lockout__AllowedForNewUsers", "true");
         Environment.SetEnvironmentVariable("UserAccount__Lockout__MaxFailedAccessAttempts", "3");
+        Environment.SetEnvironmentVariable("UserAccount__AccountRecovery__EnableForgotPassword", "true");
+        Environment.SetEnvironmentVariable("UserAccount__AccountRecovery__EnableForgotUsername", "true");
+        Environment.SetEnvironmentVariable("UserAccount__AccountCreation__AllowRegistration", "true");
+        Environment.SetEnvironmentVariable("UserAccount__TwoFactorAuthentication__Enabled", "true");
+        Environment.SetEnvironmentVariable("Smtp__Host", "127.0.0.1");
+        Environment.SetEnvironmentVariable("Smtp__Port", Mail.Port.ToString());
+        Environment.SetEnvironmentVariable("Smtp__From", "MideNo");
+        Environment.SetEnvironmentVariable("Smtp__Email", "noreply@mideno.test");
 
         // The token handler host reads only OAUTH_ variables, and its key from a file.
         // The key's name is its file's name.
@@ -97,6 +107,7 @@ public sealed class AuthenticationServerHost : IAsyncLifetime
         _tokenHandler.Dispose();
         await _server.StopAsync();
         _server.Dispose();
+        Mail.Dispose();
     }
 
     /// <summary>
