@@ -95,4 +95,33 @@ public class ApiTests
         Assert.Equal("light", (await ApiAsync(token, HttpMethod.Get, "/api/Profile/Preferences/theme")).Body.GetProperty("value").GetString());
         Assert.Contains("page", (await ApiAsync(token, HttpMethod.Get, "/api/Profile/Preferences")).Body.ToString());
     }
+
+    [Fact]
+    public async Task TheLicenceKeyIsRefusedAndItsStatusAndTheHardwareIdAreServed()
+    {
+        var token = await AccessTokenAsync(Scopes);
+        var (refused, error) = await ApiAsync(token, HttpMethod.Put, "/api/License", "AAAA-BBBB-CCCC");
+        Assert.Equal(HttpStatusCode.BadRequest, refused);
+        Assert.Equal("Error", error.GetProperty("licenseType").GetString());
+        Assert.Equal(HttpStatusCode.NotFound, (await ApiAsync(token, HttpMethod.Get, "/api/License/status")).Status);
+        Assert.NotEmpty((await ApiAsync(token, HttpMethod.Get, "/api/License/Id")).Body.GetProperty("hardwareId").GetString());
+    }
+
+    [Fact]
+    public async Task RequestsWithoutThePermissionForUnknownUsersOrWithInvalidInputAreRefused()
+    {
+        var token = await AccessTokenAsync(Scopes);
+        Assert.Equal(HttpStatusCode.NotFound, (await ApiAsync(token, HttpMethod.Get, "/api/users/" + Guid.NewGuid())).Status);
+        Assert.Equal(HttpStatusCode.BadRequest, (await ApiAsync(token, HttpMethod.Post, "/api/users", new { email = "no-name@mideno.test" })).Status);
+
+        // The test client's token has the API's scope but none of these permissions.
+        var (_, tokens) = await PostAsync("/connect/token", new()
+        {
+            ["grant_type"] = "client_credentials", ["scope"] = "authapi.full_access", ["client_id"] = "devopstest", ["client_secret"] = "<devopstest-client-secret>",
+        });
+        var withoutPermissions = tokens.GetProperty("access_token").GetString();
+        Assert.Equal(HttpStatusCode.Forbidden, (await ApiAsync(withoutPermissions, HttpMethod.Post, "/api/users", new { userName = "x", password = "X-Passw0rd" })).Status);
+        Assert.Equal(HttpStatusCode.Forbidden, (await ApiAsync(withoutPermissions, HttpMethod.Get, "/api/ldap")).Status);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await ApiAsync("not-a-token", HttpMethod.Get, "/api/users")).Status);
+    }
 }
