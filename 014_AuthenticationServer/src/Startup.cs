@@ -130,6 +130,19 @@ public class Startup
         services.AddDbContext<LdapContext>(Database);
         foreach (var provider in ((IConfigurationRoot)_configuration).Providers.OfType<EfLdapConfigurationProvider>())
             services.AddSingleton<IEfConfigurationSource<LdapContext>>(provider.Source);
+        // The SAML settings source hears of the settings (saved through the LDAP context) and of the
+        // SAML options (saved through the identity context); the SAML scheme's options are built
+        // again when the configuration is read again.
+        var samlSources = ((IConfigurationRoot)_configuration).Providers.OfType<EfSamlConfigurationProvider>().Select(x => x.Source).ToList();
+        T Listened<T>(T context) where T : DbContext
+        {
+            samlSources.ForEach(x => x.AttachListeners(context.ChangeTracker));
+            return context;
+        }
+        services.AddScoped(provider => Listened(ActivatorUtilities.CreateInstance<LdapContext>(provider)));
+        services.AddScoped(provider => Listened(ActivatorUtilities.CreateInstance<IdentityContext>(provider)));
+        services.AddSingleton<Microsoft.Extensions.Options.IOptionsChangeTokenSource<Sustainsys.Saml2.AspNetCore2.Saml2Options>>(
+            new Microsoft.Extensions.Options.ConfigurationChangeTokenSource<Sustainsys.Saml2.AspNetCore2.Saml2Options>("Saml", _configuration));
         // Data protection keys (LDAP passwords) are kept where the encryption options say, for as
         // long as they say.
         var encryptionOptions = new EncryptionOptions();

@@ -52,6 +52,16 @@ namespace Sustainsys.Saml2
         public Uri SingleSignOnServiceUrl { get; set; }
         public Uri SingleLogoutServiceUrl { get; set; }
         public SigningKeyCollection SigningKeys { get; } = new();
+
+        /// <summary>Reads the single sign-on URL and signing certificates from the metadata, once, when asked to.</summary>
+        internal void EnsureMetadata()
+        {
+            if (!LoadMetadata || SigningKeys.Count > 0 || MetadataLocation == null)
+                return;
+            var metadata = MetadataLoader.LoadIdp(MetadataLocation, false);
+            SingleSignOnServiceUrl ??= metadata.SingleSignOnServiceUrl;
+            SigningKeys.AddRange(metadata.SigningCertificates);
+        }
     }
 }
 
@@ -76,7 +86,9 @@ namespace Sustainsys.Saml2.Metadata
 
         public static IdpMetadata LoadIdp(string metadataLocation, bool allowInsecureEndpoints)
         {
-            if (!allowInsecureEndpoints && metadataLocation.StartsWith("http://", StringComparison.OrdinalIgnoreCase))
+            // Metadata is read over https, or over http on this machine only.
+            var location = new Uri(metadataLocation);
+            if (!allowInsecureEndpoints && location.Scheme != Uri.UriSchemeHttps && !location.IsLoopback)
                 throw new InvalidOperationException("Metadata must be read over https.");
             using var http = new HttpClient();
             return Read(http.GetStringAsync(metadataLocation).GetAwaiter().GetResult());
@@ -185,6 +197,7 @@ namespace Sustainsys.Saml2.AspNetCore2
         protected override Task HandleChallengeAsync(AuthenticationProperties properties)
         {
             var idp = Options.IdentityProviders.FirstOrDefault() ?? throw new InvalidOperationException("No identity provider is configured.");
+            idp.EnsureMetadata();
             var request = new Saml2AuthenticationRequest
             {
                 DestinationUrl = idp.SingleSignOnServiceUrl,
@@ -216,6 +229,7 @@ namespace Sustainsys.Saml2.AspNetCore2
             var relayState = form["RelayState"].ToString();
             var properties = Properties().Unprotect(Request.Cookies[RelayCookie + relayState]);
             var idp = Options.IdentityProviders.FirstOrDefault();
+            idp?.EnsureMetadata();
             if (properties == null && idp?.AllowUnsolicitedAuthnResponse != true)
             {
                 Response.StatusCode = StatusCodes.Status400BadRequest;

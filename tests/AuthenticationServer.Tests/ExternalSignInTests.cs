@@ -1,4 +1,14 @@
+using System.IO.Compression;
 using System.Net;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
+using System.Text;
+using System.Xml;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.WebUtilities;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using Identity.Services;
@@ -55,5 +65,86 @@ public class ExternalSignInTests(AuthenticationServerHost host)
         Assert.Equal("alice@mideno.test", alice.Email);
         Assert.Equal(["Analyst"], await users.GetRolesAsync(alice));
         Assert.Contains(await users.GetLoginsAsync(alice), x => x.LoginProvider == "Ldap");
+    }
+
+    /// <summary>
+    /// The test plays the identity provider: it serves its metadata, reads the authentication request
+    /// the browser brings, and posts back a response with a signed assertion.
+    /// </summary>
+    [Fact]
+    public async Task ASamlUserSignsInThroughTheSamlSchemeWithTheProvidersSignedAssertion()
+    {
+        using var key = RSA.Create(2048);
+        using var certificate = new CertificateRequest("CN=test-idp", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+            .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+        var builder = WebApplication.CreateBuilder();
+        builder.WebHost.UseUrls("http://127.0.0.1:0");
+        await using var idp = builder.Build();
+        string idpUrl = null;
+        idp.MapGet("/metadata", () => Results.Content(
+            $"<EntityDescriptor xmlns=\"urn:oasis:names:tc:SAML:2.0:metadata\" entityID=\"{idpUrl}/idp\"><IDPSSODescriptor protocolSupportEnumeration=\"urn:oasis:names:tc:SAML:2.0:protocol\">" +
+            $"<KeyDescriptor use=\"signing\"><KeyInfo xmlns=\"http://www.w3.org/2000/09/xmldsig#\"><X509Data><X509Certificate>{Convert.ToBase64String(certificate.RawData)}</X509Certificate></X509Data></KeyInfo></KeyDescriptor>" +
+            $"<SingleSignOnService Binding=\"urn:oasis:names:tc:SAML:2.0:bindings:HTTP-Redirect\" Location=\"{idpUrl}/sso\"/></IDPSSODescriptor></EntityDescriptor>", "application/xml"));
+        await idp.StartAsync();
+        idpUrl = idp.Urls.Single();
+
+        var token = await AccessTokenAsync("openid authapi.full_access capacityplansapi.read_access");
+        var configuration = host.Services.GetRequiredService<Microsoft.Extensions.Configuration.IConfiguration>();
+        var reloaded = new TaskCompletionSource();
+        Microsoft.Extensions.Primitives.ChangeToken.OnChange(configuration.GetReloadToken, () => { if (configuration["Saml:Enabled"] == "True" && configuration["Saml:MetadataUrl"] != null) reloaded.TrySetResult(); });
+        Assert.Equal(HttpStatusCode.OK, await ApiAsync(token, HttpMethod.Put, "/api/saml", new
+        {
+            enabled = true, entityId = "http://localhost:3702/saml", metadataUrl = idpUrl + "/metadata", providerType = "Generic", defaultAccess = "Analyst",
+        }));
+        await reloaded.Task.WaitAsync(TimeSpan.FromSeconds(10));
+
+        using var browser = Browser();
+        Assert.Contains("value=\"Saml\"", await browser.GetStringAsync("/Account/Login"));
+        using var challenged = await PostFormAsync(browser, "/Account/Login", "/External/Challenge", new() { ["Provider"] = "Saml", ["ReturnUrl"] = "/Grants" });
+        Assert.StartsWith(idpUrl + "/sso", challenged.Headers.Location!.ToString());
+        var query = QueryHelpers.ParseQuery(challenged.Headers.Location.Query);
+        using var inflated = new StreamReader(new DeflateStream(new MemoryStream(Convert.FromBase64String(query["SAMLRequest"])), CompressionMode.Decompress));
+        var request = new XmlDocument();
+        request.LoadXml(await inflated.ReadToEndAsync());
+        var acs = request.DocumentElement!.GetAttribute("AssertionConsumerServiceURL");
+
+        var response = new XmlDocument { PreserveWhitespace = true };
+        response.LoadXml(
+            $"<samlp:Response xmlns:samlp=\"urn:oasis:names:tc:SAML:2.0:protocol\" xmlns:saml=\"urn:oasis:names:tc:SAML:2.0:assertion\" ID=\"_r1\" Version=\"2.0\" InResponseTo=\"{request.DocumentElement.GetAttribute("ID")}\">" +
+            $"<saml:Assertion ID=\"_a1\" Version=\"2.0\"><saml:Issuer>{idpUrl}/idp</saml:Issuer><saml:Subject><saml:NameID>sam</saml:NameID></saml:Subject>" +
+            "<saml:AttributeStatement><saml:Attribute Name=\"email\"><saml:AttributeValue>sam@mideno.test</saml:AttributeValue></saml:Attribute>" +
+            "<saml:Attribute Name=\"givenName\"><saml:AttributeValue>Sam</saml:AttributeValue></saml:Attribute></saml:AttributeStatement></saml:Assertion></samlp:Response>");
+        var assertion = (XmlElement)response.GetElementsByTagName("Assertion", "urn:oasis:names:tc:SAML:2.0:assertion")[0]!;
+        var signed = new SignedXml(assertion) { SigningKey = key };
+        var reference = new Reference("#_a1");
+        reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
+        reference.AddTransform(new XmlDsigExcC14NTransform());
+        signed.AddReference(reference);
+        signed.ComputeSignature();
+        assertion.InsertAfter(response.ImportNode(signed.GetXml(), true), assertion.FirstChild);
+
+        using var posted = await browser.PostAsync(acs, new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["SAMLResponse"] = Convert.ToBase64String(Encoding.UTF8.GetBytes(response.OuterXml)), ["RelayState"] = query["RelayState"],
+        }));
+        Assert.Equal(HttpStatusCode.Redirect, posted.StatusCode);
+        using var callback = await browser.GetAsync(posted.Headers.Location);
+        Assert.Equal(HttpStatusCode.Redirect, callback.StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await browser.GetAsync("/Grants")).StatusCode);
+
+        using var scope = host.Services.CreateScope();
+        var users = scope.ServiceProvider.GetRequiredService<UserService>();
+        var sam = await users.FindByNameAsync("sam");
+        Assert.Equal("sam@mideno.test", sam.Email);
+        Assert.Equal("Sam", sam.FirstName);
+        Assert.Equal(["Analyst"], await users.GetRolesAsync(sam));
+
+        // The settings and this service provider's metadata as the API serves them.
+        using var api = new HttpClient { BaseAddress = new Uri(Url) };
+        api.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        Assert.Contains("\"enabled\":true", await api.GetStringAsync("/api/saml"));
+        Assert.Contains("firstName", await api.GetStringAsync("/api/saml/provider-defaults?type=Okta"));
+        Assert.Contains("Okta Identity Provider", await api.GetStringAsync("/api/saml/provider-info?type=Okta"));
+        Assert.Contains("entityID=\"http://localhost:3702/saml\"", await api.GetStringAsync("/api/saml/metadata"));
     }
 }
