@@ -51,7 +51,8 @@ public class ApiTests
         // A user changes their own password through the owner check, without the permission.
         var own = await AccessTokenAsync("openid authapi.full_access", "erin", "Erin-Passw0rd");
         Assert.Equal(HttpStatusCode.OK, (await ApiAsync(own, HttpMethod.Post, $"/api/users/{id}/password", new { currentPassword = "Erin-Passw0rd", password = "Erin-Passw0rd-2" })).Status);
-        Assert.Equal("erin", (await ApiAsync(own, HttpMethod.Get, "/api/Profile")).Body.GetProperty("userName").GetString());
+        Assert.Equal(HttpStatusCode.OK, (await ApiAsync(own, HttpMethod.Put, "/api/Profile", new { email = "erin@mideno.test", firstName = "Erin", lastName = "Ellis" })).Status);
+        Assert.Equal("Ellis", (await ApiAsync(own, HttpMethod.Get, "/api/Profile")).Body.GetProperty("lastName").GetString());
         Assert.Equal(HttpStatusCode.Forbidden, (await ApiAsync(own, HttpMethod.Get, "/api/users")).Status);
 
         Assert.Equal(HttpStatusCode.OK, (await ApiAsync(token, HttpMethod.Delete, "/api/users/" + id)).Status);

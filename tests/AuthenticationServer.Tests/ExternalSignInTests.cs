@@ -45,6 +45,12 @@ public class ExternalSignInTests(AuthenticationServerHost host)
         Microsoft.Extensions.Primitives.ChangeToken.OnChange(configuration.GetReloadToken, () => { if (configuration["Ldap:Enabled"] == "True") reloaded.TrySetResult(); });
         Assert.Equal(HttpStatusCode.OK, await ApiAsync(token, HttpMethod.Put, "/api/ldap", new { enabled = true, displayLdapErrors = true, defaultAccess = "Analyst" }));
         await reloaded.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        using (var api = new HttpClient { BaseAddress = new Uri(Url) })
+        {
+            api.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            Assert.Contains("\"host\":\"127.0.0.1\"", await api.GetStringAsync("/api/ldap/Servers/Directory"));
+            Assert.Contains("Directory", await api.GetStringAsync("/api/ldap"));
+        }
 
         using var browser = Browser();
         Assert.Contains("value=\"Ldap\"", await browser.GetStringAsync("/Account/Login"));
