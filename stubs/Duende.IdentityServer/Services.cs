@@ -40,7 +40,8 @@ namespace Duende.IdentityServer.Services
             if (CanRaiseEvent(evt))
             {
                 evt.TimeStamp = Clock.UtcNow.UtcDateTime;
-                evt.LocalIpAddress = Context?.HttpContext?.Connection.LocalIpAddress + ":" + Context?.HttpContext?.Connection.LocalPort;
+                if (Context?.HttpContext is { } http)
+                    evt.LocalIpAddress = http.Connection.LocalIpAddress + ":" + http.Connection.LocalPort;
                 await Sink.PersistAsync(evt);
             }
         }
