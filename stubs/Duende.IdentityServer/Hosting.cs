@@ -156,6 +156,7 @@ namespace Duende.IdentityServer.Hosting
         AuthorizationCodeStore codes,
         IIntrospectionRequestValidator introspectionValidator,
         IIntrospectionResponseGenerator introspectionResponse,
+        ISecretsListParser secretParser,
         ISecretsListValidator secretValidator,
         IEventService events,
         MessageStore messages,
@@ -339,7 +340,7 @@ namespace Duende.IdentityServer.Hosting
         /// response generator decide the answer.</summary>
         public async Task IntrospectAsync(HttpContext context)
         {
-            var parsed = await new SecretParser().ParseAsync(context);
+            var parsed = await secretParser.ParseAsync(context);
             var api = parsed == null ? null : (await resources.FindApiResourcesByNameAsync([parsed.Id])).FirstOrDefault();
             if (api == null || !(await secretValidator.ValidateAsync(api.ApiSecrets, parsed)).Success)
             {
@@ -415,8 +416,7 @@ namespace Duende.IdentityServer.Hosting
             if (subject != null)
             {
                 claims.Add(new Claim("sub", subject.GetSubjectId()));
-                foreach (var type in new[] { "auth_time", "idp", "amr" })
-                    claims.AddRange(subject.FindAll(type).Take(1));
+                claims.AddRange(SignInClaims(subject));
                 var requested = apiResources.SelectMany(x => x.UserClaims).Concat(apiScopes.SelectMany(x => x.UserClaims)).Distinct().ToList();
                 var request = new ProfileDataRequestContext(subject, client, "ClaimsProviderAccessToken", requested);
                 await profile.GetProfileDataAsync(request);
@@ -440,8 +440,7 @@ namespace Duende.IdentityServer.Hosting
                 var idClaims = new List<Claim> { new("sub", subject.GetSubjectId()), new("aud", client.ClientId) };
                 if (!string.IsNullOrEmpty(nonce))
                     idClaims.Add(new Claim("nonce", nonce));
-                foreach (var type in new[] { "auth_time", "idp", "amr" })
-                    idClaims.AddRange(subject.FindAll(type).Take(1));
+                idClaims.AddRange(SignInClaims(subject));
                 idClaims.AddRange(request.IssuedClaims.Where(x => x.Type != "sub"));
                 response["id_token"] = tokens.Create(idClaims, client.IdentityTokenLifetime);
             }
@@ -452,6 +451,10 @@ namespace Duende.IdentityServer.Hosting
             await events.RaiseAsync(new TokenIssuedSuccessEvent(client.ClientId, grantType, subject?.GetSubjectId()));
             await Json(context, response);
         }
+
+        /// <summary>The first of each claim the sign-in recorded: when, where and how.</summary>
+        private static IEnumerable<Claim> SignInClaims(ClaimsPrincipal subject) =>
+            new[] { "auth_time", "idp", "amr" }.SelectMany(type => subject.FindAll(type).Take(1));
 
         private static bool IsAllowedScope(Client client, string scope) =>
             client.AllowedScopes.Contains(scope) || scope == "offline_access" && client.AllowOfflineAccess;

@@ -16,19 +16,6 @@ public class ApiTests
 {
     private const string Scopes = "openid profile authapi.full_access capacityplansapi.read_access";
 
-    private static async Task<(HttpStatusCode Status, JsonElement Body)> ApiAsync(string token, HttpMethod method, string path, object body = null)
-    {
-        using var client = new HttpClient { BaseAddress = new Uri(Url) };
-        using var request = new HttpRequestMessage(method, path)
-        {
-            Content = body switch { null => null, string plain => new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes(plain)) { Headers = { ContentType = new MediaTypeHeaderValue("text/plain") } }, _ => JsonContent.Create(body) },
-        };
-        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
-        using var response = await client.SendAsync(request);
-        var text = await response.Content.ReadAsStringAsync();
-        return (response.StatusCode, text.StartsWith('{') || text.StartsWith('[') ? JsonDocument.Parse(text).RootElement.Clone() : default);
-    }
-
     [Fact]
     public async Task UsersAreListedCreatedEditedAndDeleted()
     {

@@ -1,4 +1,6 @@
 using System.Net;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
 using System.Text;
 using Microsoft.AspNetCore.WebUtilities;
 using System.Security.Cryptography;
@@ -177,6 +179,34 @@ public sealed class AuthenticationServerHost : IAsyncLifetime
         using var browser = Browser();
         var (code, verifier) = await AuthorizeAsync(browser, scope, userName, password);
         return (await ExchangeAsync(code, verifier)).Body.GetProperty("access_token").GetString();
+    }
+
+    /// <summary>
+    /// Calls the API with a bearer token; a JSON answer is read, any other is left default.
+    /// </summary>
+    public static async Task<(HttpStatusCode Status, JsonElement Body)> ApiAsync(string token, HttpMethod method, string path, object body = null)
+    {
+        using var client = new HttpClient { BaseAddress = new Uri(Url) };
+        using var request = new HttpRequestMessage(method, path)
+        {
+            Content = body switch { null => null, string plain => new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes(plain)) { Headers = { ContentType = new MediaTypeHeaderValue("text/plain") } }, _ => JsonContent.Create(body) },
+        };
+        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        using var response = await client.SendAsync(request);
+        var text = await response.Content.ReadAsStringAsync();
+        return (response.StatusCode, text.StartsWith('{') || text.StartsWith('[') ? JsonDocument.Parse(text).RootElement.Clone() : default);
+    }
+
+    /// <summary>
+    /// Completes when the program's configuration has been read again and meets the condition;
+    /// call it before the change that should cause the reload.
+    /// </summary>
+    public Task ReloadedAsync(Func<Microsoft.Extensions.Configuration.IConfiguration, bool> until)
+    {
+        var configuration = Services.GetRequiredService<Microsoft.Extensions.Configuration.IConfiguration>();
+        var reloaded = new TaskCompletionSource();
+        Microsoft.Extensions.Primitives.ChangeToken.OnChange(configuration.GetReloadToken, () => { if (until(configuration)) reloaded.TrySetResult(); });
+        return reloaded.Task.WaitAsync(TimeSpan.FromSeconds(10));
     }
 
     /// <summary>

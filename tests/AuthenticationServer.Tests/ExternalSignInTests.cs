@@ -10,7 +10,6 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.WebUtilities;
 using System.Net.Http.Headers;
-using System.Net.Http.Json;
 using Identity.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -21,36 +20,21 @@ namespace AuthenticationServer.Tests;
 [Collection("AuthenticationServer")]
 public class ExternalSignInTests(AuthenticationServerHost host)
 {
-    private static async Task<HttpStatusCode> ApiAsync(string token, HttpMethod method, string path, object body)
-    {
-        using var client = new HttpClient { BaseAddress = new Uri(Url) };
-        using var request = new HttpRequestMessage(method, path) { Content = JsonContent.Create(body) };
-        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
-        using var response = await client.SendAsync(request);
-        return response.StatusCode;
-    }
-
     [Fact]
     public async Task AnLdapUserSignsInThroughTheLdapSchemeAndIsCreatedWithTheDefaultAccess()
     {
         // The LDAP settings as an administrator keeps them through the API.
         var token = await AccessTokenAsync("openid authapi.full_access capacityplansapi.read_access");
-        Assert.Equal(HttpStatusCode.Created, await ApiAsync(token, HttpMethod.Post, "/api/ldap/Servers", new
+        Assert.Equal(HttpStatusCode.Created, (await ApiAsync(token, HttpMethod.Post, "/api/ldap/Servers", new
         {
             displayName = "Directory", type = "OpenLdap", host = "127.0.0.1", port = 3389, baseDn = "dc=mideno,dc=test", searchFilter = "uid={0}",
             credentials = new { bindDn = "cn=admin,dc=mideno,dc=test", password = "admin" },
-        }));
-        var reloaded = new TaskCompletionSource();
-        var configuration = host.Services.GetRequiredService<Microsoft.Extensions.Configuration.IConfiguration>();
-        Microsoft.Extensions.Primitives.ChangeToken.OnChange(configuration.GetReloadToken, () => { if (configuration["Ldap:Enabled"] == "True") reloaded.TrySetResult(); });
-        Assert.Equal(HttpStatusCode.OK, await ApiAsync(token, HttpMethod.Put, "/api/ldap", new { enabled = true, displayLdapErrors = true, defaultAccess = "Analyst" }));
-        await reloaded.Task.WaitAsync(TimeSpan.FromSeconds(10));
-        using (var api = new HttpClient { BaseAddress = new Uri(Url) })
-        {
-            api.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-            Assert.Contains("\"host\":\"127.0.0.1\"", await api.GetStringAsync("/api/ldap/Servers/Directory"));
-            Assert.Contains("Directory", await api.GetStringAsync("/api/ldap"));
-        }
+        })).Status);
+        var reloaded = host.ReloadedAsync(x => x["Ldap:Enabled"] == "True");
+        Assert.Equal(HttpStatusCode.OK, (await ApiAsync(token, HttpMethod.Put, "/api/ldap", new { enabled = true, displayLdapErrors = true, defaultAccess = "Analyst" })).Status);
+        await reloaded;
+        Assert.Contains("\"host\":\"127.0.0.1\"", (await ApiAsync(token, HttpMethod.Get, "/api/ldap/Servers/Directory")).Body.ToString());
+        Assert.Contains("Directory", (await ApiAsync(token, HttpMethod.Get, "/api/ldap")).Body.ToString());
 
         using var browser = Browser();
         Assert.Contains("value=\"Ldap\"", await browser.GetStringAsync("/Account/Login"));
@@ -95,14 +79,12 @@ public class ExternalSignInTests(AuthenticationServerHost host)
         idpUrl = idp.Urls.Single();
 
         var token = await AccessTokenAsync("openid authapi.full_access capacityplansapi.read_access");
-        var configuration = host.Services.GetRequiredService<Microsoft.Extensions.Configuration.IConfiguration>();
-        var reloaded = new TaskCompletionSource();
-        Microsoft.Extensions.Primitives.ChangeToken.OnChange(configuration.GetReloadToken, () => { if (configuration["Saml:Enabled"] == "True" && configuration["Saml:MetadataUrl"] != null) reloaded.TrySetResult(); });
-        Assert.Equal(HttpStatusCode.OK, await ApiAsync(token, HttpMethod.Put, "/api/saml", new
+        var reloaded = host.ReloadedAsync(x => x["Saml:Enabled"] == "True" && x["Saml:MetadataUrl"] != null);
+        Assert.Equal(HttpStatusCode.OK, (await ApiAsync(token, HttpMethod.Put, "/api/saml", new
         {
             enabled = true, entityId = "http://localhost:3702/saml", metadataUrl = idpUrl + "/metadata", providerType = "Generic", defaultAccess = "Analyst",
-        }));
-        await reloaded.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        })).Status);
+        await reloaded;
 
         using var browser = Browser();
         Assert.Contains("value=\"Saml\"", await browser.GetStringAsync("/Account/Login"));
@@ -146,11 +128,11 @@ public class ExternalSignInTests(AuthenticationServerHost host)
         Assert.Equal(["Analyst"], await users.GetRolesAsync(sam));
 
         // The settings and this service provider's metadata as the API serves them.
+        Assert.Contains("\"enabled\":true", (await ApiAsync(token, HttpMethod.Get, "/api/saml")).Body.ToString());
+        Assert.Contains("firstName", (await ApiAsync(token, HttpMethod.Get, "/api/saml/provider-defaults?type=Okta")).Body.ToString());
+        Assert.Contains("Okta Identity Provider", (await ApiAsync(token, HttpMethod.Get, "/api/saml/provider-info?type=Okta")).Body.ToString());
         using var api = new HttpClient { BaseAddress = new Uri(Url) };
         api.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-        Assert.Contains("\"enabled\":true", await api.GetStringAsync("/api/saml"));
-        Assert.Contains("firstName", await api.GetStringAsync("/api/saml/provider-defaults?type=Okta"));
-        Assert.Contains("Okta Identity Provider", await api.GetStringAsync("/api/saml/provider-info?type=Okta"));
         Assert.Contains("entityID=\"http://localhost:3702/saml\"", await api.GetStringAsync("/api/saml/metadata"));
     }
 }

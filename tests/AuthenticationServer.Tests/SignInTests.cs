@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Text;
 using Identity.Models;
@@ -14,14 +13,6 @@ namespace AuthenticationServer.Tests;
 [Collection("AuthenticationServer")]
 public class SignInTests(AuthenticationServerHost host)
 {
-    private static async Task<HttpStatusCode> CallApiAsync(string path, string accessToken)
-    {
-        using var client = new HttpClient { BaseAddress = new Uri(Url) };
-        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
-        using var response = await client.GetAsync(path);
-        return response.StatusCode;
-    }
-
     [Fact]
     public async Task TheLoginPageSignsInWithTheRightPasswordOnly()
     {
@@ -80,7 +71,7 @@ public class SignInTests(AuthenticationServerHost host)
         var refreshToken = tokens.GetProperty("refresh_token").GetString();
         Assert.True(tokens.TryGetProperty("id_token", out _));
 
-        Assert.Equal(HttpStatusCode.OK, await CallApiAsync("/api/Profile", accessToken));
+        Assert.Equal(HttpStatusCode.OK, (await ApiAsync(accessToken, HttpMethod.Get, "/api/Profile")).Status);
 
         var (_, introspection) = await PostAsync("/connect/introspect", new()
         {
@@ -113,8 +104,8 @@ public class SignInTests(AuthenticationServerHost host)
         });
         Assert.Equal(HttpStatusCode.OK, status);
         // No licence is saved: the API answers, rather than refusing the token.
-        Assert.Equal(HttpStatusCode.NotFound, await CallApiAsync("/api/License/status", tokens.GetProperty("access_token").GetString()));
-        Assert.Equal(HttpStatusCode.Unauthorized, await CallApiAsync("/api/License/status", "not-a-token"));
+        Assert.Equal(HttpStatusCode.NotFound, (await ApiAsync(tokens.GetProperty("access_token").GetString(), HttpMethod.Get, "/api/License/status")).Status);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await ApiAsync("not-a-token", HttpMethod.Get, "/api/License/status")).Status);
     }
 
     [Fact]
