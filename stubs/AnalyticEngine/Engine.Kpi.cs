@@ -1,6 +1,6 @@
 // Stand-in for the remote analytic engine: the KPI views (health, logs, thresholds, efficiency,
 // pricing, chargeback, reclamation), computed from the per-system KPI rows of the data file.
-// Paged views say their paging in the result name, "page:totalPages:lastPageSize".
+// Paged views say their paging in the result name, "page:totalPages:lastPageSize" ("0:0:0" when empty).
 using System.Globalization;
 using Newtonsoft.Json.Linq;
 
@@ -40,8 +40,9 @@ public partial class Engine
             "KPI Get Results By System" => Paged(view, inputs,
                 [("Group", "string"), ("System", "string"), ("Type", "string"), ("Component", "string"), ("Count", "long"),
                  ("Values", "string"), ("TimePeakDailyMax", "long"), ("GrowthRate", "double")],
-                systems.Where(x => (string)x["Group"] == group && Shown(x, inputs) && Matches((string)x["System"], inputs))
-                    .Select(x => new object[] { group, (string)x["System"], (string)x["Type"], (string)x["Component"], (long)x["Count"],
+                // An empty group name means every group.
+                systems.Where(x => (string.IsNullOrEmpty(group) || (string)x["Group"] == group) && Shown(x, inputs) && Matches((string)x["System"], inputs))
+                    .Select(x => new object[] { (string)x["Group"], (string)x["System"], (string)x["Type"], (string)x["Component"], (long)x["Count"],
                         (string)x["Values"], (long)x["TimePeakDailyMax"], (double)x["GrowthRate"] })),
             "KPI Get Efficiency Results By Group" => Paged(view, inputs,
                 [("Group", "string"), ("HourlySavings", "double"), ("Module", "string"), ("PricingType", "string")],
@@ -131,7 +132,8 @@ public partial class Engine
         var page = (int)Math.Max(1, Long(inputs["page-number"], 1));
         var pages = (all.Count + size - 1) / size;
         var result = Table(view, columns, slice ? all.Skip((page - 1) * size).Take(size) : all);
-        result["Result"]!["name"] = $"{page}:{pages}:{(all.Count == 0 ? 0 : all.Count - (pages - 1) * size)}";
+        // No rows: no page number and no total pages, which the caller's parser reads as empty.
+        result["Result"]!["name"] = all.Count == 0 ? "0:0:0" : $"{page}:{pages}:{all.Count - (pages - 1) * size}";
         return result;
     }
 

@@ -1,7 +1,7 @@
 // Stand-in for the remote analytic engine: the model input of a system and the solver. The solver
 // is a plain one, with no queueing model: per system and step, the measured CPU and disk busy of
 // the model input grow by the growth events (rates in percent) of the steps so far, and a workload's risk is the
-// busiest of the two against its limit of 100 %.
+// busiest of the two against its limit of 100 %, past which the answer carries advice and a note.
 using Newtonsoft.Json.Linq;
 
 namespace AnalyticEngine;
@@ -9,8 +9,8 @@ namespace AnalyticEngine;
 public partial class Engine
 {
     /// <summary>
-    /// "get-model-input": the measured load of a system, its workloads (of the named workload set,
-    /// else its first) sharing the CPU busy equally, and its disks.
+    /// "get-model-input": the measured load of a system, its workloads (a host's VMs, else the
+    /// named workload set, else its first) sharing the CPU busy equally, and its disks.
     /// </summary>
     private JObject ModelInput(JObject parameters)
     {
@@ -19,10 +19,11 @@ public partial class Engine
         if (system is null)
             return UnknownObject(name);
         if (system.Load is null)
-            return Error("NO_DATA", $"No measured load for '{name}'.");
+            return Error("INVALID_REQUEST", $"No measured load for '{name}'.");
 
         var set = (string)parameters["workloadSet"];
-        var workloads = (set is not null && system.WorkloadSets.TryGetValue(set, out var named) ? named : system.WorkloadSets.Values.FirstOrDefault()) ?? [];
+        var vms = VmsOf(system).Select(x => x.Name).ToList();
+        var workloads = vms.Count > 0 ? vms : (set is not null && system.WorkloadSets.TryGetValue(set, out var named) ? named : system.WorkloadSets.Values.FirstOrDefault()) ?? [];
         return Ok(new JObject
         {
             ["system_definition"] = new JObject
@@ -37,12 +38,15 @@ public partial class Engine
 
     /// <summary>
     /// The solver's answer to a solve request: a success result with every system's CPU, disk and
-    /// workload figures for the baseline (step 0) and each step.
+    /// workload figures for the baseline (step 0) and each step. Where a device passes 100 % busy,
+    /// the system's workloads carry capacity-exceeded advice from that step on, and a note names
+    /// each such device.
     /// </summary>
     public static JObject Solve(JObject request)
     {
         var steps = request["steps"] as JArray ?? [];
         var systems = new JArray();
+        var notes = new JArray();
         foreach (var system in request["systems"] as JArray ?? [])
         {
             var definition = system["abr"]?["system_definition"] as JObject ?? new JObject();
@@ -70,7 +74,24 @@ public partial class Engine
             }
 
             var range = Enumerable.Range(0, factors.Count).ToList();
-            decimal Cpu(int step) => workloads.Sum(x => x.Busy * factors[step][x.Name]);
+            // The busy of the CPU and of each disk at a step; the busiest sets the risk.
+            List<(string Name, decimal Busy)> Devices(int step) =>
+                [("CPU", workloads.Sum(x => x.Busy * factors[step][x.Name])), .. disks.Select(d => (d.Name, d.Busy * diskFactors[step]))];
+            decimal Busiest(int step) => Devices(step).Max(x => x.Busy);
+
+            // The first step whose busiest device passes 100 %, with the devices past it.
+            var exceeded = range.Select(s => (Step: s, Devices: Devices(s).Where(x => x.Busy > 100).ToList())).FirstOrDefault(x => x.Devices.Count > 0);
+            var advice = exceeded.Devices is null ? null : new JObject
+            {
+                ["AdviceCode"] = "CapacityExceeded", ["IssueStatus"] = "Bad", ["ProblemStep"] = exceeded.Step,
+                ["Devices"] = new JArray(exceeded.Devices.Select(x => new JObject { ["Name"] = x.Name })),
+            };
+            foreach (var device in exceeded.Devices ?? [])
+                notes.Add(new JObject
+                {
+                    ["Message"] = $"Capacity of {device.Name} on {(string)system["name"]} is exceeded at step {exceeded.Step}: {Math.Round(device.Busy, 2)} % busy.",
+                    ["Severity"] = "Warning",
+                });
             systems.Add(new JObject
             {
                 ["Id"] = id,
@@ -91,10 +112,11 @@ public partial class Engine
                 ["WorkloadResults"] = new JArray(workloads.Select(x => new JObject
                 {
                     ["Name"] = x.Name,
+                    ["Advice"] = advice,
                     ["Projections"] = new JArray(range.Select(s => new JObject
                     {
                         ["step"] = s,
-                        ["risk"] = Math.Round(Math.Max(Cpu(s), disks.Select(d => d.Busy * diskFactors[s]).DefaultIfEmpty(0).Max()) / 100, 2),
+                        ["risk"] = Math.Round(Busiest(s) / 100, 2),
                         ["Throughput"] = Math.Round(factors[s][x.Name], 2),
                         ["responseBreakdown"] = new JArray(new JObject { ["Type"] = "Cpu", ["Service"] = Math.Round(x.Busy * factors[s][x.Name] / 100, 3), ["Delay"] = 0 }),
                     })),
@@ -102,7 +124,7 @@ public partial class Engine
             });
         }
 
-        return new JObject { ["Status"] = "Success", ["TotalSteps"] = steps.Count + 1, ["Systems"] = systems, ["Notes"] = new JArray() };
+        return new JObject { ["Status"] = "Success", ["TotalSteps"] = steps.Count + 1, ["Systems"] = systems, ["Notes"] = notes };
     }
 
     /// <summary>

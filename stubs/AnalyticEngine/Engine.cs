@@ -75,6 +75,11 @@ public partial class Engine(EngineSettings settings, EngineData data)
                     ("Model", "string"), ("Type", "string"), ("Speed", "string"), ("Chips", "long"), ("Cores", "long"), ("Multithreading", "string")),
                 "Discover IO Types" => Discovered((string)inputs["object"], x => x.Io.Select(d => new object[] { d.Name, d.Type, d.Vendor, d.Product, d.Path }),
                     ("Name", "string"), ("Type", "string"), ("Vendor", "string"), ("Product", "string"), ("Path", "string")),
+                // The instance type of each cloud instance, of Azure or else of Amazon.
+                "Azure Properties" or "Amazon Properties" => Table(view, [("Name", "string"), ("Type", "string")],
+                    data.Systems.Where(x => x.Environment == "Instance" && x.Properties.ContainsKey("Instance Type")
+                                            && x.Platform.StartsWith("azure", StringComparison.OrdinalIgnoreCase) == (view == "Azure Properties"))
+                        .Select(x => new object[] { x.Name, x.Properties["Instance Type"] })),
                 _ when view?.StartsWith("KPI ") == true => Kpi(view, inputs),
                 _ => Error("INVALID_REQUEST", $"Unknown view '{view}'."),
             };
@@ -97,13 +102,19 @@ public partial class Engine(EngineSettings settings, EngineData data)
             return UnknownObject(name);
 
         // A host or a VM answers with its VM rows; other systems with their workloads.
-        var vms = data.Systems.Where(x => x.Environment == "Vm" && (x.Parent == system.Name || x == system)).ToList();
+        var vms = VmsOf(system);
         if (vms.Count > 0)
             return Table("Get WLVM Data", [("System", "string"), ("VM", "string")], vms.Select(x => new object[] { x.Parent, x.Name }));
 
         return Table("Get WLVM Data", [("Workload_Set", "string"), ("Workload", "string")],
             system.WorkloadSets.SelectMany(set => set.Value.Select(workload => new object[] { set.Key, workload })));
     }
+
+    /// <summary>
+    /// The VMs that stand for a host's or a VM's workloads.
+    /// </summary>
+    private List<SystemData> VmsOf(SystemData system) =>
+        data.Systems.Where(x => x.Environment == "Vm" && (x.Parent == system.Name || x == system)).ToList();
 
     private JObject VmSettings(string name)
     {
@@ -130,11 +141,12 @@ public partial class Engine(EngineSettings settings, EngineData data)
             "/Config/Hosts" => Table(metric, [("Name", "string")],
                 data.Systems.Where(x => x.Parent == system.Name && x.Environment != "Vm").Select(x => new object[] { x.Name })),
             "/Performance Monitor/High Resolution Calendar" => HighResolutionCalendar(system, metric),
-            // The predictor's model metrics, "/Model/<group>/<display name>", are the same series.
+            // The predictor's model metrics, "/Model/<group>/<display name>", are the same series; the
+            // predictor sends the interval size as "summary-type".
             _ when data.Metrics.FirstOrDefault(x => metric == $"/Model/{x.Group}/{x.DisplayName}") is { } model => MetricValues(new JObject
             {
                 ["system"] = system.Name, ["metric-group"] = model.Group, ["metric-name"] = model.Name,
-                ["interval"] = inputs["interval"], ["summary"] = inputs["summary"], ["count"] = inputs["count"], ["location"] = inputs["location"],
+                ["interval"] = inputs["interval"], ["summary"] = inputs["summary-type"], ["count"] = inputs["count"], ["location"] = inputs["location"],
             }),
             _ => UnknownObject(metric),
         };

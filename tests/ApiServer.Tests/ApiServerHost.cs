@@ -123,10 +123,10 @@ public sealed class ApiServerHost : IAsyncLifetime
     /// <summary>
     /// A request with a token that carries every scope and permission; the reply must be a success.
     /// </summary>
-    public async Task<Newtonsoft.Json.Linq.JToken> GetJsonAsync(string path, HttpMethod method = null, object body = null)
+    public async Task<Newtonsoft.Json.Linq.JToken> GetJsonAsync(string path, HttpMethod method = null, object body = null, string accept = null)
     {
         using var response = await SendAsync(method ?? HttpMethod.Get, path, Token(FullAccess, AllPermissions),
-            body == null ? null : new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(body), System.Text.Encoding.UTF8, "application/json"));
+            body == null ? null : new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(body), System.Text.Encoding.UTF8, "application/json"), accept);
         var text = await response.Content.ReadAsStringAsync();
         Assert.True(response.IsSuccessStatusCode, $"{method ?? HttpMethod.Get} {path}: {(int)response.StatusCode} {text}");
         return string.IsNullOrEmpty(text) ? null : Newtonsoft.Json.Linq.JToken.Parse(text);
@@ -158,11 +158,13 @@ public sealed class ApiServerHost : IAsyncLifetime
         return response.StatusCode;
     }
 
-    public async Task<HttpResponseMessage> SendAsync(HttpMethod method, string path, string token = null, HttpContent content = null)
+    public async Task<HttpResponseMessage> SendAsync(HttpMethod method, string path, string token = null, HttpContent content = null, string accept = null)
     {
         using var request = new HttpRequestMessage(method, path) { Content = content };
         if (token != null)
             request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        if (accept != null)
+            request.Headers.Accept.ParseAdd(accept);
         return await Client.SendAsync(request);
     }
 }

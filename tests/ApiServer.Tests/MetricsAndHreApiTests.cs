@@ -44,6 +44,9 @@ public class MetricsAndHreApiTests(ApiServerHost host)
         Assert.Contains(await host.GetJsonAsync("/api/hre/Reclamation/Groups"), x => (string)x["group"] == "Web");
         Assert.Equal(["db01"], (await host.GetJsonAsync("/api/hre/Health/Groups/Production/Systems?typeFilter=Unhealthy")).Select(x => (string)x["name"]));
         Assert.Contains(await host.GetJsonAsync("/api/hre/Health/Groups/Production/Systems"), x => (string)x["name"] == "esx01");
+        // The systems of every group; a group with no rows counts none.
+        Assert.Contains(await host.GetJsonAsync("/api/hre/Health/Systems"), x => (string)x["name"] == "app-vm01");
+        Assert.Equal(0, (int)(await host.GetJsonAsync("/api/hre/Reclamation/Groups/Cloud/Systems", accept: "application/hal+json"))["total"]);
         Assert.NotEmpty(await host.GetJsonAsync("/api/hre/Health/Groups/Production/Logs?time=0"));
         Assert.NotNull(await host.GetJsonAsync("/api/hre/Efficiency/Groups/Production/Systems"));
         Assert.Equal(["web01", "web02"], (await host.GetJsonAsync("/api/hre/ChargeBack/Groups/Web/Systems")).Select(x => (string)x["system"]));

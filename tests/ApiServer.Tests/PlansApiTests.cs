@@ -47,8 +47,15 @@ public class PlansApiTests(ApiServerHost host)
         var discovered = (await host.GetJsonAsync($"/api/plans/Systems/{db01}/Profile/Cpu"))["discoveredType"];
         await host.GetJsonAsync($"/api/plans/Systems/{db01}/Profile/Cpu", HttpMethod.Put, new { definition = 2, discoveredType = discovered });
         Assert.Equal("Generic EPYC 3.0", (string)(await host.GetJsonAsync($"/api/plans/Systems/{db01}/Profile/Cpu"))["definition"]["name"]);
-        // Live metrics of the system, over the last day.
-        Assert.NotNull(await host.GetJsonAsync($"/api/plans/Systems/{db01}/Groups/CPU/Metrics/Usage?back=24&intervalSize=3600"));
+        // Live metrics of the system over the last day, a point per interval size.
+        var day = $"startTime={DateTimeOffset.UtcNow.AddDays(-1).ToUnixTimeMilliseconds()}&endTime={DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()}";
+        foreach (var size in new[] { 300, 3600 })
+        {
+            var dates = (await host.GetJsonAsync($"/api/plans/Systems/{db01}/Groups/CPU/Metrics/Usage?{day}&intervalSize={size}"))["data"].Select(x => (long)x["date"]).ToList();
+            Assert.Equal(size * 1000L, dates[1] - dates[0]);
+        }
+        var vm = await host.SystemIdAsync("app-vm01");
+        Assert.Equal("D4s v5", (string)(await host.GetJsonAsync($"/api/plans/Systems/{vm}/Profile/Instances"))["discoveredType"]["type"]);
         Assert.NotEmpty(await host.GetJsonAsync("/api/plans/Intervals"));
     }
 
@@ -56,14 +63,23 @@ public class PlansApiTests(ApiServerHost host)
     public async Task PlanIsCreatedValidatedSolvedAndItsResultsRead()
     {
         var db01 = await host.SystemIdAsync("db01");
+        var esx02 = await host.SystemIdAsync("esx02");
         await host.GetJsonAsync($"/api/plans/Systems/{db01}/Profile/Assign", HttpMethod.Post);
+        await host.GetJsonAsync($"/api/plans/Systems/{esx02}/Profile/Assign", HttpMethod.Post);
+        // Two systems whose load grows by 60 % a year, past the CPU's capacity in the second.
         var plan = await host.GetJsonAsync("/api/plans/Plans", HttpMethod.Post, new
         {
             name = "Plan " + Guid.NewGuid().ToString("N"), description = "two years",
             steps = new { stepType = "Year", stepCount = 2, startYear = 2027 },
-            solverSystems = new[] { new { id = db01, name = "db01", platform = "linux", type = "Physical", startTime = 1767225600000, endTime = 1767830400000,
-                selectedWorkloadSet = "Business", workloads = Array.Empty<object>(), vmList = Array.Empty<object>() } },
-            events = Array.Empty<object>(),
+            solverSystems = new object[]
+            {
+                new { id = db01, name = "db01", platform = "linux", type = "Physical", startTime = 1767225600000, endTime = 1767830400000,
+                    selectedWorkloadSet = "Business", workloads = Array.Empty<object>(), vmList = Array.Empty<object>() },
+                new { id = esx02, name = "esx02", platform = "vmware_host", type = "Physical", startTime = 1767225600000, endTime = 1767830400000,
+                    workloads = Array.Empty<object>(), vmList = Array.Empty<object>() },
+            },
+            events = new[] { new { id = 1, name = "grow", step = 1, stepEnd = 2, growth = 60, growthType = "PerStepCompound",
+                order = new[] { new { step = 1, order = 1 }, new { step = 2, order = 1 } } } },
         });
         var planId = (int)plan["id"];
         // The creation is in the audit log.
@@ -82,8 +98,10 @@ public class PlansApiTests(ApiServerHost host)
         Assert.NotNull(await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Systems/{db01}/Throughput"));
         Assert.NotEmpty(await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Systems/{db01}/Workloads/Orders/Steps"));
         Assert.NotNull(await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Systems/{db01}/Workloads/Orders/Steps/1"));
-        Assert.NotNull(await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Advice"));
-        Assert.NotNull(await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Notes"));
+        var advice = (await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Advice"))["data"];
+        Assert.All(advice, x => Assert.Equal(("CapacityExceeded", 2), ((string)x["adviceCode"], (int)x["problemStep"])));
+        Assert.Equal(["db01", "esx02"], advice.Select(x => (string)x["system"]).Distinct().Order());
+        Assert.Equal(2, (await host.GetJsonAsync($"/api/plans/Jobs/{jobId}/Notes")).Count());
         // The CPU by workload and IO groups of the result, and the resources of a step.
         var result = $"/api/plans/Jobs/{jobId}/Systems/{db01}";
         Assert.Equal(["CPUbyWL", "IO"], (await host.GetJsonAsync($"{result}/Groups")).Select(x => (string)x["name"]));

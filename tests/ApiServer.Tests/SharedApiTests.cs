@@ -30,7 +30,9 @@ public class SharedApiTests(ApiServerHost host)
     {
         Assert.Equal(["Web"], (await host.GetJsonAsync("/api/Groups/Production")).Select(x => (string)x["name"]));
         Assert.Contains(await host.GetJsonAsync("/api/DataSources"), x => (string)x["name"] == "vcenter");
-        Assert.Equal("Connected", (string)(await host.GetJsonAsync("/api/DataSources/vcenter/Status"))["status"]);
+        var status = await host.GetJsonAsync("/api/DataSources/vcenter/Status");
+        Assert.Equal("Connected", (string)status["status"]);
+        Assert.Equal(["engine-a", "engine-b"], status["hostStatuses"].Select(x => (string)x["host"]));
         await host.GetJsonAsync("/api/DataSources/vcenter/Refresh", HttpMethod.Post);
         Assert.Equal(50, (int)(await host.GetJsonAsync("/api/License"))["limitCount"]);
         // The licence server refuses every key, and the API says so.

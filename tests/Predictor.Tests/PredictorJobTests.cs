@@ -173,8 +173,11 @@ public class PredictorJobTests(PredictorHost host)
         Assert.Equal((3, 1), (workload.TotalProjections, workload.Projections[0].Breakdowns.Count));
         Assert.Equal(2.25m, (await predictions.FindWorkloadStepAsync(jobId, db01, "Orders", 2)).Throughput);
         Assert.Equal(2, (await predictions.GetAllGroupsAsync(jobId, db01)).Count);
-        Assert.Equal(db01, Assert.Single(await predictions.FindAdviceByJobIdAsync(jobId)).Id);
-        Assert.Empty(await predictions.FindNotesByJobIdAsync(jobId));
+        // The CPU passes its capacity at step 2: each workload is advised so, and a note says it.
+        var advised = Assert.Single(await predictions.FindAdviceByJobIdAsync(jobId));
+        Assert.Equal(db01, advised.Id);
+        Assert.All(advised.WorkloadResults, x => Assert.Equal((Models.Results.Workload.Advice.AdviceCode.CapacityExceeded, 2), (x.Advice.Code, x.Advice.ProblemStep)));
+        Assert.Contains("CPU on db01 is exceeded at step 2", Assert.Single(await predictions.FindNotesByJobIdAsync(jobId)).Message);
 
         await Assert.ThrowsAsync<Core.Exceptions.NotFoundException>(() => predictions.FindIoByNameAsync(jobId, "no-such-system", "sda"));
         await Assert.ThrowsAsync<Core.Exceptions.NotFoundException>(() => predictions.FindWorkloadAsync(jobId + 1000, db01, "Orders"));
