@@ -54,8 +54,12 @@ public class PlansApiTests(ApiServerHost host)
             var dates = (await host.GetJsonAsync($"/api/plans/Systems/{db01}/Groups/CPU/Metrics/Usage?{day}&intervalSize={size}"))["data"].Select(x => (long)x["date"]).ToList();
             Assert.Equal(size * 1000L, dates[1] - dates[0]);
         }
+        // A cloud instance's profile: the catalogue entry set by hand, the type the engine discovered.
         var vm = await host.SystemIdAsync("app-vm01");
-        Assert.Equal("D4s v5", (string)(await host.GetJsonAsync($"/api/plans/Systems/{vm}/Profile/Instances"))["discoveredType"]["type"]);
+        var azure = (long)(await host.GetJsonAsync("/api/plans/Hardware/Instances")).Single(x => (string)x["name"] == "Standard_D2s_v3")["id"];
+        await host.GetJsonAsync($"/api/plans/Systems/{vm}/Profile/Instances", HttpMethod.Put, new { definition = azure });
+        var instance = await host.GetJsonAsync($"/api/plans/Systems/{vm}/Profile/Instances");
+        Assert.Equal(("Standard_D2s_v3", "D4s v5"), ((string)instance["definition"]["name"], (string)instance["discoveredType"]["type"]));
         Assert.NotEmpty(await host.GetJsonAsync("/api/plans/Intervals"));
     }
 
@@ -120,6 +124,33 @@ public class PlansApiTests(ApiServerHost host)
         Assert.Equal(HttpStatusCode.BadRequest, await host.StatusAsync(HttpMethod.Get, $"/api/plans/Systems/{db01}/DefaultTimePeriod"));
         var earliest = DateTimeOffset.UtcNow.AddDays(-30).ToUnixTimeMilliseconds();
         Assert.NotNull(await host.GetJsonAsync($"/api/plans/Systems/{db01}/DefaultTimePeriod?earliestAllowedTime={earliest}"));
+    }
+
+    [Fact]
+    public async Task PlanEventsAreReadBackAsTheirKinds()
+    {
+        var db01 = await host.SystemIdAsync("db01");
+        await host.GetJsonAsync($"/api/plans/Systems/{db01}/Profile/Assign", HttpMethod.Post);
+        var planId = (int)(await host.GetJsonAsync("/api/plans/Plans", HttpMethod.Post, new
+        {
+            name = "Events " + Guid.NewGuid().ToString("N"),
+            steps = new { stepType = "Year", stepCount = 2, startYear = 2027 },
+            solverSystems = new[] { new { id = db01, name = "db01", platform = "linux", type = "Physical", startTime = 1767225600000, endTime = 1767830400000,
+                selectedWorkloadSet = "Business", workloads = Array.Empty<object>(), vmList = Array.Empty<object>() } },
+            events = new object[]
+            {
+                new { id = 15, name = "cpu", step = 1, cpuId = 2, system = db01, order = new[] { new { step = 1, order = 1 } } },
+                new { id = 22, name = "copy", step = 1, system = db01, namePrefix = "dbcopy", numberOfCopies = 2, order = new[] { new { step = 1, order = 2 } } },
+                new { id = 21, name = "remove", step = 2, systems = new[] { db01 }, order = new[] { new { step = 2, order = 1 } } },
+            },
+        }))["id"];
+
+        var events = (await host.GetJsonAsync($"/api/plans/Plans/{planId}"))["events"].ToDictionary(x => (int)x["id"]);
+        Assert.Equal(2, (int)events[15]["cpuId"]);
+        Assert.Equal(("dbcopy", 2), ((string)events[22]["namePrefix"], (int)events[22]["numberOfCopies"]));
+        Assert.Equal([db01], events[21]["systems"].Select(x => (string)x));
+        // A valid plan is answered with no validation results.
+        Assert.Null(await host.GetJsonAsync($"/api/plans/Plans/{planId}/Validate"));
     }
 
     [Fact]

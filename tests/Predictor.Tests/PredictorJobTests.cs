@@ -199,6 +199,22 @@ public class PredictorJobTests(PredictorHost host)
     }
 
     [Fact]
+    public async Task DeletingAFinishedJobDeletesItsOwnPrediction()
+    {
+        using var scope = host.Services.CreateScope();
+        var predictions = Get<IPredictionService>(scope);
+        // One plan's solve still waiting, with no result, and another plan's solved.
+        var waiting = (await predictions.SolveAsync((await SolvablePlanAsync(scope)).Plan)).Value;
+        var solved = (await predictions.SolveAsync((await SolvablePlanAsync(scope)).Plan)).Value;
+        var solvedPrediction = (await predictions.GetByJobIdAsync(solved)).Id;
+        await host.RunAsync<SolvePredictionModelJob>((job, context) => job.ExecuteAsync(solvedPrediction, null, context));
+
+        (await Get<IJobManagementService>(scope).DeleteByIdAsync(solved)).ThrowOnFailure();
+        Assert.Null(await predictions.FindByIdAsync(solvedPrediction));
+        Assert.NotNull(await predictions.GetByJobIdAsync(waiting));
+    }
+
+    [Fact]
     public async Task GrowthIsConvertedToTheStepSize()
     {
         using var scope = host.Services.CreateScope();

@@ -234,7 +234,7 @@ namespace Predictor.Services
                 {
                     _logger.LogDebug($"Deleting prediction '{result.Id}' found for job '{jobId}'.");
 
-                    return await _predictionService.DeleteByIdAsync(result.Id);
+                    return await _predictionService.DeleteByIdAsync((await _predictionService.GetByJobIdAsync(jobId)).Id);
                 }
 
                 return Result.Failure(new NotFoundException($"Job '{jobId}' was not found."));
@@ -264,7 +264,7 @@ namespace Predictor.Services
 
                     _logger.LogDebug($"Deleting prediction '{prediction.Id}' found for job '{jobId}'.");
 
-                    return await _predictionService.DeleteByIdAsync(prediction.Id);
+                    return await _predictionService.DeleteByIdAsync((await _predictionService.GetByJobIdAsync(jobId)).Id);
                 }
                 else if (isJobDeleted)
                 {

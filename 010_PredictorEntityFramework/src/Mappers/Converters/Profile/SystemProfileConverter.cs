@@ -23,7 +23,7 @@ namespace Predictor.EntityFramework.Mappers.Converters.Profile
                 return null;
             }
 
-            if (source.System.Type == SystemType.Cloud)
+            if (source.System.Type is SystemType.Cloud or SystemType.Instance)
             {
                 // A destination is reused only when it is already the matching kind. Otherwise a
                 // new object is returned in its place.
@@ -32,7 +32,7 @@ namespace Predictor.EntityFramework.Mappers.Converters.Profile
                     : _mapper.Map<CloudSystemProfile>(source);
             }
 
-            // Every non-Cloud type maps to a physical profile. A cloud destination can't hold one,
+            // Every other type maps to a physical profile. A cloud destination can't hold one,
             // so it is replaced.
             return destination == null || destination is CloudSystemProfile
                 ? _mapper.Map<PhysicalSystemProfile>(source)
