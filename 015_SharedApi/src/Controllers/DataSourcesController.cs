@@ -102,7 +102,7 @@ namespace Shared.Api.Controllers
         /// InternalServerError. Indicates a server error.
         /// </response>
         [Authorize(Policy = "ViewDataSource")]
-        [HttpGet]
+        [HttpGet(Name = "Shared.GetDataSources")]
         [ProducesResponseType(typeof(DataSourceListViewModel), 200)]
         [ProducesResponseType(typeof(ErrorViewModel), 404)]
         [ProducesResponseType(typeof(InvalidInputViewModel), 400)]

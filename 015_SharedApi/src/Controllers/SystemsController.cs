@@ -51,7 +51,7 @@ namespace Shared.Api.Controllers
         /// </summary>
         /// <param name="parameters">Parameters.</param>
         [Authorize("ViewSystems")]
-        [HttpGet("[controller]")]
+        [HttpGet("[controller]", Name = "Shared.GetSystems")]
         [ProducesResponseType(typeof(Hal.PagedResourceCollection<SystemViewModel>), 200)]
         [ProducesResponseType(typeof(InvalidInputViewModel), 400)]
         [ProducesResponseType(typeof(ErrorsViewModel), 500)]
@@ -163,7 +163,7 @@ namespace Shared.Api.Controllers
         /// </summary>
         /// <param name="id">Id.</param>
         [Authorize("ViewSystems")]
-        [HttpGet("[controller]/{id:guid}")]
+        [HttpGet("[controller]/{id:guid}", Name = "Shared.GetSystemById")]
         [ProducesResponseType(typeof(SystemViewModel), 200)]
         [ProducesResponseType(typeof(ErrorViewModel), 404)]
         [ProducesResponseType(typeof(ErrorsViewModel), 500)]

@@ -60,7 +60,7 @@ namespace Shared.Api.ViewModels
                 // by _urlHelper.
                 AdminUrl = _linkService.CreateLinkForAnalyticService(dataSources.AdminUri),
                 DashboardsUrl = _linkService.CreateLinkForAnalyticService(dataSources.DashboardsUri),
-                Links = { new Link(_urlHelper.Link("Api", new { controller = "DataSources", include = parameters.Include }), "self") }
+                Links = { new Link(_urlHelper.Link("Shared.GetDataSources", new { controller = "DataSources", include = parameters.Include }), "self") }
             };
         }
 
@@ -87,7 +87,7 @@ namespace Shared.Api.ViewModels
             {
                 new Link(_urlHelper.Link("Shared.GetDataSourceByName", new { controller = "DataSources", dataSource.Name, include = parameters?.Include }), "self"),
                 
-                new Link(_urlHelper.Link("Shared.GetDataSourceStatus", new { controller = "DataSources", datasourceName = dataSource.Name }), "Status")
+                new Link(_urlHelper.Link("Shared.GetDataSourceStatus", new { controller = "DataSources", name = dataSource.Name }), "Status")
             };
 
             return viewModel;
@@ -120,7 +120,7 @@ namespace Shared.Api.ViewModels
                 HostStatuses = status.HostStatuses.Select(Create).ToList(),
                 Links = new List<Link>
                 {
-                    new Link(_urlHelper.Link("Shared.GetDataSourceStatus", new { controller = "DataSources", datasourceName = datasourceName }), "self"),
+                    new Link(_urlHelper.Link("Shared.GetDataSourceStatus", new { controller = "DataSources", name = datasourceName }), "self"),
                 },
             };
         }
@@ -353,7 +353,7 @@ namespace Shared.Api.ViewModels
             // Each mapped item gets its own self link in AfterMap. The null check stops a null
             // mapping result from throwing there.
             var result = services
-                .Select(x => _mapper.Map<ServiceOverview, ServiceViewModel>(x, opts => opts.AfterMap((src, dst) => dst?.Links.Add(new Link(_urlHelper.Link("Shared.GetServiceByName", new { controller = "Services", serviceName = dst.ServiceName }), "self")))))
+                .Select(x => _mapper.Map<ServiceOverview, ServiceViewModel>(x, opts => opts.AfterMap((src, dst) => dst?.Links.Add(new Link(_urlHelper.Link("Shared.GetServiceByName", new { controller = "Services", name = dst.ServiceName }), "self")))))
                 .ToResourceCollection(name: "Services");
             // The collection's self link is added after the items, and no query values are carried
             // over.
@@ -374,7 +374,7 @@ namespace Shared.Api.ViewModels
                 throw new ArgumentNullException(nameof(service));
             }
 
-            return _mapper.Map<Service, ServiceDetailViewModel>(service, opts => opts.AfterMap((src, dst) => dst?.Links.Add(new Link(_urlHelper.Link("Shared.GetServiceByName", new { controller = "Services", serviceName = dst.ServiceName }), "self"))));
+            return _mapper.Map<Service, ServiceDetailViewModel>(service, opts => opts.AfterMap((src, dst) => dst?.Links.Add(new Link(_urlHelper.Link("Shared.GetServiceByName", new { controller = "Services", name = dst.ServiceName }), "self"))));
         }
 
         /// <summary>

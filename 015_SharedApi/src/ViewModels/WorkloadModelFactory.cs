@@ -89,7 +89,7 @@ namespace Shared.Api.ViewModels
                 Workloads = workloadSet.Workloads?.Select(x => Create(x, systemId, workloadSet.Name, parameters)).ToList(),
                 Links = new List<Link>
                 {
-                    new Link(_urlHelper.Link("Shared.GetWorkloadSetByName", new { controller = "WorkloadSets", systemId = systemId, workloadSetName = workloadSet.Name, startTime = parameters.StartTime, endTime = parameters.EndTime }), "self"),
+                    new Link(_urlHelper.Link("Shared.GetWorkloadSetByName", new { controller = "WorkloadSets", systemId = systemId, name = workloadSet.Name, startTime = parameters.StartTime, endTime = parameters.EndTime }), "self"),
 
                     new Link(_urlHelper.Link("Shared.GetWorkloadsForSet", new { controller = "Workloads", systemId = systemId, workloadSetName = workloadSet.Name, startTime = parameters.StartTime, endTime = parameters.EndTime }), "Workloads")
                 }
@@ -169,7 +169,7 @@ namespace Shared.Api.ViewModels
                 Name = workload.Name,
                 Links = new List<Link>
                 {
-                    new Link(_urlHelper.Link("Shared.GetWorkloadByName", new { controller = "Workloads", workloadName = workload.Name, systemId = systemId, workloadSetName = workloadSetName, startTime = parameters.StartTime, endTime = parameters.EndTime }), "self")
+                    new Link(_urlHelper.Link("Shared.GetWorkloadByName", new { controller = "Workloads", name = workload.Name, systemId = systemId, workloadSetName = workloadSetName, startTime = parameters.StartTime, endTime = parameters.EndTime }), "self")
                 }
             };
 

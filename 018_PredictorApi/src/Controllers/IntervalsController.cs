@@ -33,7 +33,7 @@ namespace Predictor.Api.Controllers
         }
 
         [Authorize(Policy = "ViewPlans")]
-        [HttpGet]
+        [HttpGet(Name = "Predictor.GetIntervals")]
         [ProducesResponseType(typeof(ResourceCollection<PointSizeViewModel>), 200)]
         [ProducesResponseType(typeof(ErrorViewModel), 404)]
         [ProducesResponseType(typeof(ErrorsViewModel), 500)]

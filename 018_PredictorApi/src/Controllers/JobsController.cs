@@ -34,7 +34,7 @@ namespace Predictor.Api.Controllers
         }
 
         [Authorize(Policy = "ViewPlans")]
-        [HttpGet("{id:int}", Order = 1)]
+        [HttpGet("{id:int}", Order = 1, Name = "Predictor.GetJob")]
         [ProducesResponseType(typeof(JobStatusViewModel), 200)]
         [ProducesResponseType(typeof(ErrorViewModel), 404)]
         [ProducesResponseType(typeof(ErrorsViewModel), 500)]

@@ -42,7 +42,7 @@ namespace Predictor.Api.Controllers
         /// <response code="200">Collection of settings</response>
         /// <response code="500">Failed to get settings</response>
         [Authorize(Policy = "ViewPlans")]
-        [HttpGet]
+        [HttpGet(Name = "Predictor.GetSettings")]
         [ProducesResponseType(typeof(ResourceCollection<SettingsViewModel>), 200)]
         [ProducesResponseType(typeof(ErrorsViewModel), 500)]
         public IActionResult Get()
@@ -69,7 +69,7 @@ namespace Predictor.Api.Controllers
         /// <response code="404">No settings were found with the specified ID</response>
         /// <response code="500">Failed to get settings</response>
         [Authorize(Policy = "ViewPlans")]
-        [HttpGet("{id}")]
+        [HttpGet("{id}", Name = "Predictor.GetSetting")]
         [ProducesResponseType(typeof(SettingsViewModel), 200)]
         [ProducesResponseType(typeof(ErrorViewModel), 404)]
         [ProducesResponseType(typeof(ErrorsViewModel), 500)]

@@ -1081,7 +1081,7 @@ namespace Predictor.Api.ViewModels
                                                            Interval = x.Interval
                                                        })
                 .ToResourceCollection("Intervals");
-            resources.Links.Add(new Link(_urlHelper.Link("Api", new {
+            resources.Links.Add(new Link(_urlHelper.Link("Predictor.GetIntervals", new {
                               controller = "Intervals"
                           }), "self"));
             return resources;
@@ -1098,14 +1098,14 @@ namespace Predictor.Api.ViewModels
             var resources = settings.Select(x => new SettingsViewModel {
                                             Name = x,
                                             Links = new List<Link> {
-                                                        new Link(_urlHelper.Link("Api", new {
+                                                        new Link(_urlHelper.Link("Predictor.GetSetting", new {
                                                                  controller = "Settings",
-                                                                 name = x
+                                                                 id = x
                                                              }), "self")
                                                     }
                                         })
                 .ToResourceCollection("Settings");
-            resources.Links.Add(new Link(_urlHelper.Link("Api", new {
+            resources.Links.Add(new Link(_urlHelper.Link("Predictor.GetSettings", new {
                               controller = "Settings"
                           }), "self"));
             return resources;
@@ -1129,9 +1129,9 @@ namespace Predictor.Api.ViewModels
                 UseMaxNumberOfIterations = settings.UseMaxNumberOfIterations,
                 AutoTerminate = settings.AutoTerminate,
                 Links = new List<Link> {
-                    new Link(_urlHelper.Link("Api", new {
+                    new Link(_urlHelper.Link("Predictor.GetSetting", new {
                         controller = "Settings",
-                        name = "Calibration"
+                        id = "Calibration"
                     }), "self")
                 }
             };
@@ -1189,9 +1189,9 @@ namespace Predictor.Api.ViewModels
                                                           Severity = x.Severity
                                                       })
                 .ToResourceCollection("Notes");
-            resources.Links.Add(new Link(_urlHelper.Link("Api", new {
+            resources.Links.Add(new Link(_urlHelper.Link("Predictor.GetNotes", new {
                                                                controller = "Notes",
-                                                               action = "GetNotes",
+                                                               action = "Get",
                                                                jobId,
                                                                filter = parameters.Filter,
                                                                sort = parameters.Sort

@@ -68,7 +68,7 @@ namespace Metrics.Api.ViewModels
                             Metrics = x.Metrics.Select(m => (MetricViewModel)Create(m, systemId, x.Name)).ToList(),
                             Links = new List<Link>
                             {
-                                new Link(_urlHelper.Link("Metrics.GetGroupByName", new { controller = "Groups", systemId = systemId, groupName = x.Name }), "self"),
+                                new Link(_urlHelper.Link("Metrics.GetGroupByName", new { controller = "Groups", systemId = systemId, name = x.Name }), "self"),
                             },
                         };
 
@@ -77,7 +77,7 @@ namespace Metrics.Api.ViewModels
                         Name = x.Name,
                         Links = new List<Link>
                         {
-                            new Link(_urlHelper.Link("Metrics.GetGroupByName", new { controller = "Groups", systemId = systemId, groupName = x.Name }), "self"),
+                            new Link(_urlHelper.Link("Metrics.GetGroupByName", new { controller = "Groups", systemId = systemId, name = x.Name }), "self"),
                         },
                     };
                 })
@@ -108,8 +108,8 @@ namespace Metrics.Api.ViewModels
                 Metrics = metrics?.Select(x => (MetricViewModel)Create(x, systemId, group.Name)).ToList(),
                 Links = new List<Link>
                 {
-                    new Link(_urlHelper.Link("Metrics.GetGroupByName", new { controller = "Groups", systemId = systemId, groupName = group.Name }), "self"),
-                    new Link(_urlHelper.Link("Metrics.GetMetrics", new { controller = "Metrics", systemId = systemId, name = group.Name }), "Metrics"),
+                    new Link(_urlHelper.Link("Metrics.GetGroupByName", new { controller = "Groups", systemId = systemId, name = group.Name }), "self"),
+                    new Link(_urlHelper.Link("Metrics.GetMetrics", new { controller = "Metrics", systemId = systemId, groupName = group.Name }), "Metrics"),
                 },
             };
         }
@@ -128,7 +128,7 @@ namespace Metrics.Api.ViewModels
             var collection = metrics.Select(x => Create(x, systemId, groupName)).ToResourceCollection("Metrics");
 
             collection.Links.Add(new Link(
-                _urlHelper.Link("Metrics.GetMetrics", new { controller = "Metrics", systemId = systemId, name = groupName }), "self"));
+                _urlHelper.Link("Metrics.GetMetrics", new { controller = "Metrics", systemId = systemId, groupName = groupName }), "self"));
 
             return collection;
         }
@@ -208,11 +208,11 @@ namespace Metrics.Api.ViewModels
                 : Create(metric.Values?.OfType<TableMetricDataValue>())
                 ;
             
-            // Unlike GetMetricLink, this link also carries Back, so following it repeats the same
-            // time window.
+            // Like GetMetricLink, this link carries the start and end times and Back, so following it
+            // repeats the same time window.
             model.Links = new List<Link>
             {
-                new Link(_urlHelper.Link("Metrics.GetMetricResourceByName", new { controller = "Resources", systemId = systemId, groupName = groupName, metricName = metric.Name, resourceName = resourceName, startTime = parameters.StartTime, endTime = parameters.EndTime, back = parameters.Back }), "self")
+                new Link(_urlHelper.Link("Metrics.GetMetricResourceByName", new { controller = "Resources", systemId = systemId, group = groupName, metric = metric.Name, resource = resourceName, startTime = parameters.StartTime, endTime = parameters.EndTime, back = parameters.Back }), "self")
             };
 
             return model;
@@ -244,9 +244,9 @@ namespace Metrics.Api.ViewModels
                                     {
                                         controller = "Resources",
                                         systemId = systemId,
-                                        groupName = group,
-                                        metricName = metric,
-                                        resourceName = x.Name,
+                                        group = group,
+                                        metric = metric,
+                                        resource = x.Name,
                                         startTime = parameters.StartTime,
                                         endTime = parameters.EndTime,
                                         back = parameters.Back
@@ -261,7 +261,7 @@ namespace Metrics.Api.ViewModels
             // Every resource link and the collection link repeat the caller's start time, end time
             // and Back, so each link reproduces the same query window.
             collection.Links.Add(new Link(
-                _urlHelper.Link("Metrics.GetMetricResources", new { controller = "Resources", systemId = systemId, groupName = group, metricName = metric, startTime = parameters.StartTime, endTime = parameters.EndTime, back = parameters.Back }), 
+                _urlHelper.Link("Metrics.GetMetricResources", new { controller = "Resources", systemId = systemId, group = group, metric = metric, startTime = parameters.StartTime, endTime = parameters.EndTime, back = parameters.Back }), 
                 "self"));
 
             return collection;
@@ -297,7 +297,7 @@ namespace Metrics.Api.ViewModels
 
                         model.Links = new List<Link>
                         {
-                            new Link(_urlHelper.Link("Metrics.GetGroupDataAvailability", new { controller = "Availability", systemId = systemId, groupName = x.Group }), "self")
+                            new Link(_urlHelper.Link("Metrics.GetGroupDataAvailability", new { controller = "Availability", id = systemId, groupName = x.Group }), "self")
                         };
 
                         return model;
@@ -305,7 +305,7 @@ namespace Metrics.Api.ViewModels
                 .ToResourceCollection("Groups");
             
             collection.Links.Add(new Link(
-                _urlHelper.Link("Metrics.GetSystemDataAvailability", new { controller = "Availability", systemId = systemId }), "self"));
+                _urlHelper.Link("Metrics.GetSystemDataAvailability", new { controller = "Availability", id = systemId }), "self"));
 
             return collection;
         }
@@ -341,7 +341,7 @@ namespace Metrics.Api.ViewModels
 
             model.Links = new List<Link>
             {
-                new Link(_urlHelper.Link("Metrics.GetGroupDataAvailability", new { controller = "Availability", systemId = systemId, groupName = groupName }), "self")
+                new Link(_urlHelper.Link("Metrics.GetGroupDataAvailability", new { controller = "Availability", id = systemId, groupName = groupName }), "self")
             };
 
             return model;
@@ -358,7 +358,7 @@ namespace Metrics.Api.ViewModels
             // NullReferenceException.
             var model = _mapper.Map<HighResolutionCalendarViewModel>(metric);
 
-            model.Links.Add(new Link(_urlHelper.Link("Metrics.GetSystemHighResolutionCalendar", new { controller = "HighResolutionCalendar", systemId = systemId }), "self"));
+            model.Links.Add(new Link(_urlHelper.Link("Metrics.GetSystemHighResolutionCalendar", new { controller = "HighResolutionCalendar", id = systemId }), "self"));
 
             return model;
         }
@@ -447,9 +447,10 @@ namespace Metrics.Api.ViewModels
                                     systemId = systemId,
                                     groupName = groupName,
                                     metricName = metric.Name,
-                                    n = topN,
+                                    count = topN,
                                     startTime = parameters?.StartTime,
-                                    endTime = parameters?.EndTime
+                                    endTime = parameters?.EndTime,
+                                    back = parameters?.Back
                                 }),
                                 "self"),
                         false => botN.HasValue switch 
@@ -460,9 +461,10 @@ namespace Metrics.Api.ViewModels
                                     systemId = systemId,
                                     groupName = groupName,
                                     metricName = metric.Name,
-                                    n = botN,
+                                    count = botN,
                                     startTime = parameters?.StartTime,
-                                    endTime = parameters?.EndTime
+                                    endTime = parameters?.EndTime,
+                                    back = parameters?.Back
                                 }),
                                 "self"),
                             false => new Link(_urlHelper.Link("Metrics.GetMetricByName", new
@@ -472,7 +474,8 @@ namespace Metrics.Api.ViewModels
                                     groupName = groupName,
                                     metricName = metric.Name,
                                     startTime = parameters?.StartTime,
-                                    endTime = parameters?.EndTime
+                                    endTime = parameters?.EndTime,
+                                    back = parameters?.Back
                                 }),
                                 "self")
                         } 

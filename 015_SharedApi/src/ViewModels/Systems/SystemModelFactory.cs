@@ -126,7 +126,7 @@ namespace Shared.Api.ViewModels.Systems
             var result = systems.Select(Create).ToResourceCollection("Vms");
             // This appends to the existing Links instead of replacing them, so links the
             // collection already holds are kept.
-            result.Links.Add(new Link(_urlHelper.Link("Api", new
+            result.Links.Add(new Link(_urlHelper.Link("Shared.GetSystemById", new
             {
                 controller = "Systems",
                 id = systemId,
@@ -151,7 +151,7 @@ namespace Shared.Api.ViewModels.Systems
             var result = _mapper.Map<SystemViewModel>(system);
             result.Links = new List<Link>
             {
-                new Link(_urlHelper.Link("Api", new { controller = "Systems", id = system.Id }), "self")
+                new Link(_urlHelper.Link("Shared.GetSystemById", new { controller = "Systems", id = system.Id }), "self")
             };
 
             return result;
@@ -178,7 +178,7 @@ namespace Shared.Api.ViewModels.Systems
             // when TotalPages is 0. For example, 0 items at page size 20 gives first = last = 1.
             result.Links = new List<Link>
             {
-                new Link(_urlHelper.Link("Api", new
+                new Link(_urlHelper.Link("Shared.GetSystems", new
                 {
                     controller = "Systems",
                     parameters.SearchQuery,
@@ -187,7 +187,7 @@ namespace Shared.Api.ViewModels.Systems
                     parameters.Filter,
                     parameters.Active
                 }), "self"),
-                new Link(_urlHelper.Link("Api", new
+                new Link(_urlHelper.Link("Shared.GetSystems", new
                 {
                     controller = "Systems",
                     parameters.SearchQuery,
@@ -197,7 +197,7 @@ namespace Shared.Api.ViewModels.Systems
                     parameters.Active
                 }), "first"),
                 new Link(systems.HasPreviousPage
-                    ? _urlHelper.Link("Api", new
+                    ? _urlHelper.Link("Shared.GetSystems", new
                     {
                         controller = "Systems",
                         parameters.SearchQuery,
@@ -208,7 +208,7 @@ namespace Shared.Api.ViewModels.Systems
                     })
                     : null, "prev"),
                 new Link(systems.HasNextPage
-                    ? _urlHelper.Link("Api", new
+                    ? _urlHelper.Link("Shared.GetSystems", new
                     {
                         controller = "Systems",
                         parameters.SearchQuery,
@@ -218,7 +218,7 @@ namespace Shared.Api.ViewModels.Systems
                         parameters.Active
                     })
                     : null, "next"),
-                new Link(_urlHelper.Link("Api", new
+                new Link(_urlHelper.Link("Shared.GetSystems", new
                 {
                     controller = "Systems",
                     parameters.SearchQuery,
@@ -275,7 +275,7 @@ namespace Shared.Api.ViewModels.Systems
                 options.AfterMap((src, dst) =>
                     dst.Links = new List<Link>
                     {
-                        new Link(_urlHelper.Link("Shared.GetVmSettings", new { controller = "Systems", id = systemId }), "self")
+                        new Link(_urlHelper.Link("Shared.GetVmSettings", new { controller = "VmSettings", id = systemId }), "self")
                     });
             });
 
@@ -302,7 +302,7 @@ namespace Shared.Api.ViewModels.Systems
                 Name = x.Name,
                 Links = new List<Link>
                 {
-                    new(_urlHelper.Link("Shared.GetSystemGroupByName", new { controller = "Groups", name = x.Name }), "self")
+                    new(_urlHelper.Link("Shared.GetSystemGroupByName", new { controller = "Groups", parentGroupName = _urlHelper.ActionContext.RouteData.Values["parentGroupName"], groupName = x.Name }), "self")
                 }
             }).ToPagedResourceCollection(groups.Total, groups.Page, groups.PageSize, "Groups");
             result.Links = new List<Link>
@@ -376,7 +376,7 @@ namespace Shared.Api.ViewModels.Systems
                 Systems = result.Systems.Select(Create).ToList(),
                 Links = new List<Link>
                 {
-                    new(_urlHelper.Link("Shared.GetSystemGroupByName", new { controller = "Groups", result.Name, searchQuery }),
+                    new(_urlHelper.Link("Shared.GetSystemGroupByName", new { controller = "Groups", groupName = result.Name, searchQuery }),
                         "self")
                 }
             };
@@ -423,7 +423,7 @@ namespace Shared.Api.ViewModels.Systems
             var result = systems.Select(Create).ToResourceCollection("Systems");
             result.Links = new List<Link>
             {
-                new Link(_urlHelper.Link("Shared.GetSystemGroupSystems", new { controller = "Groups", name = groupName }), "self")
+                new Link(_urlHelper.Link("Shared.GetSystemGroupByName", new { controller = "Groups", groupName }), "self")
             };
 
             return result;

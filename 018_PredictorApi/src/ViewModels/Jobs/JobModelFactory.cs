@@ -43,7 +43,7 @@ namespace Predictor.Api.ViewModels.Jobs
                 JobId = jobId,
                 Links = new List<Link>
                 {
-                    new Link(_urlHelper.Link("Api", new { controller = "Jobs", id = jobId }), "self")
+                    new Link(_urlHelper.Link("Predictor.GetJob", new { controller = "Jobs", id = jobId }), "self")
                 }
             };
         }
@@ -76,7 +76,7 @@ namespace Predictor.Api.ViewModels.Jobs
                     Detail = detail,
                     Links = new List<Link>
                     {
-                        new Link(_urlHelper.Link("Api", new { controller = "Jobs", id = job.Id }), "self")
+                        new Link(_urlHelper.Link("Predictor.GetJob", new { controller = "Jobs", id = job.Id }), "self")
                     }
                 };
             }
@@ -89,7 +89,7 @@ namespace Predictor.Api.ViewModels.Jobs
                 History = this.CreateHistory(job).OrderBy(x => x.Date).ToList(),
                 Links = new List<Link>()
                 {
-                    new Link(_urlHelper.Link("Api", new { controller = "Jobs", id = job.Id }), "self")
+                    new Link(_urlHelper.Link("Predictor.GetJob", new { controller = "Jobs", id = job.Id }), "self")
                 }
             };
 

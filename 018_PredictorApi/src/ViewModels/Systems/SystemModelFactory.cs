@@ -35,8 +35,7 @@ namespace Predictor.Api.ViewModels.Systems
         }
 
         /// <summary>
-        /// Maps a system outside any job; the self link uses the general "Api" route with the
-        /// system id.
+        /// Maps a system outside any job; the self link is the shared API's route of the system.
         /// </summary>
         public SystemViewModel Create(Shared.Models.ISystem system, bool includeDetail = true)
         {
@@ -49,7 +48,7 @@ namespace Predictor.Api.ViewModels.Systems
 
             res.Links = new List<Link>
             {
-                new Link(_urlHelper.Link("Api", new { controller = "Systems", id = system.Id }), Hal.Constants.HalSelfLinkName)
+                new Link(_urlHelper.Link("Shared.GetSystemById", new { controller = "Systems", id = system.Id }), Hal.Constants.HalSelfLinkName)
             };
 
             // Only with includeDetail are the groups and default time period links added;

@@ -80,7 +80,7 @@ namespace Hre.Api.ViewModels
         /// Rules shared by every paged Create below. self points at the current page and first at
         /// page 1. prev and next are always present but are built with a null href when
         /// HasPreviousPage or HasNextPage is false. last uses TotalPages and falls back to 1 when
-        /// TotalPages is 0, so it never names page 0. limit is the page size the list was built
+        /// TotalPages is 0, so it never names page 0. pageSize is the page size the list was built
         /// with. Example: Page 2, PageSize 20 and TotalPages 5 give self 2, first 1, prev 1, next 3
         /// and last 5. Here TypeFilter and SearchQuery go into every link, so paging keeps the same
         /// filtered view.
@@ -105,7 +105,7 @@ namespace Hre.Api.ViewModels
                 new(_urlHelper.Link("Hre.GetKpiEfficiencyGroups", new {
                         controller = "Groups",
                         page = efficiency.Page,
-                        limit = efficiency.PageSize,
+                        pageSize = efficiency.PageSize,
                         parameters.TypeFilter,
                         parameters.SearchQuery
                     }),
@@ -114,7 +114,7 @@ namespace Hre.Api.ViewModels
                     _urlHelper.Link("Hre.GetKpiEfficiencyGroups", new {
                         controller = "Groups",
                         page = 1,
-                        limit = efficiency.PageSize,
+                        pageSize = efficiency.PageSize,
                         parameters.TypeFilter,
                         parameters.SearchQuery
                     }),
@@ -124,7 +124,7 @@ namespace Hre.Api.ViewModels
                         ? _urlHelper.Link("Hre.GetKpiEfficiencyGroups", new {
                             controller = "Groups",
                             page = efficiency.Page - 1,
-                            limit = efficiency.PageSize,
+                            pageSize = efficiency.PageSize,
                             parameters.TypeFilter,
                             parameters.SearchQuery
                         })
@@ -135,7 +135,7 @@ namespace Hre.Api.ViewModels
                         ? _urlHelper.Link("Hre.GetKpiEfficiencyGroups", new {
                             controller = "Groups",
                             page = efficiency.Page + 1,
-                            limit = efficiency.PageSize,
+                            pageSize = efficiency.PageSize,
                             parameters.TypeFilter,
                             parameters.SearchQuery
                         })
@@ -145,7 +145,7 @@ namespace Hre.Api.ViewModels
                     _urlHelper.Link("Hre.GetKpiEfficiencyGroups", new {
                         controller = "Groups",
                         page = efficiency.TotalPages > 0 ? efficiency.TotalPages : 1,
-                        limit = efficiency.PageSize,
+                        pageSize = efficiency.PageSize,
                         parameters.TypeFilter,
                         parameters.SearchQuery
                     }),
@@ -183,7 +183,7 @@ namespace Hre.Api.ViewModels
                         controller = "Systems",
                         group,
                         page = efficiency.Page,
-                        limit = efficiency.PageSize,
+                        pageSize = efficiency.PageSize,
                         parameters.TypeFilter,
                         parameters.SearchQuery
                     }),
@@ -193,7 +193,7 @@ namespace Hre.Api.ViewModels
                         controller = "Systems",
                         group,
                         page = 1,
-                        limit = efficiency.PageSize,
+                        pageSize = efficiency.PageSize,
                         parameters.TypeFilter,
                         parameters.SearchQuery
                     }),
@@ -204,7 +204,7 @@ namespace Hre.Api.ViewModels
                             controller = "Systems",
                             group,
                             page = efficiency.Page - 1,
-                            limit = efficiency.PageSize,
+                            pageSize = efficiency.PageSize,
                             parameters.TypeFilter,
                             parameters.SearchQuery
                         })
@@ -216,7 +216,7 @@ namespace Hre.Api.ViewModels
                             controller = "Systems",
                             group,
                             page = efficiency.Page + 1,
-                            limit = efficiency.PageSize,
+                            pageSize = efficiency.PageSize,
                             parameters.TypeFilter,
                             parameters.SearchQuery
                         })
@@ -227,7 +227,7 @@ namespace Hre.Api.ViewModels
                         controller = "Systems",
                         group,
                         page = efficiency.TotalPages > 0 ? efficiency.TotalPages : 1,
-                        limit = efficiency.PageSize,
+                        pageSize = efficiency.PageSize,
                         parameters.TypeFilter,
                         parameters.SearchQuery
                     }),
@@ -257,7 +257,7 @@ namespace Hre.Api.ViewModels
                 new(_urlHelper.Link("Hre.GetKpiHealthGroups", new {
                         controller = "Groups",
                         page = health.Page,
-                        limit = health.PageSize,
+                        pageSize = health.PageSize,
                         parameters.TypeFilter,
                         parameters.SearchQuery
                     }),
@@ -266,7 +266,7 @@ namespace Hre.Api.ViewModels
                     _urlHelper.Link("Hre.GetKpiHealthGroups", new {
                         controller = "Groups",
                         page = 1,
-                        limit = health.PageSize,
+                        pageSize = health.PageSize,
                         parameters.TypeFilter,
                         parameters.SearchQuery
                     }),
@@ -276,7 +276,7 @@ namespace Hre.Api.ViewModels
                         ? _urlHelper.Link("Hre.GetKpiHealthGroups", new {
                             controller = "Groups",
                             page = health.Page - 1,
-                            limit = health.PageSize,
+                            pageSize = health.PageSize,
                             parameters.TypeFilter,
                             parameters.SearchQuery
                         })
@@ -287,7 +287,7 @@ namespace Hre.Api.ViewModels
                         ? _urlHelper.Link("Hre.GetKpiHealthGroups", new {
                             controller = "Groups",
                             page = health.Page + 1,
-                            limit = health.PageSize,
+                            pageSize = health.PageSize,
                             parameters.TypeFilter,
                             parameters.SearchQuery
                         })
@@ -297,7 +297,7 @@ namespace Hre.Api.ViewModels
                     _urlHelper.Link("Hre.GetKpiHealthGroups", new {
                         controller = "Groups",
                         page = health.TotalPages > 0 ? health.TotalPages : 1,
-                        limit = health.PageSize,
+                        pageSize = health.PageSize,
                         parameters.TypeFilter,
                         parameters.SearchQuery
                     }),
@@ -353,7 +353,7 @@ namespace Hre.Api.ViewModels
                 new(_urlHelper.Link("Hre.GetKpiHealthSystems", new {
                         controller = "Systems",
                         page = parameters.Page,
-                        limit = health.PageSize,
+                        pageSize = health.PageSize,
                         parameters.TypeFilter,
                         parameters.SearchQuery
                     }),
@@ -362,7 +362,7 @@ namespace Hre.Api.ViewModels
                     _urlHelper.Link("Hre.GetKpiHealthSystems", new {
                         controller = "Systems",
                         page = 1,
-                        limit = health.PageSize,
+                        pageSize = health.PageSize,
                         parameters.TypeFilter,
                         parameters.SearchQuery
                     }),
@@ -372,7 +372,7 @@ namespace Hre.Api.ViewModels
                         ? _urlHelper.Link("Hre.GetKpiHealthSystems", new {
                             controller = "Systems",
                             page = health.Page - 1,
-                            limit = health.PageSize,
+                            pageSize = health.PageSize,
                             parameters.TypeFilter,
                             parameters.SearchQuery
                         })
@@ -383,7 +383,7 @@ namespace Hre.Api.ViewModels
                         ? _urlHelper.Link("Hre.GetKpiHealthSystems", new {
                             controller = "Systems",
                             page = health.Page + 1,
-                            limit = health.PageSize,
+                            pageSize = health.PageSize,
                             parameters.TypeFilter,
                             parameters.SearchQuery
                         })
@@ -393,7 +393,7 @@ namespace Hre.Api.ViewModels
                     _urlHelper.Link("Hre.GetKpiHealthSystems", new {
                         controller = "Systems",
                         page = health.TotalPages > 0 ? health.TotalPages : 1,
-                        limit = health.PageSize,
+                        pageSize = health.PageSize,
                         parameters.TypeFilter,
                         parameters.SearchQuery
                     }),
@@ -431,7 +431,7 @@ namespace Hre.Api.ViewModels
                         controller = "Systems",
                         group,
                         page = health.Page,
-                        limit = health.PageSize,
+                        pageSize = health.PageSize,
                         parameters.TypeFilter,
                         parameters.SearchQuery
                     }),
@@ -441,7 +441,7 @@ namespace Hre.Api.ViewModels
                         controller = "Systems",
                         group,
                         page = 1,
-                        limit = health.PageSize,
+                        pageSize = health.PageSize,
                         parameters.TypeFilter,
                         parameters.SearchQuery
                     }),
@@ -452,7 +452,7 @@ namespace Hre.Api.ViewModels
                             controller = "Systems",
                             group,
                             page = health.Page - 1,
-                            limit = health.PageSize,
+                            pageSize = health.PageSize,
                             parameters.TypeFilter,
                             parameters.SearchQuery
                         })
@@ -464,7 +464,7 @@ namespace Hre.Api.ViewModels
                             controller = "Systems",
                             group,
                             page = health.Page + 1,
-                            limit = health.PageSize,
+                            pageSize = health.PageSize,
                             parameters.TypeFilter,
                             parameters.SearchQuery
                         })
@@ -475,7 +475,7 @@ namespace Hre.Api.ViewModels
                         controller = "Systems",
                         group,
                         page = health.TotalPages > 0 ? health.TotalPages : 1,
-                        limit = health.PageSize,
+                        pageSize = health.PageSize,
                         parameters.TypeFilter,
                         parameters.SearchQuery
                     }),
@@ -499,7 +499,7 @@ namespace Hre.Api.ViewModels
             //Links
 
             collection.Links.Add(new Link(_urlHelper.Link("Hre.GetInstancePricing", new {
-                controller = "InstancePricing"
+                controller = "Pricing"
             }), "self"));
 
             return collection;
@@ -519,7 +519,7 @@ namespace Hre.Api.ViewModels
             //Links
 
             collection.Links.Add(new Link(_urlHelper.Link("Hre.GetDefaultPricing", new {
-                controller = "DefaultPricing"
+                controller = "Pricing"
             }), "self"));
 
             return collection;
@@ -553,7 +553,7 @@ namespace Hre.Api.ViewModels
 
         /// <summary>
         /// Charge back by group follows the shared paging rules, but its links carry only page and
-        /// limit, because there are no filter or search values to keep.
+        /// pageSize, because there are no filter or search values to keep.
         /// </summary>
         public IPagedResource Create(IPagedList<GroupChargeBack> groups)
         {
@@ -568,41 +568,41 @@ namespace Hre.Api.ViewModels
 
             resource.Links = new List<Link> {
                 new(_urlHelper.Link("Hre.GetChargeBackResultsByGroup", new {
-                        controller = "Groups",
+                        controller = "ChargeBack",
                         page = groups.Page,
-                        limit = groups.PageSize
+                        pageSize = groups.PageSize
                     }),
                     "self"),
                 new(
                     _urlHelper.Link("Hre.GetChargeBackResultsByGroup", new {
-                        controller = "Groups",
+                        controller = "ChargeBack",
                         page = 1,
-                        limit = groups.PageSize
+                        pageSize = groups.PageSize
                     }),
                     "first"),
                 new(
                     groups.HasPreviousPage
                         ? _urlHelper.Link("Hre.GetChargeBackResultsByGroup", new {
-                            controller = "Groups",
+                            controller = "ChargeBack",
                             page = groups.Page - 1,
-                            limit = groups.PageSize
+                            pageSize = groups.PageSize
                         })
                         : null,
                     "prev"),
                 new(
                     groups.HasNextPage
                         ? _urlHelper.Link("Hre.GetChargeBackResultsByGroup", new {
-                            controller = "Groups",
+                            controller = "ChargeBack",
                             page = groups.Page + 1,
-                            limit = groups.PageSize
+                            pageSize = groups.PageSize
                         })
                         : null,
                     "next"),
                 new(
                     _urlHelper.Link("Hre.GetChargeBackResultsByGroup", new {
-                        controller = "Groups",
+                        controller = "ChargeBack",
                         page = groups.TotalPages > 0 ? groups.TotalPages : 1,
-                        limit = groups.PageSize
+                        pageSize = groups.PageSize
                     }),
                     "last")
             };
@@ -626,41 +626,41 @@ namespace Hre.Api.ViewModels
 
             resource.Links = new List<Link> {
                 new(_urlHelper.Link("Hre.GetChargeBackResultsBySystem", new {
-                        controller = "Systems",
+                        controller = "ChargeBack",
                         page = systems.Page,
-                        limit = systems.PageSize
+                        pageSize = systems.PageSize
                     }),
                     "self"),
                 new(
                     _urlHelper.Link("Hre.GetChargeBackResultsBySystem", new {
-                        controller = "Systems",
+                        controller = "ChargeBack",
                         page = 1,
-                        limit = systems.PageSize
+                        pageSize = systems.PageSize
                     }),
                     "first"),
                 new(
                     systems.HasPreviousPage
                         ? _urlHelper.Link("Hre.GetChargeBackResultsBySystem", new {
-                            controller = "Systems",
+                            controller = "ChargeBack",
                             page = systems.Page - 1,
-                            limit = systems.PageSize
+                            pageSize = systems.PageSize
                         })
                         : null,
                     "prev"),
                 new(
                     systems.HasNextPage
                         ? _urlHelper.Link("Hre.GetChargeBackResultsBySystem", new {
-                            controller = "Systems",
+                            controller = "ChargeBack",
                             page = systems.Page + 1,
-                            limit = systems.PageSize
+                            pageSize = systems.PageSize
                         })
                         : null,
                     "next"),
                 new(
                     _urlHelper.Link("Hre.GetChargeBackResultsBySystem", new {
-                        controller = "Systems",
+                        controller = "ChargeBack",
                         page = systems.TotalPages > 0 ? systems.TotalPages : 1,
-                        limit = systems.PageSize
+                        pageSize = systems.PageSize
                     }),
                     "last")
             };
@@ -683,15 +683,15 @@ namespace Hre.Api.ViewModels
 
             //Links
             collection.Links.Add(new Link(_urlHelper.Link("Hre.GetChargeBackResultsSummary", new {
-                controller = "ChargeBackSummary",
-                top = topN
+                controller = "ChargeBack",
+                topN
             }), "self"));
 
             return collection;
         }
 
         /// <summary>
-        /// Reclamation by group uses the shared paging rules with page and limit only, as charge
+        /// Reclamation by group uses the shared paging rules with page and pageSize only, as charge
         /// back does.
         /// </summary>
         public IPagedResource Create(IPagedList<ReclamationByGroup> groups)
@@ -707,41 +707,41 @@ namespace Hre.Api.ViewModels
 
             resource.Links = new List<Link> {
                 new(_urlHelper.Link("Hre.GetReclamationByGroup", new {
-                        controller = "Groups",
+                        controller = "Reclamation",
                         page = groups.Page,
-                        limit = groups.PageSize
+                        pageSize = groups.PageSize
                     }),
                     "self"),
                 new(
                     _urlHelper.Link("Hre.GetReclamationByGroup", new {
-                        controller = "Groups",
+                        controller = "Reclamation",
                         page = 1,
-                        limit = groups.PageSize
+                        pageSize = groups.PageSize
                     }),
                     "first"),
                 new(
                     groups.HasPreviousPage
                         ? _urlHelper.Link("Hre.GetReclamationByGroup", new {
-                            controller = "Groups",
+                            controller = "Reclamation",
                             page = groups.Page - 1,
-                            limit = groups.PageSize
+                            pageSize = groups.PageSize
                         })
                         : null,
                     "prev"),
                 new(
                     groups.HasNextPage
                         ? _urlHelper.Link("Hre.GetReclamationByGroup", new {
-                            controller = "Groups",
+                            controller = "Reclamation",
                             page = groups.Page + 1,
-                            limit = groups.PageSize
+                            pageSize = groups.PageSize
                         })
                         : null,
                     "next"),
                 new(
                     _urlHelper.Link("Hre.GetReclamationByGroup", new {
-                        controller = "Groups",
+                        controller = "Reclamation",
                         page = groups.TotalPages > 0 ? groups.TotalPages : 1,
-                        limit = groups.PageSize
+                        pageSize = groups.PageSize
                     }),
                     "last")
             };
@@ -765,41 +765,41 @@ namespace Hre.Api.ViewModels
 
             resource.Links = new List<Link> {
                 new(_urlHelper.Link("Hre.GetReclamationBySystem", new {
-                        controller = "Systems",
+                        controller = "Reclamation",
                         page = systems.Page,
-                        limit = systems.PageSize
+                        pageSize = systems.PageSize
                     }),
                     "self"),
                 new(
                     _urlHelper.Link("Hre.GetReclamationBySystem", new {
-                        controller = "Systems",
+                        controller = "Reclamation",
                         page = 1,
-                        limit = systems.PageSize
+                        pageSize = systems.PageSize
                     }),
                     "first"),
                 new(
                     systems.HasPreviousPage
                         ? _urlHelper.Link("Hre.GetReclamationBySystem", new {
-                            controller = "Systems",
+                            controller = "Reclamation",
                             page = systems.Page - 1,
-                            limit = systems.PageSize
+                            pageSize = systems.PageSize
                         })
                         : null,
                     "prev"),
                 new(
                     systems.HasNextPage
                         ? _urlHelper.Link("Hre.GetReclamationBySystem", new {
-                            controller = "Systems",
+                            controller = "Reclamation",
                             page = systems.Page + 1,
-                            limit = systems.PageSize
+                            pageSize = systems.PageSize
                         })
                         : null,
                     "next"),
                 new(
                     _urlHelper.Link("Hre.GetReclamationBySystem", new {
-                        controller = "Systems",
+                        controller = "Reclamation",
                         page = systems.TotalPages > 0 ? systems.TotalPages : 1,
-                        limit = systems.PageSize
+                        pageSize = systems.PageSize
                     }),
                     "last")
             };
@@ -820,8 +820,8 @@ namespace Hre.Api.ViewModels
 
             //Links
             collection.Links.Add(new Link(_urlHelper.Link("Hre.GetReclamationByTopn", new {
-                controller = "Groups",
-                top = topN
+                controller = "Reclamation",
+                topN
             }), "self"));
 
             return collection;
