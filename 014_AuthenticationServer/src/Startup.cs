@@ -286,7 +286,9 @@ public class Startup
                 config.SerializerSettings.MissingMemberHandling = MissingMemberHandling.Ignore;
                 config.SerializerSettings.Converters.Add(new StringEnumConverter());
                 config.SerializerSettings.ContractResolver = new JsonIsEnvironmentContractResolver(_environment, true);
-            });
+            })
+            // The job-monitoring API of 024, which the references bring in, is not served here.
+            .DisableHangfireApi();
 
         if (!_environment.IsProduction())
         {

@@ -136,10 +136,11 @@ public sealed class AuthenticationServerHost : IAsyncLifetime
             new() { ["UserName"] = userName, ["Password"] = password, ["Provider"] = "local", ["ReturnUrl"] = returnUrl });
 
     /// <summary>
-    /// An authorization request for the seeded browser client, signed in as admin; the code and
-    /// its PKCE verifier.
+    /// An authorization request for the seeded browser client, signed in as admin (or by the sign-in
+    /// given, which answers with the page that sends the browser back); the code and its PKCE verifier.
     /// </summary>
-    public static async Task<(string Code, string Verifier)> AuthorizeAsync(HttpClient browser, string scope, string userName = "admin", string password = "admin")
+    public static async Task<(string Code, string Verifier)> AuthorizeAsync(HttpClient browser, string scope, string userName = "admin", string password = "admin",
+        Func<string, Task<HttpResponseMessage>> signIn = null)
     {
         var verifier = WebEncoders.Base64UrlEncode(RandomNumberGenerator.GetBytes(32));
         var challenge = WebEncoders.Base64UrlEncode(SHA256.HashData(Encoding.ASCII.GetBytes(verifier)));
@@ -154,7 +155,7 @@ public sealed class AuthenticationServerHost : IAsyncLifetime
         Assert.Equal("/Account/Login", login.AbsolutePath);
         var returnUrl = QueryHelpers.ParseQuery(login.Query)["ReturnUrl"].ToString();
 
-        using var signedIn = await SignInAsync(browser, userName, password, returnUrl);
+        using var signedIn = await (signIn ?? (url => SignInAsync(browser, userName, password, url)))(returnUrl);
         Assert.Contains(returnUrl.Replace("&", "&amp;"), await signedIn.Content.ReadAsStringAsync());
         using var back = await browser.GetAsync(returnUrl);
         Assert.Equal(HttpStatusCode.Redirect, back.StatusCode);

@@ -42,12 +42,15 @@ public class ExternalSignInTests(AuthenticationServerHost host)
             new() { ["UserName"] = "alice", ["Password"] = "wrong", ["Provider"] = "Ldap", ["ReturnUrl"] = "/Grants" });
         Assert.Contains("Directory - ", await refused.Content.ReadAsStringAsync());
 
-        using var challenged = await PostFormAsync(browser, "/Account/Login", "/External/Challenge",
-            new() { ["UserName"] = "alice", ["Password"] = "alice-secret", ["Provider"] = "Ldap", ["ReturnUrl"] = "/Grants" });
-        Assert.Equal(HttpStatusCode.Redirect, challenged.StatusCode);
-        using var callback = await browser.GetAsync(challenged.Headers.Location);
-        Assert.Equal(HttpStatusCode.Redirect, callback.StatusCode);
-        Assert.Equal(HttpStatusCode.OK, (await browser.GetAsync("/Grants")).StatusCode);
+        // From the browser client's authorization request, back to the client with a code.
+        var (code, _) = await AuthorizeAsync(browser, "openid", signIn: async returnUrl =>
+        {
+            using var challenged = await PostFormAsync(browser, "/Account/Login", "/External/Challenge",
+                new() { ["UserName"] = "alice", ["Password"] = "alice-secret", ["Provider"] = "Ldap", ["ReturnUrl"] = returnUrl });
+            Assert.Equal(HttpStatusCode.Redirect, challenged.StatusCode);
+            return await browser.GetAsync(challenged.Headers.Location);
+        });
+        Assert.NotEmpty(code);
 
         using var scope = host.Services.CreateScope();
         var users = scope.ServiceProvider.GetRequiredService<UserService>();
@@ -88,7 +91,33 @@ public class ExternalSignInTests(AuthenticationServerHost host)
 
         using var browser = Browser();
         Assert.Contains("value=\"Saml\"", await browser.GetStringAsync("/Account/Login"));
-        using var challenged = await PostFormAsync(browser, "/Account/Login", "/External/Challenge", new() { ["Provider"] = "Saml", ["ReturnUrl"] = "/Grants" });
+        // From the browser client's authorization request, back to the client with a code.
+        var (code, _) = await AuthorizeAsync(browser, "openid", signIn: returnUrl => SamlSignInAsync(browser, key, idpUrl, returnUrl));
+        Assert.NotEmpty(code);
+
+        using var scope = host.Services.CreateScope();
+        var users = scope.ServiceProvider.GetRequiredService<UserService>();
+        var sam = await users.FindByNameAsync("sam");
+        Assert.Equal("sam@mideno.test", sam.Email);
+        Assert.Equal("Sam", sam.FirstName);
+        Assert.Equal(["Analyst"], await users.GetRolesAsync(sam));
+
+        // The settings and this service provider's metadata as the API serves them.
+        Assert.Contains("\"enabled\":true", (await ApiAsync(token, HttpMethod.Get, "/api/saml")).Body.ToString());
+        Assert.Contains("firstName", (await ApiAsync(token, HttpMethod.Get, "/api/saml/provider-defaults?type=Okta")).Body.ToString());
+        Assert.Contains("Okta Identity Provider", (await ApiAsync(token, HttpMethod.Get, "/api/saml/provider-info?type=Okta")).Body.ToString());
+        using var api = new HttpClient { BaseAddress = new Uri(Url) };
+        api.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        Assert.Contains("entityID=\"http://localhost:3702/saml\"", await api.GetStringAsync("/api/saml/metadata"));
+    }
+
+    /// <summary>
+    /// The SAML sign-in: the challenge's authentication request read as the identity provider,
+    /// answered with a signed assertion for sam, and the sign-in site's callback.
+    /// </summary>
+    private static async Task<HttpResponseMessage> SamlSignInAsync(HttpClient browser, RSA key, string idpUrl, string returnUrl)
+    {
+        using var challenged = await PostFormAsync(browser, "/Account/Login", "/External/Challenge", new() { ["Provider"] = "Saml", ["ReturnUrl"] = returnUrl });
         Assert.StartsWith(idpUrl + "/sso", challenged.Headers.Location!.ToString());
         var query = QueryHelpers.ParseQuery(challenged.Headers.Location.Query);
         using var inflated = new StreamReader(new DeflateStream(new MemoryStream(Convert.FromBase64String(query["SAMLRequest"])), CompressionMode.Decompress));
@@ -116,23 +145,6 @@ public class ExternalSignInTests(AuthenticationServerHost host)
             ["SAMLResponse"] = Convert.ToBase64String(Encoding.UTF8.GetBytes(response.OuterXml)), ["RelayState"] = query["RelayState"],
         }));
         Assert.Equal(HttpStatusCode.Redirect, posted.StatusCode);
-        using var callback = await browser.GetAsync(posted.Headers.Location);
-        Assert.Equal(HttpStatusCode.Redirect, callback.StatusCode);
-        Assert.Equal(HttpStatusCode.OK, (await browser.GetAsync("/Grants")).StatusCode);
-
-        using var scope = host.Services.CreateScope();
-        var users = scope.ServiceProvider.GetRequiredService<UserService>();
-        var sam = await users.FindByNameAsync("sam");
-        Assert.Equal("sam@mideno.test", sam.Email);
-        Assert.Equal("Sam", sam.FirstName);
-        Assert.Equal(["Analyst"], await users.GetRolesAsync(sam));
-
-        // The settings and this service provider's metadata as the API serves them.
-        Assert.Contains("\"enabled\":true", (await ApiAsync(token, HttpMethod.Get, "/api/saml")).Body.ToString());
-        Assert.Contains("firstName", (await ApiAsync(token, HttpMethod.Get, "/api/saml/provider-defaults?type=Okta")).Body.ToString());
-        Assert.Contains("Okta Identity Provider", (await ApiAsync(token, HttpMethod.Get, "/api/saml/provider-info?type=Okta")).Body.ToString());
-        using var api = new HttpClient { BaseAddress = new Uri(Url) };
-        api.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-        Assert.Contains("entityID=\"http://localhost:3702/saml\"", await api.GetStringAsync("/api/saml/metadata"));
+        return await browser.GetAsync(posted.Headers.Location);
     }
 }

@@ -15,7 +15,9 @@ namespace AuthenticationServer.Services
         public Task StartAsync(CancellationToken cancellationToken)
         {
             using var scope = scopes.CreateScope();
-            scope.ServiceProvider.GetRequiredService<IJobService>().InitializeRecurringJobs();
+            var jobs = scope.ServiceProvider.GetRequiredService<IJobService>();
+            jobs.InitializeRecurringJobs();
+            jobs.InitializeStartupJobs();
             return Task.CompletedTask;
         }
 
