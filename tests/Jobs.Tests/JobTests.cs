@@ -104,7 +104,7 @@ public class JobTests(JobHost host) : IClassFixture<JobHost>
         Assert.Equal(HttpStatusCode.OK, (await client.PostAsync("/api/hangfire/jobs/recurring/Report/execute", null)).StatusCode);
         Assert.Equal("default", (string)(await Get("/api/hangfire/queues"))["_embedded"]["queues"][0]["name"]);
         Assert.NotEmpty((await Get("/api/hangfire/servers"))["_embedded"]["servers"]);
-        Assert.True((long)(await Get("/alex/statistics"))["succeeded"] >= 1);
+        Assert.True((long)(await Get("/api/hangfire/statistics"))["succeeded"] >= 1);
 
         Assert.Equal(HttpStatusCode.OK, (await client.DeleteAsync("/api/hangfire/jobs/recurring/Report")).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("/api/hangfire/jobs/recurring/Report")).StatusCode);

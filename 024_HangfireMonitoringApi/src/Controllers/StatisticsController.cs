@@ -32,11 +32,9 @@ namespace Hangfire.Monitoring.Api.Controllers
         /// <returns></returns>
         /// <response code="200">Returned if the statistics are successfully retrieved</response>
         /// <response code="500">Returned if there was a server error retrieving the statistics</response>
-        [HttpGet("/alex/[controller]")]
+        [HttpGet]
         public IActionResult Get()
         {
-            // The route on this action starts with a slash, so it is not combined with the
-            // class-level route. The path becomes alex/ followed by the controller name.
             try
             {
                 var stats = _api.GetStatistics();
