@@ -74,13 +74,12 @@ public partial class Engine
             }
 
             var range = Enumerable.Range(0, factors.Count).ToList();
-            // The busy of the CPU and of each disk at a step; the busiest sets the risk.
-            List<(string Name, decimal Busy)> Devices(int step) =>
-                [("CPU", workloads.Sum(x => x.Busy * factors[step][x.Name])), .. disks.Select(d => (d.Name, d.Busy * diskFactors[step]))];
-            decimal Busiest(int step) => Devices(step).Max(x => x.Busy);
+            // The busy of the CPU and of each disk at each step; the busiest sets the risk.
+            var devices = range.Select(s => (List<(string Name, decimal Busy)>)
+                [("CPU", workloads.Sum(x => x.Busy * factors[s][x.Name])), .. disks.Select(d => (d.Name, d.Busy * diskFactors[s]))]).ToList();
 
             // The first step whose busiest device passes 100 %, with the devices past it.
-            var exceeded = range.Select(s => (Step: s, Devices: Devices(s).Where(x => x.Busy > 100).ToList())).FirstOrDefault(x => x.Devices.Count > 0);
+            var exceeded = range.Select(s => (Step: s, Devices: devices[s].Where(x => x.Busy > 100).ToList())).FirstOrDefault(x => x.Devices.Count > 0);
             var advice = exceeded.Devices is null ? null : new JObject
             {
                 ["AdviceCode"] = "CapacityExceeded", ["IssueStatus"] = "Bad", ["ProblemStep"] = exceeded.Step,
@@ -116,7 +115,7 @@ public partial class Engine
                     ["Projections"] = new JArray(range.Select(s => new JObject
                     {
                         ["step"] = s,
-                        ["risk"] = Math.Round(Busiest(s) / 100, 2),
+                        ["risk"] = Math.Round(devices[s].Max(d => d.Busy) / 100, 2),
                         ["Throughput"] = Math.Round(factors[s][x.Name], 2),
                         ["responseBreakdown"] = new JArray(new JObject { ["Type"] = "Cpu", ["Service"] = Math.Round(x.Busy * factors[s][x.Name] / 100, 3), ["Delay"] = 0 }),
                     })),
