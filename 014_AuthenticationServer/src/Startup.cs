@@ -287,6 +287,7 @@ public class Startup
                 config.SerializerSettings.Converters.Add(new StringEnumConverter());
                 config.SerializerSettings.ContractResolver = new JsonIsEnvironmentContractResolver(_environment, true);
             })
+            .AddHalJsonFormatters()
             // The job-monitoring API of 024, which the references bring in, is not served here.
             .DisableHangfireApi();
 

@@ -18,6 +18,7 @@ public class LinkTests(ApiServerHost host)
         await FollowLinksAsync("/api/plans/Jobs/ClearSystemModelInputCache/Execute", HttpMethod.Post);
         await FollowLinksAsync("/api/hre/Health/Groups?pageSize=1&page=2");
         await FollowLinksAsync($"/api/metrics/Systems/{db01}/Groups/Disk/Metrics/Busy/Resources?back=24&intervalSize=3600");
+        await FollowLinksAsync($"/api/metrics/Systems/{db01}/Groups/Disk/Metrics/Busy/TopN/2?back=3600");
     }
 
     /// <summary>

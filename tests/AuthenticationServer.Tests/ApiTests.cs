@@ -26,7 +26,7 @@ public class ApiTests
 
         var (listed, users) = await ApiAsync(token, HttpMethod.Get, "/api/users");
         Assert.Equal(HttpStatusCode.OK, listed);
-        Assert.Contains("erin", users.ToString());
+        Assert.Contains(users.GetProperty("_embedded").GetProperty("users").EnumerateArray(), x => x.GetProperty("userName").GetString() == "erin");
         Assert.Equal("Erin", (await ApiAsync(token, HttpMethod.Get, "/api/users/" + id)).Body.GetProperty("firstName").GetString());
         Assert.Equal(id, (await ApiAsync(token, HttpMethod.Get, "/api/users/erin")).Body.GetProperty("id").GetString());
         Assert.Contains("Administrator", (await ApiAsync(token, HttpMethod.Get, $"/api/users/{id}/roles")).Body.ToString());
@@ -55,7 +55,7 @@ public class ApiTests
         var (_, role) = await ApiAsync(token, HttpMethod.Get, "/api/roles/Auditors");
         var id = role.GetProperty("id").GetString();
         Assert.Equal("hre.view", role.GetProperty("claims")[0].GetProperty("value").GetString());
-        Assert.Contains("Auditors", (await ApiAsync(token, HttpMethod.Get, "/api/roles")).Body.ToString());
+        Assert.Contains((await ApiAsync(token, HttpMethod.Get, "/api/roles")).Body.GetProperty("_embedded").GetProperty("roles").EnumerateArray(), x => x.GetProperty("name").GetString() == "Auditors");
 
         var (edited, _) = await ApiAsync(token, HttpMethod.Put, "/api/roles/" + id, new { id, name = "Auditors", description = "Read more", claims = new[] { new { name = "Permission", value = "metrics.view" } } });
         Assert.Equal(HttpStatusCode.OK, edited);
@@ -72,9 +72,9 @@ public class ApiTests
     {
         var token = await AccessTokenAsync(Scopes);
         var (_, claims) = await ApiAsync(token, HttpMethod.Get, "/api/claims");
-        Assert.Contains("auth.edit.user", claims.ToString());
+        Assert.Contains(claims.GetProperty("_embedded").GetProperty("claims").EnumerateArray(), x => x.GetProperty("value").GetString() == "auth.edit.user");
         var (_, permissions) = await ApiAsync(token, HttpMethod.Get, "/api/claims/permissions");
-        var first = permissions[0];
+        var first = permissions.GetProperty("_embedded").GetProperty("claims")[0];
         Assert.Equal("Permission", first.GetProperty("type").GetString());
         Assert.Equal(first.GetProperty("value").GetString(), (await ApiAsync(token, HttpMethod.Get, "/api/claims/" + first.GetProperty("id").GetInt32())).Body.GetProperty("value").GetString());
 
@@ -83,6 +83,38 @@ public class ApiTests
         Assert.Equal("light", (await ApiAsync(token, HttpMethod.Get, "/api/Profile/Preferences/theme")).Body.GetProperty("value").GetString());
         Assert.Contains("page", (await ApiAsync(token, HttpMethod.Get, "/api/Profile/Preferences")).Body.ToString());
     }
+
+    [Fact]
+    public async Task EveryLinkOfTheUsersListAndOfTheAnswersItLinksToIsFollowed()
+    {
+        var token = await AccessTokenAsync(Scopes);
+        var (_, users) = await ApiAsync(token, HttpMethod.Get, "/api/users");
+        var followed = new HashSet<string>();
+        foreach (var href in Links(users))
+        {
+            var (status, answer) = await ApiAsync(token, HttpMethod.Get, href);
+            Assert.Equal((href, HttpStatusCode.OK), (href, status));
+            foreach (var next in Links(answer).Where(followed.Add))
+            {
+                Assert.Equal((next, HttpStatusCode.OK), (next, (await ApiAsync(token, HttpMethod.Get, next)).Status));
+            }
+        }
+        // The list, its users and their roles, and (from a user) a role by its name.
+        Assert.Contains(followed, x => x.EndsWith("/api/Users"));
+        Assert.Contains(followed, x => x.Contains("/Roles/"));
+    }
+
+    /// <summary>
+    /// The href of each HAL link of an answer and of its embedded resources; a link without one fails.
+    /// </summary>
+    private static IEnumerable<string> Links(JsonElement answer) => answer.ValueKind switch
+    {
+        JsonValueKind.Object => answer.EnumerateObject().SelectMany(x => x.Name != "_links" ? Links(x.Value)
+            : x.Value.EnumerateObject().SelectMany<JsonProperty, JsonElement>(rel => rel.Value.ValueKind == JsonValueKind.Array ? rel.Value.EnumerateArray() : [rel.Value])
+                .Select(link => Assert.IsType<string>(link.ValueKind == JsonValueKind.Object && link.TryGetProperty("href", out var href) ? href.GetString() : null))),
+        JsonValueKind.Array => answer.EnumerateArray().SelectMany(Links),
+        _ => [],
+    };
 
     [Fact]
     public async Task TheLicenceKeyIsRefusedAndItsStatusAndTheHardwareIdAreServed()

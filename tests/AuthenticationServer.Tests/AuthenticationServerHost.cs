@@ -183,7 +183,8 @@ public sealed class AuthenticationServerHost : IAsyncLifetime
     }
 
     /// <summary>
-    /// Calls the API with a bearer token; a JSON answer is read, any other is left default.
+    /// Calls the API with a bearer token, asking for HAL as the site's clients do; a JSON answer is
+    /// read, any other is left default.
     /// </summary>
     public static async Task<(HttpStatusCode Status, JsonElement Body)> ApiAsync(string token, HttpMethod method, string path, object body = null)
     {
@@ -193,6 +194,7 @@ public sealed class AuthenticationServerHost : IAsyncLifetime
             Content = body switch { null => null, string plain => new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes(plain)) { Headers = { ContentType = new MediaTypeHeaderValue("text/plain") } }, _ => JsonContent.Create(body) },
         };
         request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        request.Headers.Accept.ParseAdd("application/hal+json");
         using var response = await client.SendAsync(request);
         var text = await response.Content.ReadAsStringAsync();
         return (response.StatusCode, text.StartsWith('{') || text.StartsWith('[') ? JsonDocument.Parse(text).RootElement.Clone() : default);

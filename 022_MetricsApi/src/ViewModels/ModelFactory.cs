@@ -410,7 +410,7 @@ namespace Metrics.Api.ViewModels
                                 // throwing.
                                 model.Links = new List<Link>
                                 {
-                                    new Link(_urlHelper.Link("Metrics.GetMetricResourceByName", new{ controller = "Resources", systemId = systemId, groupName = group, metricName = metric, resourceName = x.Key, startTime = parameters?.StartTime, endTime = parameters?.EndTime, back = parameters?.Back }), "self")
+                                    new Link(_urlHelper.Link("Metrics.GetMetricResourceByName", new{ controller = "Resources", systemId = systemId, group = group, metric = metric, resource = x.Key, startTime = parameters?.StartTime, endTime = parameters?.EndTime, back = parameters?.Back }), "self")
                                 };
 
                                 // The cast makes the projected items match the

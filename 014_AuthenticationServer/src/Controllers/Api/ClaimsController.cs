@@ -38,7 +38,7 @@ namespace AuthenticationServer.Controllers.Api
         /// <summary>
         /// Get all claims.
         /// </summary>
-        [HttpGet]
+        [HttpGet(Name = "AuthenticationServer.GetClaims")]
         public async Task<IActionResult> Get()
         {
             try
@@ -65,9 +65,9 @@ namespace AuthenticationServer.Controllers.Api
                 // Only claims of type "Permission" are returned.
                 var claims = await _claimService.FindByTypeAsync("Permission");
 
-                // The route name is passed to the factory for this collection; Get() passes null
-                // instead.
-                return Ok(ModelFactory.Create(claims, "AuthenticationServer.GetPermissionClaims"));
+                // This route's address is passed to the factory as the collection's self link; Get()
+                // passes null instead.
+                return Ok(ModelFactory.Create(claims, Url.Link("AuthenticationServer.GetPermissionClaims", null)));
             }
             catch (Exception ex)
             {
@@ -78,7 +78,7 @@ namespace AuthenticationServer.Controllers.Api
         /// <summary>
         /// Get specific claim.
         /// </summary>
-        [HttpGet("{id:int}")]
+        [HttpGet("{id:int}", Name = "AuthenticationServer.GetClaimById")]
         public async Task<IActionResult> Get(int id)
         {
             try

@@ -49,14 +49,14 @@ namespace AuthenticationServer.Controllers.Api
         /// <summary>
         /// Fetches all roles.
         /// </summary>
-        [HttpGet]
+        [HttpGet(Name = "AuthenticationServer.GetRoles")]
         public async Task<IActionResult> Get()
         {
             try
             {
                 var roles = await _roleService.GetAllRolesAsync();
-                // Passing null here means the list is built without a link. The user-role listing
-                // passes one.
+                // Passing null lets the factory link the list to this action and add a Create
+                // link. The user-role listing passes its own self link.
                 return Ok(_modelFactory.Create(roles, null));
             }
             catch (Exception ex)

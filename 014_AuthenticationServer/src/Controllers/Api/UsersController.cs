@@ -51,7 +51,7 @@ namespace AuthenticationServer.Controllers.Api
         /// <summary>
         /// The list is returned without roles, unlike the single-user lookups.
         /// </summary>
-        [HttpGet()]
+        [HttpGet(Name = "AuthenticationServer.GetUsers")]
         [Authorize(Policy = "EditUser")]
         public async Task<IActionResult> Get()
         {

@@ -80,7 +80,7 @@ namespace AuthenticationServer.ViewModels.Api
             {
                 Links = new List<Link>
                 {
-                    new Link(_urlHelper.Link("AuthenticationServer.Api", new { controller = "Users", id = user.Id }), "self")
+                    new Link(_urlHelper.Link("AuthenticationServer.GetUserById", new { controller = "Users", id = user.Id }), "self")
                 },
                 // - User
                 Id = user.Id,
@@ -115,7 +115,7 @@ namespace AuthenticationServer.ViewModels.Api
             // adds none.
             foreach (var userGroup in model.Roles)
             {
-                model.Links.Add(new Link(_urlHelper.Link("AuthenticationServer.Api", new { controller = "Roles", id = userGroup }), "Roles"));
+                model.Links.Add(new Link(_urlHelper.Link("AuthenticationServer.GetRoleByName", new { controller = "Roles", name = userGroup }), "Roles"));
             }
 
             return model;
@@ -131,7 +131,7 @@ namespace AuthenticationServer.ViewModels.Api
             {
                 Links = new List<Link>
                 {
-                    new Link(_urlHelper.Link("AuthenticationServer.Api", new { controller = "Users", id = user.Id }), "self"),
+                    new Link(_urlHelper.Link("AuthenticationServer.GetUserById", new { controller = "Users", id = user.Id }), "self"),
                     new Link(_urlHelper.Link("AuthenticationServer.GetRolesByUserId", new { controller = "Roles", id = user.Id }), "Roles")
                 },
                 // - User
@@ -155,8 +155,8 @@ namespace AuthenticationServer.ViewModels.Api
         {
             var resCollection = users.Select(x => Create(x)).ToResourceCollection("Users");
 
-            resCollection.Links.Add(new Link(_urlHelper.Link("AuthenticationServer.Api", new { controller = "Users" }), "self"));
-            resCollection.Links.Add(new Link(_urlHelper.Link("AuthenticationServer.Api", new { controller = "Users" }), "Create"));
+            resCollection.Links.Add(new Link(_urlHelper.Link("AuthenticationServer.GetUsers", new { controller = "Users" }), "self"));
+            resCollection.Links.Add(new Link(_urlHelper.Link("AuthenticationServer.GetUsers", new { controller = "Users" }), "Create"));
 
             return resCollection;
         }
@@ -220,10 +220,10 @@ namespace AuthenticationServer.ViewModels.Api
         {
             var resCollection = roles.Select(x => Create(x)).ToResourceCollection("Roles");
 
-            resCollection.Links.Add(new Link(routeName ?? _urlHelper.Link("AuthenticationServer.Api", new { controller = "Roles" }), "self"));
+            resCollection.Links.Add(new Link(routeName ?? _urlHelper.Link("AuthenticationServer.GetRoles", new { controller = "Roles" }), "self"));
             if (routeName == null)
             {
-                resCollection.Links.Add(new Link(_urlHelper.Link("AuthenticationServer.Api", new { controller = "Roles" }), "Create"));
+                resCollection.Links.Add(new Link(_urlHelper.Link("AuthenticationServer.GetRoles", new { controller = "Roles" }), "Create"));
             }
             return resCollection;
         }
@@ -291,7 +291,7 @@ namespace AuthenticationServer.ViewModels.Api
 
             foreach (var userRole in role.Users)
             {
-                model.Links.Add(new Link(_urlHelper.Link("AuthenticationServer.Api", new { controller = "Users", id = userRole.UserId }), "Users"));
+                model.Links.Add(new Link(_urlHelper.Link("AuthenticationServer.GetUserById", new { controller = "Users", id = userRole.UserId }), "Users"));
             }
 
             return model;
@@ -305,7 +305,7 @@ namespace AuthenticationServer.ViewModels.Api
             if (claims == null) throw new ArgumentNullException("claims");
 
             var resCollection = claims.Select(x => Create(x)).ToResourceCollection("Claims");
-            resCollection.Links.Add(new Link(routeName ?? _urlHelper.Link("AuthenticationServer.Api", new { controller = "Claims" }), "self"));
+            resCollection.Links.Add(new Link(routeName ?? _urlHelper.Link("AuthenticationServer.GetClaims", new { controller = "Claims" }), "self"));
             return resCollection;
         }
 
@@ -320,7 +320,7 @@ namespace AuthenticationServer.ViewModels.Api
                 DisplayName = claim.DisplayName,
                 Description = claim.Description,
                 Id = claim.Id,
-                Links = new List<Link> { new Link(_urlHelper.Link("AuthenticationServer.Api", new { controller = "Claims", id = claim.Id }), "self") }
+                Links = new List<Link> { new Link(_urlHelper.Link("AuthenticationServer.GetClaimById", new { controller = "Claims", id = claim.Id }), "self") }
             };
         }
 
@@ -461,7 +461,7 @@ namespace AuthenticationServer.ViewModels.Api
                 Key = preference.Key,
                 Value = preference.Value,
                 Links = new List<Link> { new Link(_urlHelper.Link("AuthenticationServer.GetPreference",
-                    new { controller = "Preferences", id = preference.Key }), "self") }
+                    new { controller = "Preferences", preferenceKey = preference.Key }), "self") }
             };
         }
 
