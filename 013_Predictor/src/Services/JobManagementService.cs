@@ -232,9 +232,10 @@ namespace Predictor.Services
 
                 if (result is not null)
                 {
-                    _logger.LogDebug($"Deleting prediction '{result.Id}' found for job '{jobId}'.");
+                    var predictionId = (await _predictionService.GetByJobIdAsync(jobId)).Id;
+                    _logger.LogDebug($"Deleting prediction '{predictionId}' found for job '{jobId}'.");
 
-                    return await _predictionService.DeleteByIdAsync((await _predictionService.GetByJobIdAsync(jobId)).Id);
+                    return await _predictionService.DeleteByIdAsync(predictionId);
                 }
 
                 return Result.Failure(new NotFoundException($"Job '{jobId}' was not found."));
@@ -262,9 +263,10 @@ namespace Predictor.Services
 
                     await _jobService.DeleteAsync(jobId);
 
-                    _logger.LogDebug($"Deleting prediction '{prediction.Id}' found for job '{jobId}'.");
+                    var predictionId = (await _predictionService.GetByJobIdAsync(jobId)).Id;
+                    _logger.LogDebug($"Deleting prediction '{predictionId}' found for job '{jobId}'.");
 
-                    return await _predictionService.DeleteByIdAsync((await _predictionService.GetByJobIdAsync(jobId)).Id);
+                    return await _predictionService.DeleteByIdAsync(predictionId);
                 }
                 else if (isJobDeleted)
                 {
