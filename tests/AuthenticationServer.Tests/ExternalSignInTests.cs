@@ -30,7 +30,8 @@ public class ExternalSignInTests(AuthenticationServerHost host)
             displayName = "Directory", type = "OpenLdap", host = "127.0.0.1", port = 3389, baseDn = "dc=mideno,dc=test", searchFilter = "uid={0}",
             credentials = new { bindDn = "cn=admin,dc=mideno,dc=test", password = "admin" },
         })).Status);
-        var reloaded = host.ReloadedAsync(x => x["Ldap:Enabled"] == "True");
+        // The settings are saved one by one, each reloading the configuration; the errors' display comes after the mode.
+        var reloaded = host.ReloadedAsync(x => x["Ldap:Enabled"] == "True" && x["Ldap:DisplayLdapErrors"] == "True");
         Assert.Equal(HttpStatusCode.OK, (await ApiAsync(token, HttpMethod.Put, "/api/ldap", new { enabled = true, displayLdapErrors = true, defaultAccess = "Analyst" })).Status);
         await reloaded;
         Assert.Contains("\"host\":\"127.0.0.1\"", (await ApiAsync(token, HttpMethod.Get, "/api/ldap/Servers/Directory")).Body.ToString());
