@@ -39,6 +39,6 @@ namespace Core.Api.Security
     public class IpNetworkOptions
     {
         public string Prefix { get; set; }
-        public int PrefixLength { get; set; } = 1;
+        public int PrefixLength { get; set; } = 32;
     }
 }
