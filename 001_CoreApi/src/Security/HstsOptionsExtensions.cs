@@ -19,6 +19,7 @@ namespace Core.Api.Security
 
             // The scoped instance comes from IOptionsSnapshot<HstsOptions>, not from the local
             // bind below.
+            Microsoft.Extensions.DependencyInjection.OptionsConfigurationServiceCollectionExtensions.Configure<HstsOptions>(source, configSection);
             Microsoft.Extensions.DependencyInjection.ServiceCollectionServiceExtensions.AddScoped<HstsOptions>(
                 source,
                 resolver => Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<Microsoft.Extensions.Options.IOptionsSnapshot<HstsOptions>>(resolver).Value);
