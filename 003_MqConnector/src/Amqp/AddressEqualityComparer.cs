@@ -5,7 +5,7 @@ using Amqp;
 namespace MqConnector.Amqp
 {
   /// <summary>
-  /// Compares addresses field by field, ignoring case in every string, so addresses that differ
+  /// Compares addresses field by field, ignoring case in every string except the password, so addresses that differ
   /// only in case share one cached connection.
   /// </summary>
   public sealed class AddressEqualityComparer : IEqualityComparer<Address>
@@ -21,11 +21,11 @@ namespace MqConnector.Amqp
         && string.Equals(x.Host, y.Host, StringComparison.OrdinalIgnoreCase)
         && x.Port == y.Port
         && string.Equals(x.User, y.User, StringComparison.OrdinalIgnoreCase)
-        && string.Equals(x.Password, y.Password, StringComparison.OrdinalIgnoreCase)
+        && string.Equals(x.Password, y.Password, StringComparison.Ordinal)
         && string.Equals(x.Path, y.Path, StringComparison.OrdinalIgnoreCase);
     }
     /// <summary>
-    /// Hashes the same fields with the same case-insensitive comparer as Equals, so equal addresses
+    /// Hashes the same fields as Equals with a case-insensitive comparer, so equal addresses
     /// hash equal. Null strings contribute 0, and unchecked lets the multiply by 397 wrap instead
     /// of throwing.
     /// </summary>
