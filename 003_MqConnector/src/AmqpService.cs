@@ -109,7 +109,7 @@ namespace MqConnector
                     var requestLogger = _loggerFactory.CreateLogger(_loggingOptions.Value.LoggerName);
                     var stopWatch = Stopwatch.StartNew();
 
-                    sender.SendAsync(message);
+                    await sender.SendAsync(message);
 
                     if (!await response.WaitAsync(timeout))
                     {
@@ -165,7 +165,7 @@ namespace MqConnector
                     var requestLogger = _loggerFactory.CreateLogger(_loggingOptions.Value.LoggerName);
                     var stopWatch = Stopwatch.StartNew();
 
-                    sender.SendAsync(message);
+                    await sender.SendAsync(message);
                     requestLogger.LogDebug($"Message {correlationId} sent at {DateTimeOffset.UtcNow.ToString()}.");
 
                     var received = await response.WaitAsync(timeout);
