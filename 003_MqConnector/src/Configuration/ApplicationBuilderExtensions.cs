@@ -32,9 +32,9 @@ namespace MqConnector.Configuration
       lifeTime.ApplicationStopping.Register(() =>
       {
         var session = builder.ApplicationServices.GetRequiredService<ISession>();
-        session.CloseAsync(60000);
+        session.CloseAsync(60000).GetAwaiter().GetResult();
         var connection = builder.ApplicationServices.GetRequiredService<IConnection>();
-        connection.CloseAsync(60000);
+        connection.CloseAsync(60000).GetAwaiter().GetResult();
       });
 
       SetTraceLevel(builder.ApplicationServices.GetRequiredService<ILoggerFactory>().CreateLogger("Amqp"));
@@ -61,16 +61,16 @@ namespace MqConnector.Configuration
         Trace.TraceLevel = TraceLevel.Information;
         Trace.TraceListener = (level, format, args) => logger.LogInformation(format, args);
       }
-      else if (logger.IsEnabled(LogLevel.Error))
+      else if (logger.IsEnabled(LogLevel.Warning))
       {
-        Trace.TraceLevel = TraceLevel.Error;
-        Trace.TraceListener = (level, format, args) => logger.LogError(format, args);
-      }
-      else if (logger.IsEnabled(LogLevel.Warning) || logger.IsEnabled(LogLevel.Critical))
-      {
-        // Reached only when Error is disabled; Warning and Critical both map to warning tracing.
         Trace.TraceLevel = TraceLevel.Warning;
         Trace.TraceListener = (level, format, args) => logger.LogWarning(format, args);
+      }
+      else if (logger.IsEnabled(LogLevel.Error) || logger.IsEnabled(LogLevel.Critical))
+      {
+        // Reached only when Warning is disabled; Error and Critical both map to error tracing.
+        Trace.TraceLevel = TraceLevel.Error;
+        Trace.TraceListener = (level, format, args) => logger.LogError(format, args);
       }
       else if (logger.IsEnabled(LogLevel.None))
       {
