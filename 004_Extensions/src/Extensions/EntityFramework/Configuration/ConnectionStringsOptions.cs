@@ -65,7 +65,7 @@ namespace Extensions.EntityFramework.Configuration
         /// <summary>
         /// Keys ending in "Type" are treated as type markers and are never listed as connections.
         /// </summary>
-        private IEnumerable<string> ConnectionNames => Keys.Where(x => !x.EndsWith("Type"));
+        private IEnumerable<string> ConnectionNames => Keys.Where(x => !x.EndsWith("Type", StringComparison.OrdinalIgnoreCase));
 
         public void Unprotect(ICustomSecured.Decrypt decryptionFunction)
         {
