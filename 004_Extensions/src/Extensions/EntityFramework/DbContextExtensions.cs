@@ -173,7 +173,7 @@ namespace Extensions.EntityFramework
             }
 
             // Only the table name is quoted, so its case is kept in PostgreSQL.
-            return await context.Database.ExecuteSqlRawAsync($"TRUNCATE TABLE {entityType.GetSchema()}.\"{entityType.GetTableName()}\"", cancellationToken);
+            return await context.Database.ExecuteSqlRawAsync($"TRUNCATE TABLE {(schema is null ? string.Empty : schema + ".")}\"{entityType.GetTableName()}\"", cancellationToken);
         }
 
         /// <summary>
@@ -215,7 +215,7 @@ namespace Extensions.EntityFramework
                 // binary format depends on that order matching exactly.
                 var columns = properties.Select(x => $"\"{x.GetColumnName()}\"").ToList();
                 var joinedColumns = string.Join(", ", columns);
-                var copyFromCommand = $"COPY {entityType.GetSchema()}.\"{entityType.GetTableName()}\" ({joinedColumns}) FROM STDIN (FORMAT BINARY)";
+                var copyFromCommand = $"COPY {(entityType.GetSchema() is null ? string.Empty : entityType.GetSchema() + ".")}\"{entityType.GetTableName()}\" ({joinedColumns}) FROM STDIN (FORMAT BINARY)";
 
                 var conn = (NpgsqlConnection)context.Database.GetDbConnection();
                 // The connection is opened only if it is closed, and then closed only in that
