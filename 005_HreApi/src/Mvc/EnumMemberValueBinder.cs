@@ -43,9 +43,9 @@ namespace Hre.Api.Mvc
                 modelType = Nullable.GetUnderlyingType(modelType) ?? modelType;
             }
 
-            // A number binds only in the range 0 to count-1. With three members, "2" binds, while
-            // "3" or "-1" falls through to name matching.
-            if (int.TryParse(valueResult.FirstValue, out int intValue) && intValue >= 0 && intValue < modelType.GetEnumValues().Length)
+            // A number binds only when it is a defined value of the enum; any other number
+            // falls through to name matching.
+            if (int.TryParse(valueResult.FirstValue, out int intValue) && Enum.IsDefined(modelType, Enum.ToObject(modelType, intValue)))
             {
                 var intEnumValue = Enum.Parse(modelType, valueResult.FirstValue);
                 bindingContext.Result = ModelBindingResult.Success(intEnumValue);
