@@ -223,13 +223,13 @@ namespace OAuthAgent.Services
       var authCookieName = _options.AuthCookieName();
       if (httpContext.Request.Cookies.ContainsKey(authCookieName))
       {
-        httpContext.Response.Cookies.Delete(authCookieName);
+        httpContext.Response.Cookies.Delete(authCookieName, _options.Cookie);
       }
 
       var accessCookieName = _options.AccessCookieName();
       if (httpContext.Request.Cookies.ContainsKey(accessCookieName))
       {
-        httpContext.Response.Cookies.Delete(accessCookieName);
+        httpContext.Response.Cookies.Delete(accessCookieName, _options.Cookie);
       }
 
       DeleteIdentityTokenCookies(httpContext);
@@ -237,7 +237,7 @@ namespace OAuthAgent.Services
       var loginCookieName = _options.LoginCookieName();
       if (httpContext.Request.Cookies.ContainsKey(loginCookieName))
       {
-        httpContext.Response.Cookies.Delete(loginCookieName);
+        httpContext.Response.Cookies.Delete(loginCookieName, _options.Cookie);
       }
 
       var antiforgeryCookieName = _options.AntiforgeryCookieName();
@@ -245,7 +245,7 @@ namespace OAuthAgent.Services
       if (!string.IsNullOrWhiteSpace(antiforgeryCookieName)
           && httpContext.Request.Cookies.ContainsKey(antiforgeryCookieName))
       {
-        httpContext.Response.Cookies.Delete(antiforgeryCookieName);
+        httpContext.Response.Cookies.Delete(antiforgeryCookieName, _options.Cookie);
       }
 
       // The configured anti-forgery name can differ from the derived one, so both are deleted. The
@@ -273,7 +273,7 @@ namespace OAuthAgent.Services
 
       if (httpContext.Request.Cookies.ContainsKey(name))
       {
-        httpContext.Response.Cookies.Delete(name);
+        httpContext.Response.Cookies.Delete(name, _options.Cookie);
       }
 
       return Task.CompletedTask;
