@@ -370,7 +370,7 @@ public class OidcService : IOidcService
         {
             foreach (var resource in _options.Resource)
             {
-                parameters.Add("resources", resource, ParameterReplaceBehavior.None);
+                parameters.Add("resource", resource, ParameterReplaceBehavior.None);
             }
         }
         if (state.RedirectUri.IsPresent())
