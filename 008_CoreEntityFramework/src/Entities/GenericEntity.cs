@@ -24,12 +24,13 @@ public abstract class GenericEntity<T> : IEntity<T>
             return false;
         }
 
-        // Value equality over every public read/write non-indexer property, Id included; each
-        // value is compared with its own Equals.
+        // Value equality over every public read/write non-indexer property that does not refer to
+        // another entity, Id included; each value is compared with its own Equals.
         var props = GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
             .Where(x => x.CanRead
                         && x.CanWrite
-                        && x.GetIndexParameters().Any() == false)
+                        && x.GetIndexParameters().Any() == false
+                        && IsEntityType(x.PropertyType) == false)
             .ToArray();
         foreach (var prop in props)
         {
@@ -60,9 +61,16 @@ public abstract class GenericEntity<T> : IEntity<T>
         return GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
             .Where(x => x.CanRead
                         && x.CanWrite
-                        && x.GetIndexParameters().Any() == false)
+                        && x.GetIndexParameters().Any() == false
+                        && IsEntityType(x.PropertyType) == false)
             .ToList()
             .Select(x => x.GetValue(this)?.GetHashCode() ?? 0)
             .Aggregate((hashcode, next) => next ^ hashcode);
+    }
+
+    private static bool IsEntityType(Type type)
+    {
+        return (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IEntity<>))
+               || type.GetInterfaces().Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEntity<>));
     }
 }
