@@ -179,7 +179,15 @@ public class SerilogAuditService : IAuditService
                 }
                 else if (address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6)
                 {
-                    var parts = remoteAddress.Split(':');
+                    if (address.IsIPv4MappedToIPv6)
+                    {
+                        var v4 = address.MapToIPv4().GetAddressBytes();
+                        return $"{v4[0]}.{v4[1]}.{v4[2]}.***";
+                    }
+                    var bytes = address.GetAddressBytes();
+                    var parts = Enumerable.Range(0, bytes.Length / 2)
+                        .Select(i => ((bytes[2 * i] << 8) | bytes[2 * i + 1]).ToString("x"))
+                        .ToArray();
                     if (parts.Length >= 4)
                         return $"{string.Join(":", parts.Take(4))}:***";
                 }
