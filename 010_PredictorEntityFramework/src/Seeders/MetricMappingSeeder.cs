@@ -49,6 +49,9 @@ namespace Predictor.EntityFramework.Seeders
           Name = "Io"
         };
 
+        var usage = new Models.Metric { Name = "Usage" };
+        var rate = new Models.Metric { Name = "Rate" };
+
         // Each group object is shared by its two mappings, so grouping below gives one group for
         // CPU and one for IO. Each mapping has a Sample and an Aggregated entry under the same
         // metric name.
@@ -57,7 +60,7 @@ namespace Predictor.EntityFramework.Seeders
           new()
           {
             Group = cpu,
-            Metric = new Models.Metric { Name = "Usage" },
+            Metric = usage,
             Type = Shared.Models.Metrics.MetricType.Sample,
             Category = "DAS Retrieval Scripts",
             View = "Get System Data",
@@ -66,7 +69,7 @@ namespace Predictor.EntityFramework.Seeders
           new()
           {
             Group = cpu,
-            Metric = new Models.Metric { Name = "Usage" },
+            Metric = usage,
             Type = Shared.Models.Metrics.MetricType.Aggregated,
             Category = "DAS Retrieval Scripts",
             View = "Get System Data",
@@ -75,7 +78,7 @@ namespace Predictor.EntityFramework.Seeders
           new()
           {
             Group = io,
-            Metric = new Models.Metric { Name = "Rate" },
+            Metric = rate,
             Type = Shared.Models.Metrics.MetricType.Sample,
             Category = "DAS Retrieval Scripts",
             View = "Get System Data",
@@ -84,7 +87,7 @@ namespace Predictor.EntityFramework.Seeders
           new()
           {
             Group = io,
-            Metric = new Models.Metric { Name = "Rate" },
+            Metric = rate,
             Type = Shared.Models.Metrics.MetricType.Aggregated,
             Category = "DAS Retrieval Scripts",
             View = "Get System Data",
