@@ -6,9 +6,11 @@ public class PredictionMapperProfile : Profile
 {
     public PredictionMapperProfile()
     {
-        // The Ignore comes before ReverseMap, so PlanId is skipped only when writing a record.
+        // The Ignore and the Condition come before ReverseMap, so they apply only when writing a
+        // record: PlanId is skipped, and a model without a result leaves the stored one in place.
         CreateMap<Models.Prediction, Entities.Prediction>()
             .ForMember(x => x.PlanId, opt => opt.Ignore())
+            .ForMember(x => x.Result, opt => opt.Condition(src => src.Result != null))
             .ReverseMap()
             ;
     }

@@ -321,7 +321,7 @@ namespace Predictor.EntityFramework.Stores
             {
                 // The existing result is marked for removal first, so the save that writes the
                 // replacement also deletes the old one.
-                if (entity.Result != null)
+                if (entity.Result != null && model.Result != null)
                 {
                     Context.Remove(entity.Result);
                 }
