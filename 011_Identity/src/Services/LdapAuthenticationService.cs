@@ -110,9 +110,9 @@ public class LdapAuthenticationService(IOptionsSnapshot<LdapAuthenticationOption
     /// </summary>
     private static string EscapeFilterValue(string value)
     {
-        // The backslash must be escaped first. Escaping it later would double the backslashes
+        // The backslash must be escaped first. Escaping it later would re-escape the backslashes
         // added by the other replacements, for example "a*b" becomes "a\2ab".
-        return value.Replace("\\", "\\\\")
+        return value.Replace("\\", "\\5c")
                     .Replace("*", "\\2a")
                     .Replace("(", "\\28")
                     .Replace(")", "\\29")
