@@ -67,7 +67,7 @@ namespace Shared.EntityFramework.Mappers.Converters
                     }
 
                     // Set our setting value
-                    var value = System.Convert.ChangeType(setting.Value, property.PropertyType);
+                    var value = ConvertSettingValue(setting.Value, property.PropertyType);
                     // ChangeType parses with the current culture; if it throws, the property keeps
                     // its previous value.
                     property.SetValue(destination, value);
@@ -79,6 +79,16 @@ namespace Shared.EntityFramework.Mappers.Converters
             }
 
             return destination;
+        }
+
+        private static object ConvertSettingValue(object value, Type propertyType)
+        {
+            var targetType = Nullable.GetUnderlyingType(propertyType) ?? propertyType;
+            if (targetType != propertyType && (value == null || value as string == string.Empty)) return null;
+            if (targetType.GetTypeInfo().IsEnum) return Enum.Parse(targetType, value.ToString());
+            if (targetType == typeof(Guid)) return Guid.Parse(value.ToString());
+            if (targetType == typeof(DateTimeOffset)) return DateTimeOffset.Parse(value.ToString());
+            return System.Convert.ChangeType(value, targetType);
         }
     }
 }
