@@ -200,9 +200,16 @@ namespace Shared.EntityFramework.Stores
             AutoSaveChanges = false;
 
             var results = new List<Core.Result>();
-            foreach (var x in models)
+            try
             {
-                results.Add(await CreateOrUpdateAsync(x, cancellationToken));
+                foreach (var x in models)
+                {
+                    results.Add(await CreateOrUpdateAsync(x, cancellationToken));
+                }
+            }
+            finally
+            {
+                AutoSaveChanges = previousValue;
             }
 
             try
