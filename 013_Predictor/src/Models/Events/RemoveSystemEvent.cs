@@ -92,8 +92,8 @@ namespace Predictor.Models.Events
                 }
 
                 // Check if there is a workload set available.
-                var workloadSet = validationContext.FindSystems(x => x.WorkloadSet != null && x.WorkloadSet.Workloads != null && x.WorkloadSet.Workloads.Any(y => y.Name == system.Name)).ToList();
-                // Matched by workload name against the event system's name, not by Id, using
+                var workloadSet = validationContext.FindSystems(x => x.WorkloadSet != null && x.WorkloadSet.Workloads != null && x.WorkloadSet.Workloads.Any(y => y.Name == thisSystem.Name)).ToList();
+                // Matched by workload name against the found system definition's name, not by Id, using
                 // case-sensitive equality.
                 if (workloadSet.Any())
                 {
