@@ -23,6 +23,7 @@ namespace Predictor.Models.Hardware
         /// <summary>
         /// Holds 1.0 and 1.2 unless something else is assigned.
         /// </summary>
+        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public IList<decimal> SpeedupFactors { get; set; } = new List<decimal>() {
             1.0m, 1.2m
         };
