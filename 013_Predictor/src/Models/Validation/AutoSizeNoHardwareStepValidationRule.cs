@@ -121,7 +121,8 @@ namespace Predictor.Models.Validation
                             TransferRate = 0M
                         }, (constraint, grouping) =>
                         {
-                            if (!JObject.Parse(grouping.Key.ModelInput).TryGetValue("system_definition", out JToken sysDefToken) || 
+                            if (grouping.Key.ModelInput == null ||
+                                !JObject.Parse(grouping.Key.ModelInput).TryGetValue("system_definition", out JToken sysDefToken) || 
                                 !(sysDefToken is JObject jSysDef))
                                 return constraint;
 
