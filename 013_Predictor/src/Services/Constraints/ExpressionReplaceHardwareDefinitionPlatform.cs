@@ -23,6 +23,9 @@ namespace Predictor.Services.Constraints
                 node.Right.NodeType == ExpressionType.Constant)
             {
                 var constantExpression = (ConstantExpression)node.Right;
+                var constantValue = constantExpression.Value is int
+                    ? Enum.ToObject(typeof(PlatformType), constantExpression.Value)
+                    : constantExpression.Value;
 
                 // Two types of handling:
                 // - "All" is not a real platform; add an OR where the Constant is
@@ -36,9 +39,9 @@ namespace Predictor.Services.Constraints
                     ((System.Reflection.PropertyInfo)memberExpression.Member).PropertyType == typeof(PlatformType) &&
                     memberExpression.Member.Name == nameof(HardwareDefinition.Platform) &&
 
-                    !constantExpression.Value.Equals(PlatformType.All) &&
-                    !constantExpression.Value.Equals(PlatformType.Amazon) &&
-                    !constantExpression.Value.Equals(PlatformType.Azure))
+                    !constantValue.Equals(PlatformType.All) &&
+                    !constantValue.Equals(PlatformType.Amazon) &&
+                    !constantValue.Equals(PlatformType.Azure))
                 {
                     // This turns Platform == X into (Platform == X) || ((int)Platform == 0). The
                     // new operands go through Visit so that other overrides of this visitor still
