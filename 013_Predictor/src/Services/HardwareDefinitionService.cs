@@ -294,11 +294,14 @@ namespace Predictor.Services
                 if (!result.Succeeded)
                     failures.AddRange(result.Errors);
 
-                // The version is saved even when one or more of the replacements above failed. A
-                // retry of the same file is then refused by the newer-than check.
-                result = await _settingsStore.SaveHardwareDefinitionVersionAsync(definitionFile.Version);
-                if (!result.Succeeded)
-                    failures.AddRange(result.Errors);
+                // The version is saved only when all of the replacements above succeeded, so a
+                // retry of the same file is still accepted by the newer-than check.
+                if (!failures.Any())
+                {
+                    result = await _settingsStore.SaveHardwareDefinitionVersionAsync(definitionFile.Version);
+                    if (!result.Succeeded)
+                        failures.AddRange(result.Errors);
+                }
 
                 if (failures.Any())
                 {
