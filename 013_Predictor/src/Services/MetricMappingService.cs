@@ -73,9 +73,9 @@ namespace Predictor.Services
                 {
                     _logger.LogError("Failed to load metric mappings.", ex);
 
-                    // After a failed load the cache is marked initialized with no entries, so
-                    // every later lookup returns null and the store is not tried again.
-                    _cache.Initialize(new List<MetricMapping>());
+                    // After a failed load the cache stays uninitialized, so this lookup returns
+                    // null and the next lookup tries the store again.
+                    return null;
                 }
             }
 
