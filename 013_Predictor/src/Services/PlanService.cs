@@ -157,7 +157,7 @@ namespace Predictor.Services
             // validation failures are not thrown to the caller.
             try
             {
-                var model = _modelService.BuildModelAsync(plan, ValidationType.Validation);
+                var model = await _modelService.BuildModelAsync(plan, ValidationType.Validation);
                 if (model != null) return Result.Success;
             }
             catch (InvalidModelException vex)
