@@ -385,7 +385,7 @@ public class SystemProfileService : ISystemProfileService
                 // requested Type differs from the stored one. The request's Discovered is used
                 // only for this comparison and is never saved.
                 if (cloudProfile.Instance?.Discovered == null ||
-                    cloudProfile.Instance.Discovered.Type != instanceProfile.Discovered.Type)
+                    cloudProfile.Instance.Discovered.Type != instanceProfile.Discovered?.Type)
                 {
                     var discoveredInstance = await _analyticService.GetSystemProfileInstanceAsync(cloudProfile.System);
                     if (!discoveredInstance.Succeeded)
@@ -505,10 +505,10 @@ public class SystemProfileService : ISystemProfileService
                 // A change in any of Name, Threads, TotalCores or MHz triggers rediscovery.
                 // Otherwise the stored discovered cpu is kept as is.
                 if (physicalProfile.Cpu?.Discovered == null ||
-                    physicalProfile.Cpu.Discovered.Name != cpuProfile.Discovered.Name || 
-                    physicalProfile.Cpu.Discovered.Threads != cpuProfile.Discovered.Threads ||
-                    physicalProfile.Cpu.Discovered.TotalCores != cpuProfile.Discovered.TotalCores ||
-                    physicalProfile.Cpu.Discovered.MHz != cpuProfile.Discovered.MHz)
+                    physicalProfile.Cpu.Discovered.Name != cpuProfile.Discovered?.Name || 
+                    physicalProfile.Cpu.Discovered.Threads != cpuProfile.Discovered?.Threads ||
+                    physicalProfile.Cpu.Discovered.TotalCores != cpuProfile.Discovered?.TotalCores ||
+                    physicalProfile.Cpu.Discovered.MHz != cpuProfile.Discovered?.MHz)
                 {
                     var discoveredCpus = await _analyticService.GetSystemProfileCpuAsync(physicalProfile.System.Name);
                     if (!discoveredCpus.Succeeded)
