@@ -192,6 +192,7 @@ public class SamlController : BaseApiController
 
             // Update authentication mode
             var currentMode = await _configurationService.GetAuthenticationModeAsync();
+            var currentDefaultAccess = await _configurationService.GetSamlDefaultAccessAsync();
             AuthenticationMode authMode;
 
             if (viewModel.Enabled)
@@ -282,6 +283,8 @@ public class SamlController : BaseApiController
 
             if (!samlResult.Succeeded)
             {
+                await _configurationService.SaveAuthenticationModeAsync(currentMode);
+                await _configurationService.SaveSamlDefaultAccessAsync(currentDefaultAccess);
                 return BadRequest("SAML configuration could not be saved.", samlResult.Errors);
             }
 
@@ -357,7 +360,7 @@ public class SamlController : BaseApiController
                 "/admin/saml/acs");
             var singleLogoutServiceUrl = ResolveServiceProviderEndpointUrl(
                 samlConfig.EntityId,
-                null,
+                samlConfig.SingleLogoutServiceUrl,
                 "/admin/saml/logout");
             // Disposed when the method returns; the certificate is only needed to export its
             // public part into the document.
