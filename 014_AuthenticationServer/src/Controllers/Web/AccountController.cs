@@ -180,7 +180,8 @@ namespace AuthenticationServer.Controllers.Web
                 // Absolute URLs are built from the current request's scheme and host so the
                 // e-mailed links point back to this server.
                 var loginUrl = Url.Action("Login", "Account", null, protocol: HttpContext.Request.Scheme);
-                var resetPasswordUrl = Url.Action("ResetPassword", "Account", null, protocol: HttpContext.Request.Scheme);
+                var code = await _userService.GeneratePasswordResetTokenAsync(user);
+                var resetPasswordUrl = Url.Action("ResetPassword", "Account", new { userId = user.Id, code }, protocol: HttpContext.Request.Scheme);
 
                 await _emailSender.SendEmailAsync(user.Email, "User Account Information",
                    $"Username information was requested for your account. <br/><br/><b>Username:</b> {user.UserName}<br/><br/>Click to login: <a href='{loginUrl}'>link</a><br/>Click to reset password:  <a href='{resetPasswordUrl}'>link</a>");
