@@ -339,14 +339,14 @@ namespace AuthenticationServer.Controllers.Web
                     // Assign default roles for new users based on provider
                     if (info.LoginProvider.IsLdap() && !string.IsNullOrEmpty(_ldapAuthenticationOptions.DefaultAccess))
                     {
-                        var roleResult = await _userService.AddToRoleAsync(user, "Analyst");
+                        var roleResult = await _userService.AddToRoleAsync(user, _ldapAuthenticationOptions.DefaultAccess);
                         if (!roleResult.Succeeded)
                         {
                             _logger.LogError($"Failed to assign role '{_ldapAuthenticationOptions.DefaultAccess}' to user '{user.UserName}'. {roleResult.Errors.ToLogString()}");
                         }
                         else
                         {
-                            _logger.LogInformation($"Successfully added user '{user.UserName}' to role '{"Analyst"}'.");
+                            _logger.LogInformation($"Successfully added user '{user.UserName}' to role '{_ldapAuthenticationOptions.DefaultAccess}'.");
                         }
                     }
                     else if (info.LoginProvider.IsSaml() && !string.IsNullOrEmpty(_samlAuthenticationOptions.DefaultAccess))
