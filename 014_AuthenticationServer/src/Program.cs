@@ -269,7 +269,9 @@ namespace AuthenticationServer
                             logEvent.Properties.ContainsKey("SourceContext") &&
                             logEvent.Properties["SourceContext"].ToString().Contains("AuditLog"))
                         .WriteTo.File(
-                            formatter: auditOptions.UseStructuredFormat ? new MideNo.Extensions.Logging.Formatters.CustomAuditJsonFormatter() : null,
+                            formatter: auditOptions.UseStructuredFormat
+                                ? (Serilog.Formatting.ITextFormatter)new MideNo.Extensions.Logging.Formatters.CustomAuditJsonFormatter()
+                                : new Serilog.Formatting.Display.MessageTemplateTextFormatter("{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}"),
                             path: auditOptions.AuditLogFilePath,
                             restrictedToMinimumLevel: minimumLevel,
                             fileSizeLimitBytes: auditOptions.MaxFileSizeMB * 1024 * 1024,
@@ -279,9 +281,10 @@ namespace AuthenticationServer
                             retainedFileCountLimit: auditOptions.RetentionDays))
                     .CreateLogger();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 // Don't let audit logging errors prevent application startup
+                Console.Error.WriteLine($"Failed to configure audit logging: {ex}");
             }
         }
 
