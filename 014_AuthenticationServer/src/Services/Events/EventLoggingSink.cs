@@ -56,11 +56,11 @@ namespace AuthenticationServer.Services.Events
                 // registered, the event falls through to the authentication check.
                 if (evt is IUserManagementEvent userMgmtEglEvt && _userManagementEventLogger != null)
                 {
-                    _userManagementEventLogger.LogEventAsync(userMgmtEglEvt);
+                    return _userManagementEventLogger.LogEventAsync(userMgmtEglEvt);
                 }
                 else if (evt is IAuthenticationEvent authEvt)
                 {
-                    _authenticationEventLogger.LogEventAsync(authEvt);
+                    return _authenticationEventLogger.LogEventAsync(authEvt);
                 }
                 else
                 {
@@ -74,7 +74,7 @@ namespace AuthenticationServer.Services.Events
                 _logger.LogInformation("{@event}", evt);
             }
 
-            // Always completes synchronously.
+            // Completes synchronously for events logged through _logger.
             return Task.CompletedTask;
         }
     }
