@@ -74,8 +74,8 @@ namespace AuthenticationServer.ViewModels.Api
         /// </summary>
         public virtual UserDetailsViewModel Create(User user, IEnumerable<string> userGroups)
         {
-            // IsLockedOut is true when lockout is enabled and an end date is set, even if that
-            // date has already passed.
+            // IsLockedOut is true when lockout is enabled and an end date is set that has not yet
+            // passed.
             var model = new UserDetailsViewModel()
             {
                 Links = new List<Link>
@@ -91,7 +91,7 @@ namespace AuthenticationServer.ViewModels.Api
                 PhoneNumber = user.PhoneNumber,
                 PhoneNumberConfirmed = user.PhoneNumberConfirmed,
                 TwoFactorAuthenticationEnabled = user.TwoFactorEnabled,
-                IsLockedOut = user.LockoutEnabled && user.LockoutEnd.HasValue,
+                IsLockedOut = user.LockoutEnabled && user.LockoutEnd.HasValue && user.LockoutEnd.Value > DateTimeOffset.UtcNow,
                 FirstName = user.FirstName,
                 LastName = user.LastName,
                 DisplayName = user.DisplayName,
@@ -139,7 +139,7 @@ namespace AuthenticationServer.ViewModels.Api
                 UserName = user.UserName,
                 // - User Details
                 Email = user.Email,
-                IsLockedOut = user.LockoutEnabled && user.LockoutEnd.HasValue,
+                IsLockedOut = user.LockoutEnabled && user.LockoutEnd.HasValue && user.LockoutEnd.Value > DateTimeOffset.UtcNow,
                 FirstName = user.FirstName,
                 LastName = user.LastName,
                 DisplayName = user.DisplayName,
