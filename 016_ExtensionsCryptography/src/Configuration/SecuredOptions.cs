@@ -37,7 +37,7 @@ namespace Extensions.Cryptography.Configuration
                 scope.ServiceProvider.GetRequiredService<IOptionsSnapshot<CryptographyKeyOptions>>();
             CryptographyKeyOptions? cryptographyOptions = keyOptions.Get(keyName);
 
-            if (cryptographyOptions == null)
+            if (cryptographyOptions == null || cryptographyOptions.Keys?.Any() != true)
             {
                 ILogger<SecuredOptions<TOptions>>? logger =
                     scope.ServiceProvider.GetService<ILogger<SecuredOptions<TOptions>>>() ??
