@@ -30,7 +30,7 @@ namespace Extensions.Cryptography
             _providers = providers?.ToDictionary(x => x.Identifier, x => x) ?? throw new ArgumentNullException(nameof(providers));
         }
 
-        public Task<string> DecryptAsync(string cipherText, params string[] keys)
+        public async Task<string> DecryptAsync(string cipherText, params string[] keys)
         {
             if (string.IsNullOrEmpty(cipherText)) throw new ArgumentNullException(nameof(cipherText));
 
@@ -42,7 +42,7 @@ namespace Extensions.Cryptography
             {
                 try
                 {
-                    return provider.DecryptAsync(cipherText, key);
+                    return await provider.DecryptAsync(cipherText, key);
                 }
                 catch (Exception e)
                 {
