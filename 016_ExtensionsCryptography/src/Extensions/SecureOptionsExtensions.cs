@@ -82,8 +82,7 @@ namespace Extensions.Cryptography.Extensions
             // Binding from config is an IConfigureOptions step, so it always runs before the
             // decryption below, whatever the registration order.
             services
-                ?.Configure<TOptions>(name, config, configureBinder)
-                .PostConfigure(configureBinder);
+                ?.Configure<TOptions>(name, config, configureBinder);
             // The name is captured so that only the options instance with this name is decrypted.
             // Each call adds another post-configure registration, so calling it twice for the same
             // name decrypts twice.
