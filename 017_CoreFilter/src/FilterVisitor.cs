@@ -158,9 +158,10 @@ namespace Core.Filter
             if (isString && nullExpression == null)
             {
                 // With ignore-case, the string itself is guarded because ToLower would throw on
-                // null, so a null string fails both eq and ne. Case-sensitive comparisons leave
-                // the last step unguarded, so a null value still compares as not equal.
-                nullExpression = GetNullGuardExpression(IgnoreCase ? propertyList : propertyList.Take(propertyList.Count - 1).ToList());
+                // null, so a null string fails both eq and ne. Case-sensitive comparisons other
+                // than contains leave the last step unguarded, so a null value still compares as
+                // not equal.
+                nullExpression = GetNullGuardExpression(IgnoreCase || context.op.Type == FilterLexer.CONTAINS ? propertyList : propertyList.Take(propertyList.Count - 1).ToList());
             }
             if (IgnoreCase && isString)
             {
@@ -222,13 +223,15 @@ namespace Core.Filter
             var propertyInfo = customerExpression.LastOrDefault();
             if (propertyInfo == null) throw new InvalidFilterException("Filter is empty");
             var isBool = propertyInfo.Property.PropertyType == typeof(bool);
+            var guard = GetNullGuardExpression(customerExpression.Take(customerExpression.Count - 1).ToList());
             // A bool? property takes this branch. A bare bool? name tests for presence, not for
             // true.
             if (!isBool && CanBeNull(propertyInfo.Property.PropertyType))
             {
-                return Expression.NotEqual(propertyInfo.Expression, Expression.Constant(null, propertyInfo.Property.PropertyType));
+                var notNull = Expression.NotEqual(propertyInfo.Expression, Expression.Constant(null, propertyInfo.Property.PropertyType));
+                return guard == null ? notNull : Expression.AndAlso(guard, notNull);
             }
-            return propertyInfo.Expression;
+            return guard == null ? propertyInfo.Expression : Expression.AndAlso(guard, propertyInfo.Expression);
         }
 
         public override Expression VisitNotBooleanProperty(Generated.FilterParser.NotBooleanPropertyContext context)
@@ -237,12 +240,14 @@ namespace Core.Filter
             var propertyInfo = customerExpression.LastOrDefault();
             if (propertyInfo == null) throw new InvalidFilterException("Filter is empty");
             var isBool = propertyInfo.Property.PropertyType == typeof(bool);
+            var guard = GetNullGuardExpression(customerExpression.Take(customerExpression.Count - 1).ToList());
             // Mirror of VisitBooleanProperty: a nullable non-bool name with not means "is null".
             if (!isBool && CanBeNull(propertyInfo.Property.PropertyType))
             {
-                return Expression.Equal(propertyInfo.Expression, Expression.Constant(null, propertyInfo.Property.PropertyType));
+                var isNull = Expression.Equal(propertyInfo.Expression, Expression.Constant(null, propertyInfo.Property.PropertyType));
+                return guard == null ? isNull : Expression.AndAlso(guard, isNull);
             }
-            return Expression.Not(propertyInfo.Expression);
+            return guard == null ? Expression.Not(propertyInfo.Expression) : Expression.AndAlso(guard, Expression.Not(propertyInfo.Expression));
         }
 
         private static object GetSourceValue(string value, PropertyInfo property, bool ignoreCase)
