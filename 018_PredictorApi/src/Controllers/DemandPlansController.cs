@@ -13,8 +13,8 @@ using System.Threading.Tasks;
 namespace Predictor.Api.Controllers
 {
   /// <summary>
-  /// The class-level policy covers every action here. Unlike the demand and hardware controllers,
-  /// Post adds no view or edit policy of its own.
+  /// The class-level policy covers every action here. Like the demand and hardware controllers,
+  /// Post also requires the edit policy.
   /// </summary>
   [Authorize(Policy = "Plans Api Policy")]
   [Route("[controller]", Name = "Predictor.PlansByDemand")]
@@ -39,6 +39,7 @@ namespace Predictor.Api.Controllers
     }
 
     [HttpPost]
+    [Authorize(Policy = "EditPlans")]
     [ProducesResponseType(typeof(PredictionPlanViewModel), StatusCodes.Status201Created)]
     [ProducesResponseType(typeof(ErrorViewModel), StatusCodes.Status409Conflict)]
     [ProducesResponseType(typeof(ErrorViewModel), StatusCodes.Status400BadRequest)]
@@ -54,7 +55,7 @@ namespace Predictor.Api.Controllers
           var model = _modelFactory.Parse(viewModel);
           var result = await _service.CreatePlanFromDemandsAsync(model);
           if (result.Succeeded)
-            return CreatedAtRoute("Predictor.Plans", new { controller = "Plans", id = result.Value.Id }, _modelFactory.Create(result.Value));
+            return CreatedAtRoute("Predictor.PlansById", new { controller = "Plans", id = result.Value.Id }, _modelFactory.Create(result.Value));
           else
           {
             // Only an already-exists failure is reported as a conflict. Every other failed result
