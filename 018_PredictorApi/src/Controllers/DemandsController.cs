@@ -109,7 +109,7 @@ namespace Predictor.Api.Controllers
           // They therefore show model's state, including Id, as it stands after CreateDemandAsync
           // returns.
           if (result.Succeeded)
-            return CreatedAtRoute("Predictor.Demands", new { controller = "Demands", id = model.Id }, _modelFactory.Create(model));
+            return CreatedAtRoute("Predictor.DemandById", new { controller = "Demands", id = model.Id }, _modelFactory.Create(model));
 
           // Only an already-exists failure becomes 409. Any other failure falls through to 400.
           if (result.IsAlreadyExistsFailure())
