@@ -147,7 +147,7 @@ namespace Predictor.Api.Controllers
                     {
                         // model.Id is read after CreatePlanAsync has finished, so the location
                         // carries whatever identifier the model holds once creation is done.
-                        return CreatedAtRoute("Predictor.Plans", new { controller = "Plans", id = model.Id }, _modelFactory.Create(model));
+                        return CreatedAtRoute("Predictor.PlansById", new { controller = "Plans", id = model.Id }, _modelFactory.Create(model));
                     }
 
                     // Checked only after success: an existing plan gives 409, and every other
