@@ -149,6 +149,9 @@ namespace Predictor.Api.Controllers
                 // change is saved before the response is built.
                 var model = await _service.FindBySystemIdAsync(systemId, skipMerge: false);
 
+                if (model is null)
+                    return NotFound($"Profile for system '{systemId}' was not found.");
+
                 // # if i just found the profile, update it with hardware definitions
                 if (model is not null)
                 {
