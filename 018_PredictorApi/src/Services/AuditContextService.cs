@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Net;
 using Microsoft.AspNetCore.Http;
 
 namespace Predictor.Api.Services;
@@ -54,12 +55,15 @@ public class AuditContextService : IAuditContextService
         var context = _httpContextAccessor.HttpContext;
         if (context != null)
         {
-            // Check for X-Forwarded-For header first (for load balancers/proxies)
-            var forwardedFor = context.Request.Headers["X-Forwarded-For"].FirstOrDefault();
+            // Check for X-Forwarded-For header first, only when the connection comes from a local proxy
+            var connectionIp = context.Connection.RemoteIpAddress;
+            var forwardedFor = connectionIp != null && IPAddress.IsLoopback(connectionIp)
+                ? context.Request.Headers["X-Forwarded-For"].LastOrDefault()
+                : null;
             if (!string.IsNullOrEmpty(forwardedFor))
             {
-                // X-Forwarded-For can contain multiple IPs, take the first one
-                return forwardedFor.Split(',').FirstOrDefault()?.Trim() ?? "Unknown";
+                // X-Forwarded-For can contain multiple IPs, take the one appended by the proxy
+                return forwardedFor.Split(',').LastOrDefault()?.Trim() ?? "Unknown";
             }
 
             // Fall back to connection remote IP address
