@@ -31,6 +31,7 @@ namespace Predictor.Api.ViewModels.Hardware
       /// Platform of controller.
       /// </summary>
       [Required]
+      [JsonProperty(Required = Required.Always)]
       [JsonConverter(typeof(StringEnumConverter))]
       public PlatformType Platform { get; set; }
    }
