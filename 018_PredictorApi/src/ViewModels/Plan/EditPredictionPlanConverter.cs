@@ -61,6 +61,7 @@ namespace Predictor.Api.ViewModels.Plan
 
             // An incoming event reuses a stored one only when type, id, step and name all match.
             // Stored events left out of the request are dropped.
+            if (source.Events != null)
             foreach (var @event in source.Events)
             {
                 var existingEvent = destination.Events.FirstOrDefault(x => x.Type == @event.Type && x.Id == @event.Id && x.Step == @event.Step && x.Name == @event.Name);
