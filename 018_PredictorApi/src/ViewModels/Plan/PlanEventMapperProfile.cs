@@ -116,9 +116,9 @@ namespace Predictor.Api.ViewModels.Plan
         /// </summary>
         private static IList<IPlanEventSystem> CreateSystems(string prefix, int copies, IEnumerable<IPlanEventSystem> existing)
         {
-            // The sort is by string, not number, so "db10" comes before "db2". With ten or more
-            // copies, reused systems can take different numbers than before.
-            var existingSystems = existing.OrderBy(x => x.Name).ToList();
+            // The sort is by name length and then by name, so "db2" comes before "db10" and
+            // reused systems keep the numbers they had before.
+            var existingSystems = existing.OrderBy(x => x.Name?.Length ?? 0).ThenBy(x => x.Name).ToList();
 
             var systems = new List<IPlanEventSystem>();
             for (var i = 0; i < copies; i++)
