@@ -12,7 +12,8 @@ public class InstanceProfileMapperProfile : AutoMapper.Profile
       .ForMember(x => x.Discovered, opt => opt.MapFrom(src => src.DiscoveredType))
       .ForMember(x => x.Id, opt => opt.Ignore())
       .AfterMap((viewModel, model) => {
-        model.Discovered.Type = null; // Ensures that 'Discovered.Type' is NULL, as it is obsolete.
+        if (model.Discovered != null)
+          model.Discovered.Type = null; // Ensures that 'Discovered.Type' is NULL, as it is obsolete.
       });
 
     // Only the definition id and discovered type are carried into the update.
