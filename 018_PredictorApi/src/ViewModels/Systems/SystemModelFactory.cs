@@ -217,7 +217,7 @@ namespace Predictor.Api.ViewModels.Systems
                         new
                         {
                             controller = "Systems",
-                            systemId = systemId,
+                            id = systemId,
                             earliestAllowedTime = parameters.EarliestAllowedTime,
                             latestAllowedTime = parameters.LatestAllowedTime,
                             intervalSize = parameters.IntervalSize
