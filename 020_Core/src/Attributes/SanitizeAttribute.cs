@@ -21,6 +21,7 @@ public class SanitizeAttribute : ValidationAttribute
     private ILogger<SanitizeAttribute> _logger = NullLogger<SanitizeAttribute>.Instance;
     private List<Match>? _matches;
     private SanitizeOptions? _options;
+    private readonly object _sync = new();
 
     public override bool RequiresValidationContext => true;
 
@@ -28,9 +29,12 @@ public class SanitizeAttribute : ValidationAttribute
     {
         // Options and logger come from the context's services. Without SanitizeOptions registered,
         // _options stays null and every value passes.
-        _options = validationContext.GetService<IOptionsSnapshot<SanitizeOptions>>()?.Value;
-        _logger = validationContext.GetService<ILogger<SanitizeAttribute>>() ?? NullLogger<SanitizeAttribute>.Instance;
-        return base.IsValid(value, validationContext);
+        lock (_sync)
+        {
+            _options = validationContext.GetService<IOptionsSnapshot<SanitizeOptions>>()?.Value;
+            _logger = validationContext.GetService<ILogger<SanitizeAttribute>>() ?? NullLogger<SanitizeAttribute>.Instance;
+            return base.IsValid(value, validationContext);
+        }
     }
 
     public override bool IsValid(object? value)
@@ -52,7 +56,7 @@ public class SanitizeAttribute : ValidationAttribute
         if (value is IEnumerable enumerable)
         {
             
-            _matches ??= [];
+            _matches = [];
 
             foreach (var item in enumerable)
             {
