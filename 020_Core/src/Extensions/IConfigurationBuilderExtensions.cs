@@ -29,9 +29,10 @@ namespace Core.Extensions
 				throw new ArgumentNullException("path");
 			}
 
-			// FileInfo resolves a relative path against the current working directory, not the
-			// builder's base path.
-			var file = new FileInfo(path);
+			// A relative path is resolved against the builder's base path, not the current
+			// working directory.
+			var baseProvider = builder.GetFileProvider() as PhysicalFileProvider;
+			var file = new FileInfo(baseProvider != null ? Path.Combine(baseProvider.Root, path) : path);
 
 			// The provider is rooted at the file's own directory so that the bare file name
 			// resolves. A missing file adds no source at all, so a file created later is never
