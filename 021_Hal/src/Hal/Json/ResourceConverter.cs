@@ -122,7 +122,9 @@ namespace Hal.Json
                     {
                         // contractResolver cannot be null here, because a contract was resolved
                         // from it.
-                        string? resolvedPropertyName = contractResolver.GetResolvedPropertyName(propertyName) ?? propertyName;
+                        string? resolvedPropertyName = propertyName == property.PropertyName
+                            ? propertyName
+                            : contractResolver.GetResolvedPropertyName(propertyName) ?? propertyName;
                         writer.WritePropertyName(resolvedPropertyName);
 
                         // Looks the property up by its resolved name so that a per-property
