@@ -17,7 +17,7 @@ namespace Hangfire.Monitoring.Api.Configuration
         /// Gets or sets the schedule.
         /// </summary>
         /// <value>The schedule.</value>
-        public string Schedule { get; set; } = "0 0 0 0 *";
+        public string Schedule { get; set; } = "0 0 * * *";
 
         /// <summary>
         /// Gets or sets the time zone.
