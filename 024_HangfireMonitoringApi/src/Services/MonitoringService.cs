@@ -96,6 +96,8 @@ namespace Hangfire.Monitoring.Api.Services
                 {
                     var job = stor.GetJobData(x);
                     var stateData = stor.GetStateData(x);
+                    string enqueueAt = null;
+                    stateData?.Data?.TryGetValue("EnqueueAt", out enqueueAt);
                     // RetryAt comes from the "EnqueueAt" entry of the current state data. Reason
                     // is null when the job has no state data.
                     return new KeyValuePair<string, RetryJobDto>(x, new RetryJobDto
@@ -104,7 +106,7 @@ namespace Hangfire.Monitoring.Api.Services
                         State = job.State,
                         Job = job.Job,
                         Reason = stateData?.Reason,
-                        RetryAt = DateTime.SpecifyKind(JobHelper.DeserializeDateTime(stateData?.Data["EnqueueAt"]), DateTimeKind.Utc)
+                        RetryAt = DateTime.SpecifyKind(enqueueAt != null ? JobHelper.DeserializeDateTime(enqueueAt) : default(DateTime), DateTimeKind.Utc)
                     });
                 }));
             }
@@ -213,13 +215,16 @@ namespace Hangfire.Monitoring.Api.Services
                 {
                     var job = stor.GetJobData(x);
                     var stateData = stor.GetStateData(x);
+                    string options = null, parentId = null;
+                    stateData?.Data?.TryGetValue("Options", out options);
+                    stateData?.Data?.TryGetValue("ParentId", out parentId);
                     var dto = new AwaitingJobDto
                     {
                         CreatedAt = DateTime.SpecifyKind(job.CreatedAt, DateTimeKind.Utc),
                         InAwaitingState = stateData?.Name == AwaitingState.StateName,
                         Job = job.Job,
-                        Options = stateData?.Data["Options"],
-                        ParentId = stateData?.Data["ParentId"],
+                        Options = options,
+                        ParentId = parentId,
                     };
 
                     // The parent's state is looked up only for jobs still awaiting; for the others
