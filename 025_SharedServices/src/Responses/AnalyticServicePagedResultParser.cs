@@ -33,9 +33,9 @@ namespace Shared.Services.Responses
             if (string.IsNullOrEmpty(pagedInfo))
                 throw new ArgumentNullException(nameof(pagedInfo));
 
-            // Empty entries are dropped, so "::5" yields a single part and 5 is read as the page
-            // number.
-            var parts = pagedInfo.Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
+            // Empty entries are kept, so "::5" yields three parts and 5 is read as the last page
+            // size.
+            var parts = pagedInfo.Split(new[] { ':' }, StringSplitOptions.None);
             if (!int.TryParse(parts[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out var parsedPageNumber))
             {
                 // Do not throw exception here.  Not all paged results provide the page number.
