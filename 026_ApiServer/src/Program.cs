@@ -10,6 +10,8 @@ namespace Api.Server {
     using Extensions.Logging.Extensions;
     using global::Serilog;
     using global::Serilog.Events;
+    using global::Serilog.Formatting;
+    using global::Serilog.Formatting.Display;
     using Hangfire.Monitoring.Api.Configuration;
     using Microsoft.AspNetCore;
     using Microsoft.AspNetCore.Hosting;
@@ -284,8 +286,8 @@ namespace Api.Server {
                             logEvent.Properties["SourceContext"].ToString().Contains("AuditLog"))
                         .WriteTo.File(
                             auditOptions.UseStructuredFormat 
-                                ? new CustomAuditJsonFormatter() 
-                                : null,
+                                ? (ITextFormatter)new CustomAuditJsonFormatter() 
+                                : new MessageTemplateTextFormatter("{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}"),
                             auditOptions.AuditLogFilePath,
                             minimumLevel,
                             auditOptions.MaxFileSizeMB * 1024L * 1024,
@@ -295,8 +297,9 @@ namespace Api.Server {
                             retainedFileCountLimit: auditOptions.RetentionDays))
                     .CreateLogger();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Console.Error.WriteLine($"Failed to configure audit logging: {ex}");
             }
         }
     }
