@@ -511,8 +511,8 @@ namespace Hre.Services
 
             // Update sends the Id so the engine can find the row; Add below sends every field
             // except Id. Only Label is escaped. Numbers and booleans are formatted by string
-            // interpolation in the current culture and quoted.
-            var request1 = $"{{\"request\":\"execute-script\",\"requestParams\":{{\"category\":\"DAS Retrieval Scripts\",\"view\":\"KPI Custom Pricing Predefined Update\",\"inputs\":{{\"Id\":\"{model.Id}\",\"Label\":\"{EscapeJson(model.Label)}\",\"Provider Type\":\"{model.CustomProviderType}\",\"Cpu Number\":\"{model.CPUNumber}\",\"Memory Number\":\"{model.MemoryNumber}\",\"Price\":\"{model.Price}\",\"Available\":\"{model.Available}\"}}}}}}";
+            // interpolation in the invariant culture and quoted.
+            var request1 = FormattableString.Invariant($"{{\"request\":\"execute-script\",\"requestParams\":{{\"category\":\"DAS Retrieval Scripts\",\"view\":\"KPI Custom Pricing Predefined Update\",\"inputs\":{{\"Id\":\"{model.Id}\",\"Label\":\"{EscapeJson(model.Label)}\",\"Provider Type\":\"{model.CustomProviderType}\",\"Cpu Number\":\"{model.CPUNumber}\",\"Memory Number\":\"{model.MemoryNumber}\",\"Price\":\"{model.Price}\",\"Available\":\"{model.Available}\"}}}}}}");
 
             var response1 = await this._service.SendAsync(request1, this._options.AnalyticRequestQueue);
             if (string.IsNullOrEmpty(response1))
@@ -562,7 +562,7 @@ namespace Hre.Services
 
             // No Id is sent; whatever the engine returns is parsed and handed back as the result
             // of the add.
-            var request1 = $"{{\"request\":\"execute-script\",\"requestParams\":{{\"category\":\"DAS Retrieval Scripts\",\"view\":\"KPI Custom Pricing Predefined Add\",\"inputs\":{{\"Label\":\"{EscapeJson(model.Label)}\",\"Provider Type\":\"{model.CustomProviderType}\",\"Cpu Number\":\"{model.CPUNumber}\",\"Memory Number\":\"{model.MemoryNumber}\",\"Price\":\"{model.Price}\",\"Available\":\"{model.Available}\"}}}}}}";
+            var request1 = FormattableString.Invariant($"{{\"request\":\"execute-script\",\"requestParams\":{{\"category\":\"DAS Retrieval Scripts\",\"view\":\"KPI Custom Pricing Predefined Add\",\"inputs\":{{\"Label\":\"{EscapeJson(model.Label)}\",\"Provider Type\":\"{model.CustomProviderType}\",\"Cpu Number\":\"{model.CPUNumber}\",\"Memory Number\":\"{model.MemoryNumber}\",\"Price\":\"{model.Price}\",\"Available\":\"{model.Available}\"}}}}}}");
 
             var response1 = await this._service.SendAsync(request1, this._options.AnalyticRequestQueue);
             if (string.IsNullOrEmpty(response1))
@@ -704,7 +704,7 @@ namespace Hre.Services
 
             // Unlike instance pricing, no Id is sent. The row is described only by Label, Provider
             // Type and the two prices.
-            var request1 = $"{{\"request\":\"execute-script\",\"requestParams\":{{\"category\":\"DAS Retrieval Scripts\",\"view\":\"KPI Custom Pricing Undefined Update\",\"inputs\":{{\"Label\":\"{EscapeJson(model.Label)}\",\"Provider Type\":\"{model.CustomProviderType}\",\"PricePerCPU\":\"{model.PricePerCPU}\",\"PricePerMemoryGB\":\"{model.PricePerMemoryGB}\"}}}}}}";
+            var request1 = FormattableString.Invariant($"{{\"request\":\"execute-script\",\"requestParams\":{{\"category\":\"DAS Retrieval Scripts\",\"view\":\"KPI Custom Pricing Undefined Update\",\"inputs\":{{\"Label\":\"{EscapeJson(model.Label)}\",\"Provider Type\":\"{model.CustomProviderType}\",\"PricePerCPU\":\"{model.PricePerCPU}\",\"PricePerMemoryGB\":\"{model.PricePerMemoryGB}\"}}}}}}");
 
             var response1 = await this._service.SendAsync(request1, this._options.AnalyticRequestQueue);
             if (string.IsNullOrEmpty(response1))
