@@ -71,7 +71,7 @@ public class PlansApiTests(ApiServerHost host)
         await host.GetJsonAsync($"/api/plans/Systems/{db01}/Profile/Assign", HttpMethod.Post);
         await host.GetJsonAsync($"/api/plans/Systems/{esx02}/Profile/Assign", HttpMethod.Post);
         // Two systems whose load grows by 60 % a year, past the CPU's capacity in the second.
-        var plan = await host.GetJsonAsync("/api/plans/Plans", HttpMethod.Post, new
+        var plan = await CreatedAsync("/api/plans/Plans", "/api/plans/Plans", new
         {
             name = "Plan " + Guid.NewGuid().ToString("N"), description = "two years",
             steps = new { stepType = "Year", stepCount = 2, startYear = 2027 },
@@ -156,7 +156,7 @@ public class PlansApiTests(ApiServerHost host)
     [Fact]
     public async Task DemandsPlansFromDemandsCatalogueUploadAndJobs()
     {
-        var demand = await host.GetJsonAsync("/api/plans/Demands", HttpMethod.Post, new
+        var demand = await CreatedAsync("/api/plans/Demands", "/api/plans/Demands", new
         {
             name = "Season " + Guid.NewGuid().ToString("N")[..8], service = "Web", growthRate = 10, growthType = "PerStepCompound",
             startMonth = 1, startYear = 2027, endMonth = 6, endYear = 2027,
@@ -167,7 +167,8 @@ public class PlansApiTests(ApiServerHost host)
         Assert.Equal(12m, (decimal)(await host.GetJsonAsync(demandPath, HttpMethod.Put, demand))["growthRate"]);
         await host.GetJsonAsync(demandPath, HttpMethod.Delete);
         Assert.DoesNotContain(await host.GetJsonAsync("/api/plans/Demands"), x => (int)x["id"] == (int)demand["id"]);
-        var plan = await host.GetJsonAsync("/api/plans/DemandPlans", HttpMethod.Post, new
+        // The plan made from the demands is created as a plan, and answered with its address.
+        var plan = await CreatedAsync("/api/plans/DemandPlans", "/api/plans/Plans", new
         {
             name = "From demands " + Guid.NewGuid().ToString("N")[..8], group = "Databases",
             steps = new { stepType = "Month", stepCount = 6, startMonth = 1, startYear = 2027 }, events = Array.Empty<object>(),
@@ -190,6 +191,20 @@ public class PlansApiTests(ApiServerHost host)
         Assert.Equal("Succeeded", await host.WaitForJobAsync(cleared));
         await host.GetJsonAsync($"/api/plans/Jobs/{cleared}", HttpMethod.Delete);
         Assert.Equal(HttpStatusCode.NotFound, await host.StatusAsync(HttpMethod.Post, "/api/plans/Jobs/NoSuchJob/Execute"));
+    }
+
+    /// <summary>
+    /// Posts a new item, which must be answered 201 with the address of the item by its id.
+    /// </summary>
+    private async Task<Newtonsoft.Json.Linq.JToken> CreatedAsync(string path, string createdUnder, object body)
+    {
+        using var response = await host.SendAsync(HttpMethod.Post, path, host.Token(ApiServerHost.FullAccess, ApiServerHost.AllPermissions),
+            new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(body), System.Text.Encoding.UTF8, "application/json"));
+        var text = await response.Content.ReadAsStringAsync();
+        Assert.True(response.StatusCode == HttpStatusCode.Created, $"POST {path}: {(int)response.StatusCode} {text}");
+        var created = Newtonsoft.Json.Linq.JToken.Parse(text);
+        Assert.Equal($"{createdUnder}/{(int)created["id"]}", response.Headers.Location?.AbsolutePath);
+        return created;
     }
 
     private static string ReadShared(string path)

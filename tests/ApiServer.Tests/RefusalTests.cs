@@ -14,6 +14,9 @@ public class RefusalTests(ApiServerHost host)
         // A scope of another API, and a permission that the action does not name.
         Assert.Equal(HttpStatusCode.Forbidden, (await host.SendAsync(HttpMethod.Get, "/api/plans/Plans", host.Token("hreapi.read_access", "predictor.view.plans"))).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await host.SendAsync(HttpMethod.Get, "/api/hre/Thresholds", host.Token(ApiServerHost.FullAccess, "predictor.view.plans"))).StatusCode);
+        // Making a plan from the demands takes the permission to edit plans, as making any plan does.
+        Assert.Equal(HttpStatusCode.Forbidden, (await host.SendAsync(HttpMethod.Post, "/api/plans/DemandPlans", host.Token(ApiServerHost.FullAccess, "predictor.view.plans"),
+            new StringContent("{}", System.Text.Encoding.UTF8, "application/json"))).StatusCode);
     }
 
     [Fact]
