@@ -30,8 +30,9 @@ public class ExternalSignInTests(AuthenticationServerHost host)
             displayName = "Directory", type = "OpenLdap", host = "127.0.0.1", port = 3389, baseDn = "dc=mideno,dc=test", searchFilter = "uid={0}",
             credentials = new { bindDn = "cn=admin,dc=mideno,dc=test", password = "admin" },
         })).Status);
-        // The settings are saved one by one, each reloading the configuration; the errors' display comes after the mode.
-        var reloaded = host.ReloadedAsync(x => x["Ldap:Enabled"] == "True" && x["Ldap:DisplayLdapErrors"] == "True");
+        // The settings are saved one by one, each reloading the configuration; the errors' display and then the default
+        // access come after the mode.
+        var reloaded = host.ReloadedAsync(x => x["Ldap:Enabled"] == "True" && x["Ldap:DisplayLdapErrors"] == "True" && x["Ldap:DefaultAccess"] == "Analyst");
         Assert.Equal(HttpStatusCode.OK, (await ApiAsync(token, HttpMethod.Put, "/api/ldap", new { enabled = true, displayLdapErrors = true, defaultAccess = "Analyst" })).Status);
         await reloaded;
         Assert.Contains("\"host\":\"127.0.0.1\"", (await ApiAsync(token, HttpMethod.Get, "/api/ldap/Servers/Directory")).Body.ToString());
