@@ -219,11 +219,11 @@ namespace Core.Filter
 
         public override Expression VisitBooleanProperty(Generated.FilterParser.BooleanPropertyContext context)
         {
-            var customerExpression = GetProperties(context.property().GetText());
-            var propertyInfo = customerExpression.LastOrDefault();
+            var propertyList = GetProperties(context.property().GetText());
+            var propertyInfo = propertyList.LastOrDefault();
             if (propertyInfo == null) throw new InvalidFilterException("Filter is empty");
             var isBool = propertyInfo.Property.PropertyType == typeof(bool);
-            var guard = GetNullGuardExpression(customerExpression.Take(customerExpression.Count - 1).ToList());
+            var guard = GetNullGuardExpression(propertyList.Take(propertyList.Count - 1).ToList());
             // A bool? property takes this branch. A bare bool? name tests for presence, not for
             // true.
             if (!isBool && CanBeNull(propertyInfo.Property.PropertyType))
@@ -236,11 +236,11 @@ namespace Core.Filter
 
         public override Expression VisitNotBooleanProperty(Generated.FilterParser.NotBooleanPropertyContext context)
         {
-            var customerExpression = GetProperties(context.property().GetText());
-            var propertyInfo = customerExpression.LastOrDefault();
+            var propertyList = GetProperties(context.property().GetText());
+            var propertyInfo = propertyList.LastOrDefault();
             if (propertyInfo == null) throw new InvalidFilterException("Filter is empty");
             var isBool = propertyInfo.Property.PropertyType == typeof(bool);
-            var guard = GetNullGuardExpression(customerExpression.Take(customerExpression.Count - 1).ToList());
+            var guard = GetNullGuardExpression(propertyList.Take(propertyList.Count - 1).ToList());
             // Mirror of VisitBooleanProperty: a nullable non-bool name with not means "is null".
             if (!isBool && CanBeNull(propertyInfo.Property.PropertyType))
             {

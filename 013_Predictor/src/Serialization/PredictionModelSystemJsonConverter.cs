@@ -24,7 +24,7 @@ namespace Predictor.Serialization
 
             // When the resolver is a DefaultContractResolver, its naming rules, such as camel
             // case, apply to the property names. Otherwise the C# names are written as they are.
-            var caseInsensitiveDefaultContractResolver = serializer.ContractResolver as DefaultContractResolver;
+            var contractResolver = serializer.ContractResolver as DefaultContractResolver;
             var predictionModelSystem = value as PredictionModelSystem;
             if (predictionModelSystem == null)
             {
@@ -32,19 +32,19 @@ namespace Predictor.Serialization
                 return;
             }
             writer.WriteStartObject();
-            writer.WritePropertyName(caseInsensitiveDefaultContractResolver?.GetResolvedPropertyName(nameof(PredictionModelSystem.Name)) ?? nameof(PredictionModelSystem.Name));
+            writer.WritePropertyName(contractResolver?.GetResolvedPropertyName(nameof(PredictionModelSystem.Name)) ?? nameof(PredictionModelSystem.Name));
             serializer.Serialize(writer, predictionModelSystem.Name);
-            writer.WritePropertyName(caseInsensitiveDefaultContractResolver?.GetResolvedPropertyName("Abr") ?? "Abr");
+            writer.WritePropertyName(contractResolver?.GetResolvedPropertyName("Abr") ?? "Abr");
             // ModelInput must hold a JSON object as text. It is embedded as an object rather than
             // a quoted string, and any other content makes JObject.Parse throw.
             serializer.Serialize(writer, JObject.Parse(predictionModelSystem.ModelInput));
             var predictionModelSystemWithProfile = value as PredictionSystemProfile;
             if (predictionModelSystemWithProfile != null) //ProfileOnly case
             {
-                writer.WritePropertyName(caseInsensitiveDefaultContractResolver?.GetResolvedPropertyName(nameof(PredictionSystemProfile.Profile)) ?? nameof(PredictionSystemProfile.Profile));
+                writer.WritePropertyName(contractResolver?.GetResolvedPropertyName(nameof(PredictionSystemProfile.Profile)) ?? nameof(PredictionSystemProfile.Profile));
                 serializer.Serialize(writer, predictionModelSystemWithProfile.Profile);
             }
-            writer.WritePropertyName(caseInsensitiveDefaultContractResolver?.GetResolvedPropertyName("WorkloadAttributes") ?? "WorkloadAttributes");
+            writer.WritePropertyName(contractResolver?.GetResolvedPropertyName("WorkloadAttributes") ?? "WorkloadAttributes");
             serializer.Serialize(writer, predictionModelSystem.WorkloadAttributes);
             writer.WriteEndObject();
         }

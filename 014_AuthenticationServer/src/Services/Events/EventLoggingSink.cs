@@ -54,9 +54,9 @@ namespace AuthenticationServer.Services.Events
                 // User-management events are checked first, so an event that implements both
                 // interfaces goes to the user-management logger. When that logger is not
                 // registered, the event falls through to the authentication check.
-                if (evt is IUserManagementEvent userMgmtEglEvt && _userManagementEventLogger != null)
+                if (evt is IUserManagementEvent userManagementEvent && _userManagementEventLogger != null)
                 {
-                    return _userManagementEventLogger.LogEventAsync(userMgmtEglEvt);
+                    return _userManagementEventLogger.LogEventAsync(userManagementEvent);
                 }
                 else if (evt is IAuthenticationEvent authEvt)
                 {
