@@ -270,7 +270,7 @@ namespace AuthenticationServer
                             logEvent.Properties["SourceContext"].ToString().Contains("AuditLog"))
                         .WriteTo.File(
                             formatter: auditOptions.UseStructuredFormat
-                                ? (Serilog.Formatting.ITextFormatter)new MideNo.Extensions.Logging.Formatters.CustomAuditJsonFormatter()
+                                ? new MideNo.Extensions.Logging.Formatters.CustomAuditJsonFormatter()
                                 : new Serilog.Formatting.Display.MessageTemplateTextFormatter("{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}"),
                             path: auditOptions.AuditLogFilePath,
                             restrictedToMinimumLevel: minimumLevel,

@@ -10,7 +10,6 @@ namespace Api.Server {
     using Extensions.Logging.Extensions;
     using global::Serilog;
     using global::Serilog.Events;
-    using global::Serilog.Formatting;
     using global::Serilog.Formatting.Display;
     using Hangfire.Monitoring.Api.Configuration;
     using Microsoft.AspNetCore;
@@ -286,7 +285,7 @@ namespace Api.Server {
                             logEvent.Properties["SourceContext"].ToString().Contains("AuditLog"))
                         .WriteTo.File(
                             auditOptions.UseStructuredFormat 
-                                ? (ITextFormatter)new CustomAuditJsonFormatter() 
+                                ? new CustomAuditJsonFormatter() 
                                 : new MessageTemplateTextFormatter("{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}"),
                             auditOptions.AuditLogFilePath,
                             minimumLevel,

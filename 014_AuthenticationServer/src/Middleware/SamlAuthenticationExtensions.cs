@@ -211,7 +211,7 @@ namespace AuthenticationServer.Middleware
             {
                 // A relative URL throws UriFormatException, which the caller's catch turns into
                 // abandoned SAML setup.
-                var acsUrl = new Uri(vitylOptions.AssertionConsumerServiceUrl, UriKind.Absolute);
+                _ = new Uri(vitylOptions.AssertionConsumerServiceUrl, UriKind.Absolute);
                 logger.LogDebug("[{CorrelationId}] SP ACS URL: {AcsUrl}", correlationId, vitylOptions.AssertionConsumerServiceUrl);
             }
 
