@@ -209,14 +209,13 @@ namespace Shared.EntityFramework.Stores
             }
             finally
             {
+                // The caller's setting is restored before the final save, so that save only
+                // happens when auto-save was on to begin with.
                 AutoSaveChanges = previousValue;
             }
 
             try
             {
-                // The caller's setting is restored before the final save, so that save only
-                // happens when auto-save was on to begin with.
-                AutoSaveChanges = previousValue;
                 await AutoSaveChangesAsync(cancellationToken);
 
                 // A failed item does not stop the loop, so changes from the items that succeeded

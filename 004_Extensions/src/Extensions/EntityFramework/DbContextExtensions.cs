@@ -162,18 +162,23 @@ namespace Extensions.EntityFramework
                 throw new Exception($"Entity type '{typeof(T).FullName}' was not found.");
             }
 
-            var schema = entityType.GetSchema();
-
-            // SQLite has no TRUNCATE, so rows are deleted instead. The schema prefix is added only
-            // when the entity has one.
+            // SQLite has no TRUNCATE, so rows are deleted instead.
             if (context.Database.ProviderName!.IsSqlite())
             {
-                var s = schema is null ? string.Empty : $"{schema}.";
-                return await context.Database.ExecuteSqlRawAsync($"DELETE FROM {s}\"{entityType.GetTableName()}\"", cancellationToken);
+                return await context.Database.ExecuteSqlRawAsync($"DELETE FROM {QualifiedTableName(entityType)}", cancellationToken);
             }
 
-            // Only the table name is quoted, so its case is kept in PostgreSQL.
-            return await context.Database.ExecuteSqlRawAsync($"TRUNCATE TABLE {(schema is null ? string.Empty : schema + ".")}\"{entityType.GetTableName()}\"", cancellationToken);
+            return await context.Database.ExecuteSqlRawAsync($"TRUNCATE TABLE {QualifiedTableName(entityType)}", cancellationToken);
+        }
+
+        /// <summary>
+        /// The schema prefix is added only when the entity has one. Only the table name is quoted,
+        /// so its case is kept in PostgreSQL.
+        /// </summary>
+        private static string QualifiedTableName(IReadOnlyEntityType entityType)
+        {
+            var schema = entityType.GetSchema();
+            return $"{(schema is null ? string.Empty : schema + ".")}\"{entityType.GetTableName()}\"";
         }
 
         /// <summary>
@@ -215,7 +220,7 @@ namespace Extensions.EntityFramework
                 // binary format depends on that order matching exactly.
                 var columns = properties.Select(x => $"\"{x.GetColumnName()}\"").ToList();
                 var joinedColumns = string.Join(", ", columns);
-                var copyFromCommand = $"COPY {(entityType.GetSchema() is null ? string.Empty : entityType.GetSchema() + ".")}\"{entityType.GetTableName()}\" ({joinedColumns}) FROM STDIN (FORMAT BINARY)";
+                var copyFromCommand = $"COPY {QualifiedTableName(entityType)} ({joinedColumns}) FROM STDIN (FORMAT BINARY)";
 
                 var conn = (NpgsqlConnection)context.Database.GetDbConnection();
                 // The connection is opened only if it is closed, and then closed only in that
