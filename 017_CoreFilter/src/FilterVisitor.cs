@@ -228,10 +228,9 @@ namespace Core.Filter
             // true.
             if (!isBool && CanBeNull(propertyInfo.Property.PropertyType))
             {
-                var notNull = Expression.NotEqual(propertyInfo.Expression, Expression.Constant(null, propertyInfo.Property.PropertyType));
-                return guard == null ? notNull : Expression.AndAlso(guard, notNull);
+                return Guarded(guard, Expression.NotEqual(propertyInfo.Expression, Expression.Constant(null, propertyInfo.Property.PropertyType)));
             }
-            return guard == null ? propertyInfo.Expression : Expression.AndAlso(guard, propertyInfo.Expression);
+            return Guarded(guard, propertyInfo.Expression);
         }
 
         public override Expression VisitNotBooleanProperty(Generated.FilterParser.NotBooleanPropertyContext context)
@@ -244,10 +243,17 @@ namespace Core.Filter
             // Mirror of VisitBooleanProperty: a nullable non-bool name with not means "is null".
             if (!isBool && CanBeNull(propertyInfo.Property.PropertyType))
             {
-                var isNull = Expression.Equal(propertyInfo.Expression, Expression.Constant(null, propertyInfo.Property.PropertyType));
-                return guard == null ? isNull : Expression.AndAlso(guard, isNull);
+                return Guarded(guard, Expression.Equal(propertyInfo.Expression, Expression.Constant(null, propertyInfo.Property.PropertyType)));
             }
-            return guard == null ? Expression.Not(propertyInfo.Expression) : Expression.AndAlso(guard, Expression.Not(propertyInfo.Expression));
+            return Guarded(guard, Expression.Not(propertyInfo.Expression));
+        }
+
+        /// <summary>
+        /// A flag behind a null step of its path matches neither its plain nor its negated form.
+        /// </summary>
+        private static Expression Guarded(Expression guard, Expression expression)
+        {
+            return guard == null ? expression : Expression.AndAlso(guard, expression);
         }
 
         private static object GetSourceValue(string value, PropertyInfo property, bool ignoreCase)

@@ -171,19 +171,17 @@ public class SerilogAuditService : IAuditService
             var remoteAddress = context.Connection.RemoteIpAddress.ToString();
             if (System.Net.IPAddress.TryParse(remoteAddress, out var address))
             {
+                // An IPv4 client on a dual-mode socket is masked as the IPv4 address it is.
+                if (address.IsIPv4MappedToIPv6)
+                    address = address.MapToIPv4();
                 if (address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                 {
-                    var parts = remoteAddress.Split('.');
+                    var parts = address.ToString().Split('.');
                     if (parts.Length == 4)
                         return $"{parts[0]}.{parts[1]}.{parts[2]}.***";
                 }
                 else if (address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6)
                 {
-                    if (address.IsIPv4MappedToIPv6)
-                    {
-                        var v4 = address.MapToIPv4().GetAddressBytes();
-                        return $"{v4[0]}.{v4[1]}.{v4[2]}.***";
-                    }
                     var bytes = address.GetAddressBytes();
                     var parts = Enumerable.Range(0, bytes.Length / 2)
                         .Select(i => ((bytes[2 * i] << 8) | bytes[2 * i + 1]).ToString("x"))
