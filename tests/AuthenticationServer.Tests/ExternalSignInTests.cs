@@ -60,6 +60,15 @@ public class ExternalSignInTests(AuthenticationServerHost host)
         Assert.Equal("alice@mideno.test", alice.Email);
         Assert.Equal(["Analyst"], await users.GetRolesAsync(alice));
         Assert.Contains(await users.GetLoginsAsync(alice), x => x.LoginProvider == "Ldap");
+
+        // A local account that holds bob's email is not handed to bob's directory login.
+        Assert.Equal(HttpStatusCode.Created, (await ApiAsync(token, HttpMethod.Post, "/api/users", new { userName = "robert", password = "Robert-Passw0rd", email = "bob@mideno.test" })).Status);
+        using var bobBrowser = Browser();
+        using var challengedBob = await PostFormAsync(bobBrowser, "/Account/Login", "/External/Challenge",
+            new() { ["UserName"] = "bob", ["Password"] = "bob-secret", ["Provider"] = "Ldap", ["ReturnUrl"] = "/Grants" });
+        using var callback = await bobBrowser.GetAsync(challengedBob.Headers.Location);
+        Assert.Contains("An account with this email already exists", await callback.Content.ReadAsStringAsync());
+        Assert.Empty(await users.GetLoginsAsync(await users.FindByNameAsync("robert")));
     }
 
     /// <summary>

@@ -238,10 +238,8 @@ namespace AuthenticationServer.Controllers.Web
             
             if (result.Succeeded)
             {
-                if (user == null)
-                {
-                    user = await _userService.FindByLoginAsync(info.LoginProvider, info.ProviderKey);
-                }
+                // The account the login is linked to signs in, not another one that shares its email.
+                user = await _userService.FindByLoginAsync(info.LoginProvider, info.ProviderKey);
                 if (user != null) 
                 {
                     await _signInManager.SignOutAsync();
@@ -361,6 +359,12 @@ namespace AuthenticationServer.Controllers.Web
                             _logger.LogInformation($"Successfully added SAML user '{user.UserName}' to role '{_samlAuthenticationOptions.DefaultAccess}'.");
                         }
                     }
+                }
+                else
+                {
+                    // An account that already holds this email is not linked to the login without its owner.
+                    ModelState.AddModelError(string.Empty, "An account with this email already exists. Please contact your administrator.");
+                    return View("../Account/Login", await _loginModelService.BuildLoginViewModelAsync(redirectUrl));
                 }
 
                 await _userService.AddLoginAsync(user, info);
