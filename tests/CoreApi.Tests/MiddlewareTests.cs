@@ -6,6 +6,7 @@ using Core.Api.Middleware;
 using Core.Api.Mvc;
 using Core.Attributes;
 using Core.Exceptions;
+using Extensions.Logging;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
@@ -27,16 +28,20 @@ public class SystemsController : ControllerBase
 
 public class MiddlewareTests
 {
+    private static int _missingRuns;
+
     private static async Task<WebApplication> StartAsync(string environment)
     {
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { EnvironmentName = environment });
         builder.WebHost.UseTestServer();
         builder.Services.AddMvc(config => config.Conventions.Add(new CommaSeparatedQueryStringConvention()))
             .AddApplicationPart(typeof(SystemsController).Assembly);
+        builder.Services.Configure<RequestLoggingOptions>(options => { options.LogBody = true; options.Include = []; });
         var app = builder.Build();
         app.UseExceptionHandling();
+        app.UseRequestLogging();
         app.UseXForwardedPath();
-        app.MapGet("/missing", () => { throw new NotFoundException("System 'db09' was not found."); });
+        app.MapGet("/missing", () => { Interlocked.Increment(ref _missingRuns); throw new NotFoundException("System 'db09' was not found."); });
         app.MapGet("/invalid", () => { throw new ValidationException("Start must be before end."); });
         app.MapGet("/base", (HttpRequest request) => request.PathBase.Value);
         app.MapControllers();
@@ -50,7 +55,9 @@ public class MiddlewareTests
         await using var app = await StartAsync("Production");
         var client = app.GetTestClient();
 
+        // Through request logging with bodies: the request runs once and its error reaches the client.
         var missing = await client.GetAsync("/missing");
+        Assert.Equal(1, _missingRuns);
         Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
         Assert.Equal("application/json", missing.Content.Headers.ContentType!.MediaType);
         var error = JObject.Parse(await missing.Content.ReadAsStringAsync());

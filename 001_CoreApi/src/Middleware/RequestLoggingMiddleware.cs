@@ -69,29 +69,36 @@ namespace Core.Api.Middleware
                         {
                             var response = httpContext.Response;
                             response.Body = responseBody;
+                            try
+                            {
+                                var requestBodyContent = await ReadRequestBody(request);
 
-                            var requestBodyContent = await ReadRequestBody(request);
+                                await _next(httpContext);
+                                stopWatch.Stop();
 
-                            await _next(httpContext);
-                            stopWatch.Stop();
+                                var responseBodyContent = await ReadResponseBody(response);
 
-                            var responseBodyContent = await ReadResponseBody(response);
+                                await responseBody.CopyToAsync(originalBodyStream);
+                                responseBodyText = "Request response: ";
 
-                            await responseBody.CopyToAsync(originalBodyStream);
-                            responseBodyText = "Request response: ";
+                                // Make sure requestBody and responseBody are of bodyLength or less
+                                if (requestBodyContent.Length > options.BodyLength)
+                                    requestBodyText += requestBodyContent.Substring(0, options.BodyLength) + " (...)";
+                                else
+                                    requestBodyText += requestBodyContent;
 
-                            // Make sure requestBody and responseBody are of bodyLength or less
-                            if (requestBodyContent.Length > options.BodyLength)
-                                requestBodyText += requestBodyContent.Substring(0, options.BodyLength) + " (...)";
-                            else
-                                requestBodyText += requestBodyContent;
-
-                            if (responseBodyContent.Length > options.BodyLength)
-                                responseBodyText +=
-                                    responseBodyContent.Substring(0, options.BodyLength) + " (...)" +
-                                    Environment.NewLine;
-                            else
-                                responseBodyText += responseBodyContent + Environment.NewLine;
+                                if (responseBodyContent.Length > options.BodyLength)
+                                    responseBodyText +=
+                                        responseBodyContent.Substring(0, options.BodyLength) + " (...)" +
+                                        Environment.NewLine;
+                                else
+                                    responseBodyText += responseBodyContent + Environment.NewLine;
+                            }
+                            finally
+                            {
+                                // The outer middleware writes, errors included, to the client's stream again.
+                                response.Body = originalBodyStream;
+                            }
                         }
                     }
                     else
@@ -111,7 +118,8 @@ namespace Core.Api.Middleware
             }
             catch (Exception)
             {
-                await _next(httpContext);
+                // The pipeline has run, or failed, once already; its exception goes on to the error handling.
+                throw;
             }
         }
 
@@ -134,7 +142,7 @@ namespace Core.Api.Middleware
         private async Task<string> ReadResponseBody(HttpResponse response)
         {
             response.Body.Seek(0, SeekOrigin.Begin);
-            using (var bodyReader = new StreamReader(response.Body))
+            using (var bodyReader = new StreamReader(response.Body, Encoding.UTF8, false, 1024, true))
             {
                 var bodyAsText = await bodyReader.ReadToEndAsync();
                 response.Body.Seek(0, SeekOrigin.Begin);
