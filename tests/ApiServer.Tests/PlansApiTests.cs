@@ -154,6 +154,34 @@ public class PlansApiTests(ApiServerHost host)
     }
 
     [Fact]
+    public async Task AWorkloadMovedOntoAHostIsFoundOnItsVirtualMachine()
+    {
+        var (db01, esx02, web02) = (await host.SystemIdAsync("db01"), await host.SystemIdAsync("esx02"), await host.SystemIdAsync("web02"));
+        var planId = (int)(await host.GetJsonAsync("/api/plans/Plans", HttpMethod.Post, new
+        {
+            name = "Move " + Guid.NewGuid().ToString("N"),
+            steps = new { stepType = "Year", stepCount = 2, startYear = 2027 },
+            solverSystems = new object[]
+            {
+                new { id = db01, name = "db01", platform = "linux", type = "Physical", startTime = 1767225600000, endTime = 1767830400000,
+                    selectedWorkloadSet = "Business", workloads = new[] { new { name = "Orders" } }, vmList = Array.Empty<object>() },
+                new { id = esx02, name = "esx02", platform = "vmware_host", type = "Physical", startTime = 1767225600000, endTime = 1767830400000,
+                    workloads = Array.Empty<object>(), vmList = new[] { new { id = web02, name = "web02", platform = "vmware_guest", type = "Vm" } } },
+            },
+            // Orders goes to the host's virtual machine in the first step and comes back from it in the second.
+            events = new object[]
+            {
+                new { id = 6, name = "there", step = 1, destination = esx02, destinationVm = web02, workloads = new[] { new { system = db01, name = "Orders" } },
+                    order = new[] { new { step = 1, order = 1 } } },
+                new { id = 6, name = "back", step = 2, destination = db01, workloads = new[] { new { system = web02, name = "Orders" } },
+                    order = new[] { new { step = 2, order = 1 } } },
+            },
+        }))["id"];
+
+        Assert.DoesNotContain("was not found", (await host.GetJsonAsync($"/api/plans/Plans/{planId}/Validate"))?.ToString() ?? "");
+    }
+
+    [Fact]
     public async Task DemandsPlansFromDemandsCatalogueUploadAndJobs()
     {
         var demand = await CreatedAsync("/api/plans/Demands", "/api/plans/Demands", new

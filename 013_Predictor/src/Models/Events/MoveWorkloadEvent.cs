@@ -110,8 +110,8 @@ public class MoveWorkloadEvent : PredictionEvent
 
                 // Check if destination is a host system (requires destination VM)
                 SolveModelContextSystem destinationVmSystem = null;
-                // A host destination needs a virtual machine. Workloads are added to the
-                // destination system below only while destinationVmSystem is null.
+                // A host destination needs a virtual machine, and the workloads are added to it
+                // below instead of to the host.
                 if (destinationSystem.IsHostSystem())
                 {
                     if (DestinationVm == null)
@@ -193,24 +193,24 @@ public class MoveWorkloadEvent : PredictionEvent
                             // Remove the workload from the source system
                             workloadSystem.WorkloadSet?.Workloads.Remove(sourceWorkload);
 
-                            // Add the workload to the destination system when no destination VM is used
-                            if (destinationVmSystem == null)
-                            {
-                                // A destination without a workload set gets a placeholder set
-                                // named "<NONE>" so the Add below has a list to use.
-                                if (destinationSystem.WorkloadSet == null)
-                                    destinationSystem.WorkloadSet = new WorkloadSet
-                                    {
-                                        Name = "<NONE>", Workloads = new List<Workload>()
-                                    };
+                            // Add the workload to the destination virtual machine, or to the
+                            // destination system when no destination VM is used
+                            var targetSystem = destinationVmSystem ?? destinationSystem;
 
-                                // The moved entry keeps a link to the system it came from.
-                                destinationSystem.WorkloadSet.Workloads.Add(new SolveModelContextWorkload
+                            // A target without a workload set gets a placeholder set named
+                            // "<NONE>" so the Add below has a list to use.
+                            if (targetSystem.WorkloadSet == null)
+                                targetSystem.WorkloadSet = new WorkloadSet
                                 {
-                                    Name = sourceWorkload.Name,
-                                    SourceSystem = workloadSystem
-                                });
-                            }
+                                    Name = "<NONE>", Workloads = new List<Workload>()
+                                };
+
+                            // The moved entry keeps a link to the system it came from.
+                            targetSystem.WorkloadSet.Workloads.Add(new SolveModelContextWorkload
+                            {
+                                Name = sourceWorkload.Name,
+                                SourceSystem = workloadSystem
+                            });
                         }
 
                         // Update the workload system
