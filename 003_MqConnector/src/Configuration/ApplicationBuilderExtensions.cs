@@ -20,11 +20,12 @@ namespace MqConnector.Configuration
       var lifeTime = builder.ApplicationServices.GetRequiredService<IHostApplicationLifetime>();
 
       // The session is resolved inside the callback, so it is created only once the application
-      // has started, not when UseMqConnector runs.
+      // has started, not when UseMqConnector runs. The open is waited for, so a failure reaches
+      // the host, which logs it as an error starting the application.
       lifeTime.ApplicationStarted.Register(() =>
       {
         var session = builder.ApplicationServices.GetRequiredService<ISession>();
-        session.OpenAsync();
+        session.OpenAsync().GetAwaiter().GetResult();
       });
 
       // On stop, the session is closed before the connection, each with a 60000 ms (one minute)
