@@ -4,6 +4,8 @@ using System.Linq;
 using System.Security.Claims;
 using System.Text;
 using System.Text.Encodings.Web;
+using System.Security.Cryptography.Xml;
+using System.Xml;
 using System.Xml.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Authentication;
@@ -124,6 +126,14 @@ namespace AuthenticationServer.Middleware
 
                 Logger.LogDebug("[{CorrelationId}] SAML Assertion found", correlationId);
 
+                // The response or the assertion read here must carry the identity provider's valid
+                // signature.
+                if (!IsSignedByIdentityProvider(decodedXml))
+                {
+                    Logger.LogWarning("[{CorrelationId}] SAML response carries no valid signature of the identity provider", correlationId);
+                    return AuthenticateResult.Fail("Invalid SAML response - signature not valid");
+                }
+
                 // Validate assertion conditions (NotBefore, NotOnOrAfter)
                 var conditionsResult = ValidateAssertionConditions(assertion, assertionNs, correlationId);
                 if (!conditionsResult.IsValid)
@@ -243,6 +253,43 @@ namespace AuthenticationServer.Middleware
         private static bool IsAjaxRequest(HttpRequest request)
         {
             return string.Equals(request.Headers["X-Requested-With"], "XMLHttpRequest", StringComparison.Ordinal);
+        }
+
+        /// <summary>
+        /// True when the first Response or the first Assertion, the elements the handler reads,
+        /// holds a signature over itself that verifies with the identity provider's signing
+        /// certificate.
+        /// </summary>
+        private bool IsSignedByIdentityProvider(string xml)
+        {
+            if (string.IsNullOrEmpty(Options.IdpSigningCertificatePath))
+                return false;
+
+            using var certificate = Core.Api.Extensions.KestrelServerOptionsExtensions.LoadFromFile(new Core.Configuration.ClientCertificate
+            {
+                CertificatePath = Options.IdpSigningCertificatePath,
+                Password = Options.IdpSigningCertificatePassword,
+            });
+            var document = new XmlDocument { PreserveWhitespace = true };
+            document.LoadXml(xml);
+            var signedElements = new[]
+            {
+                document.GetElementsByTagName("Response", "urn:oasis:names:tc:SAML:2.0:protocol").OfType<XmlElement>().FirstOrDefault(),
+                document.GetElementsByTagName("Assertion", "urn:oasis:names:tc:SAML:2.0:assertion").OfType<XmlElement>().FirstOrDefault(),
+            };
+
+            return signedElements.Where(x => x != null).Any(element =>
+            {
+                var signature = element.ChildNodes.OfType<XmlElement>().FirstOrDefault(x => x.LocalName == "Signature" && x.NamespaceURI == SignedXml.XmlDsigNamespaceUrl);
+                if (signature == null)
+                    return false;
+
+                var signedXml = new SignedXml(element);
+                signedXml.LoadXml(signature);
+                return signedXml.SignedInfo.References.Count == 1
+                    && ((Reference)signedXml.SignedInfo.References[0]).Uri == "#" + element.GetAttribute("ID")
+                    && signedXml.CheckSignature(certificate, true);
+            });
         }
 
         /// <summary>
