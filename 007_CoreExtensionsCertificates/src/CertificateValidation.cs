@@ -55,6 +55,9 @@ public class CertificateValidation
                     return false;
                 }
             }
+        else
+            // Chain errors without a chain status to read cannot be judged.
+            return false;
 
         // Certificate is valid or has got untrusted root, but acceptable error.
         _logger.LogDebug("Certificate accepted with only untrusted root error.");

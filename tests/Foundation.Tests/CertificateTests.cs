@@ -1,8 +1,10 @@
+using System.Net.Security;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Core.Configuration;
 using Core.Extensions.Certificates;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
 namespace Foundation.Tests;
@@ -37,5 +39,21 @@ public class CertificateTests
         // The wrong password and the missing file are skipped; a store entry has no file.
         Assert.Equal(2, loaded.Count);
         Assert.All(loaded, x => Assert.Equal(certificate.Thumbprint, new X509Certificate2(x).Thumbprint));
+    }
+
+    [Fact]
+    public void ASelfSignedServerCertificateIsAcceptedButChainErrorsWithNoChainAreNot()
+    {
+        using var key = RSA.Create(2048);
+        using var certificate = new CertificateRequest("CN=server", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+            .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+        var validate = new CertificateValidation(NullLogger<CertificateValidation>.Instance).DefaultCertificateValidation;
+        using var chain = new X509Chain();
+        chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+        chain.Build(certificate);
+
+        Assert.True(validate(this, certificate, chain, SslPolicyErrors.RemoteCertificateChainErrors));
+        // Chain errors with no chain to read are not taken on trust.
+        Assert.False(validate(this, certificate, null, SslPolicyErrors.RemoteCertificateChainErrors));
     }
 }
