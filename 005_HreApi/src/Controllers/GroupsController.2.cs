@@ -79,7 +79,7 @@ namespace Hre.Api.Controllers
     [Authorize(Policy = Policies.ViewHre)]
     [HttpGet]
     [Route(ApiPaths.Groups, Name = RouteNames.GetKpiHealthGroups)]
-    [Route(ApiPaths.HealthGroups, Name = RouteNames.GetKpiEfficiencyGroups2)]
+    [Route(ApiPaths.HealthGroups, Name = RouteNames.GetKpiHealthGroups2)]
     [ProducesResponseType(200, Type=typeof(ResourceCollection<ViewModels.GroupHealthViewModel>))]
     [ProducesResponseType(500, Type = typeof(ErrorsViewModel))]
     public async Task<IActionResult> GetHealthGroups(GetHealthGroupsParameters parameters) {
