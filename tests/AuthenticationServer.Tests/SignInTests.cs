@@ -14,6 +14,17 @@ namespace AuthenticationServer.Tests;
 public class SignInTests(AuthenticationServerHost host)
 {
     [Fact]
+    public void AnEventsClientAddressIsTheConnectionsNotOneTheClientNamesInAHeader()
+    {
+        var context = new Microsoft.AspNetCore.Http.DefaultHttpContext();
+        context.Connection.RemoteIpAddress = IPAddress.Parse("198.51.100.7");
+        context.Request.Headers["X-Forwarded-For"] = "203.0.113.9";
+        context.Request.Headers["X-Real-IP"] = "203.0.113.9";
+
+        Assert.Equal("198.51.100.7", AuthenticationServer.Extensions.HttpContextExtensions.GetClientIpAddress(context));
+    }
+
+    [Fact]
     public async Task TheLoginPageSignsInWithTheRightPasswordOnly()
     {
         using var browser = Browser();
