@@ -44,6 +44,7 @@ public class MiddlewareTests
         app.MapGet("/missing", () => { Interlocked.Increment(ref _missingRuns); throw new NotFoundException("System 'db09' was not found."); });
         app.MapGet("/invalid", () => { throw new ValidationException("Start must be before end."); });
         app.MapGet("/base", (HttpRequest request) => request.PathBase.Value);
+        app.MapGet("/host", (HttpRequest request) => request.ForwardedHost());
         app.MapControllers();
         await app.StartAsync();
         return app;
@@ -84,6 +85,9 @@ public class MiddlewareTests
         client.DefaultRequestHeaders.Add("X-Forwarded-Path", "/gateway");
 
         Assert.Equal("/gateway", await client.GetStringAsync("/base"));
+        // Forwarding headers that the client sends itself do not name the host.
+        using var forged = new HttpRequestMessage(HttpMethod.Get, "/host") { Headers = { { "X-Original-For", "10.0.0.1" }, { "X-Forwarded-Host", "forged.example" } } };
+        Assert.Equal("localhost", await (await client.SendAsync(forged)).Content.ReadAsStringAsync());
         Assert.Equal("db01+db02+db03", await client.GetStringAsync("/systems?ids=db01,db02&ids=db03"));
     }
 

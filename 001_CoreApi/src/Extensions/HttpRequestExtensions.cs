@@ -22,25 +22,22 @@ namespace Core.Api.Extensions
             return request.Headers.TryGetValue(ForwardedHeadersDefaults.XOriginalForHeaderName, out _);
         }
 
+        /// <summary>
+        /// The forwarded-headers middleware has already put the host that a trusted proxy forwarded
+        /// into request.Host; an X-Forwarded-Host header still on the request was not applied, and
+        /// X-Original-For can be sent by anyone, so neither is read here.
+        /// </summary>
         public static string ForwardedHost(this HttpRequest request)
         {
-            if (request.IsForwarded())
-            {
-                if (request.Headers.TryGetValue(ForwardedHeadersDefaults.XForwardedHostHeaderName, out var headers))
-                    return headers.FirstOrDefault();
-            }
-
             return request.Host.ToUriComponent();
         }
 
+        /// <summary>
+        /// The X-Forwarded-Path middleware has already put the forwarded path base into
+        /// request.PathBase.
+        /// </summary>
         public static string ForwardedPathBase(this HttpRequest request)
         {
-            if (request.IsForwarded())
-            {
-                if (request.Headers.TryGetValue(XForwardedPathHeaderName, out var headers))
-                    return headers.FirstOrDefault();
-            }
-
             return request.PathBase.ToUriComponent();
         }
 
