@@ -38,7 +38,11 @@ public class HreTests(SharedHost host)
 
         await Assert.ThrowsAsync<Core.Exceptions.NotFoundException>(() => hre.GetSystemHealthForGroupAsync("Staging"));
         // The paging lives in the result's name; without one the reply cannot be read.
-        Assert.Throws<ArgumentNullException>(() => new AnalyticServicePagedResultParser(NullLogger<AnalyticServicePagedResultParser>.Instance).Parse("", 1, 10));
+        var parser = new AnalyticServicePagedResultParser(NullLogger<AnalyticServicePagedResultParser>.Instance);
+        Assert.Throws<ArgumentNullException>(() => parser.Parse("", 1, 10));
+        // With no page size asked for, the one page holds every item received.
+        var whole = parser.Parse("1:1:", 1, 0, 250);
+        Assert.Equal((250, 250), (whole.PageSize, whole.Total));
     }
 
     [Fact]

@@ -70,6 +70,11 @@ namespace Shared.Services.Responses
                 _logger.LogDebug("No last page size found.");
             }
 
+            // A page size of 0 asks for one page that holds every item the caller received, or for
+            // none when it received no items.
+            if (pageSize == 0 && itemCount != null)
+                pageSize = itemCount.Value;
+
             // Example: page size 20 and 5 total pages gives 100. With no total pages it falls back
             // to the requested page times the page size, so page 3 of size 20 gives 60.
             var total = pageSize * totalPages;
