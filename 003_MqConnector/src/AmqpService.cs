@@ -118,13 +118,13 @@ namespace MqConnector
                         _logger.LogDebug($"Timed out ({timeout}ms) waiting for response for message '{message.Properties.CorrelationId}'.");
                         // Replies gathered before the timeout are still returned with the
                         // timed-out result.
-                        return MqResult.TimeOut(response.Messages.Select(x => x.Body.ToString()).ToArray());
+                        return MqResult.TimeOut(Bodies(response));
                     }
 
                     stopWatch.Stop();
                     requestLogger.LogDebug($"Request/Response for message {message.Properties.CorrelationId} received at {DateTimeOffset.UtcNow.ToString()} and took {stopWatch.ElapsedMilliseconds}ms.");
 
-                    var result = response.Messages.Select(x => x.Body.ToString()).ToArray();
+                    var result = Bodies(response);
                     _logger.LogDebug($"Received {result.Length} messages [{string.Join(",", result)}].");
                     return MqResult.Success(result);
                 }
@@ -138,6 +138,18 @@ namespace MqConnector
                         _logger.LogError($"Unable to remove response buffer for message '" + message.Properties.CorrelationId + "'.");
                     }
                 }                            
+            }
+        }
+
+        /// <summary>
+        /// A late reply may still be added while the caller reads the replies, so they are read
+        /// under the lock that adding takes.
+        /// </summary>
+        private static string[] Bodies(IAsynchronousResponse response)
+        {
+            lock (response.Messages)
+            {
+                return response.Messages.Select(x => x.Body.ToString()).ToArray();
             }
         }
 
@@ -174,7 +186,7 @@ namespace MqConnector
                     // Bodies are read before checking the result, so a timeout still reports
                     // partial replies. They must be read before the using disposes the response,
                     // because that disposes the messages too.
-                    var bodies = response.Messages.Select(x => x.Body.ToString()).ToArray();
+                    var bodies = Bodies(response);
                     if (!received)
                     {
                         requestLogger.LogDebug($"Request/Response for message {correlationId} timed out after {stopWatch.ElapsedMilliseconds}ms.");
@@ -578,15 +590,18 @@ namespace MqConnector
         public Func<Message, bool> MessageReceivedCallback { private get; set; }
         public override void AddMessage(Message message)
         {
-            this.ThrowIfDisposed();
-            if (MessageReceivedCallback != null && MessageReceivedCallback(message))
+            lock (Messages)
             {
-                Messages.Add(message);
-                Trigger.Set();
-            }
-            else
-            {
-                base.AddMessage(message);
+                this.ThrowIfDisposed();
+                if (MessageReceivedCallback != null && MessageReceivedCallback(message))
+                {
+                    Messages.Add(message);
+                    Trigger.Set();
+                }
+                else
+                {
+                    base.AddMessage(message);
+                }
             }
         }
     }

@@ -74,14 +74,21 @@ namespace MqConnector.Amqp
         /// </summary>
         public bool HasTimedOut => _waited && (NumberOfMessages == Infinite || NumberOfMessages > Messages.Count);
 
+        /// <summary>
+        /// Replies arrive on the connection's thread while the waiting caller reads or disposes
+        /// them, so the messages are touched only under their own lock.
+        /// </summary>
         public virtual void AddMessage(Message message)
         {
-            ThrowIfDisposed();
-            Messages.Add(message);
-            // Infinite never signals by count.
-            if (NumberOfMessages != Infinite && NumberOfMessages <= Messages.Count)
+            lock (Messages)
             {
-                Trigger.Set();
+                ThrowIfDisposed();
+                Messages.Add(message);
+                // Infinite never signals by count.
+                if (NumberOfMessages != Infinite && NumberOfMessages <= Messages.Count)
+                {
+                    Trigger.Set();
+                }
             }
         }
 
@@ -92,14 +99,17 @@ namespace MqConnector.Amqp
         /// </summary>
         public void Dispose()
         {
-            if (!_disposed)
+            lock (Messages)
             {
-                Trigger.Dispose();
-                foreach (var message in Messages)
+                if (!_disposed)
                 {
-                    message.Dispose();
+                    Trigger.Dispose();
+                    foreach (var message in Messages)
+                    {
+                        message.Dispose();
+                    }
+                    _disposed = true;
                 }
-                _disposed = true;
             }
         }
 
