@@ -41,85 +41,77 @@ namespace Core.Api.Middleware
             ILoggerFactory loggerFactory,
             IOptionsSnapshot<RequestLoggingOptions> optionsSnapshot
         ) {
-            try
+            var options = optionsSnapshot.Value;
+            _logger = loggerFactory.CreateLogger(options.LoggerName);
+            
+            var request = httpContext.Request;
+
+            if (options.Include.Any() && !options.Include.Any(x =>
+            request.Path.StartsWithSegments(new PathString(x))))
+                await _next(httpContext);
+            else if (options.Exclude.Any(x =>
+            request.Path.StartsWithSegments(new PathString(x))))
+                await _next(httpContext);
+            else
             {
-                var options = optionsSnapshot.Value;
-                _logger = loggerFactory.CreateLogger(options.LoggerName);
-                
-                var request = httpContext.Request;
+                var stopWatch = Stopwatch.StartNew();
+                var requestTime = DateTimeOffset.UtcNow;
+                var responseBodyText = string.Empty;
+                var requestBodyText = string.Empty;
 
-                if (options.Include.Any() && !options.Include.Any(x =>
-                request.Path.StartsWithSegments(new PathString(x))))
-                    await _next(httpContext);
-                else if (options.Exclude.Any(x =>
-                request.Path.StartsWithSegments(new PathString(x))))
-                    await _next(httpContext);
-                else
+                if (options.LogBody)
                 {
-                    var stopWatch = Stopwatch.StartNew();
-                    var requestTime = DateTimeOffset.UtcNow;
-                    var responseBodyText = string.Empty;
-                    var requestBodyText = string.Empty;
-
-                    if (options.LogBody)
+                    // We need to copy the content of the body of the response into a memory stream, and use it to replenish the body back into the response.
+                    var originalBodyStream = httpContext.Response.Body;
+                    await using (var responseBody = new MemoryStream())
                     {
-                        // We need to copy the content of the body of the response into a memory stream, and use it to replenish the body back into the response.
-                        var originalBodyStream = httpContext.Response.Body;
-                        await using (var responseBody = new MemoryStream())
+                        var response = httpContext.Response;
+                        response.Body = responseBody;
+                        try
                         {
-                            var response = httpContext.Response;
-                            response.Body = responseBody;
-                            try
-                            {
-                                var requestBodyContent = await ReadRequestBody(request);
+                            var requestBodyContent = await ReadRequestBody(request);
 
-                                await _next(httpContext);
-                                stopWatch.Stop();
+                            await _next(httpContext);
+                            stopWatch.Stop();
 
-                                var responseBodyContent = await ReadResponseBody(response);
+                            var responseBodyContent = await ReadResponseBody(response);
 
-                                await responseBody.CopyToAsync(originalBodyStream);
-                                responseBodyText = "Request response: ";
+                            await responseBody.CopyToAsync(originalBodyStream);
+                            responseBodyText = "Request response: ";
 
-                                // Make sure requestBody and responseBody are of bodyLength or less
-                                if (requestBodyContent.Length > options.BodyLength)
-                                    requestBodyText += requestBodyContent.Substring(0, options.BodyLength) + " (...)";
-                                else
-                                    requestBodyText += requestBodyContent;
+                            // Make sure requestBody and responseBody are of bodyLength or less
+                            if (requestBodyContent.Length > options.BodyLength)
+                                requestBodyText += requestBodyContent.Substring(0, options.BodyLength) + " (...)";
+                            else
+                                requestBodyText += requestBodyContent;
 
-                                if (responseBodyContent.Length > options.BodyLength)
-                                    responseBodyText +=
-                                        responseBodyContent.Substring(0, options.BodyLength) + " (...)" +
-                                        Environment.NewLine;
-                                else
-                                    responseBodyText += responseBodyContent + Environment.NewLine;
-                            }
-                            finally
-                            {
-                                // The outer middleware writes, errors included, to the client's stream again.
-                                response.Body = originalBodyStream;
-                            }
+                            if (responseBodyContent.Length > options.BodyLength)
+                                responseBodyText +=
+                                    responseBodyContent.Substring(0, options.BodyLength) + " (...)" +
+                                    Environment.NewLine;
+                            else
+                                responseBodyText += responseBodyContent + Environment.NewLine;
+                        }
+                        finally
+                        {
+                            // The outer middleware writes, errors included, to the client's stream again.
+                            response.Body = originalBodyStream;
                         }
                     }
-                    else
-                    {
-                        await _next(httpContext);
-                        stopWatch.Stop();
-                    }
-
-                    _logger.LogDebug(
-                        $"Request started {requestTime}.{Environment.NewLine}" +
-                        $"Request: {request.Scheme} {request.Host}{request.Path} {request.QueryString} {requestBodyText}{Environment.NewLine}" +
-                        $"Request ended: {DateTimeOffset.UtcNow}{Environment.NewLine}" +
-                        $"{responseBodyText}" +
-                        $"Request elapsed time: {stopWatch.ElapsedMilliseconds}ms."
-                    );
                 }
-            }
-            catch (Exception)
-            {
-                // The pipeline has run, or failed, once already; its exception goes on to the error handling.
-                throw;
+                else
+                {
+                    await _next(httpContext);
+                    stopWatch.Stop();
+                }
+
+                _logger.LogDebug(
+                    $"Request started {requestTime}.{Environment.NewLine}" +
+                    $"Request: {request.Scheme} {request.Host}{request.Path} {request.QueryString} {requestBodyText}{Environment.NewLine}" +
+                    $"Request ended: {DateTimeOffset.UtcNow}{Environment.NewLine}" +
+                    $"{responseBodyText}" +
+                    $"Request elapsed time: {stopWatch.ElapsedMilliseconds}ms."
+                );
             }
         }
 
